@@ -1,0 +1,38 @@
+using System;
+using Teigha.DatabaseServices;
+using System.Windows.Forms;
+using Teigha.Colors;
+
+using Teigha.Runtime;
+
+namespace iutility.CADBL
+{
+    public class TELEICADAPP: Teigha.Runtime.IExtensionApplication
+    {
+        /// <summary>
+        /// Runs when the host loads this extension and shows the host's full name.
+        /// </summary>
+        public void Initialize()
+        {
+            try
+            {
+                HostApplicationServices hostApplicationServices = HostApplicationServices.Current;
+                Database tmp = HostApplicationServices.WorkingDatabase;
+                // The cast assumes the working database belongs to an IntelliCAD document. A
+                // failure is caught and shown below, not rethrown.
+                IntelliCAD.Document idw = (IntelliCAD.Document)tmp.AcadDatabase;
+                IntelliCAD.Application rapp = idw.Application;
+
+                MessageBox.Show(rapp.FullName);
+            }catch(System.Exception e)
+            {
+                MessageBox.Show(e.Message+" "+e.StackTrace);
+            }
+        }
+        public void Terminate()
+        {
+        }
+
+    }
+
+}

@@ -1,0 +1,2913 @@
+using System;
+
+namespace iutility
+{
+	/// <summary>
+	/// Static store of drawing defaults with no instance state. A setting usually comes as a pair:
+	/// a field ending in ENV whose text is the key, and a field ending in VALUE holding the default
+	/// text. The first block also has a bare key field. Every member is static, so one set exists
+	/// per AppDomain, shared by every command and every open drawing in the add-in.
+	/// </summary>
+	public class Properties
+	{
+		/// <summary>
+		/// These fields are plain static, not const or readonly. Any code can reassign one at run
+		/// time, and every later reader in the process sees the change. Because they are not const,
+		/// other assemblies read the current value rather than a copy compiled into themselves.
+		/// </summary>
+		public static String TTEXTHOJD = "TTEXTHOJD";
+		/// <summary>
+		/// Each ENV string is identical to its own field name. Renaming the field does not change
+		/// the string, so edit both together to keep that match.
+		/// </summary>
+		public static String TTEXTHOJDENV = "TTEXTHOJDENV";
+		/// <summary>
+		/// Decimal defaults are stored as text with '.' as the separator. Parsing "1.0" or "2.5"
+		/// under a culture whose decimal separator is ',' either fails or gives a different number.
+		/// Read them with the invariant culture.
+		/// </summary>
+		public static String TTEXTHOJDVALUE = "1.0";
+		public static String THDTEXT = "THDTEXT";
+		public static String THDTEXTENV = "THDTEXTENV";
+		public static String THDTEXTVALUE = "2.5";
+		public static String TCOLTXT = "TCOLTXT";
+		public static String TCOLTXTENV = "TCOLTXTENV";
+		public static String TCOLTXTVALUE = "1.5";
+		public static String TCOLTXTL = "TCOLTXTL";
+		public static String TCOLTXTLENV = "TCOLTXTLENV";
+		/// <summary>
+		/// Despite the similar names, TCOLTXTL and COLTXTL are separate keys. This default is the
+		/// decimal "3.0"; COLTXTL's is the whole number "6".
+		/// </summary>
+		public static String TCOLTXTLVALUE = "3.0";
+		public static String TKOPPLA = "TKOPPLA";
+		public static String TKOPPLAENV = "TKOPPLAENV";
+		/// <summary>
+		/// The only default here typed as bool. It cannot come back through Get or GetInt, which
+		/// return string and int.
+		/// </summary>
+		public static bool TKOPPLAVALUE = false;
+		public static String TLENDNINGNUMMER = "TLENDNINGNUMMER";
+		public static String TLENDNINGNUMMERENV = "TLENDNINGNUMMERENV";
+		/// <summary>
+		/// A flag stored as the text "FALSE", not a bool. bool.Parse ignores case and accepts it,
+		/// but an ordinal string comparison with "false" does not match.
+		/// </summary>
+		public static String TLENDNINGNUMMERVALUE = "FALSE";
+		public static String EPROFILE = "EPROFILE";
+		public static String EPROFILEENV = "EPROFILEENV";
+		public static String EPROFILEVALUE = "EUROPROFIL";
+		public static String TTEXTSTYLE = "TTEXTSTYLE";
+		public static String TTEXTSTYLEENV = "TTEXTSTYLEENV";
+		/// <summary>
+		/// A text style name. In AutoCAD, text can only refer to a style by name once that style
+		/// exists in the drawing's text style table.
+		/// </summary>
+		public static String TTEXTSTYLEVALUE = "GJSVAG05";
+		public static String TSCALEFACTOR = "TSCALEFACTOR";
+		public static String TSCALEFACTORENV = "TSCALEFACTORENV";
+		/// <summary>
+		/// A whole number as text. It fits an int result from GetInt, while "1.0", "2.5" and
+		/// similar defaults do not.
+		/// </summary>
+		public static String TSCALEFACTORVALUE = "100";
+		public static String TLTSCALEFACTOR = "TLTSCALEFACTOR";
+		public static String TLTSCALEFACTORENV = "TLTSCALEFACTORENV";
+		public static String TLTSCALEFACTORVALUE = "100";
+		public static String TLAYSTANDARD = "TLAYSTANDARD";
+		public static String TLAYSTANDARDENV = "TLAYSTANDARDENV";
+		public static String TLAYSTANDARDVALUE = "Standard";
+		public static String COLTXTL = "COLTXTL";
+		public static String COLTXTLENV = "COLTXTLENV";
+		/// <summary>
+		/// The whole number "6", unlike the decimal TCOLTXTLVALUE above.
+		/// </summary>
+		public static String COLTXTLVALUE = "6";
+		/// <summary>
+		/// From here on, settings have only the ENV and VALUE fields, with no bare key field as in
+		/// the block above. The E_ codes are unique, but many labels repeat across codes. E_610411,
+		/// E_63120, E_63220 and others all share one label, so only the code tells them apart.
+		/// </summary>
+		public static String E_610411ENV = "E_610411ENV";
+		public static String E_610411VALUE = "Betongdetalj som göts i grova drag";
+		/// <summary>
+		/// The first of the V-suffixed codes. It sits here, apart from the rest of that series,
+		/// which is gathered after the E_690 codes.
+		/// </summary>
+		public static String E_61000VENV = "E_61000VENV";
+		public static String E_61000VVALUE = "Plan";
+		/// <summary>
+		/// E_620 codes use the last digits 20, 43, 51, 52, 81, 82 and 88. The last digits carry no
+		/// fixed label across series: 51 here is "Höger VR", while E_63151 is "Tidig vy".
+		/// </summary>
+		public static String E_62020ENV = "E_62020ENV";
+		public static String E_62020VALUE = "Sektioner derivat 1:20";
+		public static String E_62043ENV = "E_62043ENV";
+		public static String E_62043VALUE = "Räcke urtag betong-stål och VHS";
+		public static String E_62051ENV = "E_62051ENV";
+		public static String E_62051VALUE = "Höger VR";
+		public static String E_62052ENV = "E_62052ENV";
+		public static String E_62052VALUE = "Vänster VR";
+		public static String E_62081ENV = "E_62081ENV";
+		public static String E_62081VALUE = "Sektion 1";
+		public static String E_62082ENV = "E_62082ENV";
+		public static String E_62082VALUE = "Sektion 2";
+		public static String E_62088ENV = "E_62088ENV";
+		public static String E_62088VALUE = "Sektionsteckning";
+		/// <summary>
+		/// E_631 codes: 20 to 24, 51, 52 and 81 to 86. They share the 631 prefix with layer group
+		/// SysName631 further down. E_63120 repeats the label of E_610411.
+		/// </summary>
+		public static String E_63120ENV = "E_63120ENV";
+		public static String E_63120VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_63121ENV = "E_63121ENV";
+		public static String E_63121VALUE = "Sektion";
+		public static String E_63122ENV = "E_63122ENV";
+		public static String E_63122VALUE = "Urtag för urkrok";
+		public static String E_63123ENV = "E_63123ENV";
+		public static String E_63123VALUE = "Urtag för FS i stödmur";
+		public static String E_63124ENV = "E_63124ENV";
+		public static String E_63124VALUE = "Urtag för FS i marginalmur";
+		public static String E_63151ENV = "E_63151ENV";
+		public static String E_63151VALUE = "Tidig vy";
+		public static String E_63152ENV = "E_63152ENV";
+		public static String E_63152VALUE = "Tunga ledningar osv";
+		public static String E_63181ENV = "E_63181ENV";
+		public static String E_63181VALUE = "Urtag för vägräcke/kompl.lutande/lodrätt";
+		public static String E_63182ENV = "E_63182ENV";
+		public static String E_63182VALUE = "Inlagd potte";
+		public static String E_63183ENV = "E_63183ENV";
+		public static String E_63183VALUE = "Fasadbehandling självrensande betong";
+		public static String E_63184ENV = "E_63184ENV";
+		public static String E_63184VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_63185ENV = "E_63185ENV";
+		public static String E_63185VALUE = "Råblästrat/etsat";
+		public static String E_63186ENV = "E_63186ENV";
+		public static String E_63186VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		/// <summary>
+		/// E_632 codes: 20 to 25, 43, 51, 52, 80 and 82 to 88, skipping 81. Here 51 and 52 are the
+		/// VR labels, as in E_620, not the labels E_631 uses.
+		/// </summary>
+		public static String E_63220ENV = "E_63220ENV";
+		public static String E_63220VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_63221ENV = "E_63221ENV";
+		public static String E_63221VALUE = "Sektion";
+		public static String E_63222ENV = "E_63222ENV";
+		public static String E_63222VALUE = "Urtag för urkrok";
+		public static String E_63223ENV = "E_63223ENV";
+		public static String E_63223VALUE = "Urtag för FS i stödmur";
+		public static String E_63224ENV = "E_63224ENV";
+		public static String E_63224VALUE = "Urtag för FS i marginalmur";
+		public static String E_63225ENV = "E_63225ENV";
+		public static String E_63225VALUE = "Urtag för FS i brunnslock";
+		public static String E_63243ENV = "E_63243ENV";
+		public static String E_63243VALUE = "Urtag för vägräcke/VHS";
+		public static String E_63251ENV = "E_63251ENV";
+		public static String E_63251VALUE = "Höger VR";
+		public static String E_63252ENV = "E_63252ENV";
+		public static String E_63252VALUE = "Vänster VR";
+		public static String E_63280ENV = "E_63280ENV";
+		public static String E_63280VALUE = "Urtaget för vägräcket";
+		public static String E_63282ENV = "E_63282ENV";
+		public static String E_63282VALUE = "Fasadbehandling självrensande betong";
+		public static String E_63283ENV = "E_63283ENV";
+		public static String E_63283VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_63284ENV = "E_63284ENV";
+		public static String E_63284VALUE = "Råblästrad / Etsad";
+		public static String E_63285ENV = "E_63285ENV";
+		public static String E_63285VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_63286ENV = "E_63286ENV";
+		public static String E_63286VALUE = "Ram";
+		public static String E_63287ENV = "E_63287ENV";
+		public static String E_63287VALUE = "Berginfo";
+		public static String E_63288ENV = "E_63288ENV";
+		public static String E_63288VALUE = "Inlagd potte";
+		/// <summary>
+		/// E_633 codes: 20 to 25, 43, 51, 52 and 80 to 87. E_63343 has the same text as E_63181,
+		/// but the end digits differ.
+		/// </summary>
+		public static String E_63320ENV = "E_63320ENV";
+		public static String E_63320VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_63321ENV = "E_63321ENV";
+		public static String E_63321VALUE = "Sektion";
+		public static String E_63322ENV = "E_63322ENV";
+		public static String E_63322VALUE = "Urtag för urkrok";
+		public static String E_63323ENV = "E_63323ENV";
+		public static String E_63323VALUE = "Urtag för FS i stödmur";
+		public static String E_63324ENV = "E_63324ENV";
+		public static String E_63324VALUE = "Urtag för FS i marginalmur";
+		public static String E_63325ENV = "E_63325ENV";
+		public static String E_63325VALUE = "Urtag för FS i brunnslock";
+		public static String E_63343ENV = "E_63343ENV";
+		public static String E_63343VALUE = "Urtag för vägräcke/kompl.lutande/lodrätt";
+		public static String E_63351ENV = "E_63351ENV";
+		public static String E_63351VALUE = "Höger VR";
+		public static String E_63352ENV = "E_63352ENV";
+		public static String E_63352VALUE = "Vänster VR";
+		public static String E_63380ENV = "E_63380ENV";
+		public static String E_63380VALUE = "Urtaget för vägräcket";
+		public static String E_63381ENV = "E_63381ENV";
+		public static String E_63381VALUE = "Inlagd potte";
+		public static String E_63382ENV = "E_63382ENV";
+		public static String E_63382VALUE = "Ram";
+		public static String E_63383ENV = "E_63383ENV";
+		public static String E_63383VALUE = "Fasadbehandling självrensande betong";
+		public static String E_63384ENV = "E_63384ENV";
+		public static String E_63384VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_63385ENV = "E_63385ENV";
+		public static String E_63385VALUE = "Råblästrad / Etsad";
+		public static String E_63386ENV = "E_63386ENV";
+		public static String E_63386VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_63387ENV = "E_63387ENV";
+		public static String E_63387VALUE = "Berginfo";
+		/// <summary>
+		/// E_634 codes: 20 to 25, 43, 51, 52 and 80 to 87, the same layout as E_633. Labels at 43
+		/// and 81 differ slightly from E_633.
+		/// </summary>
+		public static String E_63420ENV = "E_63420ENV";
+		public static String E_63420VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_63421ENV = "E_63421ENV";
+		public static String E_63421VALUE = "Sektion";
+		public static String E_63422ENV = "E_63422ENV";
+		public static String E_63422VALUE = "Urtag för urkrok";
+		public static String E_63423ENV = "E_63423ENV";
+		public static String E_63423VALUE = "Urtag för FS i stödmur";
+		public static String E_63424ENV = "E_63424ENV";
+		public static String E_63424VALUE = "Urtag för FS i marginalmur";
+		public static String E_63425ENV = "E_63425ENV";
+		public static String E_63425VALUE = "Urtag för FS i brunnslock";
+		public static String E_63443ENV = "E_63443ENV";
+		public static String E_63443VALUE = "Urtag för vägräcke ej VHS";
+		public static String E_63451ENV = "E_63451ENV";
+		public static String E_63451VALUE = "Höger VR";
+		public static String E_63452ENV = "E_63452ENV";
+		public static String E_63452VALUE = "Vänster VR";
+		public static String E_63480ENV = "E_63480ENV";
+		public static String E_63480VALUE = "Urtaget för vägräcket";
+		public static String E_63481ENV = "E_63481ENV";
+		public static String E_63481VALUE = "Fasadbehandling självrensande";
+		public static String E_63482ENV = "E_63482ENV";
+		public static String E_63482VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_63483ENV = "E_63483ENV";
+		public static String E_63483VALUE = "Råblästrad / Etsad";
+		public static String E_63484ENV = "E_63484ENV";
+		public static String E_63484VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_63485ENV = "E_63485ENV";
+		public static String E_63485VALUE = "Ram";
+		public static String E_63486ENV = "E_63486ENV";
+		public static String E_63486VALUE = "Berginfo";
+		public static String E_63487ENV = "E_63487ENV";
+		public static String E_63487VALUE = "Inlagd potte";
+		/// <summary>
+		/// E_641 codes: 20 to 23, 25, 51, 52 and 81 to 88. "Urtag för Hruv" sits at 25 here but at
+		/// 24 in E_643 and E_644, so the same label can carry different end digits.
+		/// </summary>
+		public static String E_64120ENV = "E_64120ENV";
+		public static String E_64120VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_64121ENV = "E_64121ENV";
+		public static String E_64121VALUE = "Sektion";
+		public static String E_64122ENV = "E_64122ENV";
+		public static String E_64122VALUE = "Urtag för urkrok";
+		public static String E_64123ENV = "E_64123ENV";
+		public static String E_64123VALUE = "Urtag för SJK";
+		public static String E_64125ENV = "E_64125ENV";
+		public static String E_64125VALUE = "Urtag för Hruv";
+		public static String E_64151ENV = "E_64151ENV";
+		public static String E_64151VALUE = "Tidig vy";
+		public static String E_64152ENV = "E_64152ENV";
+		public static String E_64152VALUE = "Tunga ledningar osv";
+		public static String E_64181ENV = "E_64181ENV";
+		public static String E_64181VALUE = "Urtag för kantbalk";
+		public static String E_64182ENV = "E_64182ENV";
+		public static String E_64182VALUE = "Inlagd potte";
+		public static String E_64183ENV = "E_64183ENV";
+		public static String E_64183VALUE = "Fasadbehandling självrensande betong";
+		public static String E_64184ENV = "E_64184ENV";
+		public static String E_64184VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_64185ENV = "E_64185ENV";
+		public static String E_64185VALUE = "Råblästrat/etsat";
+		public static String E_64186ENV = "E_64186ENV";
+		public static String E_64186VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_64187ENV = "E_64187ENV";
+		public static String E_64187VALUE = "Bergteckning";
+		public static String E_64188ENV = "E_64188ENV";
+		public static String E_64188VALUE = "Förstärkta anslutningstrappar";
+		/// <summary>
+		/// E_643 codes: 20 to 24, 51, 52 and 81 to 88. "Urtag för kantbalk" is at 81, as in E_641.
+		/// </summary>
+		public static String E_64320ENV = "E_64320ENV";
+		public static String E_64320VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_64321ENV = "E_64321ENV";
+		public static String E_64321VALUE = "Sektion";
+		public static String E_64322ENV = "E_64322ENV";
+		public static String E_64322VALUE = "Urtag för urkrok";
+		public static String E_64323ENV = "E_64323ENV";
+		public static String E_64323VALUE = "Urtag för SJK";
+		public static String E_64324ENV = "E_64324ENV";
+		public static String E_64324VALUE = "Urtag för Hruv";
+		public static String E_64351ENV = "E_64351ENV";
+		public static String E_64351VALUE = "Tidig vy";
+		public static String E_64352ENV = "E_64352ENV";
+		public static String E_64352VALUE = "Tunga ledningar osv";
+		public static String E_64381ENV = "E_64381ENV";
+		public static String E_64381VALUE = "Urtag för kantbalk";
+		public static String E_64382ENV = "E_64382ENV";
+		public static String E_64382VALUE = "Inlagd potte";
+		public static String E_64383ENV = "E_64383ENV";
+		public static String E_64383VALUE = "Fasadbehandling självrensande betong";
+		public static String E_64384ENV = "E_64384ENV";
+		public static String E_64384VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_64385ENV = "E_64385ENV";
+		public static String E_64385VALUE = "Råblästrat/etsat";
+		public static String E_64386ENV = "E_64386ENV";
+		public static String E_64386VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_64387ENV = "E_64387ENV";
+		public static String E_64387VALUE = "Bergteckning";
+		public static String E_64388ENV = "E_64388ENV";
+		public static String E_64388VALUE = "Förstärkta anslutningstrappar";
+		/// <summary>
+		/// E_644 codes: 20 to 24, 51, 52 and 80 to 87. The labels that sit at 81 to 88 in E_643
+		/// move down one, to 80 to 87.
+		/// </summary>
+		public static String E_64420ENV = "E_64420ENV";
+		public static String E_64420VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_64421ENV = "E_64421ENV";
+		public static String E_64421VALUE = "Sektion";
+		public static String E_64422ENV = "E_64422ENV";
+		public static String E_64422VALUE = "Urtag för urkrok";
+		public static String E_64423ENV = "E_64423ENV";
+		public static String E_64423VALUE = "Urtag för SJK";
+		public static String E_64424ENV = "E_64424ENV";
+		public static String E_64424VALUE = "Urtag för Hruv";
+		public static String E_64451ENV = "E_64451ENV";
+		public static String E_64451VALUE = "Tidig vy";
+		public static String E_64452ENV = "E_64452ENV";
+		public static String E_64452VALUE = "Tunga ledningar osv";
+		public static String E_64480ENV = "E_64480ENV";
+		public static String E_64480VALUE = "Urtag för kantbalk";
+		public static String E_64481ENV = "E_64481ENV";
+		public static String E_64481VALUE = "Inlagd potte";
+		public static String E_64482ENV = "E_64482ENV";
+		public static String E_64482VALUE = "Fasadbehandling självrensande betong";
+		public static String E_64483ENV = "E_64483ENV";
+		public static String E_64483VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_64484ENV = "E_64484ENV";
+		public static String E_64484VALUE = "Råblästrat/etsat";
+		public static String E_64485ENV = "E_64485ENV";
+		public static String E_64485VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_64486ENV = "E_64486ENV";
+		public static String E_64486VALUE = "Bergteckning";
+		public static String E_64487ENV = "E_64487ENV";
+		public static String E_64487VALUE = "Förstärkta anslutningstrappar";
+		/// <summary>
+		/// E_646 codes: 20 to 24, 51, 52 and 81 to 87. Codes 20, 21 and 22 share one label, and so
+		/// do 51 and 52.
+		/// </summary>
+		public static String E_64620ENV = "E_64620ENV";
+		public static String E_64620VALUE = "PLOTTNING ÖVRE NIVÅ";
+		public static String E_64621ENV = "E_64621ENV";
+		public static String E_64621VALUE = "PLOTTNING ÖVRE NIVÅ";
+		public static String E_64622ENV = "E_64622ENV";
+		public static String E_64622VALUE = "PLOTTNING ÖVRE NIVÅ";
+		public static String E_64623ENV = "E_64623ENV";
+		public static String E_64623VALUE = "1:25 VHS";
+		public static String E_64624ENV = "E_64624ENV";
+		public static String E_64624VALUE = "1:200, 1:50 VHS";
+		public static String E_64651ENV = "E_64651ENV";
+		public static String E_64651VALUE = "Tidigare vy";
+		public static String E_64652ENV = "E_64652ENV";
+		public static String E_64652VALUE = "Tidigare vy";
+		public static String E_64681ENV = "E_64681ENV";
+		public static String E_64681VALUE = "Urtag för kantbalk";
+		public static String E_64682ENV = "E_64682ENV";
+		public static String E_64682VALUE = "Inlagd potte";
+		public static String E_64683ENV = "E_64683ENV";
+		public static String E_64683VALUE = "Fasadbehandling självrensande betong";
+		public static String E_64684ENV = "E_64684ENV";
+		public static String E_64684VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_64685ENV = "E_64685ENV";
+		public static String E_64685VALUE = "Råblästrat/etsat";
+		public static String E_64686ENV = "E_64686ENV";
+		public static String E_64686VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		public static String E_64687ENV = "E_64687ENV";
+		public static String E_64687VALUE = "Bergteckning";
+		/// <summary>
+		/// E_681 codes: 20 to 24, 51, 52 and 81 to 87. They share the 681 prefix with layer group
+		/// SysName681.
+		/// </summary>
+		public static String E_68120ENV = "E_68120ENV";
+		public static String E_68120VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_68121ENV = "E_68121ENV";
+		public static String E_68121VALUE = "Slänkmur";
+		public static String E_68122ENV = "E_68122ENV";
+		public static String E_68122VALUE = "Urtag för broräcke";
+		public static String E_68123ENV = "E_68123ENV";
+		public static String E_68123VALUE = "Urtag för urkrok";
+		public static String E_68124ENV = "E_68124ENV";
+		public static String E_68124VALUE = "Urtag för broräcke nedböjning";
+		public static String E_68151ENV = "E_68151ENV";
+		public static String E_68151VALUE = "Tidigare vy";
+		public static String E_68152ENV = "E_68152ENV";
+		public static String E_68152VALUE = "Tunga ledningar osv";
+		public static String E_68181ENV = "E_68181ENV";
+		public static String E_68181VALUE = "Urtag för broräcke";
+		public static String E_68182ENV = "E_68182ENV";
+		public static String E_68182VALUE = "Urtag för urkrok";
+		public static String E_68183ENV = "E_68183ENV";
+		public static String E_68183VALUE = "Urtag för broräcke nedböjning";
+		public static String E_68184ENV = "E_68184ENV";
+		public static String E_68184VALUE = "Fasadbehandling självrensande betong";
+		public static String E_68185ENV = "E_68185ENV";
+		public static String E_68185VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_68186ENV = "E_68186ENV";
+		public static String E_68186VALUE = "Råblästrat/etsat";
+		public static String E_68187ENV = "E_68187ENV";
+		public static String E_68187VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		/// <summary>
+		/// E_682 codes: 20 to 24, 51, 52 and 81 to 87, with the same labels as E_681 except at 21,
+		/// 22 and 23, which are ordered differently.
+		/// </summary>
+		public static String E_68220ENV = "E_68220ENV";
+		public static String E_68220VALUE = "Betongdetalj som göts i grova drag";
+		public static String E_68221ENV = "E_68221ENV";
+		public static String E_68221VALUE = "Sektion";
+		public static String E_68222ENV = "E_68222ENV";
+		public static String E_68222VALUE = "Urtag för urkrok";
+		public static String E_68223ENV = "E_68223ENV";
+		public static String E_68223VALUE = "Urtag för broräcke";
+		public static String E_68224ENV = "E_68224ENV";
+		public static String E_68224VALUE = "Urtag för broräcke nedböjning";
+		public static String E_68251ENV = "E_68251ENV";
+		public static String E_68251VALUE = "Tidigare vy";
+		public static String E_68252ENV = "E_68252ENV";
+		public static String E_68252VALUE = "Tunga ledningar osv";
+		public static String E_68281ENV = "E_68281ENV";
+		public static String E_68281VALUE = "Urtag för broräcke";
+		public static String E_68282ENV = "E_68282ENV";
+		public static String E_68282VALUE = "Urtag för urkrok";
+		public static String E_68283ENV = "E_68283ENV";
+		public static String E_68283VALUE = "Urtag för broräcke nedböjning";
+		public static String E_68284ENV = "E_68284ENV";
+		public static String E_68284VALUE = "Fasadbehandling självrensande betong";
+		public static String E_68285ENV = "E_68285ENV";
+		public static String E_68285VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_68286ENV = "E_68286ENV";
+		public static String E_68286VALUE = "Råblästrat/etsat";
+		public static String E_68287ENV = "E_68287ENV";
+		public static String E_68287VALUE = "TVÄTTBETONG ÖVRE NIVÅ";
+		/// <summary>
+		/// E_690 codes: 20 to 24, 51, 52 and 81 to 86. Their labels at 20 to 24 and 51, 52 match
+		/// E_646. No layer group below uses the 690 prefix.
+		/// </summary>
+		public static String E_69020ENV = "E_69020ENV";
+		public static String E_69020VALUE = "PLOTTNING ÖVRE NIVÅ";
+		public static String E_69021ENV = "E_69021ENV";
+		public static String E_69021VALUE = "PLOTTNING ÖVRE NIVÅ";
+		public static String E_69022ENV = "E_69022ENV";
+		public static String E_69022VALUE = "PLOTTNING ÖVRE NIVÅ";
+		public static String E_69023ENV = "E_69023ENV";
+		public static String E_69023VALUE = "1:25 VHS";
+		public static String E_69024ENV = "E_69024ENV";
+		public static String E_69024VALUE = "1:200, 1:50 VHS";
+		public static String E_69051ENV = "E_69051ENV";
+		public static String E_69051VALUE = "Tidigare vy";
+		public static String E_69052ENV = "E_69052ENV";
+		public static String E_69052VALUE = "Tidigare vy";
+		public static String E_69081ENV = "E_69081ENV";
+		public static String E_69081VALUE = "Urtag för broräcke";
+		public static String E_69082ENV = "E_69082ENV";
+		public static String E_69082VALUE = "Urtag för urkrok";
+		public static String E_69083ENV = "E_69083ENV";
+		public static String E_69083VALUE = "Urtag för broräcke nedböjning";
+		public static String E_69084ENV = "E_69084ENV";
+		public static String E_69084VALUE = "Fasadbehandling självrensande betong";
+		public static String E_69085ENV = "E_69085ENV";
+		public static String E_69085VALUE = "Fasadbehandling TVÄTTBETONG";
+		public static String E_69086ENV = "E_69086ENV";
+		public static String E_69086VALUE = "Råblästrat/etsat";
+		/// <summary>
+		/// The V-suffixed series carries a group number and a V, with no item digits. Labels repeat
+		/// here too: three codes share "Dragande" and four share "Revision".
+		/// </summary>
+		public static String E_62000VENV = "E_62000VENV";
+		public static String E_62000VVALUE = "Plan (sump)";
+		public static String E_63100VENV = "E_63100VENV";
+		public static String E_63100VVALUE = "Bevakande";
+		public static String E_63200VENV = "E_63200VENV";
+		public static String E_63200VVALUE = "Dragande";
+		public static String E_63300VENV = "E_63300VENV";
+		public static String E_63300VVALUE = "Dragande";
+		public static String E_63400VENV = "E_63400VENV";
+		public static String E_63400VVALUE = "Dragande";
+		public static String E_64100VENV = "E_64100VENV";
+		public static String E_64100VVALUE = "Revision";
+		public static String E_64300VENV = "E_64300VENV";
+		public static String E_64300VVALUE = "Revision";
+		public static String E_64400VENV = "E_64400VENV";
+		public static String E_64400VVALUE = "Revision";
+		public static String E_64600VENV = "E_64600VENV";
+		public static String E_64600VVALUE = "Revision";
+		public static String E_68100VENV = "E_68100VENV";
+		public static String E_68100VVALUE = "Revision skyddsbarriär";
+		public static String E_68200VENV = "E_68200VENV";
+		public static String E_68200VVALUE = "Revision broräcke";
+		/// <summary>
+		/// Group 600 has only this colour field, with no name, line type or width.
+		/// </summary>
+		public static String LayCol600ENV = "LayCol600ENV";
+		public static String LayCol600VALUE = "250";
+		/// <summary>
+		/// Group 610 has no SysName field. It carries SysLTKB610, a field no other group has, and
+		/// uses its own line types instead of the STIPLAD family.
+		/// </summary>
+		public static String LayLT610ENV = "LayLT610ENV";
+		public static String LayLT610VALUE = "Continuous";
+		public static String LayCol610ENV = "LayCol610ENV";
+		public static String LayCol610VALUE = "40";
+		/// <summary>
+		/// Line type names other than Continuous must already be in the drawing's line type table
+		/// before a layer can use them.
+		/// </summary>
+		public static String SysLT610ENV = "SysLT610ENV";
+		public static String SysLT610VALUE = "GJUTER_PRECISION";
+		public static String SysLT610RENV = "SysLT610RENV";
+		public static String SysLT610RVALUE = "Standard";
+		public static String SysLTKB610ENV = "SysLTKB610ENV";
+		public static String SysLTKB610VALUE = "GJUT_STREKMARISERAD";
+		public static String SysCol610ENV = "SysCol610ENV";
+		public static String SysCol610VALUE = "4";
+		/// <summary>
+		/// Widths are stored as zero-padded text with a unit suffix, such as "018.00mm" and
+		/// "070.00mm". The "mm" must be removed before the number can be parsed.
+		/// </summary>
+		public static String SysLTW610ENV = "SysLTW610ENV";
+		public static String SysLTW610VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 620, labelled 1 in its SysName text. Its items follow as 6201 to 6209 and
+		/// 62010. Unlike the headers from 631 on, this one uses GJUT_STREKMARISERAD in colour 4
+		/// rather than STIPLAD_LITEN in colour 40. It keeps layer colour 98, a Continuous layer
+		/// line type and a width of 018.00mm.
+		/// </summary>
+		public static String SysName620ENV = "SysName620ENV";
+		public static String SysName620VALUE = "1:1 BAKGRUND OBJEKT";
+		/// <summary>
+		/// This SysLTW6201 belongs to the 620 header, next to SysName620, and holds 070.00mm. Group
+		/// 6201 below has no width field of its own, so code that builds a width field name from
+		/// the number 6201 gets this value.
+		/// </summary>
+		public static String SysLTW6201ENV = "SysLTW6201ENV";
+		public static String SysLTW6201VALUE = "070.00mm";
+		/// <summary>
+		/// Every header and every item repeats LayDetD as SPJUT_MARKERID_DRAGET and LayColD as 30.
+		/// Changing either everywhere means editing each group's own field.
+		/// </summary>
+		public static String LayDetD620ENV = "LayDetD620ENV";
+		public static String LayDetD620VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD620ENV = "LayColD620ENV";
+		public static String LayColD620VALUE = "30";
+		public static String LayCol620ENV = "LayCol620ENV";
+		/// <summary>
+		/// Across every group the layer colour follows the item number: 98 on the header and on
+		/// items 2 and 5, 132 on items 1, 4, 8 and 10, and 8 on items 3, 6, 7 and 9.
+		/// </summary>
+		public static String LayCol620VALUE = "98";
+		public static String LayLT620ENV = "LayLT620ENV";
+		public static String LayLT620VALUE = "Continuous";
+		public static String SysLT620ENV = "SysLT620ENV";
+		public static String SysLT620VALUE = "GJUT_STREKMARISERAD";
+		public static String SysLT620RENV = "SysLT620RENV";
+		public static String SysLT620RVALUE = "Standard";
+		public static String SysCol620ENV = "SysCol620ENV";
+		public static String SysCol620VALUE = "4";
+		public static String SysLTW620ENV = "SysLTW620ENV";
+		public static String SysLTW620VALUE = "018.00mm";
+		/// <summary>
+		/// The first item of a group: its SysName label uses a dot ("1.1"), while the header uses a
+		/// colon ("1:1"). This group has no SysLTW6201 of its own (see the 620 header).
+		/// </summary>
+		public static String SysName6201ENV = "SysName6201ENV";
+		public static String SysName6201VALUE = "1.1 BAKGRUND URTAG";
+		public static String LayDetD6201ENV = "LayDetD6201ENV";
+		public static String LayDetD6201VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6201ENV = "LayColD6201ENV";
+		public static String LayColD6201VALUE = "30";
+		public static String LayCol6201ENV = "LayCol6201ENV";
+		public static String LayCol6201VALUE = "132";
+		/// <summary>
+		/// Items 1 to 8 of each group use Hidden2 as the layer line type, system colour 250 and
+		/// width 070.00mm. Items 9 and 10 switch to Continuous.
+		/// </summary>
+		public static String LayLT6201ENV = "LayLT6201ENV";
+		public static String LayLT6201VALUE = "Hidden2";
+		public static String SysLT6201ENV = "SysLT6201ENV";
+		public static String SysLT6201VALUE = "STIPLAD_LITEN";
+		/// <summary>
+		/// The ...R values come in two forms: the number "0.7" on the small dashed items (1 to 4, 7
+		/// and 8 of each group) and the word "Standard" everywhere else. Code reading an ...R key
+		/// has to accept both, since the word does not parse as a number.
+		/// </summary>
+		public static String SysLT6201RENV = "SysLT6201RENV";
+		public static String SysLT6201RVALUE = "0.7";
+		public static String SysCol6201ENV = "SysCol6201ENV";
+		public static String SysCol6201VALUE = "250";
+		public static String SysName6202ENV = "SysName6202ENV";
+		public static String SysName6202VALUE = "1.2 PLAN URTAG";
+		public static String LayCol6202ENV = "LayCol6202ENV";
+		public static String LayCol6202VALUE = "98";
+		public static String LayDetD6202ENV = "LayDetD6202ENV";
+		public static String LayDetD6202VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6202ENV = "LayColD6202ENV";
+		public static String LayColD6202VALUE = "30";
+		public static String LayLT6202ENV = "LayLT6202ENV";
+		public static String LayLT6202VALUE = "Hidden2";
+		public static String SysLT6202ENV = "SysLT6202ENV";
+		public static String SysLT6202VALUE = "STIPLAD_LITEN";
+		public static String SysLT6202RENV = "SysLT6202RENV";
+		public static String SysLT6202RVALUE = "0.7";
+		public static String SysCol6202ENV = "SysCol6202ENV";
+		public static String SysCol6202VALUE = "250";
+		public static String SysLTW6202ENV = "SysLTW6202ENV";
+		public static String SysLTW6202VALUE = "070.00mm";
+		public static String SysName6203ENV = "SysName6203ENV";
+		public static String SysName6203VALUE = "1.3 LENGDSEKTION URTAG";
+		public static String LayCol6203ENV = "LayCol6203ENV";
+		public static String LayCol6203VALUE = "8";
+		public static String LayDetD6203ENV = "LayDetD6203ENV";
+		public static String LayDetD6203VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6203ENV = "LayColD6203ENV";
+		public static String LayColD6203VALUE = "30";
+		public static String LayLT6203ENV = "LayLT6203ENV";
+		public static String LayLT6203VALUE = "Hidden2";
+		public static String SysLT6203ENV = "SysLT6203ENV";
+		public static String SysLT6203VALUE = "STIPLAD_LITEN";
+		public static String SysLT6203RENV = "SysLT6203RENV";
+		public static String SysLT6203RVALUE = "0.7";
+		public static String SysCol6203ENV = "SysCol6203ENV";
+		public static String SysCol6203VALUE = "250";
+		public static String SysLTW6203ENV = "SysLTW6203ENV";
+		public static String SysLTW6203VALUE = "070.00mm";
+		public static String SysName6204ENV = "SysName6204ENV";
+		public static String SysName6204VALUE = "1.4 TVÄRSEKTION URTAG";
+		public static String LayCol6204ENV = "LayCol6204ENV";
+		public static String LayCol6204VALUE = "132";
+		public static String LayDetD6204ENV = "LayDetD6204ENV";
+		public static String LayDetD6204VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6204ENV = "LayColD6204ENV";
+		public static String LayColD6204VALUE = "30";
+		public static String LayLT6204ENV = "LayLT6204ENV";
+		public static String LayLT6204VALUE = "Hidden2";
+		public static String SysLT6204ENV = "SysLT6204ENV";
+		public static String SysLT6204VALUE = "STIPLAD_LITEN";
+		public static String SysLT6204RENV = "SysLT6204RENV";
+		public static String SysLT6204RVALUE = "0.7";
+		public static String SysCol6204ENV = "SysCol6204ENV";
+		public static String SysCol6204VALUE = "250";
+		public static String SysLTW6204ENV = "SysLTW6204ENV";
+		public static String SysLTW6204VALUE = "070.00mm";
+		/// <summary>
+		/// In this group item 5 is labelled HÖGRE VR and item 6 VÄNSTER VR. From group 631 on, item
+		/// 5 is VÄNSTER VR and item 6 HÖGER VR. In every group the layer colour is 98 at item 5 and
+		/// 8 at item 6, so the colour follows the item number, not the label.
+		/// </summary>
+		public static String SysName6205ENV = "SysName6205ENV";
+		public static String SysName6205VALUE = "1.5 HÖGRE VR";
+		public static String LayCol6205ENV = "LayCol6205ENV";
+		public static String LayCol6205VALUE = "98";
+		public static String LayDetD6205ENV = "LayDetD6205ENV";
+		public static String LayDetD6205VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6205ENV = "LayColD6205ENV";
+		public static String LayColD6205VALUE = "30";
+		public static String LayLT6205ENV = "LayLT6205ENV";
+		public static String LayLT6205VALUE = "Hidden2";
+		public static String SysLT6205ENV = "SysLT6205ENV";
+		public static String SysLT6205VALUE = "STIPLAD";
+		public static String SysLT6205RENV = "SysLT6205RENV";
+		public static String SysLT6205RVALUE = "Standard";
+		public static String SysCol6205ENV = "SysCol6205ENV";
+		public static String SysCol6205VALUE = "250";
+		public static String SysLTW6205ENV = "SysLTW6205ENV";
+		public static String SysLTW6205VALUE = "070.00mm";
+		public static String SysName6206ENV = "SysName6206ENV";
+		public static String SysName6206VALUE = "1.6 VÄNSTER VR";
+		public static String LayCol6206ENV = "LayCol6206ENV";
+		public static String LayCol6206VALUE = "8";
+		public static String LayDetD6206ENV = "LayDetD6206ENV";
+		public static String LayDetD6206VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6206ENV = "LayColD6206ENV";
+		public static String LayColD6206VALUE = "30";
+		public static String LayLT6206ENV = "LayLT6206ENV";
+		public static String LayLT6206VALUE = "Hidden2";
+		public static String SysLT6206ENV = "SysLT6206ENV";
+		public static String SysLT6206VALUE = "STIPLAD";
+		public static String SysLT6206RENV = "SysLT6206RENV";
+		public static String SysLT6206RVALUE = "Standard";
+		public static String SysCol6206ENV = "SysCol6206ENV";
+		public static String SysCol6206VALUE = "250";
+		public static String SysLTW6206ENV = "SysLTW6206ENV";
+		public static String SysLTW6206VALUE = "070.00mm";
+		public static String SysName6207ENV = "SysName6207ENV";
+		public static String SysName6207VALUE = "1.7 SEKTIONSTECKNING";
+		public static String LayCol6207ENV = "LayCol6207ENV";
+		public static String LayCol6207VALUE = "8";
+		public static String LayDetD6207ENV = "LayDetD6207ENV";
+		public static String LayDetD6207VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6207ENV = "LayColD6207ENV";
+		public static String LayColD6207VALUE = "30";
+		public static String LayLT6207ENV = "LayLT6207ENV";
+		public static String LayLT6207VALUE = "Hidden2";
+		public static String SysLT6207ENV = "SysLT6207ENV";
+		public static String SysLT6207VALUE = "STIPLAD_LITEN";
+		public static String SysLT6207RENV = "SysLT6207RENV";
+		public static String SysLT6207RVALUE = "0.7";
+		public static String SysCol6207ENV = "SysCol6207ENV";
+		public static String SysCol6207VALUE = "250";
+		public static String SysLTW6207ENV = "SysLTW6207ENV";
+		public static String SysLTW6207VALUE = "070.00mm";
+		public static String SysName6208ENV = "SysName6208ENV";
+		public static String SysName6208VALUE = "1.8 SEKTIONSSTREK";
+		public static String LayCol6208ENV = "LayCol6208ENV";
+		public static String LayCol6208VALUE = "132";
+		public static String LayDetD6208ENV = "LayDetD6208ENV";
+		public static String LayDetD6208VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6208ENV = "LayColD6208ENV";
+		public static String LayColD6208VALUE = "30";
+		public static String LayLT6208ENV = "LayLT6208ENV";
+		public static String LayLT6208VALUE = "Hidden2";
+		public static String SysLT6208ENV = "SysLT6208ENV";
+		public static String SysLT6208VALUE = "STIPLAD_LITEN";
+		public static String SysLT6208RENV = "SysLT6208RENV";
+		public static String SysLT6208RVALUE = "0.7";
+		public static String SysCol6208ENV = "SysCol6208ENV";
+		public static String SysCol6208VALUE = "250";
+		public static String SysLTW6208ENV = "SysLTW6208ENV";
+		public static String SysLTW6208VALUE = "070.00mm";
+		/// <summary>
+		/// Items 9 and 10 take the header's look: a Continuous layer line type, STIPLAD with the
+		/// "Standard" scale, colour 40 and width 018.00mm.
+		/// </summary>
+		public static String SysName6209ENV = "SysName6209ENV";
+		public static String SysName6209VALUE = "1.9 DETALJER URTAG";
+		public static String LayCol6209ENV = "LayCol6209ENV";
+		public static String LayCol6209VALUE = "8";
+		public static String LayDetD6209ENV = "LayDetD6209ENV";
+		public static String LayDetD6209VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6209ENV = "LayColD6209ENV";
+		public static String LayColD6209VALUE = "30";
+		public static String LayLT6209ENV = "LayLT6209ENV";
+		public static String LayLT6209VALUE = "Continuous";
+		public static String SysLT6209ENV = "SysLT6209ENV";
+		public static String SysLT6209VALUE = "STIPLAD";
+		public static String SysLT6209RENV = "SysLT6209RENV";
+		public static String SysLT6209RVALUE = "Standard";
+		public static String SysCol6209ENV = "SysCol6209ENV";
+		public static String SysCol6209VALUE = "40";
+		public static String SysLTW6209ENV = "SysLTW6209ENV";
+		public static String SysLTW6209VALUE = "018.00mm";
+		/// <summary>
+		/// Item 10 of group 620: the digits 10 are appended to 620, giving 62010. Ids and item
+		/// numbers are joined with no separator, so 620 followed by 10 and 6201 followed by 0 give
+		/// the same text. A new group id must not be chosen so that its fields collide with
+		/// existing item names. For example, a group 6311 would produce SysName6311, which is
+		/// already item 1 of group 631.
+		/// </summary>
+		public static String SysName62010ENV = "SysName62010ENV";
+		public static String SysName62010VALUE = "1.10 ACCESSOIARER";
+		public static String LayCol62010ENV = "LayCol62010ENV";
+		public static String LayCol62010VALUE = "132";
+		public static String LayDetD62010ENV = "LayDetD62010ENV";
+		public static String LayDetD62010VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD62010ENV = "LayColD62010ENV";
+		public static String LayColD62010VALUE = "30";
+		public static String LayLT62010ENV = "LayLT62010ENV";
+		public static String LayLT62010VALUE = "Continuous";
+		public static String SysLT62010ENV = "SysLT62010ENV";
+		public static String SysLT62010VALUE = "STIPLAD";
+		public static String SysLT62010RENV = "SysLT62010RENV";
+		public static String SysLT62010RVALUE = "Standard";
+		public static String SysCol62010ENV = "SysCol62010ENV";
+		public static String SysCol62010VALUE = "40";
+		public static String SysLTW62010ENV = "SysLTW62010ENV";
+		public static String SysLTW62010VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 631, labelled 2. The label number is not derived from the id: 620 is 1, 631
+		/// is 2, 632 is 3. Items run 6311 to 6319 and 63110.
+		/// </summary>
+		public static String SysName631ENV = "SysName631ENV";
+		public static String SysName631VALUE = "2:1 BAKGRUND OBJEKT";
+		/// <summary>
+		/// The 070.00mm width that sits in the 631 header under item 1's name, as SysLTW6201 does
+		/// for group 620.
+		/// </summary>
+		public static String SysLTW6311ENV = "SysLTW6311ENV";
+		public static String SysLTW6311VALUE = "070.00mm";
+		public static String LayDetD631ENV = "LayDetD631ENV";
+		public static String LayDetD631VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD631ENV = "LayColD631ENV";
+		public static String LayColD631VALUE = "30";
+		public static String LayCol631ENV = "LayCol631ENV";
+		public static String LayCol631VALUE = "98";
+		public static String LayLT631ENV = "LayLT631ENV";
+		public static String LayLT631VALUE = "Continuous";
+		public static String SysLT631ENV = "SysLT631ENV";
+		public static String SysLT631VALUE = "STIPLAD_LITEN";
+		public static String SysLT631RENV = "SysLT631RENV";
+		public static String SysLT631RVALUE = "Standard";
+		public static String SysCol631ENV = "SysCol631ENV";
+		public static String SysCol631VALUE = "40";
+		public static String SysLTW631ENV = "SysLTW631ENV";
+		public static String SysLTW631VALUE = "018.00mm";
+		/// <summary>
+		/// Item 1 of group 631 has no width field of its own; SysLTW6311 is the 070.00mm value in
+		/// the header above.
+		/// </summary>
+		public static String SysName6311ENV = "SysName6311ENV";
+		public static String SysName6311VALUE = "2.1 BAKGRUND URTAG";
+		public static String LayDetD6311ENV = "LayDetD6311ENV";
+		public static String LayDetD6311VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6311ENV = "LayColD6311ENV";
+		public static String LayColD6311VALUE = "30";
+		public static String LayCol6311ENV = "LayCol6311ENV";
+		public static String LayCol6311VALUE = "132";
+		public static String LayLT6311ENV = "LayLT6311ENV";
+		public static String LayLT6311VALUE = "Hidden2";
+		public static String SysLT6311ENV = "SysLT6311ENV";
+		public static String SysLT6311VALUE = "STIPLAD_LITEN";
+		public static String SysLT6311RENV = "SysLT6311RENV";
+		public static String SysLT6311RVALUE = "0.7";
+		public static String SysCol6311ENV = "SysCol6311ENV";
+		public static String SysCol6311VALUE = "250";
+		public static String SysName6312ENV = "SysName6312ENV";
+		public static String SysName6312VALUE = "2.2 PLAN URTAG";
+		public static String LayCol6312ENV = "LayCol6312ENV";
+		public static String LayCol6312VALUE = "98";
+		public static String LayDetD6312ENV = "LayDetD6312ENV";
+		public static String LayDetD6312VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6312ENV = "LayColD6312ENV";
+		public static String LayColD6312VALUE = "30";
+		public static String LayLT6312ENV = "LayLT6312ENV";
+		public static String LayLT6312VALUE = "Hidden2";
+		public static String SysLT6312ENV = "SysLT6312ENV";
+		public static String SysLT6312VALUE = "STIPLAD_LITEN";
+		public static String SysLT6312RENV = "SysLT6312RENV";
+		public static String SysLT6312RVALUE = "0.7";
+		public static String SysCol6312ENV = "SysCol6312ENV";
+		public static String SysCol6312VALUE = "250";
+		public static String SysLTW6312ENV = "SysLTW6312ENV";
+		public static String SysLTW6312VALUE = "070.00mm";
+		public static String SysName6313ENV = "SysName6313ENV";
+		public static String SysName6313VALUE = "2.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6313ENV = "LayCol6313ENV";
+		public static String LayCol6313VALUE = "8";
+		public static String LayDetD6313ENV = "LayDetD6313ENV";
+		public static String LayDetD6313VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6313ENV = "LayColD6313ENV";
+		public static String LayColD6313VALUE = "30";
+		public static String LayLT6313ENV = "LayLT6313ENV";
+		public static String LayLT6313VALUE = "Hidden2";
+		public static String SysLT6313ENV = "SysLT6313ENV";
+		public static String SysLT6313VALUE = "STIPLAD_LITEN";
+		public static String SysLT6313RENV = "SysLT6313RENV";
+		public static String SysLT6313RVALUE = "0.7";
+		public static String SysCol6313ENV = "SysCol6313ENV";
+		public static String SysCol6313VALUE = "250";
+		public static String SysLTW6313ENV = "SysLTW6313ENV";
+		public static String SysLTW6313VALUE = "070.00mm";
+		public static String SysName6314ENV = "SysName6314ENV";
+		public static String SysName6314VALUE = "2.4 TVÄRSEKTION URTAG";
+		public static String LayCol6314ENV = "LayCol6314ENV";
+		public static String LayCol6314VALUE = "132";
+		public static String LayDetD6314ENV = "LayDetD6314ENV";
+		public static String LayDetD6314VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6314ENV = "LayColD6314ENV";
+		public static String LayColD6314VALUE = "30";
+		public static String LayLT6314ENV = "LayLT6314ENV";
+		public static String LayLT6314VALUE = "Hidden2";
+		public static String SysLT6314ENV = "SysLT6314ENV";
+		public static String SysLT6314VALUE = "STIPLAD_LITEN";
+		public static String SysLT6314RENV = "SysLT6314RENV";
+		public static String SysLT6314RVALUE = "0.7";
+		public static String SysCol6314ENV = "SysCol6314ENV";
+		public static String SysCol6314VALUE = "250";
+		public static String SysLTW6314ENV = "SysLTW6314ENV";
+		public static String SysLTW6314VALUE = "070.00mm";
+		/// <summary>
+		/// From this group on, item 5 is labelled VÄNSTER VR and item 6 HÖGER VR. This is the
+		/// reverse of group 620, while the colours 98 and 8 stay on items 5 and 6.
+		/// </summary>
+		public static String SysName6315ENV = "SysName6315ENV";
+		public static String SysName6315VALUE = "2.5 VÄNSTER VR";
+		public static String LayCol6315ENV = "LayCol6315ENV";
+		public static String LayCol6315VALUE = "98";
+		public static String LayDetD6315ENV = "LayDetD6315ENV";
+		public static String LayDetD6315VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6315ENV = "LayColD6315ENV";
+		public static String LayColD6315VALUE = "30";
+		public static String LayLT6315ENV = "LayLT6315ENV";
+		public static String LayLT6315VALUE = "Hidden2";
+		public static String SysLT6315ENV = "SysLT6315ENV";
+		public static String SysLT6315VALUE = "STIPLAD";
+		public static String SysLT6315RENV = "SysLT6315RENV";
+		public static String SysLT6315RVALUE = "Standard";
+		public static String SysCol6315ENV = "SysCol6315ENV";
+		public static String SysCol6315VALUE = "250";
+		public static String SysLTW6315ENV = "SysLTW6315ENV";
+		public static String SysLTW6315VALUE = "070.00mm";
+		public static String SysName6316ENV = "SysName6316ENV";
+		public static String SysName6316VALUE = "2.6 HÖGER VR";
+		public static String LayCol6316ENV = "LayCol6316ENV";
+		public static String LayCol6316VALUE = "8";
+		public static String LayDetD6316ENV = "LayDetD6316ENV";
+		public static String LayDetD6316VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6316ENV = "LayColD6316ENV";
+		public static String LayColD6316VALUE = "30";
+		public static String LayLT6316ENV = "LayLT6316ENV";
+		public static String LayLT6316VALUE = "Hidden2";
+		public static String SysLT6316ENV = "SysLT6316ENV";
+		public static String SysLT6316VALUE = "STIPLAD";
+		public static String SysLT6316RENV = "SysLT6316RENV";
+		public static String SysLT6316RVALUE = "Standard";
+		public static String SysCol6316ENV = "SysCol6316ENV";
+		public static String SysCol6316VALUE = "250";
+		public static String SysLTW6316ENV = "SysLTW6316ENV";
+		public static String SysLTW6316VALUE = "070.00mm";
+		public static String SysName6317ENV = "SysName6317ENV";
+		public static String SysName6317VALUE = "2.7 SEKTIONSTECKNING";
+		public static String LayCol6317ENV = "LayCol6317ENV";
+		public static String LayCol6317VALUE = "8";
+		public static String LayDetD6317ENV = "LayDetD6317ENV";
+		public static String LayDetD6317VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6317ENV = "LayColD6317ENV";
+		public static String LayColD6317VALUE = "30";
+		public static String LayLT6317ENV = "LayLT6317ENV";
+		public static String LayLT6317VALUE = "Hidden2";
+		public static String SysLT6317ENV = "SysLT6317ENV";
+		public static String SysLT6317VALUE = "STIPLAD_LITEN";
+		public static String SysLT6317RENV = "SysLT6317RENV";
+		public static String SysLT6317RVALUE = "0.7";
+		public static String SysCol6317ENV = "SysCol6317ENV";
+		public static String SysCol6317VALUE = "250";
+		public static String SysLTW6317ENV = "SysLTW6317ENV";
+		public static String SysLTW6317VALUE = "070.00mm";
+		public static String SysName6318ENV = "SysName6318ENV";
+		public static String SysName6318VALUE = "2.8 SEKTIONSSTREK";
+		public static String LayCol6318ENV = "LayCol6318ENV";
+		public static String LayCol6318VALUE = "132";
+		public static String LayDetD6318ENV = "LayDetD6318ENV";
+		public static String LayDetD6318VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6318ENV = "LayColD6318ENV";
+		public static String LayColD6318VALUE = "30";
+		public static String LayLT6318ENV = "LayLT6318ENV";
+		public static String LayLT6318VALUE = "Hidden2";
+		public static String SysLT6318ENV = "SysLT6318ENV";
+		public static String SysLT6318VALUE = "STIPLAD_LITEN";
+		public static String SysLT6318RENV = "SysLT6318RENV";
+		public static String SysLT6318RVALUE = "0.7";
+		public static String SysCol6318ENV = "SysCol6318ENV";
+		public static String SysCol6318VALUE = "250";
+		public static String SysLTW6318ENV = "SysLTW6318ENV";
+		public static String SysLTW6318VALUE = "070.00mm";
+		public static String SysName6319ENV = "SysName6319ENV";
+		public static String SysName6319VALUE = "2.9 DETALJER URTAG";
+		public static String LayCol6319ENV = "LayCol6319ENV";
+		public static String LayCol6319VALUE = "8";
+		public static String LayDetD6319ENV = "LayDetD6319ENV";
+		public static String LayDetD6319VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6319ENV = "LayColD6319ENV";
+		public static String LayColD6319VALUE = "30";
+		public static String LayLT6319ENV = "LayLT6319ENV";
+		public static String LayLT6319VALUE = "Continuous";
+		public static String SysLT6319ENV = "SysLT6319ENV";
+		public static String SysLT6319VALUE = "STIPLAD";
+		public static String SysLT6319RENV = "SysLT6319RENV";
+		public static String SysLT6319RVALUE = "Standard";
+		public static String SysCol6319ENV = "SysCol6319ENV";
+		public static String SysCol6319VALUE = "40";
+		public static String SysLTW6319ENV = "SysLTW6319ENV";
+		public static String SysLTW6319VALUE = "018.00mm";
+		/// <summary>
+		/// Item 10 of group 631: 631 followed by 10 gives 63110.
+		/// </summary>
+		public static String SysName63110ENV = "SysName63110ENV";
+		public static String SysName63110VALUE = "2.10 ACCESSOIARER";
+		public static String LayCol63110ENV = "LayCol63110ENV";
+		public static String LayCol63110VALUE = "132";
+		public static String LayDetD63110ENV = "LayDetD63110ENV";
+		public static String LayDetD63110VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD63110ENV = "LayColD63110ENV";
+		public static String LayColD63110VALUE = "30";
+		public static String LayLT63110ENV = "LayLT63110ENV";
+		public static String LayLT63110VALUE = "Continuous";
+		public static String SysLT63110ENV = "SysLT63110ENV";
+		public static String SysLT63110VALUE = "STIPLAD";
+		public static String SysLT63110RENV = "SysLT63110RENV";
+		public static String SysLT63110RVALUE = "Standard";
+		public static String SysCol63110ENV = "SysCol63110ENV";
+		public static String SysCol63110VALUE = "40";
+		public static String SysLTW63110ENV = "SysLTW63110ENV";
+		public static String SysLTW63110VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 632, labelled 3. Items run 6321 to 6329 and 63210. Its values match group
+		/// 631 field for field.
+		/// </summary>
+		public static String SysName632ENV = "SysName632ENV";
+		public static String SysName632VALUE = "3:1 BAKGRUND OBJEKT";
+		public static String SysLTW6321ENV = "SysLTW6321ENV";
+		public static String SysLTW6321VALUE = "070.00mm";
+		public static String LayDetD632ENV = "LayDetD632ENV";
+		public static String LayDetD632VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD632ENV = "LayColD632ENV";
+		public static String LayColD632VALUE = "30";
+		public static String LayCol632ENV = "LayCol632ENV";
+		public static String LayCol632VALUE = "98";
+		public static String LayLT632ENV = "LayLT632ENV";
+		public static String LayLT632VALUE = "Continuous";
+		public static String SysLT632ENV = "SysLT632ENV";
+		public static String SysLT632VALUE = "STIPLAD_LITEN";
+		public static String SysLT632RENV = "SysLT632RENV";
+		public static String SysLT632RVALUE = "Standard";
+		public static String SysCol632ENV = "SysCol632ENV";
+		public static String SysCol632VALUE = "40";
+		public static String SysLTW632ENV = "SysLTW632ENV";
+		public static String SysLTW632VALUE = "018.00mm";
+		public static String SysName6321ENV = "SysName6321ENV";
+		public static String SysName6321VALUE = "3.1 BAKGRUND URTAG";
+		public static String LayDetD6321ENV = "LayDetD6321ENV";
+		public static String LayDetD6321VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6321ENV = "LayColD6321ENV";
+		public static String LayColD6321VALUE = "30";
+		public static String LayCol6321ENV = "LayCol6321ENV";
+		public static String LayCol6321VALUE = "132";
+		public static String LayLT6321ENV = "LayLT6321ENV";
+		public static String LayLT6321VALUE = "Hidden2";
+		public static String SysLT6321ENV = "SysLT6321ENV";
+		public static String SysLT6321VALUE = "STIPLAD_LITEN";
+		public static String SysLT6321RENV = "SysLT6321RENV";
+		public static String SysLT6321RVALUE = "0.7";
+		public static String SysCol6321ENV = "SysCol6321ENV";
+		public static String SysCol6321VALUE = "250";
+		public static String SysName6322ENV = "SysName6322ENV";
+		public static String SysName6322VALUE = "3.2 PLAN URTAG";
+		public static String LayCol6322ENV = "LayCol6322ENV";
+		public static String LayCol6322VALUE = "98";
+		public static String LayDetD6322ENV = "LayDetD6322ENV";
+		public static String LayDetD6322VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6322ENV = "LayColD6322ENV";
+		public static String LayColD6322VALUE = "30";
+		public static String LayLT6322ENV = "LayLT6322ENV";
+		public static String LayLT6322VALUE = "Hidden2";
+		public static String SysLT6322ENV = "SysLT6322ENV";
+		public static String SysLT6322VALUE = "STIPLAD_LITEN";
+		public static String SysLT6322RENV = "SysLT6322RENV";
+		public static String SysLT6322RVALUE = "0.7";
+		public static String SysCol6322ENV = "SysCol6322ENV";
+		public static String SysCol6322VALUE = "250";
+		public static String SysLTW6322ENV = "SysLTW6322ENV";
+		public static String SysLTW6322VALUE = "070.00mm";
+		public static String SysName6323ENV = "SysName6323ENV";
+		public static String SysName6323VALUE = "3.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6323ENV = "LayCol6323ENV";
+		public static String LayCol6323VALUE = "8";
+		public static String LayDetD6323ENV = "LayDetD6323ENV";
+		public static String LayDetD6323VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6323ENV = "LayColD6323ENV";
+		public static String LayColD6323VALUE = "30";
+		public static String LayLT6323ENV = "LayLT6323ENV";
+		public static String LayLT6323VALUE = "Hidden2";
+		public static String SysLT6323ENV = "SysLT6323ENV";
+		public static String SysLT6323VALUE = "STIPLAD_LITEN";
+		public static String SysLT6323RENV = "SysLT6323RENV";
+		public static String SysLT6323RVALUE = "0.7";
+		public static String SysCol6323ENV = "SysCol6323ENV";
+		public static String SysCol6323VALUE = "250";
+		public static String SysLTW6323ENV = "SysLTW6323ENV";
+		public static String SysLTW6323VALUE = "070.00mm";
+		public static String SysName6324ENV = "SysName6324ENV";
+		public static String SysName6324VALUE = "3.4 TVÄRSEKTION URTAG";
+		public static String LayCol6324ENV = "LayCol6324ENV";
+		public static String LayCol6324VALUE = "132";
+		public static String LayDetD6324ENV = "LayDetD6324ENV";
+		public static String LayDetD6324VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6324ENV = "LayColD6324ENV";
+		public static String LayColD6324VALUE = "30";
+		public static String LayLT6324ENV = "LayLT6324ENV";
+		public static String LayLT6324VALUE = "Hidden2";
+		public static String SysLT6324ENV = "SysLT6324ENV";
+		public static String SysLT6324VALUE = "STIPLAD_LITEN";
+		public static String SysLT6324RENV = "SysLT6324RENV";
+		public static String SysLT6324RVALUE = "0.7";
+		public static String SysCol6324ENV = "SysCol6324ENV";
+		public static String SysCol6324VALUE = "250";
+		public static String SysLTW6324ENV = "SysLTW6324ENV";
+		public static String SysLTW6324VALUE = "070.00mm";
+		public static String SysName6325ENV = "SysName6325ENV";
+		public static String SysName6325VALUE = "3.5 VÄNSTER VR";
+		public static String LayCol6325ENV = "LayCol6325ENV";
+		public static String LayCol6325VALUE = "98";
+		public static String LayDetD6325ENV = "LayDetD6325ENV";
+		public static String LayDetD6325VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6325ENV = "LayColD6325ENV";
+		public static String LayColD6325VALUE = "30";
+		public static String LayLT6325ENV = "LayLT6325ENV";
+		public static String LayLT6325VALUE = "Hidden2";
+		public static String SysLT6325ENV = "SysLT6325ENV";
+		public static String SysLT6325VALUE = "STIPLAD";
+		public static String SysLT6325RENV = "SysLT6325RENV";
+		public static String SysLT6325RVALUE = "Standard";
+		public static String SysCol6325ENV = "SysCol6325ENV";
+		public static String SysCol6325VALUE = "250";
+		public static String SysLTW6325ENV = "SysLTW6325ENV";
+		public static String SysLTW6325VALUE = "070.00mm";
+		public static String SysName6326ENV = "SysName6326ENV";
+		public static String SysName6326VALUE = "3.6 HÖGER VR";
+		public static String LayCol6326ENV = "LayCol6326ENV";
+		public static String LayCol6326VALUE = "8";
+		public static String LayDetD6326ENV = "LayDetD6326ENV";
+		public static String LayDetD6326VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6326ENV = "LayColD6326ENV";
+		public static String LayColD6326VALUE = "30";
+		public static String LayLT6326ENV = "LayLT6326ENV";
+		public static String LayLT6326VALUE = "Hidden2";
+		public static String SysLT6326ENV = "SysLT6326ENV";
+		public static String SysLT6326VALUE = "STIPLAD";
+		public static String SysLT6326RENV = "SysLT6326RENV";
+		public static String SysLT6326RVALUE = "Standard";
+		public static String SysCol6326ENV = "SysCol6326ENV";
+		public static String SysCol6326VALUE = "250";
+		public static String SysLTW6326ENV = "SysLTW6326ENV";
+		public static String SysLTW6326VALUE = "070.00mm";
+		public static String SysName6327ENV = "SysName6327ENV";
+		public static String SysName6327VALUE = "3.7 SEKTIONSTECKNING";
+		public static String LayCol6327ENV = "LayCol6327ENV";
+		public static String LayCol6327VALUE = "8";
+		public static String LayDetD6327ENV = "LayDetD6327ENV";
+		public static String LayDetD6327VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6327ENV = "LayColD6327ENV";
+		public static String LayColD6327VALUE = "30";
+		public static String LayLT6327ENV = "LayLT6327ENV";
+		public static String LayLT6327VALUE = "Hidden2";
+		public static String SysLT6327ENV = "SysLT6327ENV";
+		public static String SysLT6327VALUE = "STIPLAD_LITEN";
+		public static String SysLT6327RENV = "SysLT6327RENV";
+		public static String SysLT6327RVALUE = "0.7";
+		public static String SysCol6327ENV = "SysCol6327ENV";
+		public static String SysCol6327VALUE = "250";
+		public static String SysLTW6327ENV = "SysLTW6327ENV";
+		public static String SysLTW6327VALUE = "070.00mm";
+		public static String SysName6328ENV = "SysName6328ENV";
+		public static String SysName6328VALUE = "3.8 SEKTIONSSTREK";
+		public static String LayCol6328ENV = "LayCol6328ENV";
+		public static String LayCol6328VALUE = "132";
+		public static String LayDetD6328ENV = "LayDetD6328ENV";
+		public static String LayDetD6328VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6328ENV = "LayColD6328ENV";
+		public static String LayColD6328VALUE = "30";
+		public static String LayLT6328ENV = "LayLT6328ENV";
+		public static String LayLT6328VALUE = "Hidden2";
+		public static String SysLT6328ENV = "SysLT6328ENV";
+		public static String SysLT6328VALUE = "STIPLAD_LITEN";
+		public static String SysLT6328RENV = "SysLT6328RENV";
+		public static String SysLT6328RVALUE = "0.7";
+		public static String SysCol6328ENV = "SysCol6328ENV";
+		public static String SysCol6328VALUE = "250";
+		public static String SysLTW6328ENV = "SysLTW6328ENV";
+		public static String SysLTW6328VALUE = "070.00mm";
+		public static String SysName6329ENV = "SysName6329ENV";
+		public static String SysName6329VALUE = "3.9 DETALJER URTAG";
+		public static String LayCol6329ENV = "LayCol6329ENV";
+		public static String LayCol6329VALUE = "8";
+		public static String LayDetD6329ENV = "LayDetD6329ENV";
+		public static String LayDetD6329VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6329ENV = "LayColD6329ENV";
+		public static String LayColD6329VALUE = "30";
+		public static String LayLT6329ENV = "LayLT6329ENV";
+		public static String LayLT6329VALUE = "Continuous";
+		public static String SysLT6329ENV = "SysLT6329ENV";
+		public static String SysLT6329VALUE = "STIPLAD";
+		public static String SysLT6329RENV = "SysLT6329RENV";
+		public static String SysLT6329RVALUE = "Standard";
+		public static String SysCol6329ENV = "SysCol6329ENV";
+		public static String SysCol6329VALUE = "40";
+		public static String SysLTW6329ENV = "SysLTW6329ENV";
+		public static String SysLTW6329VALUE = "018.00mm";
+		public static String SysName63210ENV = "SysName63210ENV";
+		public static String SysName63210VALUE = "3.10 ACCESSOIARER";
+		public static String LayCol63210ENV = "LayCol63210ENV";
+		public static String LayCol63210VALUE = "132";
+		public static String LayDetD63210ENV = "LayDetD63210ENV";
+		public static String LayDetD63210VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD63210ENV = "LayColD63210ENV";
+		public static String LayColD63210VALUE = "30";
+		public static String LayLT63210ENV = "LayLT63210ENV";
+		public static String LayLT63210VALUE = "Continuous";
+		public static String SysLT63210ENV = "SysLT63210ENV";
+		public static String SysLT63210VALUE = "STIPLAD";
+		public static String SysLT63210RENV = "SysLT63210RENV";
+		public static String SysLT63210RVALUE = "Standard";
+		public static String SysCol63210ENV = "SysCol63210ENV";
+		public static String SysCol63210VALUE = "40";
+		public static String SysLTW63210ENV = "SysLTW63210ENV";
+		public static String SysLTW63210VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 633, labelled 4. Items run 6331 to 6339 and 63310.
+		/// </summary>
+		public static String SysName633ENV = "SysName633ENV";
+		public static String SysName633VALUE = "4:1 BAKGRUND OBJEKT";
+		public static String SysLTW6331ENV = "SysLTW6331ENV";
+		public static String SysLTW6331VALUE = "070.00mm";
+		public static String LayDetD633ENV = "LayDetD633ENV";
+		public static String LayDetD633VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD633ENV = "LayColD633ENV";
+		public static String LayColD633VALUE = "30";
+		public static String LayCol633ENV = "LayCol633ENV";
+		public static String LayCol633VALUE = "98";
+		public static String LayLT633ENV = "LayLT633ENV";
+		public static String LayLT633VALUE = "Continuous";
+		public static String SysLT633ENV = "SysLT633ENV";
+		public static String SysLT633VALUE = "STIPLAD_LITEN";
+		public static String SysLT633RENV = "SysLT633RENV";
+		public static String SysLT633RVALUE = "Standard";
+		public static String SysCol633ENV = "SysCol633ENV";
+		public static String SysCol633VALUE = "40";
+		public static String SysLTW633ENV = "SysLTW633ENV";
+		public static String SysLTW633VALUE = "018.00mm";
+		public static String SysName6331ENV = "SysName6331ENV";
+		public static String SysName6331VALUE = "4.1 BAKGRUND URTAG";
+		public static String LayDetD6331ENV = "LayDetD6331ENV";
+		public static String LayDetD6331VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6331ENV = "LayColD6331ENV";
+		public static String LayColD6331VALUE = "30";
+		public static String LayCol6331ENV = "LayCol6331ENV";
+		public static String LayCol6331VALUE = "132";
+		public static String LayLT6331ENV = "LayLT6331ENV";
+		public static String LayLT6331VALUE = "Hidden2";
+		public static String SysLT6331ENV = "SysLT6331ENV";
+		public static String SysLT6331VALUE = "STIPLAD_LITEN";
+		public static String SysLT6331RENV = "SysLT6331RENV";
+		public static String SysLT6331RVALUE = "0.7";
+		public static String SysCol6331ENV = "SysCol6331ENV";
+		public static String SysCol6331VALUE = "250";
+		public static String SysName6332ENV = "SysName6332ENV";
+		public static String SysName6332VALUE = "4.2 PLAN URTAG";
+		public static String LayCol6332ENV = "LayCol6332ENV";
+		public static String LayCol6332VALUE = "98";
+		public static String LayDetD6332ENV = "LayDetD6332ENV";
+		public static String LayDetD6332VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6332ENV = "LayColD6332ENV";
+		public static String LayColD6332VALUE = "30";
+		public static String LayLT6332ENV = "LayLT6332ENV";
+		public static String LayLT6332VALUE = "Hidden2";
+		public static String SysLT6332ENV = "SysLT6332ENV";
+		public static String SysLT6332VALUE = "STIPLAD_LITEN";
+		public static String SysLT6332RENV = "SysLT6332RENV";
+		public static String SysLT6332RVALUE = "0.7";
+		public static String SysCol6332ENV = "SysCol6332ENV";
+		public static String SysCol6332VALUE = "250";
+		public static String SysLTW6332ENV = "SysLTW6332ENV";
+		public static String SysLTW6332VALUE = "070.00mm";
+		public static String SysName6333ENV = "SysName6333ENV";
+		public static String SysName6333VALUE = "4.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6333ENV = "LayCol6333ENV";
+		public static String LayCol6333VALUE = "8";
+		public static String LayDetD6333ENV = "LayDetD6333ENV";
+		public static String LayDetD6333VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6333ENV = "LayColD6333ENV";
+		public static String LayColD6333VALUE = "30";
+		public static String LayLT6333ENV = "LayLT6333ENV";
+		public static String LayLT6333VALUE = "Hidden2";
+		public static String SysLT6333ENV = "SysLT6333ENV";
+		public static String SysLT6333VALUE = "STIPLAD_LITEN";
+		public static String SysLT6333RENV = "SysLT6333RENV";
+		public static String SysLT6333RVALUE = "0.7";
+		public static String SysCol6333ENV = "SysCol6333ENV";
+		public static String SysCol6333VALUE = "250";
+		public static String SysLTW6333ENV = "SysLTW6333ENV";
+		public static String SysLTW6333VALUE = "070.00mm";
+		public static String SysName6334ENV = "SysName6334ENV";
+		public static String SysName6334VALUE = "4.4 TVÄRSEKTION URTAG";
+		public static String LayCol6334ENV = "LayCol6334ENV";
+		public static String LayCol6334VALUE = "132";
+		public static String LayDetD6334ENV = "LayDetD6334ENV";
+		public static String LayDetD6334VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6334ENV = "LayColD6334ENV";
+		public static String LayColD6334VALUE = "30";
+		public static String LayLT6334ENV = "LayLT6334ENV";
+		public static String LayLT6334VALUE = "Hidden2";
+		public static String SysLT6334ENV = "SysLT6334ENV";
+		public static String SysLT6334VALUE = "STIPLAD_LITEN";
+		public static String SysLT6334RENV = "SysLT6334RENV";
+		public static String SysLT6334RVALUE = "0.7";
+		public static String SysCol6334ENV = "SysCol6334ENV";
+		public static String SysCol6334VALUE = "250";
+		public static String SysLTW6334ENV = "SysLTW6334ENV";
+		public static String SysLTW6334VALUE = "070.00mm";
+		public static String SysName6335ENV = "SysName6335ENV";
+		public static String SysName6335VALUE = "4.5 VÄNSTER VR";
+		public static String LayCol6335ENV = "LayCol6335ENV";
+		public static String LayCol6335VALUE = "98";
+		public static String LayDetD6335ENV = "LayDetD6335ENV";
+		public static String LayDetD6335VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6335ENV = "LayColD6335ENV";
+		public static String LayColD6335VALUE = "30";
+		public static String LayLT6335ENV = "LayLT6335ENV";
+		public static String LayLT6335VALUE = "Hidden2";
+		public static String SysLT6335ENV = "SysLT6335ENV";
+		public static String SysLT6335VALUE = "STIPLAD";
+		public static String SysLT6335RENV = "SysLT6335RENV";
+		public static String SysLT6335RVALUE = "Standard";
+		public static String SysCol6335ENV = "SysCol6335ENV";
+		public static String SysCol6335VALUE = "250";
+		public static String SysLTW6335ENV = "SysLTW6335ENV";
+		public static String SysLTW6335VALUE = "070.00mm";
+		public static String SysName6336ENV = "SysName6336ENV";
+		public static String SysName6336VALUE = "4.6 HÖGER VR";
+		public static String LayCol6336ENV = "LayCol6336ENV";
+		public static String LayCol6336VALUE = "8";
+		public static String LayDetD6336ENV = "LayDetD6336ENV";
+		public static String LayDetD6336VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6336ENV = "LayColD6336ENV";
+		public static String LayColD6336VALUE = "30";
+		public static String LayLT6336ENV = "LayLT6336ENV";
+		public static String LayLT6336VALUE = "Hidden2";
+		public static String SysLT6336ENV = "SysLT6336ENV";
+		public static String SysLT6336VALUE = "STIPLAD";
+		public static String SysLT6336RENV = "SysLT6336RENV";
+		public static String SysLT6336RVALUE = "Standard";
+		public static String SysCol6336ENV = "SysCol6336ENV";
+		public static String SysCol6336VALUE = "250";
+		public static String SysLTW6336ENV = "SysLTW6336ENV";
+		public static String SysLTW6336VALUE = "070.00mm";
+		public static String SysName6337ENV = "SysName6337ENV";
+		public static String SysName6337VALUE = "4.7 SEKTIONSTECKNING";
+		public static String LayCol6337ENV = "LayCol6337ENV";
+		public static String LayCol6337VALUE = "8";
+		public static String LayDetD6337ENV = "LayDetD6337ENV";
+		public static String LayDetD6337VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6337ENV = "LayColD6337ENV";
+		public static String LayColD6337VALUE = "30";
+		public static String LayLT6337ENV = "LayLT6337ENV";
+		public static String LayLT6337VALUE = "Hidden2";
+		public static String SysLT6337ENV = "SysLT6337ENV";
+		public static String SysLT6337VALUE = "STIPLAD_LITEN";
+		public static String SysLT6337RENV = "SysLT6337RENV";
+		public static String SysLT6337RVALUE = "0.7";
+		public static String SysCol6337ENV = "SysCol6337ENV";
+		public static String SysCol6337VALUE = "250";
+		public static String SysLTW6337ENV = "SysLTW6337ENV";
+		public static String SysLTW6337VALUE = "070.00mm";
+		public static String SysName6338ENV = "SysName6338ENV";
+		public static String SysName6338VALUE = "4.8 SEKTIONSSTREK";
+		public static String LayCol6338ENV = "LayCol6338ENV";
+		public static String LayCol6338VALUE = "132";
+		public static String LayDetD6338ENV = "LayDetD6338ENV";
+		public static String LayDetD6338VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6338ENV = "LayColD6338ENV";
+		public static String LayColD6338VALUE = "30";
+		public static String LayLT6338ENV = "LayLT6338ENV";
+		public static String LayLT6338VALUE = "Hidden2";
+		public static String SysLT6338ENV = "SysLT6338ENV";
+		public static String SysLT6338VALUE = "STIPLAD_LITEN";
+		public static String SysLT6338RENV = "SysLT6338RENV";
+		public static String SysLT6338RVALUE = "0.7";
+		public static String SysCol6338ENV = "SysCol6338ENV";
+		public static String SysCol6338VALUE = "250";
+		public static String SysLTW6338ENV = "SysLTW6338ENV";
+		public static String SysLTW6338VALUE = "070.00mm";
+		public static String SysName6339ENV = "SysName6339ENV";
+		public static String SysName6339VALUE = "4.9 DETALJER URTAG";
+		public static String LayCol6339ENV = "LayCol6339ENV";
+		public static String LayCol6339VALUE = "8";
+		public static String LayDetD6339ENV = "LayDetD6339ENV";
+		public static String LayDetD6339VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6339ENV = "LayColD6339ENV";
+		public static String LayColD6339VALUE = "30";
+		public static String LayLT6339ENV = "LayLT6339ENV";
+		public static String LayLT6339VALUE = "Continuous";
+		public static String SysLT6339ENV = "SysLT6339ENV";
+		public static String SysLT6339VALUE = "STIPLAD";
+		public static String SysLT6339RENV = "SysLT6339RENV";
+		public static String SysLT6339RVALUE = "Standard";
+		public static String SysCol6339ENV = "SysCol6339ENV";
+		public static String SysCol6339VALUE = "40";
+		public static String SysLTW6339ENV = "SysLTW6339ENV";
+		public static String SysLTW6339VALUE = "018.00mm";
+		public static String SysName63310ENV = "SysName63310ENV";
+		public static String SysName63310VALUE = "4.10 ACCESSOIARER";
+		public static String LayCol63310ENV = "LayCol63310ENV";
+		public static String LayCol63310VALUE = "132";
+		public static String LayDetD63310ENV = "LayDetD63310ENV";
+		public static String LayDetD63310VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD63310ENV = "LayColD63310ENV";
+		public static String LayColD63310VALUE = "30";
+		public static String LayLT63310ENV = "LayLT63310ENV";
+		public static String LayLT63310VALUE = "Continuous";
+		public static String SysLT63310ENV = "SysLT63310ENV";
+		public static String SysLT63310VALUE = "STIPLAD";
+		public static String SysLT63310RENV = "SysLT63310RENV";
+		public static String SysLT63310RVALUE = "Standard";
+		public static String SysCol63310ENV = "SysCol63310ENV";
+		public static String SysCol63310VALUE = "40";
+		public static String SysLTW63310ENV = "SysLTW63310ENV";
+		public static String SysLTW63310VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 634, labelled 5. Items run 6341 to 6349 and 63410.
+		/// </summary>
+		public static String SysName634ENV = "SysName634ENV";
+		public static String SysName634VALUE = "5:1 BAKGRUND OBJEKT";
+		public static String SysLTW6341ENV = "SysLTW6341ENV";
+		public static String SysLTW6341VALUE = "070.00mm";
+		public static String LayDetD634ENV = "LayDetD634ENV";
+		public static String LayDetD634VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD634ENV = "LayColD634ENV";
+		public static String LayColD634VALUE = "30";
+		public static String LayCol634ENV = "LayCol634ENV";
+		public static String LayCol634VALUE = "98";
+		public static String LayLT634ENV = "LayLT634ENV";
+		public static String LayLT634VALUE = "Continuous";
+		public static String SysLT634ENV = "SysLT634ENV";
+		public static String SysLT634VALUE = "STIPLAD_LITEN";
+		public static String SysLT634RENV = "SysLT634RENV";
+		public static String SysLT634RVALUE = "Standard";
+		public static String SysCol634ENV = "SysCol634ENV";
+		public static String SysCol634VALUE = "40";
+		public static String SysLTW634ENV = "SysLTW634ENV";
+		public static String SysLTW634VALUE = "018.00mm";
+		public static String SysName6341ENV = "SysName6341ENV";
+		public static String SysName6341VALUE = "5.1 BAKGRUND URTAG";
+		public static String LayDetD6341ENV = "LayDetD6341ENV";
+		public static String LayDetD6341VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6341ENV = "LayColD6341ENV";
+		public static String LayColD6341VALUE = "30";
+		public static String LayCol6341ENV = "LayCol6341ENV";
+		public static String LayCol6341VALUE = "132";
+		public static String LayLT6341ENV = "LayLT6341ENV";
+		public static String LayLT6341VALUE = "Hidden2";
+		public static String SysLT6341ENV = "SysLT6341ENV";
+		public static String SysLT6341VALUE = "STIPLAD_LITEN";
+		public static String SysLT6341RENV = "SysLT6341RENV";
+		public static String SysLT6341RVALUE = "0.7";
+		public static String SysCol6341ENV = "SysCol6341ENV";
+		public static String SysCol6341VALUE = "250";
+		public static String SysName6342ENV = "SysName6342ENV";
+		public static String SysName6342VALUE = "5.2 PLAN URTAG";
+		public static String LayCol6342ENV = "LayCol6342ENV";
+		public static String LayCol6342VALUE = "98";
+		public static String LayDetD6342ENV = "LayDetD6342ENV";
+		public static String LayDetD6342VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6342ENV = "LayColD6342ENV";
+		public static String LayColD6342VALUE = "30";
+		public static String LayLT6342ENV = "LayLT6342ENV";
+		public static String LayLT6342VALUE = "Hidden2";
+		public static String SysLT6342ENV = "SysLT6342ENV";
+		public static String SysLT6342VALUE = "STIPLAD_LITEN";
+		public static String SysLT6342RENV = "SysLT6342RENV";
+		public static String SysLT6342RVALUE = "0.7";
+		public static String SysCol6342ENV = "SysCol6342ENV";
+		public static String SysCol6342VALUE = "250";
+		public static String SysLTW6342ENV = "SysLTW6342ENV";
+		public static String SysLTW6342VALUE = "070.00mm";
+		public static String SysName6343ENV = "SysName6343ENV";
+		public static String SysName6343VALUE = "5.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6343ENV = "LayCol6343ENV";
+		public static String LayCol6343VALUE = "8";
+		public static String LayDetD6343ENV = "LayDetD6343ENV";
+		public static String LayDetD6343VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6343ENV = "LayColD6343ENV";
+		public static String LayColD6343VALUE = "30";
+		public static String LayLT6343ENV = "LayLT6343ENV";
+		public static String LayLT6343VALUE = "Hidden2";
+		public static String SysLT6343ENV = "SysLT6343ENV";
+		public static String SysLT6343VALUE = "STIPLAD_LITEN";
+		public static String SysLT6343RENV = "SysLT6343RENV";
+		public static String SysLT6343RVALUE = "0.7";
+		public static String SysCol6343ENV = "SysCol6343ENV";
+		public static String SysCol6343VALUE = "250";
+		public static String SysLTW6343ENV = "SysLTW6343ENV";
+		public static String SysLTW6343VALUE = "070.00mm";
+		public static String SysName6344ENV = "SysName6344ENV";
+		public static String SysName6344VALUE = "5.4 TVÄRSEKTION URTAG";
+		public static String LayCol6344ENV = "LayCol6344ENV";
+		public static String LayCol6344VALUE = "132";
+		public static String LayDetD6344ENV = "LayDetD6344ENV";
+		public static String LayDetD6344VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6344ENV = "LayColD6344ENV";
+		public static String LayColD6344VALUE = "30";
+		public static String LayLT6344ENV = "LayLT6344ENV";
+		public static String LayLT6344VALUE = "Hidden2";
+		public static String SysLT6344ENV = "SysLT6344ENV";
+		public static String SysLT6344VALUE = "STIPLAD_LITEN";
+		public static String SysLT6344RENV = "SysLT6344RENV";
+		public static String SysLT6344RVALUE = "0.7";
+		public static String SysCol6344ENV = "SysCol6344ENV";
+		public static String SysCol6344VALUE = "250";
+		public static String SysLTW6344ENV = "SysLTW6344ENV";
+		public static String SysLTW6344VALUE = "070.00mm";
+		public static String SysName6345ENV = "SysName6345ENV";
+		public static String SysName6345VALUE = "5.5 VÄNSTER VR";
+		public static String LayCol6345ENV = "LayCol6345ENV";
+		public static String LayCol6345VALUE = "98";
+		public static String LayDetD6345ENV = "LayDetD6345ENV";
+		public static String LayDetD6345VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6345ENV = "LayColD6345ENV";
+		public static String LayColD6345VALUE = "30";
+		public static String LayLT6345ENV = "LayLT6345ENV";
+		public static String LayLT6345VALUE = "Hidden2";
+		public static String SysLT6345ENV = "SysLT6345ENV";
+		public static String SysLT6345VALUE = "STIPLAD";
+		public static String SysLT6345RENV = "SysLT6345RENV";
+		public static String SysLT6345RVALUE = "Standard";
+		public static String SysCol6345ENV = "SysCol6345ENV";
+		public static String SysCol6345VALUE = "250";
+		public static String SysLTW6345ENV = "SysLTW6345ENV";
+		public static String SysLTW6345VALUE = "070.00mm";
+		public static String SysName6346ENV = "SysName6346ENV";
+		public static String SysName6346VALUE = "5.6 HÖGER VR";
+		public static String LayCol6346ENV = "LayCol6346ENV";
+		public static String LayCol6346VALUE = "8";
+		public static String LayDetD6346ENV = "LayDetD6346ENV";
+		public static String LayDetD6346VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6346ENV = "LayColD6346ENV";
+		public static String LayColD6346VALUE = "30";
+		public static String LayLT6346ENV = "LayLT6346ENV";
+		public static String LayLT6346VALUE = "Hidden2";
+		public static String SysLT6346ENV = "SysLT6346ENV";
+		public static String SysLT6346VALUE = "STIPLAD";
+		public static String SysLT6346RENV = "SysLT6346RENV";
+		public static String SysLT6346RVALUE = "Standard";
+		public static String SysCol6346ENV = "SysCol6346ENV";
+		public static String SysCol6346VALUE = "250";
+		public static String SysLTW6346ENV = "SysLTW6346ENV";
+		public static String SysLTW6346VALUE = "070.00mm";
+		public static String SysName6347ENV = "SysName6347ENV";
+		public static String SysName6347VALUE = "5.7 SEKTIONSTECKNING";
+		public static String LayCol6347ENV = "LayCol6347ENV";
+		public static String LayCol6347VALUE = "8";
+		public static String LayDetD6347ENV = "LayDetD6347ENV";
+		public static String LayDetD6347VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6347ENV = "LayColD6347ENV";
+		public static String LayColD6347VALUE = "30";
+		public static String LayLT6347ENV = "LayLT6347ENV";
+		public static String LayLT6347VALUE = "Hidden2";
+		public static String SysLT6347ENV = "SysLT6347ENV";
+		public static String SysLT6347VALUE = "STIPLAD_LITEN";
+		public static String SysLT6347RENV = "SysLT6347RENV";
+		public static String SysLT6347RVALUE = "0.7";
+		public static String SysCol6347ENV = "SysCol6347ENV";
+		public static String SysCol6347VALUE = "250";
+		public static String SysLTW6347ENV = "SysLTW6347ENV";
+		public static String SysLTW6347VALUE = "070.00mm";
+		public static String SysName6348ENV = "SysName6348ENV";
+		public static String SysName6348VALUE = "5.8 SEKTIONSSTREK";
+		public static String LayCol6348ENV = "LayCol6348ENV";
+		public static String LayCol6348VALUE = "132";
+		public static String LayDetD6348ENV = "LayDetD6348ENV";
+		public static String LayDetD6348VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6348ENV = "LayColD6348ENV";
+		public static String LayColD6348VALUE = "30";
+		public static String LayLT6348ENV = "LayLT6348ENV";
+		public static String LayLT6348VALUE = "Hidden2";
+		public static String SysLT6348ENV = "SysLT6348ENV";
+		public static String SysLT6348VALUE = "STIPLAD_LITEN";
+		public static String SysLT6348RENV = "SysLT6348RENV";
+		public static String SysLT6348RVALUE = "0.7";
+		public static String SysCol6348ENV = "SysCol6348ENV";
+		public static String SysCol6348VALUE = "250";
+		public static String SysLTW6348ENV = "SysLTW6348ENV";
+		public static String SysLTW6348VALUE = "070.00mm";
+		public static String SysName6349ENV = "SysName6349ENV";
+		public static String SysName6349VALUE = "5.9 DETALJER URTAG";
+		public static String LayCol6349ENV = "LayCol6349ENV";
+		public static String LayCol6349VALUE = "8";
+		public static String LayDetD6349ENV = "LayDetD6349ENV";
+		public static String LayDetD6349VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6349ENV = "LayColD6349ENV";
+		public static String LayColD6349VALUE = "30";
+		public static String LayLT6349ENV = "LayLT6349ENV";
+		public static String LayLT6349VALUE = "Continuous";
+		public static String SysLT6349ENV = "SysLT6349ENV";
+		public static String SysLT6349VALUE = "STIPLAD";
+		public static String SysLT6349RENV = "SysLT6349RENV";
+		public static String SysLT6349RVALUE = "Standard";
+		public static String SysCol6349ENV = "SysCol6349ENV";
+		public static String SysCol6349VALUE = "40";
+		public static String SysLTW6349ENV = "SysLTW6349ENV";
+		public static String SysLTW6349VALUE = "018.00mm";
+		public static String SysName63410ENV = "SysName63410ENV";
+		public static String SysName63410VALUE = "5.10 ACCESSOIARER";
+		public static String LayCol63410ENV = "LayCol63410ENV";
+		public static String LayCol63410VALUE = "132";
+		public static String LayDetD63410ENV = "LayDetD63410ENV";
+		public static String LayDetD63410VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD63410ENV = "LayColD63410ENV";
+		public static String LayColD63410VALUE = "30";
+		public static String LayLT63410ENV = "LayLT63410ENV";
+		public static String LayLT63410VALUE = "Continuous";
+		public static String SysLT63410ENV = "SysLT63410ENV";
+		public static String SysLT63410VALUE = "STIPLAD";
+		public static String SysLT63410RENV = "SysLT63410RENV";
+		public static String SysLT63410RVALUE = "Standard";
+		public static String SysCol63410ENV = "SysCol63410ENV";
+		public static String SysCol63410VALUE = "40";
+		public static String SysLTW63410ENV = "SysLTW63410ENV";
+		public static String SysLTW63410VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 641, labelled 6. Items run 6411 to 6419 and 64110.
+		/// </summary>
+		public static String SysName641ENV = "SysName641ENV";
+		public static String SysName641VALUE = "6:1 BAKGRUND OBJEKT";
+		public static String SysLTW6411ENV = "SysLTW6411ENV";
+		public static String SysLTW6411VALUE = "070.00mm";
+		public static String LayDetD641ENV = "LayDetD641ENV";
+		public static String LayDetD641VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD641ENV = "LayColD641ENV";
+		public static String LayColD641VALUE = "30";
+		public static String LayCol641ENV = "LayCol641ENV";
+		public static String LayCol641VALUE = "98";
+		public static String LayLT641ENV = "LayLT641ENV";
+		public static String LayLT641VALUE = "Continuous";
+		public static String SysLT641ENV = "SysLT641ENV";
+		public static String SysLT641VALUE = "STIPLAD_LITEN";
+		public static String SysLT641RENV = "SysLT641RENV";
+		public static String SysLT641RVALUE = "Standard";
+		public static String SysCol641ENV = "SysCol641ENV";
+		public static String SysCol641VALUE = "40";
+		public static String SysLTW641ENV = "SysLTW641ENV";
+		public static String SysLTW641VALUE = "018.00mm";
+		public static String SysName6411ENV = "SysName6411ENV";
+		public static String SysName6411VALUE = "6.1 BAKGRUND URTAG";
+		public static String LayDetD6411ENV = "LayDetD6411ENV";
+		public static String LayDetD6411VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6411ENV = "LayColD6411ENV";
+		public static String LayColD6411VALUE = "30";
+		public static String LayCol6411ENV = "LayCol6411ENV";
+		public static String LayCol6411VALUE = "132";
+		public static String LayLT6411ENV = "LayLT6411ENV";
+		public static String LayLT6411VALUE = "Hidden2";
+		public static String SysLT6411ENV = "SysLT6411ENV";
+		public static String SysLT6411VALUE = "STIPLAD_LITEN";
+		public static String SysLT6411RENV = "SysLT6411RENV";
+		public static String SysLT6411RVALUE = "0.7";
+		public static String SysCol6411ENV = "SysCol6411ENV";
+		public static String SysCol6411VALUE = "250";
+		public static String SysName6412ENV = "SysName6412ENV";
+		public static String SysName6412VALUE = "6.2 PLAN URTAG";
+		public static String LayCol6412ENV = "LayCol6412ENV";
+		public static String LayCol6412VALUE = "98";
+		public static String LayDetD6412ENV = "LayDetD6412ENV";
+		public static String LayDetD6412VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6412ENV = "LayColD6412ENV";
+		public static String LayColD6412VALUE = "30";
+		public static String LayLT6412ENV = "LayLT6412ENV";
+		public static String LayLT6412VALUE = "Hidden2";
+		public static String SysLT6412ENV = "SysLT6412ENV";
+		public static String SysLT6412VALUE = "STIPLAD_LITEN";
+		public static String SysLT6412RENV = "SysLT6412RENV";
+		public static String SysLT6412RVALUE = "0.7";
+		public static String SysCol6412ENV = "SysCol6412ENV";
+		public static String SysCol6412VALUE = "250";
+		public static String SysLTW6412ENV = "SysLTW6412ENV";
+		public static String SysLTW6412VALUE = "070.00mm";
+		public static String SysName6413ENV = "SysName6413ENV";
+		public static String SysName6413VALUE = "6.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6413ENV = "LayCol6413ENV";
+		public static String LayCol6413VALUE = "8";
+		public static String LayDetD6413ENV = "LayDetD6413ENV";
+		public static String LayDetD6413VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6413ENV = "LayColD6413ENV";
+		public static String LayColD6413VALUE = "30";
+		public static String LayLT6413ENV = "LayLT6413ENV";
+		public static String LayLT6413VALUE = "Hidden2";
+		public static String SysLT6413ENV = "SysLT6413ENV";
+		public static String SysLT6413VALUE = "STIPLAD_LITEN";
+		public static String SysLT6413RENV = "SysLT6413RENV";
+		public static String SysLT6413RVALUE = "0.7";
+		public static String SysCol6413ENV = "SysCol6413ENV";
+		public static String SysCol6413VALUE = "250";
+		public static String SysLTW6413ENV = "SysLTW6413ENV";
+		public static String SysLTW6413VALUE = "070.00mm";
+		public static String SysName6414ENV = "SysName6414ENV";
+		public static String SysName6414VALUE = "6.4 TVÄRSEKTION URTAG";
+		public static String LayCol6414ENV = "LayCol6414ENV";
+		public static String LayCol6414VALUE = "132";
+		public static String LayDetD6414ENV = "LayDetD6414ENV";
+		public static String LayDetD6414VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6414ENV = "LayColD6414ENV";
+		public static String LayColD6414VALUE = "30";
+		public static String LayLT6414ENV = "LayLT6414ENV";
+		public static String LayLT6414VALUE = "Hidden2";
+		public static String SysLT6414ENV = "SysLT6414ENV";
+		public static String SysLT6414VALUE = "STIPLAD_LITEN";
+		public static String SysLT6414RENV = "SysLT6414RENV";
+		public static String SysLT6414RVALUE = "0.7";
+		public static String SysCol6414ENV = "SysCol6414ENV";
+		public static String SysCol6414VALUE = "250";
+		public static String SysLTW6414ENV = "SysLTW6414ENV";
+		public static String SysLTW6414VALUE = "070.00mm";
+		public static String SysName6415ENV = "SysName6415ENV";
+		public static String SysName6415VALUE = "6.5 VÄNSTER VR";
+		public static String LayCol6415ENV = "LayCol6415ENV";
+		public static String LayCol6415VALUE = "98";
+		public static String LayDetD6415ENV = "LayDetD6415ENV";
+		public static String LayDetD6415VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6415ENV = "LayColD6415ENV";
+		public static String LayColD6415VALUE = "30";
+		public static String LayLT6415ENV = "LayLT6415ENV";
+		public static String LayLT6415VALUE = "Hidden2";
+		public static String SysLT6415ENV = "SysLT6415ENV";
+		public static String SysLT6415VALUE = "STIPLAD";
+		public static String SysLT6415RENV = "SysLT6415RENV";
+		public static String SysLT6415RVALUE = "Standard";
+		public static String SysCol6415ENV = "SysCol6415ENV";
+		public static String SysCol6415VALUE = "250";
+		public static String SysLTW6415ENV = "SysLTW6415ENV";
+		public static String SysLTW6415VALUE = "070.00mm";
+		public static String SysName6416ENV = "SysName6416ENV";
+		public static String SysName6416VALUE = "6.6 HÖGER VR";
+		public static String LayCol6416ENV = "LayCol6416ENV";
+		public static String LayCol6416VALUE = "8";
+		public static String LayDetD6416ENV = "LayDetD6416ENV";
+		public static String LayDetD6416VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6416ENV = "LayColD6416ENV";
+		public static String LayColD6416VALUE = "30";
+		public static String LayLT6416ENV = "LayLT6416ENV";
+		public static String LayLT6416VALUE = "Hidden2";
+		public static String SysLT6416ENV = "SysLT6416ENV";
+		public static String SysLT6416VALUE = "STIPLAD";
+		public static String SysLT6416RENV = "SysLT6416RENV";
+		public static String SysLT6416RVALUE = "Standard";
+		public static String SysCol6416ENV = "SysCol6416ENV";
+		public static String SysCol6416VALUE = "250";
+		public static String SysLTW6416ENV = "SysLTW6416ENV";
+		public static String SysLTW6416VALUE = "070.00mm";
+		public static String SysName6417ENV = "SysName6417ENV";
+		public static String SysName6417VALUE = "6.7 SEKTIONSTECKNING";
+		public static String LayCol6417ENV = "LayCol6417ENV";
+		public static String LayCol6417VALUE = "8";
+		public static String LayDetD6417ENV = "LayDetD6417ENV";
+		public static String LayDetD6417VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6417ENV = "LayColD6417ENV";
+		public static String LayColD6417VALUE = "30";
+		public static String LayLT6417ENV = "LayLT6417ENV";
+		public static String LayLT6417VALUE = "Hidden2";
+		public static String SysLT6417ENV = "SysLT6417ENV";
+		public static String SysLT6417VALUE = "STIPLAD_LITEN";
+		public static String SysLT6417RENV = "SysLT6417RENV";
+		public static String SysLT6417RVALUE = "0.7";
+		public static String SysCol6417ENV = "SysCol6417ENV";
+		public static String SysCol6417VALUE = "250";
+		public static String SysLTW6417ENV = "SysLTW6417ENV";
+		public static String SysLTW6417VALUE = "070.00mm";
+		public static String SysName6418ENV = "SysName6418ENV";
+		public static String SysName6418VALUE = "6.8 SEKTIONSSTREK";
+		public static String LayCol6418ENV = "LayCol6418ENV";
+		public static String LayCol6418VALUE = "132";
+		public static String LayDetD6418ENV = "LayDetD6418ENV";
+		public static String LayDetD6418VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6418ENV = "LayColD6418ENV";
+		public static String LayColD6418VALUE = "30";
+		public static String LayLT6418ENV = "LayLT6418ENV";
+		public static String LayLT6418VALUE = "Hidden2";
+		public static String SysLT6418ENV = "SysLT6418ENV";
+		public static String SysLT6418VALUE = "STIPLAD_LITEN";
+		public static String SysLT6418RENV = "SysLT6418RENV";
+		public static String SysLT6418RVALUE = "0.7";
+		public static String SysCol6418ENV = "SysCol6418ENV";
+		public static String SysCol6418VALUE = "250";
+		public static String SysLTW6418ENV = "SysLTW6418ENV";
+		public static String SysLTW6418VALUE = "070.00mm";
+		public static String SysName6419ENV = "SysName6419ENV";
+		public static String SysName6419VALUE = "6.9 DETALJER URTAG";
+		public static String LayCol6419ENV = "LayCol6419ENV";
+		public static String LayCol6419VALUE = "8";
+		public static String LayDetD6419ENV = "LayDetD6419ENV";
+		public static String LayDetD6419VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6419ENV = "LayColD6419ENV";
+		public static String LayColD6419VALUE = "30";
+		public static String LayLT6419ENV = "LayLT6419ENV";
+		public static String LayLT6419VALUE = "Continuous";
+		public static String SysLT6419ENV = "SysLT6419ENV";
+		public static String SysLT6419VALUE = "STIPLAD";
+		public static String SysLT6419RENV = "SysLT6419RENV";
+		public static String SysLT6419RVALUE = "Standard";
+		public static String SysCol6419ENV = "SysCol6419ENV";
+		public static String SysCol6419VALUE = "40";
+		public static String SysLTW6419ENV = "SysLTW6419ENV";
+		public static String SysLTW6419VALUE = "018.00mm";
+		public static String SysName64110ENV = "SysName64110ENV";
+		public static String SysName64110VALUE = "6.10 ACCESSOIARER";
+		public static String LayCol64110ENV = "LayCol64110ENV";
+		public static String LayCol64110VALUE = "132";
+		public static String LayDetD64110ENV = "LayDetD64110ENV";
+		public static String LayDetD64110VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD64110ENV = "LayColD64110ENV";
+		public static String LayColD64110VALUE = "30";
+		public static String LayLT64110ENV = "LayLT64110ENV";
+		public static String LayLT64110VALUE = "Continuous";
+		public static String SysLT64110ENV = "SysLT64110ENV";
+		public static String SysLT64110VALUE = "STIPLAD";
+		public static String SysLT64110RENV = "SysLT64110RENV";
+		public static String SysLT64110RVALUE = "Standard";
+		public static String SysCol64110ENV = "SysCol64110ENV";
+		public static String SysCol64110VALUE = "40";
+		public static String SysLTW64110ENV = "SysLTW64110ENV";
+		public static String SysLTW64110VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 643, labelled 7. The ids jump from 641 to 643 while the labels go from 6 to
+		/// 7, so the label cannot be worked out from the id. Items run 6431 to 6439 and 64310.
+		/// </summary>
+		public static String SysName643ENV = "SysName643ENV";
+		public static String SysName643VALUE = "7:1 BAKGRUND OBJEKT";
+		public static String SysLTW6431ENV = "SysLTW6431ENV";
+		public static String SysLTW6431VALUE = "070.00mm";
+		public static String LayDetD643ENV = "LayDetD643ENV";
+		public static String LayDetD643VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD643ENV = "LayColD643ENV";
+		public static String LayColD643VALUE = "30";
+		public static String LayCol643ENV = "LayCol643ENV";
+		public static String LayCol643VALUE = "98";
+		public static String LayLT643ENV = "LayLT643ENV";
+		public static String LayLT643VALUE = "Continuous";
+		public static String SysLT643ENV = "SysLT643ENV";
+		public static String SysLT643VALUE = "STIPLAD_LITEN";
+		public static String SysLT643RENV = "SysLT643RENV";
+		public static String SysLT643RVALUE = "Standard";
+		public static String SysCol643ENV = "SysCol643ENV";
+		public static String SysCol643VALUE = "40";
+		public static String SysLTW643ENV = "SysLTW643ENV";
+		public static String SysLTW643VALUE = "018.00mm";
+		public static String SysName6431ENV = "SysName6431ENV";
+		public static String SysName6431VALUE = "7.1 BAKGRUND URTAG";
+		public static String LayDetD6431ENV = "LayDetD6431ENV";
+		public static String LayDetD6431VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6431ENV = "LayColD6431ENV";
+		public static String LayColD6431VALUE = "30";
+		public static String LayCol6431ENV = "LayCol6431ENV";
+		public static String LayCol6431VALUE = "132";
+		public static String LayLT6431ENV = "LayLT6431ENV";
+		public static String LayLT6431VALUE = "Hidden2";
+		public static String SysLT6431ENV = "SysLT6431ENV";
+		public static String SysLT6431VALUE = "STIPLAD_LITEN";
+		public static String SysLT6431RENV = "SysLT6431RENV";
+		public static String SysLT6431RVALUE = "0.7";
+		public static String SysCol6431ENV = "SysCol6431ENV";
+		public static String SysCol6431VALUE = "250";
+		public static String SysName6432ENV = "SysName6432ENV";
+		public static String SysName6432VALUE = "7.2 PLAN URTAG";
+		public static String LayCol6432ENV = "LayCol6432ENV";
+		public static String LayCol6432VALUE = "98";
+		public static String LayDetD6432ENV = "LayDetD6432ENV";
+		public static String LayDetD6432VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6432ENV = "LayColD6432ENV";
+		public static String LayColD6432VALUE = "30";
+		public static String LayLT6432ENV = "LayLT6432ENV";
+		public static String LayLT6432VALUE = "Hidden2";
+		public static String SysLT6432ENV = "SysLT6432ENV";
+		public static String SysLT6432VALUE = "STIPLAD_LITEN";
+		public static String SysLT6432RENV = "SysLT6432RENV";
+		public static String SysLT6432RVALUE = "0.7";
+		public static String SysCol6432ENV = "SysCol6432ENV";
+		public static String SysCol6432VALUE = "250";
+		public static String SysLTW6432ENV = "SysLTW6432ENV";
+		public static String SysLTW6432VALUE = "070.00mm";
+		public static String SysName6433ENV = "SysName6433ENV";
+		public static String SysName6433VALUE = "7.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6433ENV = "LayCol6433ENV";
+		public static String LayCol6433VALUE = "8";
+		public static String LayDetD6433ENV = "LayDetD6433ENV";
+		public static String LayDetD6433VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6433ENV = "LayColD6433ENV";
+		public static String LayColD6433VALUE = "30";
+		public static String LayLT6433ENV = "LayLT6433ENV";
+		public static String LayLT6433VALUE = "Hidden2";
+		public static String SysLT6433ENV = "SysLT6433ENV";
+		public static String SysLT6433VALUE = "STIPLAD_LITEN";
+		public static String SysLT6433RENV = "SysLT6433RENV";
+		public static String SysLT6433RVALUE = "0.7";
+		public static String SysCol6433ENV = "SysCol6433ENV";
+		public static String SysCol6433VALUE = "250";
+		public static String SysLTW6433ENV = "SysLTW6433ENV";
+		public static String SysLTW6433VALUE = "070.00mm";
+		public static String SysName6434ENV = "SysName6434ENV";
+		public static String SysName6434VALUE = "7.4 TVÄRSEKTION URTAG";
+		public static String LayCol6434ENV = "LayCol6434ENV";
+		public static String LayCol6434VALUE = "132";
+		public static String LayDetD6434ENV = "LayDetD6434ENV";
+		public static String LayDetD6434VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6434ENV = "LayColD6434ENV";
+		public static String LayColD6434VALUE = "30";
+		public static String LayLT6434ENV = "LayLT6434ENV";
+		public static String LayLT6434VALUE = "Hidden2";
+		public static String SysLT6434ENV = "SysLT6434ENV";
+		public static String SysLT6434VALUE = "STIPLAD_LITEN";
+		public static String SysLT6434RENV = "SysLT6434RENV";
+		public static String SysLT6434RVALUE = "0.7";
+		public static String SysCol6434ENV = "SysCol6434ENV";
+		public static String SysCol6434VALUE = "250";
+		public static String SysLTW6434ENV = "SysLTW6434ENV";
+		public static String SysLTW6434VALUE = "070.00mm";
+		public static String SysName6435ENV = "SysName6435ENV";
+		public static String SysName6435VALUE = "7.5 VÄNSTER VR";
+		public static String LayCol6435ENV = "LayCol6435ENV";
+		public static String LayCol6435VALUE = "98";
+		public static String LayDetD6435ENV = "LayDetD6435ENV";
+		public static String LayDetD6435VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6435ENV = "LayColD6435ENV";
+		public static String LayColD6435VALUE = "30";
+		public static String LayLT6435ENV = "LayLT6435ENV";
+		public static String LayLT6435VALUE = "Hidden2";
+		public static String SysLT6435ENV = "SysLT6435ENV";
+		public static String SysLT6435VALUE = "STIPLAD";
+		public static String SysLT6435RENV = "SysLT6435RENV";
+		public static String SysLT6435RVALUE = "Standard";
+		public static String SysCol6435ENV = "SysCol6435ENV";
+		public static String SysCol6435VALUE = "250";
+		public static String SysLTW6435ENV = "SysLTW6435ENV";
+		public static String SysLTW6435VALUE = "070.00mm";
+		public static String SysName6436ENV = "SysName6436ENV";
+		public static String SysName6436VALUE = "7.6 HÖGER VR";
+		public static String LayCol6436ENV = "LayCol6436ENV";
+		public static String LayCol6436VALUE = "8";
+		public static String LayDetD6436ENV = "LayDetD6436ENV";
+		public static String LayDetD6436VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6436ENV = "LayColD6436ENV";
+		public static String LayColD6436VALUE = "30";
+		public static String LayLT6436ENV = "LayLT6436ENV";
+		public static String LayLT6436VALUE = "Hidden2";
+		public static String SysLT6436ENV = "SysLT6436ENV";
+		public static String SysLT6436VALUE = "STIPLAD";
+		public static String SysLT6436RENV = "SysLT6436RENV";
+		public static String SysLT6436RVALUE = "Standard";
+		public static String SysCol6436ENV = "SysCol6436ENV";
+		public static String SysCol6436VALUE = "250";
+		public static String SysLTW6436ENV = "SysLTW6436ENV";
+		public static String SysLTW6436VALUE = "070.00mm";
+		public static String SysName6437ENV = "SysName6437ENV";
+		public static String SysName6437VALUE = "7.7 SEKTIONSTECKNING";
+		public static String LayCol6437ENV = "LayCol6437ENV";
+		public static String LayCol6437VALUE = "8";
+		public static String LayDetD6437ENV = "LayDetD6437ENV";
+		public static String LayDetD6437VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6437ENV = "LayColD6437ENV";
+		public static String LayColD6437VALUE = "30";
+		public static String LayLT6437ENV = "LayLT6437ENV";
+		public static String LayLT6437VALUE = "Hidden2";
+		public static String SysLT6437ENV = "SysLT6437ENV";
+		public static String SysLT6437VALUE = "STIPLAD_LITEN";
+		public static String SysLT6437RENV = "SysLT6437RENV";
+		public static String SysLT6437RVALUE = "0.7";
+		public static String SysCol6437ENV = "SysCol6437ENV";
+		public static String SysCol6437VALUE = "250";
+		public static String SysLTW6437ENV = "SysLTW6437ENV";
+		public static String SysLTW6437VALUE = "070.00mm";
+		public static String SysName6438ENV = "SysName6438ENV";
+		public static String SysName6438VALUE = "7.8 SEKTIONSSTREK";
+		public static String LayCol6438ENV = "LayCol6438ENV";
+		public static String LayCol6438VALUE = "132";
+		public static String LayDetD6438ENV = "LayDetD6438ENV";
+		public static String LayDetD6438VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6438ENV = "LayColD6438ENV";
+		public static String LayColD6438VALUE = "30";
+		public static String LayLT6438ENV = "LayLT6438ENV";
+		public static String LayLT6438VALUE = "Hidden2";
+		public static String SysLT6438ENV = "SysLT6438ENV";
+		public static String SysLT6438VALUE = "STIPLAD_LITEN";
+		public static String SysLT6438RENV = "SysLT6438RENV";
+		public static String SysLT6438RVALUE = "0.7";
+		public static String SysCol6438ENV = "SysCol6438ENV";
+		public static String SysCol6438VALUE = "250";
+		public static String SysLTW6438ENV = "SysLTW6438ENV";
+		public static String SysLTW6438VALUE = "070.00mm";
+		public static String SysName6439ENV = "SysName6439ENV";
+		public static String SysName6439VALUE = "7.9 DETALJER URTAG";
+		public static String LayCol6439ENV = "LayCol6439ENV";
+		public static String LayCol6439VALUE = "8";
+		public static String LayDetD6439ENV = "LayDetD6439ENV";
+		public static String LayDetD6439VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6439ENV = "LayColD6439ENV";
+		public static String LayColD6439VALUE = "30";
+		public static String LayLT6439ENV = "LayLT6439ENV";
+		public static String LayLT6439VALUE = "Continuous";
+		public static String SysLT6439ENV = "SysLT6439ENV";
+		public static String SysLT6439VALUE = "STIPLAD";
+		public static String SysLT6439RENV = "SysLT6439RENV";
+		public static String SysLT6439RVALUE = "Standard";
+		public static String SysCol6439ENV = "SysCol6439ENV";
+		public static String SysCol6439VALUE = "40";
+		public static String SysLTW6439ENV = "SysLTW6439ENV";
+		public static String SysLTW6439VALUE = "018.00mm";
+		public static String SysName64310ENV = "SysName64310ENV";
+		public static String SysName64310VALUE = "7.10 ACCESSOIARER";
+		public static String LayCol64310ENV = "LayCol64310ENV";
+		public static String LayCol64310VALUE = "132";
+		public static String LayDetD64310ENV = "LayDetD64310ENV";
+		public static String LayDetD64310VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD64310ENV = "LayColD64310ENV";
+		public static String LayColD64310VALUE = "30";
+		public static String LayLT64310ENV = "LayLT64310ENV";
+		public static String LayLT64310VALUE = "Continuous";
+		public static String SysLT64310ENV = "SysLT64310ENV";
+		public static String SysLT64310VALUE = "STIPLAD";
+		public static String SysLT64310RENV = "SysLT64310RENV";
+		public static String SysLT64310RVALUE = "Standard";
+		public static String SysCol64310ENV = "SysCol64310ENV";
+		public static String SysCol64310VALUE = "40";
+		public static String SysLTW64310ENV = "SysLTW64310ENV";
+		public static String SysLTW64310VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 644, labelled 8. Items run 6441 to 6449 and 64410.
+		/// </summary>
+		public static String SysName644ENV = "SysName644ENV";
+		public static String SysName644VALUE = "8:1 BAKGRUND OBJEKT";
+		public static String SysLTW6441ENV = "SysLTW6441ENV";
+		public static String SysLTW6441VALUE = "070.00mm";
+		public static String LayDetD644ENV = "LayDetD644ENV";
+		public static String LayDetD644VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD644ENV = "LayColD644ENV";
+		public static String LayColD644VALUE = "30";
+		public static String LayCol644ENV = "LayCol644ENV";
+		public static String LayCol644VALUE = "98";
+		public static String LayLT644ENV = "LayLT644ENV";
+		public static String LayLT644VALUE = "Continuous";
+		public static String SysLT644ENV = "SysLT644ENV";
+		public static String SysLT644VALUE = "STIPLAD_LITEN";
+		public static String SysLT644RENV = "SysLT644RENV";
+		public static String SysLT644RVALUE = "Standard";
+		public static String SysCol644ENV = "SysCol644ENV";
+		public static String SysCol644VALUE = "40";
+		public static String SysLTW644ENV = "SysLTW644ENV";
+		public static String SysLTW644VALUE = "018.00mm";
+		public static String SysName6441ENV = "SysName6441ENV";
+		public static String SysName6441VALUE = "8.1 BAKGRUND URTAG";
+		public static String LayDetD6441ENV = "LayDetD6441ENV";
+		public static String LayDetD6441VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6441ENV = "LayColD6441ENV";
+		public static String LayColD6441VALUE = "30";
+		public static String LayCol6441ENV = "LayCol6441ENV";
+		public static String LayCol6441VALUE = "132";
+		public static String LayLT6441ENV = "LayLT6441ENV";
+		public static String LayLT6441VALUE = "Hidden2";
+		public static String SysLT6441ENV = "SysLT6441ENV";
+		public static String SysLT6441VALUE = "STIPLAD_LITEN";
+		public static String SysLT6441RENV = "SysLT6441RENV";
+		public static String SysLT6441RVALUE = "0.7";
+		public static String SysCol6441ENV = "SysCol6441ENV";
+		public static String SysCol6441VALUE = "250";
+		public static String SysName6442ENV = "SysName6442ENV";
+		public static String SysName6442VALUE = "8.2 PLAN URTAG";
+		public static String LayCol6442ENV = "LayCol6442ENV";
+		public static String LayCol6442VALUE = "98";
+		public static String LayDetD6442ENV = "LayDetD6442ENV";
+		public static String LayDetD6442VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6442ENV = "LayColD6442ENV";
+		public static String LayColD6442VALUE = "30";
+		public static String LayLT6442ENV = "LayLT6442ENV";
+		public static String LayLT6442VALUE = "Hidden2";
+		public static String SysLT6442ENV = "SysLT6442ENV";
+		public static String SysLT6442VALUE = "STIPLAD_LITEN";
+		public static String SysLT6442RENV = "SysLT6442RENV";
+		public static String SysLT6442RVALUE = "0.7";
+		public static String SysCol6442ENV = "SysCol6442ENV";
+		public static String SysCol6442VALUE = "250";
+		public static String SysLTW6442ENV = "SysLTW6442ENV";
+		public static String SysLTW6442VALUE = "070.00mm";
+		public static String SysName6443ENV = "SysName6443ENV";
+		public static String SysName6443VALUE = "8.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6443ENV = "LayCol6443ENV";
+		public static String LayCol6443VALUE = "8";
+		public static String LayDetD6443ENV = "LayDetD6443ENV";
+		public static String LayDetD6443VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6443ENV = "LayColD6443ENV";
+		public static String LayColD6443VALUE = "30";
+		public static String LayLT6443ENV = "LayLT6443ENV";
+		public static String LayLT6443VALUE = "Hidden2";
+		public static String SysLT6443ENV = "SysLT6443ENV";
+		public static String SysLT6443VALUE = "STIPLAD_LITEN";
+		public static String SysLT6443RENV = "SysLT6443RENV";
+		public static String SysLT6443RVALUE = "0.7";
+		public static String SysCol6443ENV = "SysCol6443ENV";
+		public static String SysCol6443VALUE = "250";
+		public static String SysLTW6443ENV = "SysLTW6443ENV";
+		public static String SysLTW6443VALUE = "070.00mm";
+		public static String SysName6444ENV = "SysName6444ENV";
+		public static String SysName6444VALUE = "8.4 TVÄRSEKTION URTAG";
+		public static String LayCol6444ENV = "LayCol6444ENV";
+		public static String LayCol6444VALUE = "132";
+		public static String LayDetD6444ENV = "LayDetD6444ENV";
+		public static String LayDetD6444VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6444ENV = "LayColD6444ENV";
+		public static String LayColD6444VALUE = "30";
+		public static String LayLT6444ENV = "LayLT6444ENV";
+		public static String LayLT6444VALUE = "Hidden2";
+		public static String SysLT6444ENV = "SysLT6444ENV";
+		public static String SysLT6444VALUE = "STIPLAD_LITEN";
+		public static String SysLT6444RENV = "SysLT6444RENV";
+		public static String SysLT6444RVALUE = "0.7";
+		public static String SysCol6444ENV = "SysCol6444ENV";
+		public static String SysCol6444VALUE = "250";
+		public static String SysLTW6444ENV = "SysLTW6444ENV";
+		public static String SysLTW6444VALUE = "070.00mm";
+		public static String SysName6445ENV = "SysName6445ENV";
+		public static String SysName6445VALUE = "8.5 VÄNSTER VR";
+		public static String LayCol6445ENV = "LayCol6445ENV";
+		public static String LayCol6445VALUE = "98";
+		public static String LayDetD6445ENV = "LayDetD6445ENV";
+		public static String LayDetD6445VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6445ENV = "LayColD6445ENV";
+		public static String LayColD6445VALUE = "30";
+		public static String LayLT6445ENV = "LayLT6445ENV";
+		public static String LayLT6445VALUE = "Hidden2";
+		public static String SysLT6445ENV = "SysLT6445ENV";
+		public static String SysLT6445VALUE = "STIPLAD";
+		public static String SysLT6445RENV = "SysLT6445RENV";
+		public static String SysLT6445RVALUE = "Standard";
+		public static String SysCol6445ENV = "SysCol6445ENV";
+		public static String SysCol6445VALUE = "250";
+		public static String SysLTW6445ENV = "SysLTW6445ENV";
+		public static String SysLTW6445VALUE = "070.00mm";
+		public static String SysName6446ENV = "SysName6446ENV";
+		public static String SysName6446VALUE = "8.6 HÖGER VR";
+		public static String LayCol6446ENV = "LayCol6446ENV";
+		public static String LayCol6446VALUE = "8";
+		public static String LayDetD6446ENV = "LayDetD6446ENV";
+		public static String LayDetD6446VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6446ENV = "LayColD6446ENV";
+		public static String LayColD6446VALUE = "30";
+		public static String LayLT6446ENV = "LayLT6446ENV";
+		public static String LayLT6446VALUE = "Hidden2";
+		public static String SysLT6446ENV = "SysLT6446ENV";
+		public static String SysLT6446VALUE = "STIPLAD";
+		public static String SysLT6446RENV = "SysLT6446RENV";
+		public static String SysLT6446RVALUE = "Standard";
+		public static String SysCol6446ENV = "SysCol6446ENV";
+		public static String SysCol6446VALUE = "250";
+		public static String SysLTW6446ENV = "SysLTW6446ENV";
+		public static String SysLTW6446VALUE = "070.00mm";
+		public static String SysName6447ENV = "SysName6447ENV";
+		public static String SysName6447VALUE = "8.7 SEKTIONSTECKNING";
+		public static String LayCol6447ENV = "LayCol6447ENV";
+		public static String LayCol6447VALUE = "8";
+		public static String LayDetD6447ENV = "LayDetD6447ENV";
+		public static String LayDetD6447VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6447ENV = "LayColD6447ENV";
+		public static String LayColD6447VALUE = "30";
+		public static String LayLT6447ENV = "LayLT6447ENV";
+		public static String LayLT6447VALUE = "Hidden2";
+		public static String SysLT6447ENV = "SysLT6447ENV";
+		public static String SysLT6447VALUE = "STIPLAD_LITEN";
+		public static String SysLT6447RENV = "SysLT6447RENV";
+		public static String SysLT6447RVALUE = "0.7";
+		public static String SysCol6447ENV = "SysCol6447ENV";
+		public static String SysCol6447VALUE = "250";
+		public static String SysLTW6447ENV = "SysLTW6447ENV";
+		public static String SysLTW6447VALUE = "070.00mm";
+		public static String SysName6448ENV = "SysName6448ENV";
+		public static String SysName6448VALUE = "8.8 SEKTIONSSTREK";
+		public static String LayCol6448ENV = "LayCol6448ENV";
+		public static String LayCol6448VALUE = "132";
+		public static String LayDetD6448ENV = "LayDetD6448ENV";
+		public static String LayDetD6448VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6448ENV = "LayColD6448ENV";
+		public static String LayColD6448VALUE = "30";
+		public static String LayLT6448ENV = "LayLT6448ENV";
+		public static String LayLT6448VALUE = "Hidden2";
+		public static String SysLT6448ENV = "SysLT6448ENV";
+		public static String SysLT6448VALUE = "STIPLAD_LITEN";
+		public static String SysLT6448RENV = "SysLT6448RENV";
+		public static String SysLT6448RVALUE = "0.7";
+		public static String SysCol6448ENV = "SysCol6448ENV";
+		public static String SysCol6448VALUE = "250";
+		public static String SysLTW6448ENV = "SysLTW6448ENV";
+		public static String SysLTW6448VALUE = "070.00mm";
+		public static String SysName6449ENV = "SysName6449ENV";
+		public static String SysName6449VALUE = "8.9 DETALJER URTAG";
+		public static String LayCol6449ENV = "LayCol6449ENV";
+		public static String LayCol6449VALUE = "8";
+		public static String LayDetD6449ENV = "LayDetD6449ENV";
+		public static String LayDetD6449VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6449ENV = "LayColD6449ENV";
+		public static String LayColD6449VALUE = "30";
+		public static String LayLT6449ENV = "LayLT6449ENV";
+		public static String LayLT6449VALUE = "Continuous";
+		public static String SysLT6449ENV = "SysLT6449ENV";
+		public static String SysLT6449VALUE = "STIPLAD";
+		public static String SysLT6449RENV = "SysLT6449RENV";
+		public static String SysLT6449RVALUE = "Standard";
+		public static String SysCol6449ENV = "SysCol6449ENV";
+		public static String SysCol6449VALUE = "40";
+		public static String SysLTW6449ENV = "SysLTW6449ENV";
+		public static String SysLTW6449VALUE = "018.00mm";
+		public static String SysName64410ENV = "SysName64410ENV";
+		public static String SysName64410VALUE = "8.10 ACCESSOIARER";
+		public static String LayCol64410ENV = "LayCol64410ENV";
+		public static String LayCol64410VALUE = "132";
+		public static String LayDetD64410ENV = "LayDetD64410ENV";
+		public static String LayDetD64410VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD64410ENV = "LayColD64410ENV";
+		public static String LayColD64410VALUE = "30";
+		public static String LayLT64410ENV = "LayLT64410ENV";
+		public static String LayLT64410VALUE = "Continuous";
+		public static String SysLT64410ENV = "SysLT64410ENV";
+		public static String SysLT64410VALUE = "STIPLAD";
+		public static String SysLT64410RENV = "SysLT64410RENV";
+		public static String SysLT64410RVALUE = "Standard";
+		public static String SysCol64410ENV = "SysCol64410ENV";
+		public static String SysCol64410VALUE = "40";
+		public static String SysLTW64410ENV = "SysLTW64410ENV";
+		public static String SysLTW64410VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 646, labelled 9. The ids jump from 644 to 646 while the labels go from 8 to
+		/// 9. Items run 6461 to 6469 and 64610.
+		/// </summary>
+		public static String SysName646ENV = "SysName646ENV";
+		public static String SysName646VALUE = "9:1 BAKGRUND OBJEKT";
+		public static String SysLTW6461ENV = "SysLTW6461ENV";
+		public static String SysLTW6461VALUE = "070.00mm";
+		public static String LayDetD646ENV = "LayDetD646ENV";
+		public static String LayDetD646VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD646ENV = "LayColD646ENV";
+		public static String LayColD646VALUE = "30";
+		public static String LayCol646ENV = "LayCol646ENV";
+		public static String LayCol646VALUE = "98";
+		public static String LayLT646ENV = "LayLT646ENV";
+		public static String LayLT646VALUE = "Continuous";
+		public static String SysLT646ENV = "SysLT646ENV";
+		public static String SysLT646VALUE = "STIPLAD_LITEN";
+		public static String SysLT646RENV = "SysLT646RENV";
+		public static String SysLT646RVALUE = "Standard";
+		public static String SysCol646ENV = "SysCol646ENV";
+		public static String SysCol646VALUE = "40";
+		public static String SysLTW646ENV = "SysLTW646ENV";
+		public static String SysLTW646VALUE = "018.00mm";
+		public static String SysName6461ENV = "SysName6461ENV";
+		public static String SysName6461VALUE = "9.1 BAKGRUND URTAG";
+		public static String LayDetD6461ENV = "LayDetD6461ENV";
+		public static String LayDetD6461VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6461ENV = "LayColD6461ENV";
+		public static String LayColD6461VALUE = "30";
+		public static String LayCol6461ENV = "LayCol6461ENV";
+		public static String LayCol6461VALUE = "132";
+		public static String LayLT6461ENV = "LayLT6461ENV";
+		public static String LayLT6461VALUE = "Hidden2";
+		public static String SysLT6461ENV = "SysLT6461ENV";
+		public static String SysLT6461VALUE = "STIPLAD_LITEN";
+		public static String SysLT6461RENV = "SysLT6461RENV";
+		public static String SysLT6461RVALUE = "0.7";
+		public static String SysCol6461ENV = "SysCol6461ENV";
+		public static String SysCol6461VALUE = "250";
+		public static String SysName6462ENV = "SysName6462ENV";
+		public static String SysName6462VALUE = "9.2 PLAN URTAG";
+		public static String LayCol6462ENV = "LayCol6462ENV";
+		public static String LayCol6462VALUE = "98";
+		public static String LayDetD6462ENV = "LayDetD6462ENV";
+		public static String LayDetD6462VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6462ENV = "LayColD6462ENV";
+		public static String LayColD6462VALUE = "30";
+		public static String LayLT6462ENV = "LayLT6462ENV";
+		public static String LayLT6462VALUE = "Hidden2";
+		public static String SysLT6462ENV = "SysLT6462ENV";
+		public static String SysLT6462VALUE = "STIPLAD_LITEN";
+		public static String SysLT6462RENV = "SysLT6462RENV";
+		public static String SysLT6462RVALUE = "0.7";
+		public static String SysCol6462ENV = "SysCol6462ENV";
+		public static String SysCol6462VALUE = "250";
+		public static String SysLTW6462ENV = "SysLTW6462ENV";
+		public static String SysLTW6462VALUE = "070.00mm";
+		public static String SysName6463ENV = "SysName6463ENV";
+		public static String SysName6463VALUE = "9.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6463ENV = "LayCol6463ENV";
+		public static String LayCol6463VALUE = "8";
+		public static String LayDetD6463ENV = "LayDetD6463ENV";
+		public static String LayDetD6463VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6463ENV = "LayColD6463ENV";
+		public static String LayColD6463VALUE = "30";
+		public static String LayLT6463ENV = "LayLT6463ENV";
+		public static String LayLT6463VALUE = "Hidden2";
+		public static String SysLT6463ENV = "SysLT6463ENV";
+		public static String SysLT6463VALUE = "STIPLAD_LITEN";
+		public static String SysLT6463RENV = "SysLT6463RENV";
+		public static String SysLT6463RVALUE = "0.7";
+		public static String SysCol6463ENV = "SysCol6463ENV";
+		public static String SysCol6463VALUE = "250";
+		public static String SysLTW6463ENV = "SysLTW6463ENV";
+		public static String SysLTW6463VALUE = "070.00mm";
+		public static String SysName6464ENV = "SysName6464ENV";
+		public static String SysName6464VALUE = "9.4 TVÄRSEKTION URTAG";
+		public static String LayCol6464ENV = "LayCol6464ENV";
+		public static String LayCol6464VALUE = "132";
+		public static String LayDetD6464ENV = "LayDetD6464ENV";
+		public static String LayDetD6464VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6464ENV = "LayColD6464ENV";
+		public static String LayColD6464VALUE = "30";
+		public static String LayLT6464ENV = "LayLT6464ENV";
+		public static String LayLT6464VALUE = "Hidden2";
+		public static String SysLT6464ENV = "SysLT6464ENV";
+		public static String SysLT6464VALUE = "STIPLAD_LITEN";
+		public static String SysLT6464RENV = "SysLT6464RENV";
+		public static String SysLT6464RVALUE = "0.7";
+		public static String SysCol6464ENV = "SysCol6464ENV";
+		public static String SysCol6464VALUE = "250";
+		public static String SysLTW6464ENV = "SysLTW6464ENV";
+		public static String SysLTW6464VALUE = "070.00mm";
+		public static String SysName6465ENV = "SysName6465ENV";
+		public static String SysName6465VALUE = "9.5 VÄNSTER VR";
+		public static String LayCol6465ENV = "LayCol6465ENV";
+		public static String LayCol6465VALUE = "98";
+		public static String LayDetD6465ENV = "LayDetD6465ENV";
+		public static String LayDetD6465VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6465ENV = "LayColD6465ENV";
+		public static String LayColD6465VALUE = "30";
+		public static String LayLT6465ENV = "LayLT6465ENV";
+		public static String LayLT6465VALUE = "Hidden2";
+		public static String SysLT6465ENV = "SysLT6465ENV";
+		public static String SysLT6465VALUE = "STIPLAD";
+		public static String SysLT6465RENV = "SysLT6465RENV";
+		public static String SysLT6465RVALUE = "Standard";
+		public static String SysCol6465ENV = "SysCol6465ENV";
+		public static String SysCol6465VALUE = "250";
+		public static String SysLTW6465ENV = "SysLTW6465ENV";
+		public static String SysLTW6465VALUE = "070.00mm";
+		public static String SysName6466ENV = "SysName6466ENV";
+		public static String SysName6466VALUE = "9.6 HÖGER VR";
+		public static String LayCol6466ENV = "LayCol6466ENV";
+		public static String LayCol6466VALUE = "8";
+		public static String LayDetD6466ENV = "LayDetD6466ENV";
+		public static String LayDetD6466VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6466ENV = "LayColD6466ENV";
+		public static String LayColD6466VALUE = "30";
+		public static String LayLT6466ENV = "LayLT6466ENV";
+		public static String LayLT6466VALUE = "Hidden2";
+		public static String SysLT6466ENV = "SysLT6466ENV";
+		public static String SysLT6466VALUE = "STIPLAD";
+		public static String SysLT6466RENV = "SysLT6466RENV";
+		public static String SysLT6466RVALUE = "Standard";
+		public static String SysCol6466ENV = "SysCol6466ENV";
+		public static String SysCol6466VALUE = "250";
+		public static String SysLTW6466ENV = "SysLTW6466ENV";
+		public static String SysLTW6466VALUE = "070.00mm";
+		public static String SysName6467ENV = "SysName6467ENV";
+		public static String SysName6467VALUE = "9.7 SEKTIONSTECKNING";
+		public static String LayCol6467ENV = "LayCol6467ENV";
+		public static String LayCol6467VALUE = "8";
+		public static String LayDetD6467ENV = "LayDetD6467ENV";
+		public static String LayDetD6467VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6467ENV = "LayColD6467ENV";
+		public static String LayColD6467VALUE = "30";
+		public static String LayLT6467ENV = "LayLT6467ENV";
+		public static String LayLT6467VALUE = "Hidden2";
+		public static String SysLT6467ENV = "SysLT6467ENV";
+		public static String SysLT6467VALUE = "STIPLAD_LITEN";
+		public static String SysLT6467RENV = "SysLT6467RENV";
+		public static String SysLT6467RVALUE = "0.7";
+		public static String SysCol6467ENV = "SysCol6467ENV";
+		public static String SysCol6467VALUE = "250";
+		public static String SysLTW6467ENV = "SysLTW6467ENV";
+		public static String SysLTW6467VALUE = "070.00mm";
+		public static String SysName6468ENV = "SysName6468ENV";
+		public static String SysName6468VALUE = "9.8 SEKTIONSSTREK";
+		public static String LayCol6468ENV = "LayCol6468ENV";
+		public static String LayCol6468VALUE = "132";
+		public static String LayDetD6468ENV = "LayDetD6468ENV";
+		public static String LayDetD6468VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6468ENV = "LayColD6468ENV";
+		public static String LayColD6468VALUE = "30";
+		public static String LayLT6468ENV = "LayLT6468ENV";
+		public static String LayLT6468VALUE = "Hidden2";
+		public static String SysLT6468ENV = "SysLT6468ENV";
+		public static String SysLT6468VALUE = "STIPLAD_LITEN";
+		public static String SysLT6468RENV = "SysLT6468RENV";
+		public static String SysLT6468RVALUE = "0.7";
+		public static String SysCol6468ENV = "SysCol6468ENV";
+		public static String SysCol6468VALUE = "250";
+		public static String SysLTW6468ENV = "SysLTW6468ENV";
+		public static String SysLTW6468VALUE = "070.00mm";
+		public static String SysName6469ENV = "SysName6469ENV";
+		public static String SysName6469VALUE = "9.9 DETALJER URTAG";
+		public static String LayCol6469ENV = "LayCol6469ENV";
+		public static String LayCol6469VALUE = "8";
+		public static String LayDetD6469ENV = "LayDetD6469ENV";
+		public static String LayDetD6469VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6469ENV = "LayColD6469ENV";
+		public static String LayColD6469VALUE = "30";
+		public static String LayLT6469ENV = "LayLT6469ENV";
+		public static String LayLT6469VALUE = "Continuous";
+		public static String SysLT6469ENV = "SysLT6469ENV";
+		public static String SysLT6469VALUE = "STIPLAD";
+		public static String SysLT6469RENV = "SysLT6469RENV";
+		public static String SysLT6469RVALUE = "Standard";
+		public static String SysCol6469ENV = "SysCol6469ENV";
+		public static String SysCol6469VALUE = "40";
+		public static String SysLTW6469ENV = "SysLTW6469ENV";
+		public static String SysLTW6469VALUE = "018.00mm";
+		public static String SysName64610ENV = "SysName64610ENV";
+		public static String SysName64610VALUE = "9.10 ACCESSOIARER";
+		public static String LayCol64610ENV = "LayCol64610ENV";
+		public static String LayCol64610VALUE = "132";
+		public static String LayDetD64610ENV = "LayDetD64610ENV";
+		public static String LayDetD64610VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD64610ENV = "LayColD64610ENV";
+		public static String LayColD64610VALUE = "30";
+		public static String LayLT64610ENV = "LayLT64610ENV";
+		public static String LayLT64610VALUE = "Continuous";
+		public static String SysLT64610ENV = "SysLT64610ENV";
+		public static String SysLT64610VALUE = "STIPLAD";
+		public static String SysLT64610RENV = "SysLT64610RENV";
+		public static String SysLT64610RVALUE = "Standard";
+		public static String SysCol64610ENV = "SysCol64610ENV";
+		public static String SysCol64610VALUE = "40";
+		public static String SysLTW64610ENV = "SysLTW64610ENV";
+		public static String SysLTW64610VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 681, labelled 10. The label now has two digits, so "10:1" and "10.10" are
+		/// wider than the earlier labels. Items run 6811 to 6819 and 68110.
+		/// </summary>
+		public static String SysName681ENV = "SysName681ENV";
+		public static String SysName681VALUE = "10:1 BAKGRUND OBJEKT";
+		public static String SysLTW6811ENV = "SysLTW6811ENV";
+		public static String SysLTW6811VALUE = "070.00mm";
+		public static String LayDetD681ENV = "LayDetD681ENV";
+		public static String LayDetD681VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD681ENV = "LayColD681ENV";
+		public static String LayColD681VALUE = "30";
+		public static String LayCol681ENV = "LayCol681ENV";
+		public static String LayCol681VALUE = "98";
+		public static String LayLT681ENV = "LayLT681ENV";
+		public static String LayLT681VALUE = "Continuous";
+		public static String SysLT681ENV = "SysLT681ENV";
+		public static String SysLT681VALUE = "STIPLAD_LITEN";
+		public static String SysLT681RENV = "SysLT681RENV";
+		public static String SysLT681RVALUE = "Standard";
+		public static String SysCol681ENV = "SysCol681ENV";
+		public static String SysCol681VALUE = "40";
+		public static String SysLTW681ENV = "SysLTW681ENV";
+		public static String SysLTW681VALUE = "018.00mm";
+		public static String SysName6811ENV = "SysName6811ENV";
+		public static String SysName6811VALUE = "10.1 BAKGRUND URTAG";
+		public static String LayDetD6811ENV = "LayDetD6811ENV";
+		public static String LayDetD6811VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6811ENV = "LayColD6811ENV";
+		public static String LayColD6811VALUE = "30";
+		public static String LayCol6811ENV = "LayCol6811ENV";
+		public static String LayCol6811VALUE = "132";
+		public static String LayLT6811ENV = "LayLT6811ENV";
+		public static String LayLT6811VALUE = "Hidden2";
+		public static String SysLT6811ENV = "SysLT6811ENV";
+		public static String SysLT6811VALUE = "STIPLAD_LITEN";
+		public static String SysLT6811RENV = "SysLT6811RENV";
+		public static String SysLT6811RVALUE = "0.7";
+		public static String SysCol6811ENV = "SysCol6811ENV";
+		public static String SysCol6811VALUE = "250";
+		public static String SysName6812ENV = "SysName6812ENV";
+		public static String SysName6812VALUE = "10.2 PLAN URTAG";
+		public static String LayCol6812ENV = "LayCol6812ENV";
+		public static String LayCol6812VALUE = "98";
+		public static String LayDetD6812ENV = "LayDetD6812ENV";
+		public static String LayDetD6812VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6812ENV = "LayColD6812ENV";
+		public static String LayColD6812VALUE = "30";
+		public static String LayLT6812ENV = "LayLT6812ENV";
+		public static String LayLT6812VALUE = "Hidden2";
+		public static String SysLT6812ENV = "SysLT6812ENV";
+		public static String SysLT6812VALUE = "STIPLAD_LITEN";
+		public static String SysLT6812RENV = "SysLT6812RENV";
+		public static String SysLT6812RVALUE = "0.7";
+		public static String SysCol6812ENV = "SysCol6812ENV";
+		public static String SysCol6812VALUE = "250";
+		public static String SysLTW6812ENV = "SysLTW6812ENV";
+		public static String SysLTW6812VALUE = "070.00mm";
+		public static String SysName6813ENV = "SysName6813ENV";
+		public static String SysName6813VALUE = "10.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6813ENV = "LayCol6813ENV";
+		public static String LayCol6813VALUE = "8";
+		public static String LayDetD6813ENV = "LayDetD6813ENV";
+		public static String LayDetD6813VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6813ENV = "LayColD6813ENV";
+		public static String LayColD6813VALUE = "30";
+		public static String LayLT6813ENV = "LayLT6813ENV";
+		public static String LayLT6813VALUE = "Hidden2";
+		public static String SysLT6813ENV = "SysLT6813ENV";
+		public static String SysLT6813VALUE = "STIPLAD_LITEN";
+		public static String SysLT6813RENV = "SysLT6813RENV";
+		public static String SysLT6813RVALUE = "0.7";
+		public static String SysCol6813ENV = "SysCol6813ENV";
+		public static String SysCol6813VALUE = "250";
+		public static String SysLTW6813ENV = "SysLTW6813ENV";
+		public static String SysLTW6813VALUE = "070.00mm";
+		public static String SysName6814ENV = "SysName6814ENV";
+		public static String SysName6814VALUE = "10.4 TVÄRSEKTION URTAG";
+		public static String LayCol6814ENV = "LayCol6814ENV";
+		public static String LayCol6814VALUE = "132";
+		public static String LayDetD6814ENV = "LayDetD6814ENV";
+		public static String LayDetD6814VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6814ENV = "LayColD6814ENV";
+		public static String LayColD6814VALUE = "30";
+		public static String LayLT6814ENV = "LayLT6814ENV";
+		public static String LayLT6814VALUE = "Hidden2";
+		public static String SysLT6814ENV = "SysLT6814ENV";
+		public static String SysLT6814VALUE = "STIPLAD_LITEN";
+		public static String SysLT6814RENV = "SysLT6814RENV";
+		public static String SysLT6814RVALUE = "0.7";
+		public static String SysCol6814ENV = "SysCol6814ENV";
+		public static String SysCol6814VALUE = "250";
+		public static String SysLTW6814ENV = "SysLTW6814ENV";
+		public static String SysLTW6814VALUE = "070.00mm";
+		public static String SysName6815ENV = "SysName6815ENV";
+		public static String SysName6815VALUE = "10.5 VÄNSTER VR";
+		public static String LayCol6815ENV = "LayCol6815ENV";
+		public static String LayCol6815VALUE = "98";
+		public static String LayDetD6815ENV = "LayDetD6815ENV";
+		public static String LayDetD6815VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6815ENV = "LayColD6815ENV";
+		public static String LayColD6815VALUE = "30";
+		public static String LayLT6815ENV = "LayLT6815ENV";
+		public static String LayLT6815VALUE = "Hidden2";
+		public static String SysLT6815ENV = "SysLT6815ENV";
+		public static String SysLT6815VALUE = "STIPLAD";
+		public static String SysLT6815RENV = "SysLT6815RENV";
+		public static String SysLT6815RVALUE = "Standard";
+		public static String SysCol6815ENV = "SysCol6815ENV";
+		public static String SysCol6815VALUE = "250";
+		public static String SysLTW6815ENV = "SysLTW6815ENV";
+		public static String SysLTW6815VALUE = "070.00mm";
+		public static String SysName6816ENV = "SysName6816ENV";
+		public static String SysName6816VALUE = "10.6 HÖGER VR";
+		public static String LayCol6816ENV = "LayCol6816ENV";
+		public static String LayCol6816VALUE = "8";
+		public static String LayDetD6816ENV = "LayDetD6816ENV";
+		public static String LayDetD6816VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6816ENV = "LayColD6816ENV";
+		public static String LayColD6816VALUE = "30";
+		public static String LayLT6816ENV = "LayLT6816ENV";
+		public static String LayLT6816VALUE = "Hidden2";
+		public static String SysLT6816ENV = "SysLT6816ENV";
+		public static String SysLT6816VALUE = "STIPLAD";
+		public static String SysLT6816RENV = "SysLT6816RENV";
+		public static String SysLT6816RVALUE = "Standard";
+		public static String SysCol6816ENV = "SysCol6816ENV";
+		public static String SysCol6816VALUE = "250";
+		public static String SysLTW6816ENV = "SysLTW6816ENV";
+		public static String SysLTW6816VALUE = "070.00mm";
+		public static String SysName6817ENV = "SysName6817ENV";
+		public static String SysName6817VALUE = "10.7 SEKTIONSTECKNING";
+		public static String LayCol6817ENV = "LayCol6817ENV";
+		public static String LayCol6817VALUE = "8";
+		public static String LayDetD6817ENV = "LayDetD6817ENV";
+		public static String LayDetD6817VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6817ENV = "LayColD6817ENV";
+		public static String LayColD6817VALUE = "30";
+		public static String LayLT6817ENV = "LayLT6817ENV";
+		public static String LayLT6817VALUE = "Hidden2";
+		public static String SysLT6817ENV = "SysLT6817ENV";
+		public static String SysLT6817VALUE = "STIPLAD_LITEN";
+		public static String SysLT6817RENV = "SysLT6817RENV";
+		public static String SysLT6817RVALUE = "0.7";
+		public static String SysCol6817ENV = "SysCol6817ENV";
+		public static String SysCol6817VALUE = "250";
+		public static String SysLTW6817ENV = "SysLTW6817ENV";
+		public static String SysLTW6817VALUE = "070.00mm";
+		public static String SysName6818ENV = "SysName6818ENV";
+		public static String SysName6818VALUE = "10.8 SEKTIONSSTREK";
+		public static String LayCol6818ENV = "LayCol6818ENV";
+		public static String LayCol6818VALUE = "132";
+		public static String LayDetD6818ENV = "LayDetD6818ENV";
+		public static String LayDetD6818VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6818ENV = "LayColD6818ENV";
+		public static String LayColD6818VALUE = "30";
+		public static String LayLT6818ENV = "LayLT6818ENV";
+		public static String LayLT6818VALUE = "Hidden2";
+		public static String SysLT6818ENV = "SysLT6818ENV";
+		public static String SysLT6818VALUE = "STIPLAD_LITEN";
+		public static String SysLT6818RENV = "SysLT6818RENV";
+		public static String SysLT6818RVALUE = "0.7";
+		public static String SysCol6818ENV = "SysCol6818ENV";
+		public static String SysCol6818VALUE = "250";
+		public static String SysLTW6818ENV = "SysLTW6818ENV";
+		public static String SysLTW6818VALUE = "070.00mm";
+		public static String SysName6819ENV = "SysName6819ENV";
+		public static String SysName6819VALUE = "10.9 DETALJER URTAG";
+		public static String LayCol6819ENV = "LayCol6819ENV";
+		public static String LayCol6819VALUE = "8";
+		public static String LayDetD6819ENV = "LayDetD6819ENV";
+		public static String LayDetD6819VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6819ENV = "LayColD6819ENV";
+		public static String LayColD6819VALUE = "30";
+		public static String LayLT6819ENV = "LayLT6819ENV";
+		public static String LayLT6819VALUE = "Continuous";
+		public static String SysLT6819ENV = "SysLT6819ENV";
+		public static String SysLT6819VALUE = "STIPLAD";
+		public static String SysLT6819RENV = "SysLT6819RENV";
+		public static String SysLT6819RVALUE = "Standard";
+		public static String SysCol6819ENV = "SysCol6819ENV";
+		public static String SysCol6819VALUE = "40";
+		public static String SysLTW6819ENV = "SysLTW6819ENV";
+		public static String SysLTW6819VALUE = "018.00mm";
+		public static String SysName68110ENV = "SysName68110ENV";
+		public static String SysName68110VALUE = "10.10 ACCESSOIARER";
+		public static String LayCol68110ENV = "LayCol68110ENV";
+		public static String LayCol68110VALUE = "132";
+		public static String LayDetD68110ENV = "LayDetD68110ENV";
+		public static String LayDetD68110VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD68110ENV = "LayColD68110ENV";
+		public static String LayColD68110VALUE = "30";
+		public static String LayLT68110ENV = "LayLT68110ENV";
+		public static String LayLT68110VALUE = "Continuous";
+		public static String SysLT68110ENV = "SysLT68110ENV";
+		public static String SysLT68110VALUE = "STIPLAD";
+		public static String SysLT68110RENV = "SysLT68110RENV";
+		public static String SysLT68110RVALUE = "Standard";
+		public static String SysCol68110ENV = "SysCol68110ENV";
+		public static String SysCol68110VALUE = "40";
+		public static String SysLTW68110ENV = "SysLTW68110ENV";
+		public static String SysLTW68110VALUE = "018.00mm";
+		/// <summary>
+		/// Layer group 682, labelled 11, the last group. Items run 6821 to 6829 and 68210.
+		/// </summary>
+		public static String SysName682ENV = "SysName682ENV";
+		public static String SysName682VALUE = "11:1 BAKGRUND OBJEKT";
+		public static String SysLTW6821ENV = "SysLTW6821ENV";
+		public static String SysLTW6821VALUE = "070.00mm";
+		public static String LayDetD682ENV = "LayDetD682ENV";
+		public static String LayDetD682VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD682ENV = "LayColD682ENV";
+		public static String LayColD682VALUE = "30";
+		public static String LayCol682ENV = "LayCol682ENV";
+		public static String LayCol682VALUE = "98";
+		public static String LayLT682ENV = "LayLT682ENV";
+		public static String LayLT682VALUE = "Continuous";
+		public static String SysLT682ENV = "SysLT682ENV";
+		public static String SysLT682VALUE = "STIPLAD_LITEN";
+		public static String SysLT682RENV = "SysLT682RENV";
+		public static String SysLT682RVALUE = "Standard";
+		public static String SysCol682ENV = "SysCol682ENV";
+		public static String SysCol682VALUE = "40";
+		public static String SysLTW682ENV = "SysLTW682ENV";
+		public static String SysLTW682VALUE = "018.00mm";
+		public static String SysName6821ENV = "SysName6821ENV";
+		public static String SysName6821VALUE = "11.1 BAKGRUND URTAG";
+		public static String LayDetD6821ENV = "LayDetD6821ENV";
+		public static String LayDetD6821VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6821ENV = "LayColD6821ENV";
+		public static String LayColD6821VALUE = "30";
+		public static String LayCol6821ENV = "LayCol6821ENV";
+		public static String LayCol6821VALUE = "132";
+		public static String LayLT6821ENV = "LayLT6821ENV";
+		public static String LayLT6821VALUE = "Hidden2";
+		public static String SysLT6821ENV = "SysLT6821ENV";
+		public static String SysLT6821VALUE = "STIPLAD_LITEN";
+		public static String SysLT6821RENV = "SysLT6821RENV";
+		public static String SysLT6821RVALUE = "0.7";
+		public static String SysCol6821ENV = "SysCol6821ENV";
+		public static String SysCol6821VALUE = "250";
+		public static String SysName6822ENV = "SysName6822ENV";
+		public static String SysName6822VALUE = "11.2 PLAN URTAG";
+		public static String LayCol6822ENV = "LayCol6822ENV";
+		public static String LayCol6822VALUE = "98";
+		public static String LayDetD6822ENV = "LayDetD6822ENV";
+		public static String LayDetD6822VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6822ENV = "LayColD6822ENV";
+		public static String LayColD6822VALUE = "30";
+		public static String LayLT6822ENV = "LayLT6822ENV";
+		public static String LayLT6822VALUE = "Hidden2";
+		public static String SysLT6822ENV = "SysLT6822ENV";
+		public static String SysLT6822VALUE = "STIPLAD_LITEN";
+		public static String SysLT6822RENV = "SysLT6822RENV";
+		public static String SysLT6822RVALUE = "0.7";
+		public static String SysCol6822ENV = "SysCol6822ENV";
+		public static String SysCol6822VALUE = "250";
+		public static String SysLTW6822ENV = "SysLTW6822ENV";
+		public static String SysLTW6822VALUE = "070.00mm";
+		public static String SysName6823ENV = "SysName6823ENV";
+		public static String SysName6823VALUE = "11.3 LÄNGDSEKTION URTAG";
+		public static String LayCol6823ENV = "LayCol6823ENV";
+		public static String LayCol6823VALUE = "8";
+		public static String LayDetD6823ENV = "LayDetD6823ENV";
+		public static String LayDetD6823VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6823ENV = "LayColD6823ENV";
+		public static String LayColD6823VALUE = "30";
+		public static String LayLT6823ENV = "LayLT6823ENV";
+		public static String LayLT6823VALUE = "Hidden2";
+		public static String SysLT6823ENV = "SysLT6823ENV";
+		public static String SysLT6823VALUE = "STIPLAD_LITEN";
+		public static String SysLT6823RENV = "SysLT6823RENV";
+		public static String SysLT6823RVALUE = "0.7";
+		public static String SysCol6823ENV = "SysCol6823ENV";
+		public static String SysCol6823VALUE = "250";
+		public static String SysLTW6823ENV = "SysLTW6823ENV";
+		public static String SysLTW6823VALUE = "070.00mm";
+		public static String SysName6824ENV = "SysName6824ENV";
+		public static String SysName6824VALUE = "11.4 TVÄRSEKTION URTAG";
+		public static String LayCol6824ENV = "LayCol6824ENV";
+		public static String LayCol6824VALUE = "132";
+		public static String LayDetD6824ENV = "LayDetD6824ENV";
+		public static String LayDetD6824VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6824ENV = "LayColD6824ENV";
+		public static String LayColD6824VALUE = "30";
+		public static String LayLT6824ENV = "LayLT6824ENV";
+		public static String LayLT6824VALUE = "Hidden2";
+		public static String SysLT6824ENV = "SysLT6824ENV";
+		public static String SysLT6824VALUE = "STIPLAD_LITEN";
+		public static String SysLT6824RENV = "SysLT6824RENV";
+		public static String SysLT6824RVALUE = "0.7";
+		public static String SysCol6824ENV = "SysCol6824ENV";
+		public static String SysCol6824VALUE = "250";
+		public static String SysLTW6824ENV = "SysLTW6824ENV";
+		public static String SysLTW6824VALUE = "070.00mm";
+		public static String SysName6825ENV = "SysName6825ENV";
+		public static String SysName6825VALUE = "11.5 VÄNSTER VR";
+		public static String LayCol6825ENV = "LayCol6825ENV";
+		public static String LayCol6825VALUE = "98";
+		public static String LayDetD6825ENV = "LayDetD6825ENV";
+		public static String LayDetD6825VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6825ENV = "LayColD6825ENV";
+		public static String LayColD6825VALUE = "30";
+		public static String LayLT6825ENV = "LayLT6825ENV";
+		public static String LayLT6825VALUE = "Hidden2";
+		public static String SysLT6825ENV = "SysLT6825ENV";
+		public static String SysLT6825VALUE = "STIPLAD";
+		public static String SysLT6825RENV = "SysLT6825RENV";
+		public static String SysLT6825RVALUE = "Standard";
+		public static String SysCol6825ENV = "SysCol6825ENV";
+		public static String SysCol6825VALUE = "250";
+		public static String SysLTW6825ENV = "SysLTW6825ENV";
+		public static String SysLTW6825VALUE = "070.00mm";
+		public static String SysName6826ENV = "SysName6826ENV";
+		public static String SysName6826VALUE = "11.6 HÖGER VR";
+		public static String LayCol6826ENV = "LayCol6826ENV";
+		public static String LayCol6826VALUE = "8";
+		public static String LayDetD6826ENV = "LayDetD6826ENV";
+		public static String LayDetD6826VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6826ENV = "LayColD6826ENV";
+		public static String LayColD6826VALUE = "30";
+		public static String LayLT6826ENV = "LayLT6826ENV";
+		public static String LayLT6826VALUE = "Hidden2";
+		public static String SysLT6826ENV = "SysLT6826ENV";
+		public static String SysLT6826VALUE = "STIPLAD";
+		public static String SysLT6826RENV = "SysLT6826RENV";
+		public static String SysLT6826RVALUE = "Standard";
+		public static String SysCol6826ENV = "SysCol6826ENV";
+		public static String SysCol6826VALUE = "250";
+		public static String SysLTW6826ENV = "SysLTW6826ENV";
+		public static String SysLTW6826VALUE = "070.00mm";
+		public static String SysName6827ENV = "SysName6827ENV";
+		public static String SysName6827VALUE = "11.7 SEKTIONSTECKNING";
+		public static String LayCol6827ENV = "LayCol6827ENV";
+		public static String LayCol6827VALUE = "8";
+		public static String LayDetD6827ENV = "LayDetD6827ENV";
+		public static String LayDetD6827VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6827ENV = "LayColD6827ENV";
+		public static String LayColD6827VALUE = "30";
+		public static String LayLT6827ENV = "LayLT6827ENV";
+		public static String LayLT6827VALUE = "Hidden2";
+		public static String SysLT6827ENV = "SysLT6827ENV";
+		public static String SysLT6827VALUE = "STIPLAD_LITEN";
+		public static String SysLT6827RENV = "SysLT6827RENV";
+		public static String SysLT6827RVALUE = "0.7";
+		public static String SysCol6827ENV = "SysCol6827ENV";
+		public static String SysCol6827VALUE = "250";
+		public static String SysLTW6827ENV = "SysLTW6827ENV";
+		public static String SysLTW6827VALUE = "070.00mm";
+		public static String SysName6828ENV = "SysName6828ENV";
+		public static String SysName6828VALUE = "11.8 SEKTIONSSTREK";
+		public static String LayCol6828ENV = "LayCol6828ENV";
+		public static String LayCol6828VALUE = "132";
+		public static String LayDetD6828ENV = "LayDetD6828ENV";
+		public static String LayDetD6828VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6828ENV = "LayColD6828ENV";
+		public static String LayColD6828VALUE = "30";
+		public static String LayLT6828ENV = "LayLT6828ENV";
+		public static String LayLT6828VALUE = "Hidden2";
+		public static String SysLT6828ENV = "SysLT6828ENV";
+		public static String SysLT6828VALUE = "STIPLAD_LITEN";
+		public static String SysLT6828RENV = "SysLT6828RENV";
+		public static String SysLT6828RVALUE = "0.7";
+		public static String SysCol6828ENV = "SysCol6828ENV";
+		public static String SysCol6828VALUE = "250";
+		public static String SysLTW6828ENV = "SysLTW6828ENV";
+		public static String SysLTW6828VALUE = "070.00mm";
+		public static String SysName6829ENV = "SysName6829ENV";
+		public static String SysName6829VALUE = "11.9 DETALJER URTAG";
+		public static String LayCol6829ENV = "LayCol6829ENV";
+		public static String LayCol6829VALUE = "8";
+		public static String LayDetD6829ENV = "LayDetD6829ENV";
+		public static String LayDetD6829VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD6829ENV = "LayColD6829ENV";
+		public static String LayColD6829VALUE = "30";
+		public static String LayLT6829ENV = "LayLT6829ENV";
+		public static String LayLT6829VALUE = "Continuous";
+		public static String SysLT6829ENV = "SysLT6829ENV";
+		public static String SysLT6829VALUE = "STIPLAD";
+		public static String SysLT6829RENV = "SysLT6829RENV";
+		public static String SysLT6829RVALUE = "Standard";
+		public static String SysCol6829ENV = "SysCol6829ENV";
+		public static String SysCol6829VALUE = "40";
+		public static String SysLTW6829ENV = "SysLTW6829ENV";
+		public static String SysLTW6829VALUE = "018.00mm";
+		public static String SysName68210ENV = "SysName68210ENV";
+		public static String SysName68210VALUE = "11.10 ACCESSOIARER";
+		public static String LayCol68210ENV = "LayCol68210ENV";
+		public static String LayCol68210VALUE = "132";
+		public static String LayDetD68210ENV = "LayDetD68210ENV";
+		public static String LayDetD68210VALUE = "SPJUT_MARKERID_DRAGET";
+		public static String LayColD68210ENV = "LayColD68210ENV";
+		public static String LayColD68210VALUE = "30";
+		public static String LayLT68210ENV = "LayLT68210ENV";
+		public static String LayLT68210VALUE = "Continuous";
+		public static String SysLT68210ENV = "SysLT68210ENV";
+		public static String SysLT68210VALUE = "STIPLAD";
+		public static String SysLT68210RENV = "SysLT68210RENV";
+		public static String SysLT68210RVALUE = "Standard";
+		public static String SysCol68210ENV = "SysCol68210ENV";
+		public static String SysCol68210VALUE = "40";
+		public static String SysLTW68210ENV = "SysLTW68210ENV";
+		public static String SysLTW68210VALUE = "018.00mm";
+		public static String IxdeRoTELEENV = "IxdeRoTELEENV";
+		/// <summary>
+		/// The only default here that is not a literal, so its text cannot be seen in this file and
+		/// can change with the resource file alone. The read runs when the type is initialised.
+		/// With no static constructor, that can happen at any point up to the first use of a
+		/// Properties member. If it throws, the type fails to initialise, and every later use of
+		/// Properties, Load included, throws TypeInitializationException.
+		/// </summary>
+		public static String IxdeRoTELEVALUE = iutility.Resources.IXDERO_TELE;
+		/// <summary>
+		/// These have no initialiser and start null. Nothing in this class body assigns them, so
+		/// readers must allow for null until some other code sets them.
+		/// </summary>
+		public static String HOME_DIR;
+		public static String LOG_DIR;
+		public static String LOG_FILE_SQL;
+		public static String LOG_FILE_TRACE;
+		public static String LOG_FILE_ERROR;
+		/// <summary>
+		/// Starts at 0, as does LOG_MAX_FILES, until assigned elsewhere.
+		/// </summary>
+		public static int LOG_MAX_FILE_SIZE;
+		public static int LOG_MAX_FILES;
+		/// <summary>
+		/// All LOG_NEED flags start false.
+		/// </summary>
+		public static Boolean LOG_NEED_DEBUG;
+		public static Boolean LOG_NEED_TRACE;
+		public static Boolean LOG_NEED_ERROR;
+		public static Boolean LOG_NEED_SQL;
+		public static Boolean LOG_NEED_CONSOLE;
+		/// <summary>
+		/// These contact and address strings start null, like the paths above.
+		/// </summary>
+		public static string SMTP_SERVER_ADDRESS;
+		public static string ADMIN_MAIL_ADDRESS;
+		public static string HOST_ADDRESS;
+		public static string CONTACT_NO;
+
+		/// <summary>
+		/// Null until the first Load. Get, GetInt and Clear use it without a check, so calling any
+		/// of them before Load throws NullReferenceException. No lock guards it, so a Load on one
+		/// thread while another thread reads gives no ordering guarantee.
+		/// </summary>
+		private static PropertyBag prop;
+
+		///<summary>
+		///  Load the properties and set the default values above
+		///</summary>
+		public static void Load(string sFilePath)
+		{
+			// The new bag goes into prop before it is filled. While prop.Load is still running, a
+			// Get, GetInt or Clear (from another thread, or from code that prop.Load calls)
+			// reaches this new, partly filled bag and not the earlier one. If prop.Load throws,
+			// prop still points at the new bag, so values from an earlier Load are lost either
+			// way. Each call to Load discards the previous bag and everything in it.
+			prop = new PropertyBag();
+
+			// Properties has only static members, so one fresh instance is the same as any other.
+			// sFilePath is passed through unchecked here, so a null or unreadable path fails, if
+			// at all, inside prop.Load.
+			prop.Load(new Properties(), sFilePath);
+		}
+
+		/// <summary>
+		/// Throws NullReferenceException before Load. Nothing in this method falls back to the
+		/// matching ...VALUE field; the result for a key the bag lacks is whatever PropertyBag.Get
+		/// returns.
+		/// </summary>
+		public static string Get(string sKey)
+		{
+			return prop.Get(sKey);
+		}
+
+		/// <summary>
+		/// Throws NullReferenceException before Load. Only keys whose text is a plain whole number,
+		/// such as "100" or "250", fit an int result; "2.5", "0.7" and "018.00mm" do not.
+		/// </summary>
+		public static int GetInt(string sKey)
+		{
+			return prop.GetInt(sKey);
+		}
+
+		/// <summary>
+		/// Throws NullReferenceException before Load. Afterwards prop is still the same non-null
+		/// bag, so later Get calls reach the cleared bag; a later Load replaces it with a new one.
+		/// </summary>
+		public static void Clear()
+		{
+			prop.Clear();
+		}
+	}
+}

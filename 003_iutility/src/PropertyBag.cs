@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Reflection;
+
+namespace iutility
+{
+	public class PropertyBag
+	{
+		private DataMap dm	= new DataMap();
+
+		public string Get(string sKey)
+		{
+			return(dm.GetStrParam(sKey));
+		}
+
+		public int GetInt(string sKey)
+		{
+			return(dm.GetIntParam(sKey));
+		}
+
+		public void Clear()
+		{
+			if(dm != null)
+			{
+				dm.Clear();
+				// The bag is unusable afterwards, since dm stays null.
+				dm = null;
+			}
+		}
+
+		public void Load(object oTo, string sFilePath)
+		{
+			FileStream	fs	= null;
+
+			try
+			{
+				XmlDocument doc	= new XmlDocument();
+				// Stops the parser from fetching external DTDs or entities.
+				doc.XmlResolver	= null;
+
+				fs	= new FileStream(sFilePath, FileMode.Open, FileAccess.Read);
+
+				doc.Load(fs);
+
+				fs.Close();
+
+				LoadToDataMap(doc);
+
+				SetToProperty(oTo);
+			}
+			catch (FileNotFoundException e)
+			{
+				throw new SystemException("HTWPCE002", e);
+			}
+			catch (XmlException e)
+			{
+				throw new SystemException("HTWPCE003", e);
+			}
+			catch (Exception e)
+			{
+				throw new SystemException("HTWPCE001", e);
+			}
+			finally
+			{
+				if(fs != null)
+				{
+					fs.Close();
+				}
+			}
+		}
+
+		private void LoadToDataMap(XmlDocument doc)
+		{
+			LoadToDataMap(doc.DocumentElement, "");
+		}
+
+		private void LoadToDataMap(XmlNode n, string sParent)
+		{
+			XmlAttributeCollection	attr	= n.Attributes;
+
+			if(attr != null)
+			{
+				foreach(XmlAttribute a in attr)
+				{
+					// No separator before attribute names: attribute id on B becomes key "Bid".
+					LoadToDataMap(sParent + a.Name, a.Value);
+					
+					if(a.Name.ToLower().EndsWith(@"env"))
+					{
+						// Also keys the value by itself, e.g. dev on aENV gives "devaENV".
+						LoadToDataMap(a.Value + a.Name, a.Value);
+					}
+
+					if(a.Name.ToLower().EndsWith(@"value"))
+					{
+						// Needs an ENV attribute on the same element; without one this throws and
+						// Load reports HTWPCE001.
+						LoadToDataMap(n.Attributes[@"ENV"].Value + @"VALUE", a.Value);
+					}
+				}
+			}
+
+			foreach(XmlNode child in n.ChildNodes)
+			{
+				if(child.NodeType.Equals(XmlNodeType.Comment))
+				{
+					continue;
+				}
+				else if(child.NodeType.Equals(XmlNodeType.Text))
+				{
+					LoadToDataMap(sParent, child.InnerText);
+				}
+				else
+				{
+					if(sParent.Length == 0)
+					{
+						LoadToDataMap(child, child.Name);
+					}
+					else
+					{
+						// The root name is not part of keys: under root, <B><C>x</C></B> stores
+						// "x" as "B_C".
+						LoadToDataMap(child, sParent + @"_" + child.Name);
+					}
+				}
+			}
+		}
+
+		private void LoadToDataMap(string sName, string sValue)
+		{
+			// The first value stored under a key wins; later duplicates are ignored.
+			if(dm.GetParam(sName) == null)
+			{
+				dm.SetParam(sName, sValue);
+			}
+		}
+
+		private void SetToProperty(object to)
+		{
+			Type			t		= to.GetType();
+			// Only static fields are filled, so the instance passed in serves only to name its
+			// type.
+			FieldInfo[]		pis		= t.GetFields(BindingFlags.Public | BindingFlags.Static);
+
+			for(int j=0;j<pis.Length;j++)
+			{
+				if(pis[j].FieldType == typeof(double))
+				{
+					if(!dm.IsEmpty(pis[j].Name)) pis[j].SetValue(t, dm.GetDoubleParam(pis[j].Name));
+				}
+
+				if(pis[j].FieldType == typeof(int))
+				{
+					if(!dm.IsEmpty(pis[j].Name)) pis[j].SetValue(t, dm.GetIntParam(pis[j].Name));
+				}
+				else if(pis[j].FieldType == typeof(string))
+				{
+					if(!dm.IsEmpty(pis[j].Name)) pis[j].SetValue(t, dm.GetStrParam(pis[j].Name));
+				}
+				else if(pis[j].FieldType == typeof(bool))
+				{
+					if(!dm.IsEmpty(pis[j].Name))
+					{
+						// Only the exact text "1" gives true; any other non-empty text gives
+						// false.
+						if(@"1".Equals(dm.GetStrParam(pis[j].Name)))
+						{
+							pis[j].SetValue(t, true);
+						}
+						else
+						{
+							pis[j].SetValue(t, false);
+						}
+					}
+				}
+			}
+		}
+
+	}
+}
