@@ -24,8 +24,6 @@ namespace iutility
 			if(dm != null)
 			{
 				dm.Clear();
-				// The bag is unusable afterwards, since dm stays null.
-				dm = null;
 			}
 		}
 
