@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.IO;
 using iutility.CADBL;
 using Teigha.DatabaseServices;
-using acadTree;
 using System.Runtime.InteropServices;
 using System.Security;
 namespace iutility
@@ -326,7 +325,7 @@ namespace iutility
         }
         /// <summary>
         /// A new CADApp is made on every call, and GblVal.CADApp is always overwritten with the
-        /// result. A ParentModuleName other than "acad" or "icad" sets it to null.
+        /// result. A ParentModuleName other than "acad", "icad" or "bcad" sets it to null.
         /// </summary>
         public static ICADApplication GetCADApp()
         {
@@ -341,6 +340,10 @@ namespace iutility
             else if (GblVal.ParentModuleName.ToLower() == "icad")
             {
                 capp = ixdero.Get(CADApplicationType.icad);
+            }
+            else if (GblVal.ParentModuleName.ToLower() == "bcad")
+            {
+                capp = ixdero.Get(CADApplicationType.bcad);
             }
             GblVal.CADApp = capp;
             return capp;

@@ -15,7 +15,6 @@ using System.Windows.Forms;
 using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using System.Runtime.InteropServices;
-using iutility.MiscCADFunctions;
 using Exception = System.Exception;
 
 namespace iutility.CADBL

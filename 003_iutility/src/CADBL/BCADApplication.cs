@@ -206,6 +206,7 @@ namespace iutility.CADBL
             }
         }
 
+        [Teigha.Runtime.LispFunction("c:teledshowicondialog")]
         public static ResultBuffer teledshowicondialog(ResultBuffer rbfArgs)
         {
             if (rbfArgs != null)
@@ -1508,6 +1509,7 @@ namespace iutility.CADBL
                 Form1 form = new Form1();
                 form.ShowDialog();
                 Document = App.Documents.Open(filename);
+                Document.EndPlot += Document_EndPlot;
 
                 // The plot stamp is written and saved before any plot settings are changed.
                 if (layoutconfig.PlotDateTime) PlotStamp();
@@ -2305,6 +2307,18 @@ namespace iutility.CADBL
         }
         public override void UnLoadIxdeRoTELE()
         {
+        }
+        public override void RunCommand(string command)
+        {
+            App.ActiveDocument.SendCommand(command);
+        }
+        public override void SaveAsDrawing(string filename)
+        {
+            ((IAcadDocument)App.ActiveDocument).Close(true, filename);
+        }
+        public override bool IsPlotFinished(string filename)
+        {
+            return GblVal.PlotStatus.ContainsKey(filename) && GblVal.PlotStatus[filename];
         }
         private void ReadAttributeDataSTYCKLISTA(DataMap returndm)
         {

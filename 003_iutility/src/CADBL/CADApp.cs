@@ -16,6 +16,8 @@ namespace iutility.CADBL
                     return new AutoCADApplication();
                 case (CADApplicationType.icad):
                     return new IntelliCADApplication();
+                case (CADApplicationType.bcad):
+                    return new BCADApplication();
                 default:
                     throw new ApplicationException(string.Format("Application '{0}' cannot be created",apptype.ToString()));
             }

@@ -1,9 +1,7 @@
 using System;
 using Teigha.DatabaseServices;
 using System.Windows.Forms;
-using Teigha.Colors;
 
-using Teigha.Runtime;
 
 namespace iutility.CADBL
 {
@@ -14,6 +12,7 @@ namespace iutility.CADBL
         /// </summary>
         public void Initialize()
         {
+            GblVal.ParentModuleName = "icad";
             try
             {
                 HostApplicationServices hostApplicationServices = HostApplicationServices.Current;

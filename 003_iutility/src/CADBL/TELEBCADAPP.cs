@@ -1,0 +1,16 @@
+namespace iutility.CADBL
+{
+    /// <summary>
+    /// Runs when BricsCAD loads this extension.
+    /// </summary>
+    public class TELEBCADAPP : Teigha.Runtime.IExtensionApplication
+    {
+        public void Initialize()
+        {
+            GblVal.ParentModuleName = "bcad";
+        }
+        public void Terminate()
+        {
+        }
+    }
+}
