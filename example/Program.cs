@@ -1,8 +1,49 @@
-// The example host: loads the plug-in as a CAD program does and calls its LISP functions.
+// The example host: does a CAD program's part and no more. It loads the plug-in into one host
+// stand-in (calls that host's start) and calls the plug-in's LISP functions as the command line does:
+//   mono example.exe acad c:teleopen drawing.dwg
+// With "xsl" it opens the attribute-mapping dialog, as a host command would:
+//   mono example.exe xsl source.xml target.xml mapping.mapg
+using System;
+using System.Linq;
+using System.Reflection;
+using iutility.CADBL;
+
 public static class Program
 {
+    [STAThread]
     public static int Main(string[] args)
     {
+        if (args[0] == "xsl")
+        {
+            new XSLBuilder.XSLMapper { SourceXML = args[1], TargetXML = args[2], MappingFileName = args[3] }.ShowDialog();
+            return 0;
+        }
+        string runtime = args[0] == "acad" ? "Autodesk.AutoCAD" : "Teigha";
+        Type start = typeof(ICADApplication).Assembly.GetType("iutility.CADBL.TELE" + args[0].ToUpper() + "APP");
+        start.GetMethod("Initialize").Invoke(Activator.CreateInstance(start), null);
+
+        Assembly host = start.GetInterfaces()[0].Assembly;
+        Type typedValue = host.GetType(runtime + ".DatabaseServices.TypedValue");
+        Type resultBuffer = host.GetType(runtime + ".DatabaseServices.ResultBuffer");
+        MethodInfo function = typeof(ICADApplication).Assembly.GetTypes().SelectMany(t => t.GetMethods())
+            .First(m => m.GetCustomAttributes().Any(a => a.GetType().Name == "LispFunctionAttribute"
+                && a.GetType().Namespace == runtime + ".Runtime"
+                && string.Equals((string)a.GetType().GetProperty("GlobalName").GetValue(a), args[1], StringComparison.OrdinalIgnoreCase)));
+
+        Array values = Array.CreateInstance(typedValue, args.Length - 2);
+        for (int i = 2; i < args.Length; i++)
+        {
+            values.SetValue(Activator.CreateInstance(typedValue, 5005, args[i]), i - 2);
+        }
+        object target = function.IsStatic ? null : Activator.CreateInstance(function.DeclaringType);
+        object result = function.Invoke(target, new[] { Activator.CreateInstance(resultBuffer, new object[] { values }) });
+        if (result != null)
+        {
+            foreach (object value in (Array)resultBuffer.GetMethod("AsArray").Invoke(result, null))
+            {
+                Console.WriteLine(typedValue.GetProperty("Value").GetValue(value));
+            }
+        }
         return 0;
     }
 }
