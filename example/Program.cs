@@ -44,6 +44,10 @@ public static class Program
                 Console.WriteLine(typedValue.GetProperty("Value").GetValue(value));
             }
         }
+        if (CadModel.CadHost.ActiveDocument != null)
+        {
+            Console.WriteLine("Aktiv ritning: " + CadModel.CadHost.ActiveDocument.FileName);
+        }
         return 0;
     }
 }
