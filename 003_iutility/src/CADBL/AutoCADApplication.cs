@@ -15,7 +15,6 @@ using System.Windows.Forms;
 using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using System.Runtime.InteropServices;
-using iutility.MiscCADFunctions;
 using Exception = System.Exception;
 
 namespace iutility.CADBL
@@ -1079,7 +1078,7 @@ namespace iutility.CADBL
                                 if (dwgdata.Keys.Contains(att.TagString))
                                 {
                                     GblVal.AppendLog("attribute name " + att.TagString + " : value = " + dwgdata.GetStrParam(att.TagString));
-                                    if (att.TagString.ToLower().Trim() == "blankettyp" || dwgdata.GetStrParam(att.TagString).ToUpper().Contains("BLANKETT") || dwgdata.GetStrParam(att.TagString).ToUpper().Contains("DRIFT")
+                                    if (att.TagString.ToLower().Trim() != "blankettyp" || dwgdata.GetStrParam(att.TagString).ToUpper().Contains("BLANKETT") || dwgdata.GetStrParam(att.TagString).ToUpper().Contains("DRIFT")
                                         || dwgdata.GetStrParam(att.TagString).ToUpper().Contains("ANLÄGGNINGSINTYG DATANÄT"))
                                     {
                                         try
@@ -1115,8 +1114,8 @@ namespace iutility.CADBL
                                     }
                                     else
                                     {
-                                        // Values of any other kind keep only the text before the
-                                        // first space, for example "B-12 plan" becomes "B-12".
+                                        // A BLANKETTYP value naming no form type keeps only the text
+                                        // before the first space, for example "B-12 plan" becomes "B-12".
                                         string pattern = dwgdata.GetStrParam(att.TagString);
                                         attvalue = pattern.Split(' ').First();
                                     }
@@ -1934,9 +1933,8 @@ namespace iutility.CADBL
             {
                 for (int i = 0; i < this.Document.ModelSpace.Count; i++)
                 {
-                    // Items are tested against IntelliCAD.BlockInsert. Entities of other types
-                    // give null and are skipped.
-                    IntelliCAD.BlockInsert attblock = this.Document.ModelSpace.Item(i) as IntelliCAD.BlockInsert;
+                    // Entities other than block references give null and are skipped.
+                    WEC.AcadBlockReference attblock = this.Document.ModelSpace.Item(i) as WEC.AcadBlockReference;
                     if (attblock != null)
                     {
                         switch (attblock.Name.ToLower().Trim())
