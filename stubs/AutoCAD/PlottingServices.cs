@@ -103,6 +103,7 @@ namespace Autodesk.AutoCAD.PlottingServices
     {
         private string fileName;
         private bool plotToFile;
+        private PlotInfo page;
 
         public void BeginPlot(object plotProgressDialog, object parameters)
         {
@@ -116,10 +117,8 @@ namespace Autodesk.AutoCAD.PlottingServices
 
         public void BeginPage(PlotPageInfo pageInfo, PlotInfo plotInfo, bool lastPage, object parameters)
         {
-            PageInfo = plotInfo;
+            page = plotInfo;
         }
-
-        private PlotInfo PageInfo;
 
         public void BeginGenerateGraphics(object parameters)
         {
@@ -132,11 +131,11 @@ namespace Autodesk.AutoCAD.PlottingServices
         /// <summary>Writes the page's layout, with the override settings if given, to the plot file.</summary>
         public void EndPage(object parameters)
         {
-            CadLayout layout = (CadLayout)PageInfo.Layout.Target;
-            CadPlotSettings settings = PageInfo.OverrideSettings != null ? PageInfo.OverrideSettings.Settings : layout.Plot;
+            CadLayout layout = (CadLayout)page.Layout.Target;
+            CadPlotSettings settings = page.OverrideSettings != null ? page.OverrideSettings.Settings : layout.Plot;
             if (plotToFile)
             {
-                CadHost.PlotToFile(fileName, PageInfo.Layout.Drawing, layout.Name, settings);
+                CadHost.PlotToFile(fileName, page.Layout.Drawing, layout.Name, settings);
             }
         }
 
