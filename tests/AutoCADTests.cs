@@ -440,6 +440,7 @@ public class AutoCADTests : IDisposable
         CadDrawing current = OpenCurrent();
         current.Layout("Model").Plot.ConfigName = GblVal.dwg2pdfpc3;
         current.PageSetups.Add(new CadPlotSettings { Name = "A3 pdf" });
+        CadHost.PlotStyleTables = new List<string> { "acad.ctb", "monochrome.ctb", "acad.stb" };
 
         string[] devices = (string[])DLLWraper.GetPlotDeviceNames();
         List<string> setups = DLLWraper.GetPlotConfigurationNameList();
@@ -463,6 +464,7 @@ public class AutoCADTests : IDisposable
     {
         OpenCurrent();
         CadHost.Environment["PSTYLEPOLICY"] = "0";
+        CadHost.PlotStyleTables = new List<string> { "acad.ctb", "acad.stb" };
 
         Assert.Equal(new[] { "acad.stb" }, (string[])DLLWraper.GetPlotStyleTableNames());
         Assert.Equal("Normal", CadHost.Environment["DEFLPLSTYLE"]);
