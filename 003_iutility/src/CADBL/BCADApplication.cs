@@ -11,7 +11,6 @@ using BricscadApp;
 using BricscadDb;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
-using Teigha.Geometry;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.InteropServices;
