@@ -56,12 +56,16 @@ namespace BricscadApp
     public interface IAcadDocument
     {
         void Close(object SaveChanges = null, object FileName = null);
-        void SaveAs(string FullFileName, object SaveAsType = null, object SecurityParams = null);
     }
+
+    public delegate void _DAcadDocumentEvents_EndPlotEventHandler(string DrawingName);
 
     /// <summary>An open drawing of the host.</summary>
     public class AcadDocument : IAcadDocument
     {
+        /// <summary>Raised when a plot of the drawing has ended, with the drawing's full name.</summary>
+        public event _DAcadDocumentEvents_EndPlotEventHandler EndPlot;
+
         internal readonly CadDrawing Drawing;
 
         internal AcadDocument(CadDrawing drawing)
@@ -148,7 +152,12 @@ namespace BricscadApp
 
         public AcadPlot Plot
         {
-            get { return new AcadPlot(Drawing); }
+            get { return new AcadPlot(this); }
+        }
+
+        internal void OnEndPlot()
+        {
+            if (EndPlot != null) EndPlot(Drawing.FileName);
         }
 
         /// <summary>The command goes to the host's command line.</summary>
@@ -160,11 +169,6 @@ namespace BricscadApp
         public void Save()
         {
             Drawing.Save(Drawing.FileName);
-        }
-
-        public void SaveAs(string FullFileName, object SaveAsType = null, object SecurityParams = null)
-        {
-            Drawing.Save(FullFileName);
         }
 
         /// <summary>Closes the document, saving it first (under FileName when given) if SaveChanges is true.</summary>
@@ -190,12 +194,14 @@ namespace BricscadApp
     /// <summary>Plots layouts of a drawing to a device.</summary>
     public class AcadPlot
     {
+        private readonly AcadDocument document;
         private readonly CadDrawing drawing;
         private string[] layouts;
 
-        internal AcadPlot(CadDrawing drawing)
+        internal AcadPlot(AcadDocument document)
         {
-            this.drawing = drawing;
+            this.document = document;
+            drawing = document.Drawing;
         }
 
         public int NumberOfCopies { get; set; }
@@ -224,6 +230,7 @@ namespace BricscadApp
                     CadHost.PlotToFile(output, drawing, name, settings);
                 }
             }
+            document.OnEndPlot();
             return true;
         }
     }
