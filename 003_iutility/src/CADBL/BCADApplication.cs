@@ -1927,7 +1927,7 @@ namespace iutility.CADBL
                 ((IAcadDocument)Document).Close(true, filename);
                 // Any exception closes the drawing with saving and returns this string instead of
                 // "true".
-                return "flase";
+                return "false";
             }
             #endregion
 
