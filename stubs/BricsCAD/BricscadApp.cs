@@ -30,7 +30,7 @@ namespace BricscadApp
     public class AcadDocuments
     {
         /// <summary>Opens the drawing (or takes it when already open) and makes it the active document.</summary>
-        public AcadDocument Open(string Name, object ReadOnly = null, object Password = null)
+        public AcadDocument Open(string Name)
         {
             return new AcadDocument(CadHost.OpenDocument(Name));
         }
@@ -55,7 +55,7 @@ namespace BricscadApp
 
     public interface IAcadDocument
     {
-        void Close(object SaveChanges = null, object FileName = null);
+        void Close(object SaveChanges, object FileName = null);
     }
 
     public delegate void _DAcadDocumentEvents_EndPlotEventHandler(string DrawingName);
@@ -172,9 +172,9 @@ namespace BricscadApp
         }
 
         /// <summary>Closes the document, saving it first (under FileName when given) if SaveChanges is true.</summary>
-        public void Close(object SaveChanges = null, object FileName = null)
+        public void Close(object SaveChanges, object FileName = null)
         {
-            if (SaveChanges != null && Convert.ToBoolean(SaveChanges))
+            if (Convert.ToBoolean(SaveChanges))
             {
                 Drawing.Save(FileName == null ? Drawing.FileName : Convert.ToString(FileName));
             }
@@ -215,16 +215,13 @@ namespace BricscadApp
         /// Plots the chosen layouts (or the active one) with their settings on the device given. The
         /// device's output goes where the IxdeRo PDF Writer is told to write it (its OutputFile value).
         /// </summary>
-        public bool PlotToDevice(object plotConfig = null)
+        public bool PlotToDevice(object plotConfig)
         {
             string output = Registry.CurrentUser.OpenSubKey("SOFTWARE\\IxdeRo PDF Writer")?.GetValue("OutputFile") as string;
             foreach (string name in layouts ?? new[] { drawing.ActiveLayout.Name })
             {
                 CadPlotSettings settings = drawing.Layout(name).Plot.Copy();
-                if (plotConfig != null)
-                {
-                    settings.ConfigName = Convert.ToString(plotConfig);
-                }
+                settings.ConfigName = Convert.ToString(plotConfig);
                 if (output != null)
                 {
                     CadHost.PlotToFile(output, drawing, name, settings);

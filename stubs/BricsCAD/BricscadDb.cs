@@ -58,7 +58,7 @@ namespace BricscadDb
     {
         int Count { get; }
         AcadEntity Item(object Index);
-        AcadBlockReference InsertBlock(object InsertionPoint, string Name, double Xscale, double Yscale, double Zscale, double Rotation, object Password = null);
+        AcadBlockReference InsertBlock(object InsertionPoint, string Name, double Xscale, double Yscale, double Zscale, double Rotation);
     }
 
     /// <summary>A block: its entities, in drawing order.</summary>
@@ -93,7 +93,7 @@ namespace BricscadDb
         /// Inserts a block reference. Name is a block of the drawing, or a drawing file, whose model
         /// space then becomes a block named after the file.
         /// </summary>
-        public AcadBlockReference InsertBlock(object InsertionPoint, string Name, double Xscale, double Yscale, double Zscale, double Rotation, object Password = null)
+        public AcadBlockReference InsertBlock(object InsertionPoint, string Name, double Xscale, double Yscale, double Zscale, double Rotation)
         {
             string blockname = Name;
             if (File.Exists(Name))
@@ -394,7 +394,7 @@ namespace BricscadDb
 
     public interface IAcadPlotConfigurations
     {
-        AcadPlotConfiguration Add(string Name, object ModelType = null);
+        AcadPlotConfiguration Add(string Name);
     }
 
     public class AcadPlotConfigurations : IAcadPlotConfigurations, IEnumerable
@@ -407,12 +407,12 @@ namespace BricscadDb
         }
 
         /// <summary>Adds a named page setup, or gives the one of that name.</summary>
-        public AcadPlotConfiguration Add(string Name, object ModelType = null)
+        public AcadPlotConfiguration Add(string Name)
         {
             CadPlotSettings settings = drawing.PageSetups.FirstOrDefault(p => p.Name == Name);
             if (settings == null)
             {
-                settings = new CadPlotSettings { Name = Name, ModelType = ModelType != null && Convert.ToBoolean(ModelType) };
+                settings = new CadPlotSettings { Name = Name };
                 drawing.PageSetups.Add(settings);
             }
             return new AcadPlotConfiguration(drawing, settings);
