@@ -11,7 +11,6 @@ using BricscadApp;
 using BricscadDb;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
-using Teigha.Geometry;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.InteropServices;
@@ -1928,7 +1927,7 @@ namespace iutility.CADBL
                 ((IAcadDocument)Document).Close(true, filename);
                 // Any exception closes the drawing with saving and returns this string instead of
                 // "true".
-                return "flase";
+                return "false";
             }
             #endregion
 
