@@ -20,11 +20,7 @@ using Microsoft.Win32;
 //teigha
 using System.Diagnostics;
 using System.IO;
-using Teigha.Core;
-using Teigha.GraphicsSystem;
 using Teigha.DatabaseServices;
-using Teigha.Geometry;
-using Teigha.Colors;
 using System.Runtime.InteropServices;
 using IcAp = IntelliCAD.ApplicationServices.Core.Application;
 using Entity = IntelliCAD.Entity;
