@@ -802,6 +802,7 @@ namespace iutility.CADBL
             // FILEDIA is set to 0 before saving so that the save runs without a file dialog.
             Document.SetVariable("FILEDIA", 0);
             Document.Save();
+            Document.SetVariable("FILEDIA", filediatorestore);
 
             if (GblVal.CloseNewDrawing)
             {
