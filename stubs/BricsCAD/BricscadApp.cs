@@ -30,7 +30,7 @@ namespace BricscadApp
     public class AcadDocuments
     {
         /// <summary>Opens the drawing (or takes it when already open) and makes it the active document.</summary>
-        public AcadDocument Open(string Name, object ReadOnly = null, object Password = null)
+        public AcadDocument Open(string Name)
         {
             return new AcadDocument(CadHost.OpenDocument(Name));
         }
@@ -55,13 +55,17 @@ namespace BricscadApp
 
     public interface IAcadDocument
     {
-        void Close(object SaveChanges = null, object FileName = null);
-        void SaveAs(string FullFileName, object SaveAsType = null, object SecurityParams = null);
+        void Close(object SaveChanges, object FileName = null);
     }
+
+    public delegate void _DAcadDocumentEvents_EndPlotEventHandler(string DrawingName);
 
     /// <summary>An open drawing of the host.</summary>
     public class AcadDocument : IAcadDocument
     {
+        /// <summary>Raised when a plot of the drawing has ended, with the drawing's full name.</summary>
+        public event _DAcadDocumentEvents_EndPlotEventHandler EndPlot;
+
         internal readonly CadDrawing Drawing;
 
         internal AcadDocument(CadDrawing drawing)
@@ -148,7 +152,12 @@ namespace BricscadApp
 
         public AcadPlot Plot
         {
-            get { return new AcadPlot(Drawing); }
+            get { return new AcadPlot(this); }
+        }
+
+        internal void OnEndPlot()
+        {
+            if (EndPlot != null) EndPlot(Drawing.FileName);
         }
 
         /// <summary>The command goes to the host's command line.</summary>
@@ -162,15 +171,10 @@ namespace BricscadApp
             Drawing.Save(Drawing.FileName);
         }
 
-        public void SaveAs(string FullFileName, object SaveAsType = null, object SecurityParams = null)
-        {
-            Drawing.Save(FullFileName);
-        }
-
         /// <summary>Closes the document, saving it first (under FileName when given) if SaveChanges is true.</summary>
-        public void Close(object SaveChanges = null, object FileName = null)
+        public void Close(object SaveChanges, object FileName = null)
         {
-            if (SaveChanges != null && Convert.ToBoolean(SaveChanges))
+            if (Convert.ToBoolean(SaveChanges))
             {
                 Drawing.Save(FileName == null ? Drawing.FileName : Convert.ToString(FileName));
             }
@@ -190,12 +194,14 @@ namespace BricscadApp
     /// <summary>Plots layouts of a drawing to a device.</summary>
     public class AcadPlot
     {
+        private readonly AcadDocument document;
         private readonly CadDrawing drawing;
         private string[] layouts;
 
-        internal AcadPlot(CadDrawing drawing)
+        internal AcadPlot(AcadDocument document)
         {
-            this.drawing = drawing;
+            this.document = document;
+            drawing = document.Drawing;
         }
 
         public int NumberOfCopies { get; set; }
@@ -209,21 +215,19 @@ namespace BricscadApp
         /// Plots the chosen layouts (or the active one) with their settings on the device given. The
         /// device's output goes where the IxdeRo PDF Writer is told to write it (its OutputFile value).
         /// </summary>
-        public bool PlotToDevice(object plotConfig = null)
+        public bool PlotToDevice(object plotConfig)
         {
             string output = Registry.CurrentUser.OpenSubKey("SOFTWARE\\IxdeRo PDF Writer")?.GetValue("OutputFile") as string;
             foreach (string name in layouts ?? new[] { drawing.ActiveLayout.Name })
             {
                 CadPlotSettings settings = drawing.Layout(name).Plot.Copy();
-                if (plotConfig != null)
-                {
-                    settings.ConfigName = Convert.ToString(plotConfig);
-                }
+                settings.ConfigName = Convert.ToString(plotConfig);
                 if (output != null)
                 {
                     CadHost.PlotToFile(output, drawing, name, settings);
                 }
             }
+            document.OnEndPlot();
             return true;
         }
     }
