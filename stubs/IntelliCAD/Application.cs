@@ -1,6 +1,5 @@
 // Stand-in for IntelliCAD: the automation application of the running host, its documents,
 // preferences and plot manager, over the shared drawing model (CadModel.CadHost).
-using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -65,7 +64,7 @@ namespace IntelliCAD
     }
 
     /// <summary>The open documents of the host.</summary>
-    public class Documents : IEnumerable
+    public class Documents
     {
         public int Count
         {
@@ -91,11 +90,6 @@ namespace IntelliCAD
         public Document Open(string fileName, bool readOnly)
         {
             return Document.For(CadHost.OpenDocument(fileName));
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return CadHost.Documents.Select(d => Document.For(d)).ToList().GetEnumerator();
         }
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for IntelliCAD: an open drawing (automation document) over the shared drawing model
 // (CadModel.CadDrawing), with its command line, system variables, spaces, layouts and tables.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

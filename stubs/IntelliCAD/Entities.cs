@@ -1,6 +1,5 @@
 // Stand-in for IntelliCAD: model space, paper space, blocks, block inserts and their attributes,
 // as views over the shared drawing model (CadModel.CadBlock, CadEntity, CadAttribute).
-using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
