@@ -20,11 +20,7 @@ using Microsoft.Win32;
 //teigha
 using System.Diagnostics;
 using System.IO;
-using Teigha.Core;
-using Teigha.GraphicsSystem;
 using Teigha.DatabaseServices;
-using Teigha.Geometry;
-using Teigha.Colors;
 using System.Runtime.InteropServices;
 using IcAp = IntelliCAD.ApplicationServices.Core.Application;
 using Entity = IntelliCAD.Entity;
@@ -806,6 +802,7 @@ namespace iutility.CADBL
             // FILEDIA is set to 0 before saving so that the save runs without a file dialog.
             Document.SetVariable("FILEDIA", 0);
             Document.Save();
+            Document.SetVariable("FILEDIA", filediatorestore);
 
             if (GblVal.CloseNewDrawing)
             {
