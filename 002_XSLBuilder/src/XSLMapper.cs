@@ -1160,7 +1160,7 @@ namespace XSLBuilder
 				nvc = nodeMappings;
 				nvc.Add("SourceXMLFile", m_SourceXMLFilePath);
 				nvc.Add("TargetXMLFile", m_TargetXMLFilePath);
-				Stream stream1 = File.Open(fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+				Stream stream1 = File.Open(fileName, FileMode.Create, FileAccess.ReadWrite);
 				sf.Serialize(stream1, nvc);
 				stream1.Flush();
 				stream1.Close();

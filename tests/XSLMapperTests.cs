@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Soap;
+using System.Text;
+using System.Windows.Forms;
+using XSLBuilder;
+using Xunit;
+
+// The mapping dialog (D1-D3), shown non-modally under Xvfb and driven through its own controls and handlers.
+public class XSLMapperTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "xslmapper-" + Guid.NewGuid().ToString("N"));
+    private readonly Action<string, string, string> savedPointer = XSLBuilder.GblVal.CopyAttributePointer;
+    private readonly List<string> copied = new List<string>();
+
+    public XSLMapperTests()
+    {
+        Directory.CreateDirectory(dir);
+        XSLBuilder.GblVal.CopyAttributePointer = (handle, tag, value) => copied.Add(handle + "|" + tag + "|" + value);
+    }
+
+    public void Dispose()
+    {
+        XSLBuilder.GblVal.CopyAttributePointer = savedPointer;
+        Directory.Delete(dir, true);
+    }
+
+    private string Xml(string name, string handle, string element, params string[] tagsAndValues)
+    {
+        StringBuilder sb = new StringBuilder("<Block handle=\"" + handle + "\" name=\"RAM\"><" + element + " drawing=\"A-101.dwg\" name=\"RAM\">");
+        for (int i = 0; i < tagsAndValues.Length; i += 2)
+        {
+            sb.Append("<Attribute tagstring=\"" + tagsAndValues[i] + "\" textstring=\"" + tagsAndValues[i + 1] + "\" />");
+        }
+        sb.Append("</" + element + "></Block>");
+        string path = Path.Combine(dir, name);
+        File.WriteAllText(path, sb.ToString(), Encoding.UTF8);
+        return path;
+    }
+
+    private XSLMapper Open()
+    {
+        XSLMapper form = new XSLMapper
+        {
+            SourceXML = Xml("source.xml", "2A1", "Source", "RITNINGSNR", "A-101", "BENÄMNING", "Elcentral plan 2", "DATUM", "2026-12-13"),
+            TargetXML = Xml("target.xml", "3F0", "Target", "RITNR", "", "BEN1", "", "DATUM", ""),
+            MappingFileName = Path.Combine(dir, "A-101.mapg")
+        };
+        form.Show();
+        Application.DoEvents();
+        return form;
+    }
+
+    private static TreeView Tree(Form form, string name)
+    {
+        return (TreeView)form.Controls.Find(name, true)[0];
+    }
+
+    private static TreeNode Leaf(TreeView tv, string text)
+    {
+        return tv.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == text);
+    }
+
+    private static void Raise(Control control, string onEvent, EventArgs e)
+    {
+        typeof(Control).GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+    }
+
+    // What a drag of a source node onto a target node delivers to the two trees.
+    private static void Drag(Form form, string sourceTag, string targetTag)
+    {
+        Application.DoEvents();
+        TreeView source = Tree(form, "tvSourceXML"), target = Tree(form, "tvTargetXML");
+        TreeNode node = Leaf(source, sourceTag), onto = Leaf(target, targetTag);
+        DataObject data = new DataObject(node);
+        Point at = target.PointToScreen(new Point(onto.Bounds.X + 2, onto.Bounds.Y + onto.Bounds.Height / 2));
+        Raise(source, "OnDragEnter", new DragEventArgs(data, 1, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.None));
+        Raise(target, "OnDragOver", new DragEventArgs(data, 1, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.None));
+        Raise(target, "OnDragDrop", new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+    }
+
+    private static void Click(Form form, string button)
+    {
+        ((Button)form.Controls.Find(button, true)[0]).PerformClick();
+        Application.DoEvents();
+    }
+
+    private string[] LispMappings()
+    {
+        return File.ReadAllLines(Path.Combine(dir, "A-101.lsp")).Where(l => l.StartsWith("(setq")).ToArray();
+    }
+
+    [Fact]
+    public void OpenShowsSourceAndTargetTreesAndCancelCloses()
+    {
+        XSLMapper form = Open();
+        TreeView source = Tree(form, "tvSourceXML"), target = Tree(form, "tvTargetXML");
+
+        Assert.Equal("2A1", source.Nodes[0].Text);
+        Assert.Equal("Source:RAM", source.Nodes[0].Nodes[0].Text);
+        Assert.Equal(new[] { "RITNINGSNR", "BENÄMNING", "DATUM" }, source.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+        Assert.Equal("3F0", target.Nodes[0].Text);
+        Assert.Equal("Target:RAM", target.Nodes[0].Nodes[0].Text);
+        Assert.Equal(new[] { "RITNR", "BEN1", "DATUM" }, target.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+        Click(form, "btnCancel");
+        Assert.True(form.IsDisposed);
+        Assert.False(File.Exists(Path.Combine(dir, "A-101.mapg")));
+        Assert.Empty(copied);
+    }
+
+    [Fact]
+    public void DragMapsRemoveUnmapsOneAndRemoveAllClearsEvery()
+    {
+        XSLMapper form = Open();
+        TreeView source = Tree(form, "tvSourceXML"), target = Tree(form, "tvTargetXML");
+
+        Drag(form, "RITNINGSNR", "RITNR");
+        Drag(form, "BENÄMNING", "BEN1");
+        Assert.Equal(1, Leaf(source, "RITNINGSNR").ImageIndex);
+        Assert.Equal(1, Leaf(target, "RITNR").ImageIndex);
+        Assert.Equal(0, Leaf(target, "DATUM").ImageIndex);
+
+        target.SelectedNode = Leaf(target, "RITNR");
+        target.ContextMenu.MenuItems[0].PerformClick();
+        Assert.Equal(0, Leaf(source, "RITNINGSNR").ImageIndex);
+        Assert.Equal(0, Leaf(target, "RITNR").ImageIndex);
+        Assert.Equal(1, Leaf(target, "BEN1").ImageIndex);
+
+        target.ContextMenu.MenuItems[1].PerformClick();
+        Assert.Equal(0, Leaf(source, "BENÄMNING").ImageIndex);
+        Assert.Equal(0, Leaf(target, "BEN1").ImageIndex);
+
+        // What is left after both removals is only what is mapped afterwards.
+        Drag(form, "DATUM", "DATUM");
+        Click(form, "btnOK");
+        Assert.Equal(1, LispMappings().Length);
+        Assert.Contains("(list \"DATUM\" \"DATUM\")", LispMappings()[0]);
+        Assert.Equal(new[] { "3F0|DATUM|2026-12-13" }, copied);
+    }
+
+    [Fact]
+    public void OkSavesMappingAndLispFilesAndCopiesSourceValuesIntoTargetBlock()
+    {
+        XSLMapper form = Open();
+        Drag(form, "RITNINGSNR", "RITNR");
+        Drag(form, "BENÄMNING", "BEN1");
+        Click(form, "btnOK");
+
+        Assert.True(form.IsDisposed);
+        NameValueCollection mapg;
+        using (FileStream fs = File.OpenRead(Path.Combine(dir, "A-101.mapg")))
+        {
+            mapg = (NameValueCollection)new SoapFormatter().Deserialize(fs);
+        }
+        Assert.Equal("2A1\\Source:RAM\\RITNINGSNR", mapg["3F0\\Target:RAM\\RITNR"]);
+        Assert.Equal("2A1\\Source:RAM\\BENÄMNING", mapg["3F0\\Target:RAM\\BEN1"]);
+        Assert.Equal(Path.Combine(dir, "source.xml"), mapg["SourceXMLFile"]);
+        Assert.Equal(Path.Combine(dir, "target.xml"), mapg["TargetXMLFile"]);
+
+        string[] lsp = File.ReadAllLines(Path.Combine(dir, "A-101.lsp"));
+        Assert.StartsWith("(defun mapping", lsp[0]);
+        Assert.Contains("(list \"RITNINGSNR\" \"RITNR\")", lsp[1]);
+        Assert.Contains("(list \"BENÄMNING\" \"BEN1\")", lsp[2]);
+        Assert.Equal(")", lsp[3]);
+        Assert.Equal(new[] { "3F0|RITNR|A-101", "3F0|BEN1|Elcentral plan 2" }, copied);
+    }
+
+    [Fact]
+    public void OkOverwritesALongerMappingFileOfAnEarlierRun()
+    {
+        XSLMapper form = Open();
+        Drag(form, "RITNINGSNR", "RITNR");
+        Drag(form, "BENÄMNING", "BEN1");
+        Click(form, "btnOK");
+        form = Open();
+        Drag(form, "DATUM", "DATUM");
+        Click(form, "btnOK");
+
+        NameValueCollection mapg;
+        using (FileStream fs = File.OpenRead(Path.Combine(dir, "A-101.mapg")))
+        {
+            mapg = (NameValueCollection)new SoapFormatter().Deserialize(fs);
+        }
+        Assert.Equal(new[] { "3F0\\Target:RAM\\DATUM", "SourceXMLFile", "TargetXMLFile" }, mapg.AllKeys);
+    }
+}
