@@ -29,7 +29,7 @@ namespace iutility
         public static object ICADWorkingDatabase;
         public static object ICADHostApplicationService;
         /// <summary>Stores title-block values read from a drawing in its project database.</summary>
-        public static Action<DataMap, string> updateDrawingData;
+        public static Action<DataMap, string> updateDrawingData = ProjectDatabase.UpdateDrawingData;
 
         public static void AppendLog(string message)
         {
