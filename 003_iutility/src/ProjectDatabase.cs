@@ -130,17 +130,17 @@ namespace iutility
             using (SqliteConnection connection = Open(projectfile, ProjectTables))
             using (SqliteTransaction transaction = connection.BeginTransaction())
             {
-                object dwg_lkey = Command(connection, "SELECT dwg_lkey FROM tdrawing WHERE FileName = ? COLLATE NOCASE AND SearchPath = ? COLLATE NOCASE", drawing.Name, drawing.DirectoryName).ExecuteScalar();
+                object dwg_lkey = Scalar(connection, "SELECT dwg_lkey FROM tdrawing WHERE FileName = ? COLLATE NOCASE AND SearchPath = ? COLLATE NOCASE", drawing.Name, drawing.DirectoryName);
                 if (dwg_lkey == null)
                 {
-                    Command(connection, "INSERT INTO tdrawing (FileName, SearchPath) VALUES (?, ?)", drawing.Name, drawing.DirectoryName).ExecuteNonQuery();
-                    dwg_lkey = Command(connection, "SELECT last_insert_rowid()").ExecuteScalar();
+                    Execute(connection, "INSERT INTO tdrawing (FileName, SearchPath) VALUES (?, ?)", drawing.Name, drawing.DirectoryName);
+                    dwg_lkey = Scalar(connection, "SELECT last_insert_rowid()");
                 }
                 foreach (string key in data.Keys)
                 {
-                    Command(connection, "INSERT OR REPLACE INTO tdrawingdata (dwg_lkey, name, value) VALUES (?, ?, ?)", dwg_lkey, key, Value(data[key])).ExecuteNonQuery();
+                    Execute(connection, "INSERT OR REPLACE INTO tdrawingdata (dwg_lkey, name, value) VALUES (?, ?, ?)", dwg_lkey, key, Value(data[key]));
                 }
-                Command(connection, "INSERT OR REPLACE INTO tdrawingdata (dwg_lkey, name, value) VALUES (?, ?, ?)", dwg_lkey, "BLANKETTYPListSelectedValue", data.GetStrParam("BLANKETTYP")).ExecuteNonQuery();
+                Execute(connection, "INSERT OR REPLACE INTO tdrawingdata (dwg_lkey, name, value) VALUES (?, ?, ?)", dwg_lkey, "BLANKETTYPListSelectedValue", data.GetStrParam("BLANKETTYP"));
                 transaction.Commit();
             }
         }
@@ -169,10 +169,10 @@ namespace iutility
             using (SqliteConnection connection = Open(database, tables))
             using (SqliteTransaction transaction = connection.BeginTransaction())
             {
-                Command(connection, "DELETE FROM " + Table(table) + " WHERE savename = ?", name).ExecuteNonQuery();
+                Execute(connection, "DELETE FROM " + Table(table) + " WHERE savename = ?", name);
                 foreach (string key in values.Keys)
                 {
-                    Command(connection, "INSERT INTO " + table + " (savename, name, value) VALUES (?, ?, ?)", name, key, Value(values[key])).ExecuteNonQuery();
+                    Execute(connection, "INSERT INTO " + table + " (savename, name, value) VALUES (?, ?, ?)", name, key, Value(values[key]));
                 }
                 transaction.Commit();
             }
@@ -182,7 +182,7 @@ namespace iutility
         {
             using (SqliteConnection connection = Open(database, tables))
             {
-                Command(connection, "DELETE FROM " + Table(table) + " WHERE savename = ?", name).ExecuteNonQuery();
+                Execute(connection, "DELETE FROM " + Table(table) + " WHERE savename = ?", name);
             }
         }
 
@@ -216,8 +216,24 @@ namespace iutility
         {
             SqliteConnection connection = new SqliteConnection("Data Source=" + database);
             connection.Open();
-            Command(connection, tables).ExecuteNonQuery();
+            Execute(connection, tables);
             return connection;
+        }
+
+        private static void Execute(SqliteConnection connection, string sql, params object[] values)
+        {
+            using (SqliteCommand command = Command(connection, sql, values))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private static object Scalar(SqliteConnection connection, string sql, params object[] values)
+        {
+            using (SqliteCommand command = Command(connection, sql, values))
+            {
+                return command.ExecuteScalar();
+            }
         }
 
         private static SqliteCommand Command(SqliteConnection connection, string sql, params object[] values)
@@ -234,7 +250,8 @@ namespace iutility
         {
             DataTable table = new DataTable();
             using (SqliteConnection connection = Open(database, tables))
-            using (SqliteDataAdapter adapter = new SqliteDataAdapter(Command(connection, sql, values)))
+            using (SqliteCommand command = Command(connection, sql, values))
+            using (SqliteDataAdapter adapter = new SqliteDataAdapter(command))
             {
                 adapter.Fill(table);
             }
