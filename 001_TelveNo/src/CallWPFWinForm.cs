@@ -1,6 +1,5 @@
 #region
 
-using PlotWizard.productinformation;
 using System;
 using System.Windows;
 using System.Windows.Forms.Integration;

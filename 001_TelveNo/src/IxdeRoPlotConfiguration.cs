@@ -1,6 +1,5 @@
 #region
 
-using PlotWizard.productinformation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

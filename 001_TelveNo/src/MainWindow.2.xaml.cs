@@ -528,7 +528,7 @@ namespace TelveNo
                         }
                         else
                         {
-                            chkPlotDateTime.IsChecked = false;
+                            chkOpenPDF.IsChecked = false;
 
                         }
                     }

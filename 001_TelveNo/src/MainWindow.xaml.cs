@@ -1,5 +1,4 @@
 using System.Windows;
-using iutilityOLDRIBBON;
 using WForms = System.Windows.Forms;
 #region addede
 using System;
@@ -85,7 +84,7 @@ namespace TelveNo
     /// <summary>
     /// Bindable holder for a plot scale name. Plot treats "custom" specially, in any case.
     /// </summary>
-    public class PlotScale : iutility.ViewModelBase
+    public class PlotScale : ViewModelBase
     {
         #region props
         private string _displayname;
@@ -99,7 +98,7 @@ namespace TelveNo
     /// <summary>
     /// Bindable holder for a plot style name. Plot treats "none" as plotting without styles.
     /// </summary>
-    public class PlotStyle : iutility.ViewModelBase
+    public class PlotStyle : ViewModelBase
     {
         #region props
         private string _displayname;
@@ -110,7 +109,7 @@ namespace TelveNo
         }
         #endregion
     }
-    public class PlotToFileType : iutility.ViewModelBase
+    public class PlotToFileType : ViewModelBase
     {
         #region props
         private string _displayname;
@@ -122,7 +121,7 @@ namespace TelveNo
         #endregion
     }
 
-    public class Unit : iutility.ViewModelBase
+    public class Unit : ViewModelBase
     {
         #region props
         private string _displayname;
@@ -130,6 +129,126 @@ namespace TelveNo
         {
             get { return _displayname; }
             set { _displayname = value; OnPropertyChanged("DisplayName"); }
+        }
+        #endregion
+    }
+    /// <summary>
+    /// Bindable holder for a plot device name, e.g. the PDF device.
+    /// </summary>
+    public class PlotDevice : ViewModelBase
+    {
+        #region props
+        private string _displayname;
+        public string DisplayName
+        {
+            get { return _displayname; }
+            set { _displayname = value; OnPropertyChanged("DisplayName"); }
+        }
+        #endregion
+    }
+    /// <summary>
+    /// Bindable holder for a page setup name.
+    /// </summary>
+    public class PlotConfig : ViewModelBase
+    {
+        #region props
+        private string _displayname;
+        public string DisplayName
+        {
+            get { return _displayname; }
+            set { _displayname = value; OnPropertyChanged("DisplayName"); }
+        }
+        #endregion
+    }
+    /// <summary>
+    /// Bindable holder for a paper size name, e.g. "A4".
+    /// </summary>
+    public class PaperSize : ViewModelBase
+    {
+        #region props
+        private string _displayname;
+        public string DisplayName
+        {
+            get { return _displayname; }
+            set { _displayname = value; OnPropertyChanged("DisplayName"); }
+        }
+        #endregion
+    }
+    /// <summary>
+    /// Bindable holder for what is plotted: "Modell", "Layouts" or "Model & Layouts".
+    /// </summary>
+    public class PaperArea : ViewModelBase
+    {
+        #region props
+        private string _displayname;
+        public string DisplayName
+        {
+            get { return _displayname; }
+            set { _displayname = value; OnPropertyChanged("DisplayName"); }
+        }
+        #endregion
+    }
+    /// <summary>
+    /// One drawing of the project database as listed in the wizard's grids: its row number, file
+    /// name, folder (no trailing '\'), key in the database, whether it is ticked for plotting, its
+    /// blankett type and its plot progress.
+    /// </summary>
+    public class Drawing : ViewModelBase
+    {
+        #region props
+        private int _sno;
+        public int SNo
+        {
+            get { return _sno; }
+            set { _sno = value; OnPropertyChanged("SNo"); }
+        }
+        private string _drawingname;
+        public string DrawingName
+        {
+            get { return _drawingname; }
+            set { _drawingname = value; OnPropertyChanged("DrawingName"); }
+        }
+        private string _drawingpath;
+        public string DrawingPath
+        {
+            get { return _drawingpath; }
+            set { _drawingpath = value; OnPropertyChanged("DrawingPath"); }
+        }
+        private int _dwglkey;
+        public int dwglkey
+        {
+            get { return _dwglkey; }
+            set { _dwglkey = value; OnPropertyChanged("dwglkey"); }
+        }
+        private bool _drawingselected;
+        public bool DrawingSelected
+        {
+            get { return _drawingselected; }
+            set { _drawingselected = value; OnPropertyChanged("DrawingSelected"); }
+        }
+        private System.Windows.Media.Brush _progresscolor;
+        public System.Windows.Media.Brush ProgressColor
+        {
+            get { return _progresscolor; }
+            set { _progresscolor = value; OnPropertyChanged("ProgressColor"); }
+        }
+        private int _progresspercentage;
+        public int ProgressPercentage
+        {
+            get { return _progresspercentage; }
+            set { _progresspercentage = value; OnPropertyChanged("ProgressPercentage"); }
+        }
+        private string _progresspercentagestring;
+        public string ProgressPercentageString
+        {
+            get { return _progresspercentagestring; }
+            set { _progresspercentagestring = value; OnPropertyChanged("ProgressPercentageString"); }
+        }
+        private string _blankettype;
+        public string BlanketType
+        {
+            get { return _blankettype; }
+            set { _blankettype = value; OnPropertyChanged("BlanketType"); }
         }
         #endregion
     }
