@@ -6,11 +6,11 @@ using System.Windows.Controls;
 namespace AvalonWizard
 {
     /// <summary>
-    /// One page of a Wizard. Its header is shown as the page title; Commit is raised before the
-    /// wizard leaves the page forwards (Next, Finish), Rollback before it leaves it backwards, and
-    /// Initialize each time the page is shown.
+    /// One page of a Wizard. Its Header is shown by the wizard as the page title; Commit is raised
+    /// before the wizard leaves the page forwards (Next, Finish), Rollback before it leaves it
+    /// backwards, and Initialize each time the page is shown.
     /// </summary>
-    public class WizardPage : HeaderedContentControl
+    public class WizardPage : ContentControl
     {
         public static readonly RoutedEvent CommitEvent = EventManager.RegisterRoutedEvent("Commit", RoutingStrategy.Direct, typeof(EventHandler<WizardPageConfirmEventArgs>), typeof(WizardPage));
         public static readonly RoutedEvent RollbackEvent = EventManager.RegisterRoutedEvent("Rollback", RoutingStrategy.Direct, typeof(EventHandler<WizardPageConfirmEventArgs>), typeof(WizardPage));
@@ -65,6 +65,9 @@ namespace AvalonWizard
             get { return (bool)GetValue(AllowFinishProperty); }
             set { SetValue(AllowFinishProperty, value); }
         }
+
+        /// <summary>The page's title.</summary>
+        public object Header { get; set; }
 
         /// <summary>The page Next goes to; when null, the page after this one in the wizard's Pages.</summary>
         public WizardPage NextPage { get; set; }
