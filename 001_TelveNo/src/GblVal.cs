@@ -50,31 +50,31 @@ namespace TelveNo
         public static Func<object> PointerGetPlotDeviceNames;
         public static Func<object> PointerGetPlotStyleTableNames;
         /// <summary>(project database) : the drawings, columns FileName, SearchPath, dwg_lkey</summary>
-        public static Func<string, DataTable> PointerGetDrawingList;
+        public static Func<string, DataTable> PointerGetDrawingList = ProjectDatabase.GetDrawingList;
         /// <summary>(project database, dwg_lkey) : the drawing's values, e.g. BLANKETTYPListSelectedValue</summary>
-        public static Func<string, int, DataMap> PointerGetBlankettypeSelectedValue;
+        public static Func<string, int, DataMap> PointerGetBlankettypeSelectedValue = ProjectDatabase.GetBlankettypeSelectedValue;
         /// <summary>(project database) : true for a project imported from a register</summary>
-        public static Func<string, bool> PointerIsTeleRegProject;
+        public static Func<string, bool> PointerIsTeleRegProject = ProjectDatabase.IsTeleRegProject;
         /// <summary>(project database) : the project's last-used plot settings, null if none</summary>
-        public static Func<FileInfo, DataMap> PointerGetPlotSettings;
+        public static Func<FileInfo, DataMap> PointerGetPlotSettings = ProjectDatabase.GetPlotSettings;
         /// <summary>(project database, settings) : stores the project's last-used plot settings</summary>
-        public static Action<FileInfo, DataMap> PointerBulkInsertPlotSettings;
+        public static Action<FileInfo, DataMap> PointerBulkInsertPlotSettings = ProjectDatabase.BulkInsertPlotSettings;
         /// <summary>(table) : names of the saved plot settings</summary>
-        public static Func<string, string[]> PointerReadColumnSaveNames;
+        public static Func<string, string[]> PointerReadColumnSaveNames = ProjectDatabase.ReadColumnSaveNames;
         /// <summary>(settings, name)</summary>
-        public static Action<DataMap, string> PointerSavePlotSettings;
+        public static Action<DataMap, string> PointerSavePlotSettings = ProjectDatabase.SavePlotSettings;
         /// <summary>(name) : the saved plot settings, null if none</summary>
-        public static Func<string, DataMap> PointerOpenPlotSettings;
+        public static Func<string, DataMap> PointerOpenPlotSettings = ProjectDatabase.OpenPlotSettings;
         /// <summary>(table, name)</summary>
-        public static Action<string, string> PointerDeletePlotSettings;
+        public static Action<string, string> PointerDeletePlotSettings = ProjectDatabase.DeletePlotSettings;
         /// <summary>(table, project database) : names of the project's saved drawing selections</summary>
-        public static Func<string, string, string[]> PointerPlotSelectionReadColumnSaveNames;
+        public static Func<string, string, string[]> PointerPlotSelectionReadColumnSaveNames = ProjectDatabase.PlotSelectionReadColumnSaveNames;
         /// <summary>(dwg_lkey to 1 or 0, name, project database)</summary>
-        public static Action<DataMap, string, string> PointerSavePlotSelectionSettings;
+        public static Action<DataMap, string, string> PointerSavePlotSelectionSettings = ProjectDatabase.SavePlotSelectionSettings;
         /// <summary>(name, project database) : dwg_lkey to 1 or 0</summary>
-        public static Func<string, string, DataMap> PointerOpenPlotSelectionSettings;
+        public static Func<string, string, DataMap> PointerOpenPlotSelectionSettings = ProjectDatabase.OpenPlotSelectionSettings;
         /// <summary>(table, name, project database)</summary>
-        public static Action<string, string, string> PointerDeletePlotSelectionSettings;
+        public static Action<string, string, string> PointerDeletePlotSelectionSettings = ProjectDatabase.DeletePlotSelectionSettings;
         #endregion
 
         [DllImport("mpr.dll", CharSet = CharSet.Unicode)]
