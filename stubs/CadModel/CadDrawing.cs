@@ -36,6 +36,13 @@ namespace CadModel
             {
                 d = (CadDrawing)new XmlSerializer(typeof(CadDrawing)).Deserialize(r);
             }
+            // XmlSerializer adds to the lists the field initialisers already filled.
+            CadDrawing fresh = new CadDrawing();
+            d.Blocks.RemoveRange(0, fresh.Blocks.Count);
+            d.Layouts.RemoveRange(0, fresh.Layouts.Count);
+            d.TextStyles.RemoveRange(0, fresh.TextStyles.Count);
+            d.LineTypes.RemoveRange(0, fresh.LineTypes.Count);
+            d.Layers.RemoveRange(0, fresh.Layers.Count);
             d.Version = lines[0].Trim();
             d.FileName = Path.GetFullPath(path);
             return d;
