@@ -47,8 +47,8 @@ namespace TelveNo
         }
 
         #region pointers
-        public static Func<object> PointerGetPlotDeviceNames;
-        public static Func<object> PointerGetPlotStyleTableNames;
+        public static Func<object> PointerGetPlotDeviceNames = DLLWraper.GetPlotDeviceNames;
+        public static Func<object> PointerGetPlotStyleTableNames = DLLWraper.GetPlotStyleTableNames;
         /// <summary>(project database) : the drawings, columns FileName, SearchPath, dwg_lkey</summary>
         public static Func<string, DataTable> PointerGetDrawingList = ProjectDatabase.GetDrawingList;
         /// <summary>(project database, dwg_lkey) : the drawing's values, e.g. BLANKETTYPListSelectedValue</summary>
