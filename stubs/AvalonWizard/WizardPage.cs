@@ -12,14 +12,14 @@ namespace AvalonWizard
     /// </summary>
     public class WizardPage : ContentControl
     {
-        public static readonly RoutedEvent CommitEvent = EventManager.RegisterRoutedEvent("Commit", RoutingStrategy.Direct, typeof(EventHandler<WizardPageConfirmEventArgs>), typeof(WizardPage));
-        public static readonly RoutedEvent RollbackEvent = EventManager.RegisterRoutedEvent("Rollback", RoutingStrategy.Direct, typeof(EventHandler<WizardPageConfirmEventArgs>), typeof(WizardPage));
-        public static readonly RoutedEvent InitializeEvent = EventManager.RegisterRoutedEvent("Initialize", RoutingStrategy.Direct, typeof(EventHandler<WizardPageInitEventArgs>), typeof(WizardPage));
+        internal static readonly RoutedEvent CommitEvent = EventManager.RegisterRoutedEvent("Commit", RoutingStrategy.Direct, typeof(EventHandler<WizardPageConfirmEventArgs>), typeof(WizardPage));
+        internal static readonly RoutedEvent RollbackEvent = EventManager.RegisterRoutedEvent("Rollback", RoutingStrategy.Direct, typeof(EventHandler<WizardPageConfirmEventArgs>), typeof(WizardPage));
+        internal static readonly RoutedEvent InitializeEvent = EventManager.RegisterRoutedEvent("Initialize", RoutingStrategy.Direct, typeof(EventHandler<WizardPageInitEventArgs>), typeof(WizardPage));
 
-        public static readonly DependencyProperty AllowBackProperty = DependencyProperty.Register("AllowBack", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
-        public static readonly DependencyProperty AllowNextProperty = DependencyProperty.Register("AllowNext", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
-        public static readonly DependencyProperty ShowNextProperty = DependencyProperty.Register("ShowNext", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
-        public static readonly DependencyProperty AllowFinishProperty = DependencyProperty.Register("AllowFinish", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
+        private static readonly DependencyProperty AllowBackProperty = DependencyProperty.Register("AllowBack", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
+        private static readonly DependencyProperty AllowNextProperty = DependencyProperty.Register("AllowNext", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
+        private static readonly DependencyProperty ShowNextProperty = DependencyProperty.Register("ShowNext", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
+        private static readonly DependencyProperty AllowFinishProperty = DependencyProperty.Register("AllowFinish", typeof(bool), typeof(WizardPage), new PropertyMetadata(true, OnNavigationChanged));
 
         /// <summary>The wizard holding this page; set when the page is added to its Pages.</summary>
         internal Wizard Owner;

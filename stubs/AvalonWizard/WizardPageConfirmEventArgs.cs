@@ -7,7 +7,7 @@ namespace AvalonWizard
     /// <summary>Setting Cancel keeps the wizard on the page.</summary>
     public class WizardPageConfirmEventArgs : RoutedEventArgs
     {
-        public WizardPageConfirmEventArgs(RoutedEvent routedEvent, WizardPage page) : base(routedEvent, page)
+        internal WizardPageConfirmEventArgs(RoutedEvent routedEvent, WizardPage page) : base(routedEvent, page)
         {
             Page = page;
         }

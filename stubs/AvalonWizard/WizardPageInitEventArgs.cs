@@ -7,7 +7,7 @@ namespace AvalonWizard
     /// <summary>PreviousPage is the page shown before this one, null for the first page.</summary>
     public class WizardPageInitEventArgs : RoutedEventArgs
     {
-        public WizardPageInitEventArgs(RoutedEvent routedEvent, WizardPage page, WizardPage previousPage) : base(routedEvent, page)
+        internal WizardPageInitEventArgs(RoutedEvent routedEvent, WizardPage page, WizardPage previousPage) : base(routedEvent, page)
         {
             Page = page;
             PreviousPage = previousPage;
