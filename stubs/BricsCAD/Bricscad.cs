@@ -88,8 +88,8 @@ namespace Bricscad.PlottingServices
     }
 
     /// <summary>
-    /// An installed plot device. A plotter configuration file (*.pc3) writes a file, "None" plots
-    /// nothing, and a system printer prints and may write a file instead.
+    /// An installed plot device: one that only writes a file must plot to file, "None" plots nothing,
+    /// any other prints and may write a file instead.
     /// </summary>
     public class PlotConfig
     {
@@ -104,8 +104,8 @@ namespace Bricscad.PlottingServices
         {
             get
             {
-                if (deviceName == "None") return PlotToFileCapability.NoPlotToFile;
-                return deviceName.EndsWith(".pc3", StringComparison.OrdinalIgnoreCase) ? PlotToFileCapability.MustPlotToFile : PlotToFileCapability.PlotToFileAllowed;
+                if (CadHost.MustPlotToFileDevices.Contains(deviceName)) return PlotToFileCapability.MustPlotToFile;
+                return deviceName == "None" ? PlotToFileCapability.NoPlotToFile : PlotToFileCapability.PlotToFileAllowed;
             }
         }
     }
