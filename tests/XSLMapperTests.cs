@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
 using System.IO;
@@ -8,25 +7,34 @@ using System.Reflection;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
 using System.Windows.Forms;
+using CadModel;
+using iutility.CADBL;
 using XSLBuilder;
 using Xunit;
 
-// The mapping dialog (D1-D3), shown non-modally under Xvfb and driven through its own controls and handlers.
+// The mapping dialog (D1-D3), shown non-modally under Xvfb and driven through its own controls and handlers;
+// OK copies the values through DLLWraper.CopyAttribute into a drawing open on the AutoCAD stand-in.
 public class XSLMapperTests : IDisposable
 {
     private readonly string dir = Path.Combine(Path.GetTempPath(), "xslmapper-" + Guid.NewGuid().ToString("N"));
-    private readonly Action<string, string, string> savedPointer = XSLBuilder.GblVal.CopyAttributePointer;
-    private readonly List<string> copied = new List<string>();
+    private readonly CadEntity block;
 
     public XSLMapperTests()
     {
         Directory.CreateDirectory(dir);
-        XSLBuilder.GblVal.CopyAttributePointer = (handle, tag, value) => copied.Add(handle + "|" + tag + "|" + value);
+        new TELEACADAPP().Initialize();
+        CadHost.Documents.Clear();
+        CadHost.ActiveDocument = null;
+        string path = Path.Combine(dir, "ritning.dwg");
+        new CadDrawing().Save(path);
+        CadDrawing drawing = CadHost.OpenDocument(path);
+        block = drawing.AddBlockReference(drawing.ModelSpace, "RAM", new double[] { 0, 0, 0 }, "RITNR", "", "BEN1", "", "DATUM", "");
     }
 
     public void Dispose()
     {
-        XSLBuilder.GblVal.CopyAttributePointer = savedPointer;
+        CadHost.Documents.Clear();
+        CadHost.ActiveDocument = null;
         Directory.Delete(dir, true);
     }
 
@@ -48,7 +56,7 @@ public class XSLMapperTests : IDisposable
         XSLMapper form = new XSLMapper
         {
             SourceXML = Xml("source.xml", "2A1", "Source", "RITNINGSNR", "A-101", "BENÄMNING", "Elcentral plan 2", "DATUM", "2026-12-13"),
-            TargetXML = Xml("target.xml", "3F0", "Target", "RITNR", "", "BEN1", "", "DATUM", ""),
+            TargetXML = Xml("target.xml", block.Handle, "Target", "RITNR", "", "BEN1", "", "DATUM", ""),
             MappingFileName = Path.Combine(dir, "A-101.mapg")
         };
         form.Show();
@@ -90,6 +98,11 @@ public class XSLMapperTests : IDisposable
         Application.DoEvents();
     }
 
+    private string[] Texts()
+    {
+        return block.Attributes.Select(a => a.Text).ToArray();
+    }
+
     private string[] LispMappings()
     {
         return File.ReadAllLines(Path.Combine(dir, "A-101.lsp")).Where(l => l.StartsWith("(setq")).ToArray();
@@ -104,14 +117,14 @@ public class XSLMapperTests : IDisposable
         Assert.Equal("2A1", source.Nodes[0].Text);
         Assert.Equal("Source:RAM", source.Nodes[0].Nodes[0].Text);
         Assert.Equal(new[] { "RITNINGSNR", "BENÄMNING", "DATUM" }, source.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
-        Assert.Equal("3F0", target.Nodes[0].Text);
+        Assert.Equal(block.Handle, target.Nodes[0].Text);
         Assert.Equal("Target:RAM", target.Nodes[0].Nodes[0].Text);
         Assert.Equal(new[] { "RITNR", "BEN1", "DATUM" }, target.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
 
         Click(form, "btnCancel");
         Assert.True(form.IsDisposed);
         Assert.False(File.Exists(Path.Combine(dir, "A-101.mapg")));
-        Assert.Empty(copied);
+        Assert.Equal(new[] { "", "", "" }, Texts());
     }
 
     [Fact]
@@ -141,7 +154,7 @@ public class XSLMapperTests : IDisposable
         Click(form, "btnOK");
         Assert.Equal(1, LispMappings().Length);
         Assert.Contains("(list \"DATUM\" \"DATUM\")", LispMappings()[0]);
-        Assert.Equal(new[] { "3F0|DATUM|2026-12-13" }, copied);
+        Assert.Equal(new[] { "", "", "2026-12-13" }, Texts());
     }
 
     [Fact]
@@ -158,8 +171,8 @@ public class XSLMapperTests : IDisposable
         {
             mapg = (NameValueCollection)new SoapFormatter().Deserialize(fs);
         }
-        Assert.Equal("2A1\\Source:RAM\\RITNINGSNR", mapg["3F0\\Target:RAM\\RITNR"]);
-        Assert.Equal("2A1\\Source:RAM\\BENÄMNING", mapg["3F0\\Target:RAM\\BEN1"]);
+        Assert.Equal("2A1\\Source:RAM\\RITNINGSNR", mapg[block.Handle + "\\Target:RAM\\RITNR"]);
+        Assert.Equal("2A1\\Source:RAM\\BENÄMNING", mapg[block.Handle + "\\Target:RAM\\BEN1"]);
         Assert.Equal(Path.Combine(dir, "source.xml"), mapg["SourceXMLFile"]);
         Assert.Equal(Path.Combine(dir, "target.xml"), mapg["TargetXMLFile"]);
 
@@ -168,7 +181,7 @@ public class XSLMapperTests : IDisposable
         Assert.Contains("(list \"RITNINGSNR\" \"RITNR\")", lsp[1]);
         Assert.Contains("(list \"BENÄMNING\" \"BEN1\")", lsp[2]);
         Assert.Equal(")", lsp[3]);
-        Assert.Equal(new[] { "3F0|RITNR|A-101", "3F0|BEN1|Elcentral plan 2" }, copied);
+        Assert.Equal(new[] { "A-101", "Elcentral plan 2", "" }, Texts());
     }
 
     [Fact]
@@ -187,6 +200,6 @@ public class XSLMapperTests : IDisposable
         {
             mapg = (NameValueCollection)new SoapFormatter().Deserialize(fs);
         }
-        Assert.Equal(new[] { "3F0\\Target:RAM\\DATUM", "SourceXMLFile", "TargetXMLFile" }, mapg.AllKeys);
+        Assert.Equal(new[] { block.Handle + "\\Target:RAM\\DATUM", "SourceXMLFile", "TargetXMLFile" }, mapg.AllKeys);
     }
 }

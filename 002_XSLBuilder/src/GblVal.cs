@@ -8,6 +8,6 @@ namespace XSLBuilder
     public class GblVal
     {
         /// <summary>Copies a value into the attribute (tag) of the block found by handle in the host's drawing.</summary>
-        public static Action<string, string, string> CopyAttributePointer;
+        public static Action<string, string, string> CopyAttributePointer = iutility.DLLWraper.CopyAttribute;
     }
 }
