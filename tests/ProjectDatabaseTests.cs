@@ -1,10 +1,16 @@
 using System;
 using System.Data;
 using System.IO;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Runtime;
+using CadModel;
 using iutility;
+using iutility.CADBL;
 using Xunit;
 
-// The project database as the wizard's GblVal.Pointer* fields and GblVal.updateDrawingData call it.
+// The project database as iutility.GblVal.updateDrawingData and the wizard's TelveNo.GblVal.Pointer*
+// fields call it (through delegates of the fields' types: TelveNo.GblVal does not load under Mono,
+// which has no WPF for its StackPanel and Label fields).
 public class ProjectDatabaseTests : IDisposable
 {
     private readonly DirectoryInfo folder;
@@ -42,19 +48,36 @@ public class ProjectDatabaseTests : IDisposable
         return file;
     }
 
+    // C1 and A4: (teleregimport "Reg.dwg") on the AutoCAD stand-in stores a register drawing in a new
+    // project database named after its folder, and the wizard lists it with its blankett type.
     [Fact]
-    public void C1_RegisterImportGivesDrawingListBlankettTypeAndTeleRegFlag()
+    public void C1_RegisterImportOnAutoCADGivesDrawingListBlankettTypeAndTeleRegFlag()
     {
-        GblVal.updateDrawingData(TeleRegData("BLANKETT14GS", "YES"), Drawing("A1.dwg"));
+        new TELEACADAPP().Initialize();
+        CadHost.Documents.Clear();
+        new CadDrawing().Save(Path.Combine(folder.FullName, "current.dwg"));
+        CadHost.OpenDocument(Path.Combine(folder.FullName, "current.dwg"));
+        CadDrawing register = new CadDrawing();
+        register.AddBlockReference(register.ModelSpace, "Stämpel_övriga5", new double[] { 100, 50, 0 }, "DOK_TYP", "BLANKETT14GS", "DOK_NR", "123");
+        register.Save(Path.Combine(folder.FullName, "Reg.dwg"));
+        try
+        {
+            Assert.Empty(MessageBoxes.Close(() => new AutoCADApplication().teleregimport(new ResultBuffer(new TypedValue((int)LispDataType.Text, Path.Combine(folder.FullName, "Reg.dwg"))))));
+        }
+        finally
+        {
+            CadHost.Documents.Clear();
+            CadHost.ActiveDocument = null;
+        }
 
         FileInfo project = new FileInfo(Path.Combine(folder.FullName, folder.Name + ".sqlite"));
-        Assert.True(project.Exists);
         Func<string, DataTable> PointerGetDrawingList = ProjectDatabase.GetDrawingList;
         Func<string, int, DataMap> PointerGetBlankettypeSelectedValue = ProjectDatabase.GetBlankettypeSelectedValue;
         Func<string, bool> PointerIsTeleRegProject = ProjectDatabase.IsTeleRegProject;
         DataTable dt = PointerGetDrawingList(project.FullName);
         Assert.Equal(1, dt.Rows.Count);
-        Assert.Equal("A1.dwg", Convert.ToString(dt.Rows[0]["FileName"]));
+        Assert.Equal("Reg.dwg", Convert.ToString(dt.Rows[0]["FileName"]));
+        // The wizard keeps a row whose file exists and whose SearchPath is the project's folder.
         Assert.Equal(project.Directory.FullName, new DirectoryInfo(Convert.ToString(dt.Rows[0]["SearchPath"])).FullName);
         Assert.True(File.Exists(Convert.ToString(dt.Rows[0]["SearchPath"]) + "\\" + Convert.ToString(dt.Rows[0]["FileName"])));
         Assert.Equal("BLANKETT14GS", PointerGetBlankettypeSelectedValue(project.FullName, Convert.ToInt32(dt.Rows[0]["dwg_lkey"])).GetStrParam("BLANKETTYPListSelectedValue"));
