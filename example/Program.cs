@@ -1,6 +1,7 @@
 // The example host: does a CAD program's part and no more. It loads the plug-in into one host
-// stand-in (calls that host's start) and calls the plug-in's LISP functions as the command line does:
-//   mono example.exe acad c:teleopen drawing.dwg
+// stand-in (calls that host's start) and calls the plug-in's LISP functions as the command line does,
+// one after another when "+" stands between them:
+//   mono example.exe acad c:teleopen drawing.dwg + teleregimport other.dwg
 // With "xsl" it opens the attribute-mapping dialog, as a host command would:
 //   mono example.exe xsl source.xml target.xml mapping.mapg
 using System;
@@ -25,23 +26,27 @@ public static class Program
         Assembly host = start.GetInterfaces()[0].Assembly;
         Type typedValue = host.GetType(runtime + ".DatabaseServices.TypedValue");
         Type resultBuffer = host.GetType(runtime + ".DatabaseServices.ResultBuffer");
-        MethodInfo function = typeof(ICADApplication).Assembly.GetTypes().SelectMany(t => t.GetMethods())
-            .First(m => m.GetCustomAttributes().Any(a => a.GetType().Name == "LispFunctionAttribute"
-                && a.GetType().Namespace == runtime + ".Runtime"
-                && string.Equals((string)a.GetType().GetProperty("GlobalName").GetValue(a), args[1], StringComparison.OrdinalIgnoreCase)));
+        // Each "+" starts the next call, as the next line typed on the command line.
+        foreach (string[] call in string.Join("\n", args.Skip(1)).Split(new[] { "\n+\n" }, StringSplitOptions.None).Select(c => c.Split('\n')))
+        {
+            MethodInfo function = typeof(ICADApplication).Assembly.GetTypes().SelectMany(t => t.GetMethods())
+                .First(m => m.GetCustomAttributes().Any(a => a.GetType().Name == "LispFunctionAttribute"
+                    && a.GetType().Namespace == runtime + ".Runtime"
+                    && string.Equals((string)a.GetType().GetProperty("GlobalName").GetValue(a), call[0], StringComparison.OrdinalIgnoreCase)));
 
-        Array values = Array.CreateInstance(typedValue, args.Length - 2);
-        for (int i = 2; i < args.Length; i++)
-        {
-            values.SetValue(Activator.CreateInstance(typedValue, 5005, args[i]), i - 2);
-        }
-        object target = function.IsStatic ? null : Activator.CreateInstance(function.DeclaringType);
-        object result = function.Invoke(target, new[] { Activator.CreateInstance(resultBuffer, new object[] { values }) });
-        if (result != null)
-        {
-            foreach (object value in (Array)resultBuffer.GetMethod("AsArray").Invoke(result, null))
+            Array values = Array.CreateInstance(typedValue, call.Length - 1);
+            for (int i = 1; i < call.Length; i++)
             {
-                Console.WriteLine(typedValue.GetProperty("Value").GetValue(value));
+                values.SetValue(Activator.CreateInstance(typedValue, 5005, call[i]), i - 1);
+            }
+            object target = function.IsStatic ? null : Activator.CreateInstance(function.DeclaringType);
+            object result = function.Invoke(target, new[] { Activator.CreateInstance(resultBuffer, new object[] { values }) });
+            if (result != null)
+            {
+                foreach (object value in (Array)resultBuffer.GetMethod("AsArray").Invoke(result, null))
+                {
+                    Console.WriteLine(typedValue.GetProperty("Value").GetValue(value));
+                }
             }
         }
         if (CadModel.CadHost.ActiveDocument != null)
