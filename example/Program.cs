@@ -2,8 +2,8 @@
 // stand-in (calls that host's start) and calls the plug-in's LISP functions as the command line does,
 // one after another when "+" stands between them:
 //   mono example.exe acad c:teleopen drawing.dwg + teleregimport other.dwg
-// With "xsl" it opens the attribute-mapping dialog, as a host command would:
-//   mono example.exe xsl source.xml target.xml mapping.mapg
+// With "xsl" it opens the attribute-mapping dialog on a drawing open in AutoCAD, as a host command would:
+//   mono example.exe xsl drawing.dwg source.xml target.xml mapping.mapg
 using System;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +16,13 @@ public static class Program
     {
         if (args[0] == "xsl")
         {
-            new XSLBuilder.XSLMapper { SourceXML = args[1], TargetXML = args[2], MappingFileName = args[3] }.ShowDialog();
+            new TELEACADAPP().Initialize();
+            CadModel.CadDrawing drawing = CadModel.CadHost.OpenDocument(args[1]);
+            new XSLBuilder.XSLMapper { SourceXML = args[2], TargetXML = args[3], MappingFileName = args[4] }.ShowDialog();
+            foreach (CadModel.CadAttribute a in drawing.ModelSpace.Entities.SelectMany(e => e.Attributes))
+            {
+                Console.WriteLine(a.Tag + " = " + a.Text);
+            }
             return 0;
         }
         string runtime = args[0] == "acad" ? "Autodesk.AutoCAD" : "Teigha";
