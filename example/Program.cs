@@ -1,10 +1,11 @@
-// The example host: does a CAD program's part and no more. It loads the plug-in into one host
-// stand-in (calls that host's start) and calls the plug-in's LISP functions as the command line does,
-// one after another when "+" stands between them:
+// The example host: does a CAD program's part and no more. It opens a new, empty drawing, loads the
+// plug-in into one host stand-in (calls that host's start), calls the plug-in's LISP functions as the
+// command line does, one after another when "+" stands between them, and shows its command line:
 //   mono example.exe acad c:teleopen drawing.dwg + teleregimport other.dwg
 // With "xsl" it opens the attribute-mapping dialog on a drawing open in AutoCAD, as a host command would:
 //   mono example.exe xsl drawing.dwg source.xml target.xml mapping.mapg
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using iutility.CADBL;
@@ -14,6 +15,10 @@ public static class Program
     [STAThread]
     public static int Main(string[] args)
     {
+        // A CAD program has a new, empty drawing open when it loads a plug-in.
+        string empty = Path.Combine(Path.GetTempPath(), "Ritning1.dwg");
+        new CadModel.CadDrawing().Save(empty);
+        CadModel.CadHost.OpenDocument(empty);
         if (args[0] == "xsl")
         {
             new TELEACADAPP().Initialize();
@@ -54,6 +59,11 @@ public static class Program
                     Console.WriteLine(typedValue.GetProperty("Value").GetValue(value));
                 }
             }
+        }
+        // The host's command line: what the plug-in wrote there.
+        foreach (string line in CadModel.CadHost.CommandLine)
+        {
+            Console.WriteLine(line.Trim());
         }
         if (CadModel.CadHost.ActiveDocument != null)
         {

@@ -291,7 +291,6 @@ public class AutoCADTests : IDisposable
         Quiet(() => Lisp("c:teleopen", first));
         Assert.Equal(Path.GetFullPath(first), CadHost.ActiveDocument.FileName);
 
-        DLLWraper.GetCADApp();
         DLLWraper.openDrawing(second);
         Assert.Equal(Path.GetFullPath(second), CadHost.ActiveDocument.FileName);
         Assert.Equal(2, CadHost.Documents.Count);
@@ -590,9 +589,11 @@ public class AutoCADTests : IDisposable
     public void Start_SetsModuleNameAndUnloadRuns()
     {
         GblVal.ParentModuleName = null;
+        GblVal.CADApp = null;
         new TELEACADAPP().Initialize();
 
         Assert.Equal("acad", GblVal.ParentModuleName);
+        Assert.IsType<AutoCADApplication>(GblVal.CADApp);
         Quiet(() => DLLWraper.UnLoadIxdeRoTELE());
         Assert.IsType<AutoCADApplication>(GblVal.CADApp);
     }

@@ -215,7 +215,7 @@ public class BricsCADTests : IDisposable
     public void A4_TeleregimportOfMissingFileWritesMessage()
     {
         OpenCurrent();
-        DLLWraper.GetCADApp();
+        Assert.IsType<BCADApplication>(GblVal.CADApp);
 
         Lisp("teleregimport", Path.Combine(dir, "saknas.dwg"));
 
@@ -227,7 +227,6 @@ public class BricsCADTests : IDisposable
     {
         string first = Save(new CadDrawing(), "a5a.dwg");
         string second = Save(new CadDrawing(), "a5b.dwg");
-        DLLWraper.GetCADApp();
 
         DLLWraper.openDrawing(first);
         Assert.Equal(first, CadHost.ActiveDocument.FileName);
@@ -380,7 +379,6 @@ public class BricsCADTests : IDisposable
     public void A11_WritesMessageAndRunsCommand()
     {
         OpenCurrent();
-        DLLWraper.GetCADApp();
 
         DLLWraper.WriteMessage("Klart");
         DLLWraper.RunCommand("(command) ");

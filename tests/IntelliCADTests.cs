@@ -242,7 +242,6 @@ public class IntelliCADTests : IDisposable
     {
         OpenCurrent();
         string path = Save(new CadDrawing(), "a5 med mellanslag.dwg");
-        DLLWraper.GetCADApp();
 
         DLLWraper.openDrawing(path);
 
@@ -450,7 +449,6 @@ public class IntelliCADTests : IDisposable
     public void A11_WritesMessageAndRunsCommand()
     {
         OpenCurrent();
-        DLLWraper.GetCADApp();
 
         DLLWraper.WriteMessage("Klart");
         EndsInUnload(() => DLLWraper.RunCommand("(command) "));
@@ -543,11 +541,12 @@ public class IntelliCADTests : IDisposable
     {
         IntelliCADApplication.ConnectToComHost(Process.GetCurrentProcess().Id).Documents.Open(Save(new CadDrawing(), "a19.dwg"), false);
 
+        GblVal.CADApp = null;
         Shown(() => new TELEICADAPP().Initialize());
 
         Assert.Equal(new[] { Process.GetCurrentProcess().MainModule.FileName }, shown);
         Assert.Equal("icad", GblVal.ParentModuleName);
-        Assert.IsType<IntelliCADApplication>(DLLWraper.GetCADApp());
+        Assert.IsType<IntelliCADApplication>(GblVal.CADApp);
     }
 
     [Fact]

@@ -402,8 +402,8 @@ namespace iutility
         /// <param name="p">String message</param>
         public static void WriteMessage(string p)
         {
-            // This relies on GblVal.CADApp having been set by an earlier GetCADApp call. It is
-            // null until then, or after a call with an unknown module name.
+            // This relies on GblVal.CADApp having been set by an earlier GetCADApp call, which the
+            // host's start makes. It is null after a call with an unknown module name.
             GblVal.CADApp.WriteMessage(p);
         }
         public static void openDrawing(String fullfilename)

@@ -15,5 +15,7 @@ namespace CadModel
     {
         /// <summary>IntelliCAD's folder lists (BlockFilePath, PrintStylePath, ...), each separated by ';'.</summary>
         public static Dictionary<string, string> FilePaths = new Dictionary<string, string>();
+        /// <summary>Makes the automation document of an open drawing; set once the IntelliCAD host runs.</summary>
+        public static System.Func<CadDrawing, object> NewIcadDocument;
     }
 }

@@ -16,6 +16,7 @@ namespace IntelliCAD
         private Application()
         {
             plotManager = new PlotManager(this);
+            CadHost.NewIcadDocument = Document.For;
         }
 
         /// <summary>The application of this process.</summary>

@@ -71,7 +71,7 @@ namespace Teigha.DatabaseServices
         /// <summary>The IntelliCAD automation document the host has this drawing open as, or null.</summary>
         public object AcadDatabase
         {
-            get { return Drawing.IcadDocument; }
+            get { return Drawing.IcadDocument ?? (CadHost.NewIcadDocument != null && CadHost.Documents.Contains(Drawing) ? CadHost.NewIcadDocument(Drawing) : null); }
         }
     }
 

@@ -10,6 +10,7 @@ namespace iutility.CADBL
         public void Initialize()
         {
             GblVal.ParentModuleName = "acad";
+            DLLWraper.GetCADApp();
         }
         public void Terminate()
         {

@@ -8,6 +8,7 @@ namespace iutility.CADBL
         public void Initialize()
         {
             GblVal.ParentModuleName = "bcad";
+            DLLWraper.GetCADApp();
         }
         public void Terminate()
         {

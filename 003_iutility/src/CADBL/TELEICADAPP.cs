@@ -13,6 +13,7 @@ namespace iutility.CADBL
         public void Initialize()
         {
             GblVal.ParentModuleName = "icad";
+            DLLWraper.GetCADApp();
             try
             {
                 HostApplicationServices hostApplicationServices = HostApplicationServices.Current;
