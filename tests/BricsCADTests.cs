@@ -21,6 +21,7 @@ public class BricsCADTests : IDisposable
     public BricsCADTests()
     {
         Directory.CreateDirectory(dir);
+        GblVal.CADApp = null;
         new TELEBCADAPP().Initialize();
         CadHost.Documents.Clear();
         CadHost.ActiveDocument = null;
