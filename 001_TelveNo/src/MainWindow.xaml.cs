@@ -280,14 +280,14 @@ namespace TelveNo
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Wait;
+            Dispatcher.Invoke(new Action(() => Mouse.OverrideCursor = Cursors.Wait));
             for (int i = 0; i < 100; i++)
             {
                 (sender as BackgroundWorker).ReportProgress(i);
                 System.Threading.Thread.Sleep(100);
             }
-            Mouse.OverrideCursor = Cursors.Arrow;
-            this.Close();
+            Dispatcher.Invoke(new Action(() => Mouse.OverrideCursor = Cursors.Arrow));
+            Dispatcher.Invoke(new Action(this.Close));
         }
         /// <summary>
         /// ProgressChanged is raised on the thread that started the worker, here the UI thread, so
