@@ -51,9 +51,9 @@ namespace TelveNo
 
         public IxdeRoPlotConfiguration()
         {
-            // Every construction replaces the shared instance, including the copies made by Clone,
-            // so getInstance returns whichever instance was constructed last.
-            _vm = this;
+            // The first instance constructed becomes the shared one; later ones, such as the
+            // copies made by Clone, leave it in place.
+            if (_vm == null) _vm = this;
         }
         #endregion
 
@@ -695,7 +695,7 @@ namespace TelveNo
         /// <summary>
         /// Shallow copy: the drawing list and the selected option objects are shared with the
         /// source, not copied. Lists, ProjectName and StrukturForFilnamn are not copied. The
-        /// constructor also makes the clone the new shared instance.
+        /// clone does not become the shared instance.
         /// </summary>
         public object Clone()
         {
