@@ -154,16 +154,14 @@ namespace TelveNo
             // Setting the area runs the SelectedPaperArea setter, which also sets the file-name
             // structure text and enables it for "Modell".
             SelectedPaperArea = PaperAreaList.ToList().Where(d => d.DisplayName.ToLower().Trim() == "modell").FirstOrDefault();
-            // This repeats what the setter just did but sets IsEnabled to false in both branches,
-            // so right after initialization the option is disabled even for "Modell". If the area
-            // lookup returned null, the setter would already have thrown at line 135, before this
-            // block is reached.
+            // This repeats what the setter just did. If the area lookup returned null, the setter
+            // would already have thrown, before this block is reached.
             try
             {
                 if (SelectedPaperArea.DisplayName.ToLower() == "modell")
                 {
                     StrukturForFilnamn = "Struktur for filnamn: Modell";
-                    StrukturForFilnamnIsEnabled = false;
+                    StrukturForFilnamnIsEnabled = true;
                 }
                 else
                 {

@@ -360,6 +360,8 @@ namespace TelveNo
             // than six characters throws, and the caller's catch then cancels the page.
             var objStrmReader = System.IO.File.OpenText(filename);
             var dwg_version = objStrmReader.ReadLine();
+            objStrmReader.Close();
+            objStrmReader = null;
             if (dwg_version.Substring(0, 6) == "AC1027")
             {
                 isdwg2013 = true;
@@ -368,8 +370,6 @@ namespace TelveNo
             {
                 isdwg2013 = false;
             }
-            objStrmReader.Close();
-            objStrmReader = null;
             return isdwg2013;
         }
 
@@ -494,11 +494,15 @@ namespace TelveNo
 
                     }
 
-                    // An empty saved folder must not blank the text box. The box keeps the project
-                    // directory in that case.
+                    // An empty saved folder must not blank the text box. The box, and the folder
+                    // plotted to, keep the project directory in that case.
                     if (GblVal.PlotToFolder != null && GblVal.PlotToFolder != string.Empty)
                     {
                         txtPrintFolder.Text = GblVal.PlotToFolder;
+                    }
+                    else
+                    {
+                        GblVal.PlotToFolder = GblVal.UNCPath(txtPrintFolder.Text);
                     }
                     try
                     {
@@ -682,8 +686,6 @@ namespace TelveNo
                     return;
                 }
             }
-
-            System.Windows.MessageBox.Show(wizard.CurrentPage.Name.ToLower());
 
             // The chosen combo index is offset by 3 to pick the target page.
             wizard.CurrentPage.NextPage = wizard.Pages.ElementAtOrDefault(combo.SelectedIndex + 3);
@@ -1199,6 +1201,7 @@ namespace TelveNo
             // The ticked names are read after the dialog closes, whichever button was pressed.
             // Callers use the DialogResult to tell cancel apart.
             checklist= (from string i in SettingName.CheckedItems select i).ToList();
+            inputBox.Dispose();
             
             return result;
         }
@@ -1266,6 +1269,7 @@ namespace TelveNo
             // well as a picked entry.
             var control = inputBox.Controls.Find("SettingName", true)[0];
             input = control.Text;
+            inputBox.Dispose();
             return result;
         }
 
@@ -1332,6 +1336,7 @@ namespace TelveNo
             var result = inputBox.ShowDialog();
             var control = inputBox.Controls.Find("SettingName", true)[0];
             input = control.Text;
+            inputBox.Dispose();
             return result;
         }
 
@@ -1387,6 +1392,7 @@ namespace TelveNo
 
             var result = inputBox.ShowDialog();
             checklist = (from string i in SettingName.CheckedItems select i).ToList();
+            inputBox.Dispose();
 
             return result;
         }
