@@ -51,9 +51,9 @@ namespace TelveNo
 
         public IxdeRoPlotConfiguration()
         {
-            // Every construction replaces the shared instance, including the copies made by Clone,
-            // so getInstance returns whichever instance was constructed last.
-            _vm = this;
+            // The first instance constructed becomes the shared one; later ones, such as the
+            // copies made by Clone, leave it in place.
+            if (_vm == null) _vm = this;
         }
         #endregion
 
@@ -154,16 +154,14 @@ namespace TelveNo
             // Setting the area runs the SelectedPaperArea setter, which also sets the file-name
             // structure text and enables it for "Modell".
             SelectedPaperArea = PaperAreaList.ToList().Where(d => d.DisplayName.ToLower().Trim() == "modell").FirstOrDefault();
-            // This repeats what the setter just did but sets IsEnabled to false in both branches,
-            // so right after initialization the option is disabled even for "Modell". If the area
-            // lookup returned null, the setter would already have thrown at line 135, before this
-            // block is reached.
+            // This repeats what the setter just did. If the area lookup returned null, the setter
+            // would already have thrown, before this block is reached.
             try
             {
                 if (SelectedPaperArea.DisplayName.ToLower() == "modell")
                 {
                     StrukturForFilnamn = "Struktur for filnamn: Modell";
-                    StrukturForFilnamnIsEnabled = false;
+                    StrukturForFilnamnIsEnabled = true;
                 }
                 else
                 {
@@ -695,7 +693,7 @@ namespace TelveNo
         /// <summary>
         /// Shallow copy: the drawing list and the selected option objects are shared with the
         /// source, not copied. Lists, ProjectName and StrukturForFilnamn are not copied. The
-        /// constructor also makes the clone the new shared instance.
+        /// clone does not become the shared instance.
         /// </summary>
         public object Clone()
         {
