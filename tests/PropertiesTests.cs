@@ -17,6 +17,7 @@ public class PropertiesTests
     {
         Properties.TKOPPLAVALUE = false;
         Properties.LOG_NEED_DEBUG = true;
+        Properties.HOST_ADDRESS = null;
         Properties.Load(Settings(@"<IxdeRoTELE>
   <!-- standardvärden -->
   <TSCALEFACTORVALUE>250</TSCALEFACTORVALUE>
@@ -24,12 +25,14 @@ public class PropertiesTests
   <LOG_NEED_DEBUG>0</LOG_NEED_DEBUG>
   <LOG_MAX_FILES>5</LOG_MAX_FILES>
   <LOG><DIR>C:\Logg</DIR></LOG>
+  <HOST_ADDRESS><![CDATA[http://tele/?a=1&b=2]]></HOST_ADDRESS>
 </IxdeRoTELE>"));
         Assert.Equal("250", Properties.TSCALEFACTORVALUE);
         Assert.True(Properties.TKOPPLAVALUE);
         Assert.False(Properties.LOG_NEED_DEBUG);
         Assert.Equal(5, Properties.LOG_MAX_FILES);
         Assert.Equal(@"C:\Logg", Properties.LOG_DIR);
+        Assert.Equal("http://tele/?a=1&b=2", Properties.HOST_ADDRESS);
         Assert.Equal(250, Properties.GetInt("TSCALEFACTORVALUE"));
         Assert.Equal(@"C:\Logg", Properties.Get("LOG_DIR"));
 
@@ -49,9 +52,8 @@ public class PropertiesTests
         Assert.Equal("TTEXTSTYLE", Properties.Get("TextENV"));
         Assert.Equal("ROMANS", Properties.Get("TextVALUE"));
 
-        SystemException e = Assert.Throws<SystemException>(() => Properties.Load(Settings(@"<IxdeRoTELE><Text VALUE=""ROMANS"" /></IxdeRoTELE>")));
-        Assert.Equal("HTWPCE001", e.Message);
-        Assert.IsType<NullReferenceException>(e.InnerException);
+        Properties.Load(Settings(@"<IxdeRoTELE><Text VALUE=""GJSVAG05"" /></IxdeRoTELE>"));
+        Assert.Equal("GJSVAG05", Properties.Get("TextVALUE"));
     }
 
     [Fact]

@@ -90,10 +90,9 @@ namespace iutility
 						LoadToDataMap(a.Value + a.Name, a.Value);
 					}
 
-					if(a.Name.ToLower().EndsWith(@"value"))
+					if(a.Name.ToLower().EndsWith(@"value") && n.Attributes[@"ENV"] != null)
 					{
-						// Needs an ENV attribute on the same element; without one this throws and
-						// Load reports HTWPCE001.
+						// Also keys the value by the ENV attribute of the same element, if it has one.
 						LoadToDataMap(n.Attributes[@"ENV"].Value + @"VALUE", a.Value);
 					}
 				}
@@ -105,7 +104,7 @@ namespace iutility
 				{
 					continue;
 				}
-				else if(child.NodeType.Equals(XmlNodeType.Text))
+				else if(child.NodeType.Equals(XmlNodeType.Text) || child.NodeType.Equals(XmlNodeType.CDATA))
 				{
 					LoadToDataMap(sParent, child.InnerText);
 				}
