@@ -116,12 +116,16 @@ public class DataConverterTests
         Assert.True(koppla.Checked);
         Assert.EndsWith(" TCOLOR", Assert.Single(shown));
 
-        DataTable dt = DataConverter.CtlsToDataTable(new Panel().Controls);
         TextBox folder = new TextBox { Name = "PlotToFolder", Text = @"C:\Ut" };
         page.Controls.Clear();
-        page.Controls.AddRange(new Control[] { folder, koppla });
-        Assert.Throws<FormatException>(() => DataConverter.DataTableToCtls(dt, page.Controls));
-        Assert.Equal("", folder.Text);
+        page.Controls.Add(folder);
+        DataTable dt = DataConverter.CtlsToDataTable(page.Controls);
+        folder.Text = "";
+        page.Controls.Add(koppla);
+        page.Controls.SetChildIndex(koppla, 0);
+        DataConverter.DataTableToCtls(dt, page.Controls);
+        Assert.False(koppla.Checked);
+        Assert.Equal(@"C:\Ut", folder.Text);
     }
 }
 

@@ -255,11 +255,11 @@ namespace iutility
                 }
                 else if (c is CheckBox)
                 {
-                    ((CheckBox)c).Checked = bool.Parse(GetValue(dt, c.Name));
+                    ((CheckBox)c).Checked = bool.TryParse(GetValue(dt, c.Name), out bool bChecked) && bChecked;
                 }
                 else if (c is RadioButton)
                 {
-                    ((RadioButton)c).Checked = bool.Parse(GetValue(dt, c.Name));
+                    ((RadioButton)c).Checked = bool.TryParse(GetValue(dt, c.Name), out bool bChecked) && bChecked;
                 }
                 else if (c is GroupBox)
                 {
@@ -270,7 +270,7 @@ namespace iutility
 
                         if(g is RadioButton)
                         {
-                            ((RadioButton)g).Checked = bool.Parse(GetValue(dt, g.Name));
+                            ((RadioButton)g).Checked = bool.TryParse(GetValue(dt, g.Name), out bool bChecked) && bChecked;
                         }
                     }
                 }
@@ -285,8 +285,8 @@ namespace iutility
             // Doubles single quotes so the name stays one string literal in the Select filter
             // expression.
             string sFilterId = sId == null ? null : sId.Replace("'", "''");
-            // Missing control names yield an empty string; bool.Parse in the callers throws on
-            // that.
+            // Missing control names yield an empty string, which check boxes and radio buttons
+            // read as unchecked.
             if (dt.Select("Fs_ControlName='" + sFilterId + "'").Length != 0)
             {
                 return dt.Select("Fs_ControlName='" + sFilterId + "'")[0]["Fs_ControlValue"].ToString();
