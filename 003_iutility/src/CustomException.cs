@@ -8,8 +8,7 @@ namespace iutility
     public class CustomException : Exception
     {
         /// <summary>
-        /// Wrapped inner exception; it is stored here, not passed to the base Exception, so
-        /// InnerException stays null.
+        /// Wrapped inner exception; it is also passed to the base Exception as InnerException.
         /// </summary>
         private Exception ex;
         private string sMsgCd;
@@ -34,6 +33,7 @@ namespace iutility
         /// Constructor with parameter Message code sMsgCd, Exception ex and Replace string replace
         /// </summary>
         public CustomException(String sMsgCd, Exception ex, String replace)
+            : base(null, ex)
         {
             this.ex = ex;
             this.sMsgCd = sMsgCd;
