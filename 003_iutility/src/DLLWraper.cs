@@ -46,9 +46,8 @@ namespace iutility
         private static extern Int32 acedPostCommand2013(string strExpr);
 
         /// <summary>
-        /// These use the 64-bit mangled names (PEB_W). They are picked by
-        /// GblVal.Is64BitOperatingSystem, which tests the operating system, not the process
-        /// bitness.
+        /// These use the 64-bit mangled names (PEB_W). They are picked when the process is
+        /// 64-bit (Environment.Is64BitProcess), whatever the bitness of the operating system.
         /// </summary>
         [DllImport("acad.exe", EntryPoint = "?acedPostCommand@@YAHPEB_W@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         private static extern Int32 acedPostCommand2012x64(string strExpr);
@@ -176,7 +175,7 @@ namespace iutility
             
             // Bitness and host version are chosen separately, giving four exports. Any acadexe
             // value other than "2012" takes the accore.dll export.
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 if (GblVal.acadexe == "2012")
                     acedPostCommand2012x64(p);
@@ -193,7 +192,7 @@ namespace iutility
         }
         public static void InvokesdsPostCommand()
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 sdsPostCommandx64();
             }
@@ -204,7 +203,7 @@ namespace iutility
         }
         public static void InvokesdsPostCommand2(string cmd)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 sdsPostCommand2x64(cmd);
             }
@@ -224,7 +223,7 @@ namespace iutility
         }
         public static void InvokeacedGetVar(string p, StringBuilder sb)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 acedGetVarx64(p, sb);
             }
@@ -236,7 +235,7 @@ namespace iutility
 
         public static void Invokesds_GetVar(string p, StringBuilder sb)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 sds_GetVarx64(p, sb);
             }
@@ -276,7 +275,7 @@ namespace iutility
         }
         public static void InvokeacedSetVar(string p, double p_2)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 acedSetVarx64(p, p_2);
             }
@@ -288,7 +287,7 @@ namespace iutility
         }
         public static void Invokesds_SetVar(string p, double p_2)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 sds_SetVarx64(p, p_2);
             }
@@ -300,7 +299,7 @@ namespace iutility
 
         public static void Invokeads_SetTextStyle(string p, StringBuilder sb)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {              
                 ads_SetTextStylex64(p, sb);
             }
@@ -313,7 +312,7 @@ namespace iutility
         }
         public static void Invokesds_SetTextStyle(string p, StringBuilder sb)
         {
-            if (GblVal.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 sds_SetTextStylex64(p, sb);
             }
@@ -641,8 +640,8 @@ namespace iutility
         {
         }
         /// <summary>
-        /// CreateSubKey opens the key if it already exists. Write failures are swallowed silently,
-        /// so the caller cannot tell whether the value was stored.
+        /// CreateSubKey opens the key if it already exists. A failure to write the value is thrown
+        /// on to the caller.
         /// </summary>
         public static void WriteValue(RegistryKey regGroup, string subKey, string KeyName, Object Value)
         {
@@ -657,7 +656,9 @@ namespace iutility
                 subKeys.Close();
             }
             catch
-            { }
+            {
+                throw;
+            }
         }
         public static string GetACRegistryKey()
         {
