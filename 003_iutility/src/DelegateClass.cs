@@ -63,6 +63,8 @@ namespace iutility
                         }
                         else if (Ctrl.GetType() == typeof(RichTextBox))
                         {
+                            // Adds at the end, not at the caret or over the user's selection.
+                            ((RichTextBox)Ctrl).Select(((RichTextBox)Ctrl).TextLength, 0);
                             // Checks run in this order, so a line with both "error" and
                             // "succeeded" is red. Matching is by substring, so "note" or "another"
                             // also contain "not" and turn red.
