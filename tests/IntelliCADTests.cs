@@ -179,6 +179,29 @@ public class IntelliCADTests : IDisposable
         Assert.Equal("7", ((DataTable)read.GetParam("SYSTEM.DATA.DATATABLE")).Rows[0]["ATT-POSNR"]);
     }
 
+    // A drawing that cannot be opened gives the error and nothing read: not the values of the
+    // drawing read before (then saved over the file), nor a null crash through DLLWraper.
+    [Fact]
+    public void A1_UnopenableDrawingReadsNothing()
+    {
+        OpenCurrent();
+        string first = Save(TitleBlock("te_bl31", false, "DOKBET1", "D-101"), "a1f.dwg");
+        string damaged = Path.Combine(dir, "skadad.dwg");
+        File.WriteAllText(damaged, "inte en ritning");
+        DataMap request = new DataMap();
+        request.SetParam("DOKBET1", "");
+        IntelliCADApplication icad = new IntelliCADApplication();
+        icad.UpdateAttributes(first, request, iutility.OpenMode.ForRead);
+
+        DataMap read = null;
+        Shown(() => read = icad.UpdateAttributes(damaged, request, iutility.OpenMode.ForRead));
+
+        Assert.Empty(read.GetKeys());
+        Assert.Equal("inte en ritning", File.ReadAllText(damaged));
+        Assert.StartsWith("Error Ln 324", shown.Single());
+        EndsInUnload(() => DLLWraper.UpdateDrawing(damaged, request, iutility.OpenMode.ForRead));
+    }
+
     // A2 on IntelliCAD: the drawing is saved before the unload, so through DLLWraper.
     [Fact]
     public void A2_WritesTitleBlockLogoAndPartsList()
@@ -220,6 +243,46 @@ public class IntelliCADTests : IDisposable
         Assert.Equal((short)1, saved.GetVariable("FILEDIA"));
     }
 
+    // A parts list with fewer rows than the drawing fills the top rows and the rest is saved too.
+    [Fact]
+    public void A2_WritesPartsListShorterThanDrawingRows()
+    {
+        CadDrawing d = TitleBlock("stämpel_övriga5", true, "DOKBET1", "gammal");
+        d.AddBlockReference(d.ModelSpace, "PROTOKOLL RAD", new double[] { 0, 10, 0 }, "ATT-RUM", "nedre gammal");
+        d.AddBlockReference(d.ModelSpace, "PROTOKOLL RAD", new double[] { 0, 30, 0 }, "ATT-RUM", "övre gammal");
+        string path = Save(d, "a2k.dwg");
+        DataTable rows = new DataTable();
+        rows.Columns.Add("ATT-RUM");
+        rows.Columns.Add("YCOORD", typeof(double));
+        rows.Rows.Add("övre", 1.0);
+        DataMap data = new DataMap();
+        data.SetParam("DOKBET1", "D-301");
+        data.SetParam("STYCKLISTA", "true");
+        data.SetParam("SYSTEM.DATA.DATATABLE", rows);
+
+        EndsInUnload(() => DLLWraper.UpdateDrawing(path, data, iutility.OpenMode.ForWrite));
+
+        CadDrawing saved = CadDrawing.Open(path);
+        Assert.Equal("D-301", Attribute(saved, "DOKBET1"));
+        Assert.Equal(new[] { "övre", "nedre gammal" }, saved.ModelSpace.Entities.Where(e => e.Name == "PROTOKOLL RAD").OrderByDescending(e => e.Point[1]).Select(e => e.Attributes[0].Text));
+    }
+
+    // A2 through Teigha: the side database is saved over the file it was read from.
+    [Fact]
+    public void A2_WritesTitleBlockThroughTeigha()
+    {
+        OpenCurrent();
+        string path = Save(TitleBlock("te_bl31", true, "DOKBET1", "gammal", "RIT", "AB"), "a2t.dwg");
+        DataMap data = new DataMap();
+        data.SetParam("DOKBET1", "D-302");
+
+        Shown(() => new IntelliCADApplication().UpdateAttributesByTeigha(data, path));
+
+        CadDrawing saved = CadDrawing.Open(path);
+        Assert.Equal("D-302", Attribute(saved, "DOKBET1"));
+        Assert.Equal("AB", Attribute(saved, "RIT"));
+    }
+
     // A3 on IntelliCAD: the imported values are returned, so through the IntelliCADApplication call.
     [Fact]
     public void A3_ImportsTitleBlockThroughTeigha()
@@ -234,6 +297,21 @@ public class IntelliCADTests : IDisposable
         Assert.Equal("D-400", read.GetStrParam("DOKBET1"));
         Assert.Equal("Kabel", read.GetStrParam("INNH1"));
         Assert.DoesNotContain("RIT", read.GetKeys());
+    }
+
+    // A3 in write mode: the values are saved into the file before the unload, so through DLLWraper.
+    [Fact]
+    public void A3_ImportWritesValuesIntoDrawing()
+    {
+        string path = Save(TitleBlock("ixdero_ram", false, "DOKBET1", "gammal", "RIT", "AB"), "a3w.dwg");
+        DataMap data = new DataMap();
+        data.SetParam("DOKBET1", "D-401");
+
+        EndsInUnload(() => DLLWraper.ImportDrawing(path, data, iutility.OpenMode.ForWrite));
+
+        CadDrawing saved = CadDrawing.Open(path);
+        Assert.Equal("D-401", Attribute(saved, "DOKBET1"));
+        Assert.Equal("AB", Attribute(saved, "RIT"));
     }
 
     // A5 on IntelliCAD: openDrawing has no unload; it uses the application GetCADApp left behind.

@@ -114,13 +114,23 @@ namespace Teigha.DatabaseServices
             Drawing = drawing;
         }
 
+        /// <summary>The file read in, held open as the host holds it until CloseInput(true) or Dispose.</summary>
+        private FileStream input;
+
         /// <summary>Reads a drawing file into this database; a file that is no drawing throws.</summary>
         public void ReadDwgFile(string fileName, FileShare fileSharing, bool allowCPConversion, string password)
         {
-            using (new FileStream(fileName, FileMode.Open, FileAccess.Read, fileSharing))
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, fileSharing);
+            try
             {
                 Drawing = CadDrawing.Open(fileName);
             }
+            catch
+            {
+                file.Dispose();
+                throw;
+            }
+            input = file;
         }
 
         public TransactionManager TransactionManager
@@ -135,6 +145,7 @@ namespace Teigha.DatabaseServices
 
         public void Dispose()
         {
+            CloseInput(true);
             Drawing = null;
         }
     }

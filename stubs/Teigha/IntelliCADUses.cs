@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CadModel;
 using Teigha.Runtime;
@@ -62,8 +63,23 @@ namespace Teigha.DatabaseServices
             get { return new ObjectId(new DBDictionary(this, Drawing.PageSetups.ToDictionary(p => p.Name, p => (DBObject)new PlotSettings(this, p)))); }
         }
 
+        /// <summary>The whole drawing is read already; closeFile closes the file read in.</summary>
+        public void CloseInput(bool closeFile)
+        {
+            if (closeFile && input != null)
+            {
+                input.Dispose();
+                input = null;
+            }
+        }
+
+        /// <summary>Saving over the file still held open as input fails, as in the host.</summary>
         public void SaveAs(string fileName, DwgVersion version)
         {
+            if (input != null && string.Equals(Path.GetFullPath(input.Name), Path.GetFullPath(fileName), StringComparison.OrdinalIgnoreCase))
+            {
+                throw new IOException("eFileSharingViolation: " + fileName);
+            }
             Drawing.Version = version.ToString();
             Drawing.Save(fileName);
         }

@@ -323,6 +323,7 @@ namespace iutility.CADBL
                                                 }
                                             }
                                         }
+                                        myT.Commit();
                                         myT.Dispose();
                                     }
 
@@ -331,11 +332,13 @@ namespace iutility.CADBL
                                         returndm.SetParam("DWG_FROM_TELEREG", dwgdata["DWG_FROM_TELEREG"]);
                                     }
 
-                                    // This uses the Document property, so a document must already
-                                    // have been set by an earlier call, or this line throws.
-                                    Document.SetVariable("FILEDIA", 0);
-
-                                    Document.Save();
+                                    // In write mode the side database is saved back over its file,
+                                    // once the file it was read from is closed.
+                                    if (mode == OpenMode.ForWrite)
+                                    {
+                                        ExtaratDB.CloseInput(true);
+                                        ExtaratDB.SaveAs(filename, DwgVersion.AC1027);
+                                    }
                                 }
                             }
                         }
@@ -431,9 +434,8 @@ namespace iutility.CADBL
             catch (Exception ex)
             {
                 MessageBox.Show("Error Ln 324 " +  ex.Message + " " + ex.StackTrace + " filename " + filename);
+                return returndm;
             }
-            // If Open failed above, Document still refers to the earlier document, or is null and
-            // throws here.
             ModelSpace = Document.ModelSpace;
 
 
@@ -1617,6 +1619,7 @@ namespace iutility.CADBL
                         }
 
 
+                        TempDB.CloseInput(true);
                         TempDB.SaveAs(filename, DwgVersion.AC1027);
                     }
                 }
@@ -3045,9 +3048,9 @@ namespace iutility.CADBL
             DataRow[] sortedExcelRows = excelRows.Select("", "YCOORD DESC");
             DataRow[] sortedRowsToBeUpdated = table.Select("", "YCOORD DESC");
 
-            // The loop runs over the drawing rows, so the incoming table must hold at least as
-            // many rows as there are row blocks, or indexing sortedExcelRows throws.
-            for (int i = 0; i < sortedRowsToBeUpdated.Length; i++)
+            // The loop stops at the shorter of the two tables, so surplus rows on either side are
+            // left unchanged.
+            for (int i = 0; i < sortedRowsToBeUpdated.Length && i < sortedExcelRows.Length; i++)
             {
                 DataRow sortedExcelRow = sortedExcelRows[i];
                 DataRow sortedRowToBeUpdated = sortedRowsToBeUpdated[i];
