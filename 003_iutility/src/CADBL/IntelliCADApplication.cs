@@ -140,14 +140,16 @@ namespace iutility.CADBL
                 string plotterpath = RFunct.ReadValue(Registry.CurrentUser, keyname, "PLOTTERPATH");
                 GblVal.AppendLog("GetPlotDevicenames: PLOTTERPATH = " + plotterpath);
 
-                // PLOTTERPATH may list several folders separated by ';'; each one is searched
-                // separately.
-                string[] plotterpaths = plotterpath.Split(';');
+                // PLOTTERPATH may list several folders separated by ';'; each one that exists is
+                // searched separately.
+                string[] plotterpaths = plotterpath.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 GblVal.AppendLog("GetPlotDevicenames: plotterpaths.Count = " + plotterpaths.Length.ToString());
 
                 foreach (string path in plotterpaths)
                 {
                     DirectoryInfo di = new DirectoryInfo(path);
+                    if (!di.Exists)
+                        continue;
                     var files = di.GetFiles("*.pc3");
 
                     names.AddRange(files.Select(f => f.Name).ToArray());
@@ -180,13 +182,15 @@ namespace iutility.CADBL
         public override object GetPlotStyleTableNames()
         {
 
-            string[] paths = App.Preferences.Files.PrintStylePath.Split(';');
+            string[] paths = App.Preferences.Files.PrintStylePath.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             List<string> filenames = new List<string>();
 
             foreach (string path in paths)
             {
                 DirectoryInfo di = new DirectoryInfo(path);
+                if (!di.Exists)
+                    continue;
                 FileInfo[] fi = new FileInfo[0];
                 fi = di.GetFiles("*.stb");
 
@@ -503,7 +507,7 @@ namespace iutility.CADBL
             {
                 MessageBox.Show("Error 398 " + ex.Message + " " + ex.StackTrace);
             }
-            object tilemodev = 1;
+            object tilemodev = Document.GetVariable("TILEMODE");
 
             // Layouts are searched only when no stamp or matching attribute was found in model
             // space, and the search stops at the first layout that has one.
@@ -522,10 +526,8 @@ namespace iutility.CADBL
                             {
                                 Document.ActiveLayout = lay;
 
-                                tilemodev = Document.GetVariable("TILEMODE");
-
                                 // TILEMODE 0 makes PaperSpace refer to the layout just activated;
-                                // the previous value is saved so it can be restored afterwards.
+                                // the value saved before the search is restored afterwards.
                                 Document.SetVariable("TILEMODE", 0);
 
                             }
@@ -603,7 +605,7 @@ namespace iutility.CADBL
             }
 
             // TILEMODE is restored only when the active layout could be read at the start. It
-            // holds the value saved from the last layout visited, or 1 if no layout was switched.
+            // holds the value read before any layout was switched.
             if (current_layout != null)
             {
                 try
@@ -1228,7 +1230,7 @@ namespace iutility.CADBL
                 {
                     Dictionary<string, List<object>> activeObjectsList = IntellicadDotNetLoader.RunObjectsTable.GetActiveObjectsList("intellicad");
 
-                    if (activeObjectsList.Count > 1)
+                    if (activeObjectsList != null && activeObjectsList.Count > 1)
                     {
                         return true;
                     }
