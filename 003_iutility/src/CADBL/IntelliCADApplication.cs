@@ -140,14 +140,16 @@ namespace iutility.CADBL
                 string plotterpath = RFunct.ReadValue(Registry.CurrentUser, keyname, "PLOTTERPATH");
                 GblVal.AppendLog("GetPlotDevicenames: PLOTTERPATH = " + plotterpath);
 
-                // PLOTTERPATH may list several folders separated by ';'; each one is searched
-                // separately.
-                string[] plotterpaths = plotterpath.Split(';');
+                // PLOTTERPATH may list several folders separated by ';'; each one that exists is
+                // searched separately.
+                string[] plotterpaths = plotterpath.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 GblVal.AppendLog("GetPlotDevicenames: plotterpaths.Count = " + plotterpaths.Length.ToString());
 
                 foreach (string path in plotterpaths)
                 {
                     DirectoryInfo di = new DirectoryInfo(path);
+                    if (!di.Exists)
+                        continue;
                     var files = di.GetFiles("*.pc3");
 
                     names.AddRange(files.Select(f => f.Name).ToArray());
@@ -180,13 +182,15 @@ namespace iutility.CADBL
         public override object GetPlotStyleTableNames()
         {
 
-            string[] paths = App.Preferences.Files.PrintStylePath.Split(';');
+            string[] paths = App.Preferences.Files.PrintStylePath.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             List<string> filenames = new List<string>();
 
             foreach (string path in paths)
             {
                 DirectoryInfo di = new DirectoryInfo(path);
+                if (!di.Exists)
+                    continue;
                 FileInfo[] fi = new FileInfo[0];
                 fi = di.GetFiles("*.stb");
 
@@ -323,6 +327,7 @@ namespace iutility.CADBL
                                                 }
                                             }
                                         }
+                                        myT.Commit();
                                         myT.Dispose();
                                     }
 
@@ -331,11 +336,13 @@ namespace iutility.CADBL
                                         returndm.SetParam("DWG_FROM_TELEREG", dwgdata["DWG_FROM_TELEREG"]);
                                     }
 
-                                    // This uses the Document property, so a document must already
-                                    // have been set by an earlier call, or this line throws.
-                                    Document.SetVariable("FILEDIA", 0);
-
-                                    Document.Save();
+                                    // In write mode the side database is saved back over its file,
+                                    // once the file it was read from is closed.
+                                    if (mode == OpenMode.ForWrite)
+                                    {
+                                        ExtaratDB.CloseInput(true);
+                                        ExtaratDB.SaveAs(filename, DwgVersion.AC1027);
+                                    }
                                 }
                             }
                         }
@@ -431,9 +438,8 @@ namespace iutility.CADBL
             catch (Exception ex)
             {
                 MessageBox.Show("Error Ln 324 " +  ex.Message + " " + ex.StackTrace + " filename " + filename);
+                return returndm;
             }
-            // If Open failed above, Document still refers to the earlier document, or is null and
-            // throws here.
             ModelSpace = Document.ModelSpace;
 
 
@@ -501,7 +507,7 @@ namespace iutility.CADBL
             {
                 MessageBox.Show("Error 398 " + ex.Message + " " + ex.StackTrace);
             }
-            object tilemodev = 1;
+            object tilemodev = Document.GetVariable("TILEMODE");
 
             // Layouts are searched only when no stamp or matching attribute was found in model
             // space, and the search stops at the first layout that has one.
@@ -520,10 +526,8 @@ namespace iutility.CADBL
                             {
                                 Document.ActiveLayout = lay;
 
-                                tilemodev = Document.GetVariable("TILEMODE");
-
                                 // TILEMODE 0 makes PaperSpace refer to the layout just activated;
-                                // the previous value is saved so it can be restored afterwards.
+                                // the value saved before the search is restored afterwards.
                                 Document.SetVariable("TILEMODE", 0);
 
                             }
@@ -601,7 +605,7 @@ namespace iutility.CADBL
             }
 
             // TILEMODE is restored only when the active layout could be read at the start. It
-            // holds the value saved from the last layout visited, or 1 if no layout was switched.
+            // holds the value read before any layout was switched.
             if (current_layout != null)
             {
                 try
@@ -1226,7 +1230,7 @@ namespace iutility.CADBL
                 {
                     Dictionary<string, List<object>> activeObjectsList = IntellicadDotNetLoader.RunObjectsTable.GetActiveObjectsList("intellicad");
 
-                    if (activeObjectsList.Count > 1)
+                    if (activeObjectsList != null && activeObjectsList.Count > 1)
                     {
                         return true;
                     }
@@ -1617,6 +1621,7 @@ namespace iutility.CADBL
                         }
 
 
+                        TempDB.CloseInput(true);
                         TempDB.SaveAs(filename, DwgVersion.AC1027);
                     }
                 }
@@ -3045,9 +3050,9 @@ namespace iutility.CADBL
             DataRow[] sortedExcelRows = excelRows.Select("", "YCOORD DESC");
             DataRow[] sortedRowsToBeUpdated = table.Select("", "YCOORD DESC");
 
-            // The loop runs over the drawing rows, so the incoming table must hold at least as
-            // many rows as there are row blocks, or indexing sortedExcelRows throws.
-            for (int i = 0; i < sortedRowsToBeUpdated.Length; i++)
+            // The loop stops at the shorter of the two tables, so surplus rows on either side are
+            // left unchanged.
+            for (int i = 0; i < sortedRowsToBeUpdated.Length && i < sortedExcelRows.Length; i++)
             {
                 DataRow sortedExcelRow = sortedExcelRows[i];
                 DataRow sortedRowToBeUpdated = sortedRowsToBeUpdated[i];
