@@ -247,6 +247,15 @@ public class AutoCADTests : IDisposable
         CadDrawing saved = CadDrawing.Open(file);
         Assert.Equal("AC1024", saved.Version);
         Assert.Equal("DWG_FROM_TELEREG|YES", Assert.Single(saved.Dictionary("IxdeRoTELE", false).XRecord("TeleRegImported", false).Data).Value);
+
+        string plain = Save(TitleBlock("RITRAM A3L", false, "INNH1", "", "ANM1", "kvar"), "Skriv.dwg");
+        DataMap values = new DataMap();
+        values["INNH1"] = "Kabelplan plan 2";
+        DataMap written = Quiet(() => DLLWraper.ImportDrawing(plain, values, OpenMode.ForWrite));
+
+        Assert.Equal("Kabelplan plan 2", written["INNH1"]);
+        Assert.Equal("Kabelplan plan 2", Attribute(CadDrawing.Open(plain), "INNH1"));
+        Assert.Equal("kvar", Attribute(CadDrawing.Open(plain), "ANM1"));
     }
 
     // A4
@@ -420,6 +429,15 @@ public class AutoCADTests : IDisposable
     }
 
     [Fact]
+    public void Plot_UnreadableDrawingGivesPlotError()
+    {
+        string bad = Path.Combine(dir, "Trasig.dwg");
+        File.WriteAllText(bad, "\0\0\0");
+
+        Assert.StartsWith("Plot Error: ", Quiet(() => DLLWraper.Plot(bad, PdfLayout("Modell"))));
+    }
+
+    [Fact]
     public void InvokePlotDrawingList_PlotsEachDrawing()
     {
         string first = Save(new CadDrawing(), "Ett.dwg");
@@ -449,6 +467,7 @@ public class AutoCADTests : IDisposable
 
         Assert.Equal(CadHost.Devices.Keys, devices);
         Assert.Equal(new[] { "A3 pdf", "setup_15072014" }, setups);
+        Assert.Equal("A3 pdf", Quiet(() => ((AutoCADApplication)DLLWraper.GetCADApp()).GetPlotSettings("A3 pdf")).PlotSettingsName);
         Assert.Equal(new[] { "acad.ctb", "monochrome.ctb" }, styles);
         Assert.Equal(CadHost.Devices[GblVal.dwg2pdfpc3], papers);
         Assert.Equal(papers, bydevice);

@@ -157,12 +157,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public DBObject GetObject(ObjectId id, OpenMode mode)
         {
-            return DBObject.Open(id);
+            return DBObject.Open(id, mode);
         }
 
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
         {
-            return DBObject.Open(id);
+            return DBObject.Open(id, mode);
         }
     }
 
@@ -179,7 +179,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public DBObject GetObject(ObjectId id, OpenMode mode)
         {
-            return DBObject.Open(id);
+            return DBObject.Open(id, mode);
         }
 
         /// <summary>An object joins the drawing when it is added to its owner (SetAt, Add); this ties it to this database.</summary>
@@ -211,7 +211,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { return new ObjectId(Drawing, Target); }
         }
 
-        internal static DBObject Open(ObjectId id)
+        /// <summary>True when the object was opened for write (or upgraded to it).</summary>
+        public bool IsWriteEnabled { get; private set; }
+
+        internal static DBObject Open(ObjectId id, OpenMode mode)
         {
             DBObject o;
             if (id.Target is CadEntity)
@@ -240,12 +243,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 throw new ArgumentException("Object not found in the drawing");
             o.Drawing = id.Drawing;
             o.Target = id.Target;
+            o.IsWriteEnabled = mode == OpenMode.ForWrite;
             return o;
         }
 
-        /// <summary>Objects are always writable in the stand-in.</summary>
+        /// <summary>As the host: an object already open for write refuses (eWasOpenForWrite).</summary>
         public void UpgradeOpen()
         {
+            if (IsWriteEnabled)
+            {
+                throw new InvalidOperationException("eWasOpenForWrite");
+            }
+            IsWriteEnabled = true;
         }
 
         public void CreateExtensionDictionary()
@@ -322,10 +331,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { return ((CadAttribute)Target).Tag; }
         }
 
+        /// <summary>As the host: an attribute opened for read refuses a new text (eNotOpenForWrite).</summary>
         public string TextString
         {
             get { return ((CadAttribute)Target).Text; }
-            set { ((CadAttribute)Target).Text = value; }
+            set
+            {
+                if (!IsWriteEnabled)
+                {
+                    throw new InvalidOperationException("eNotOpenForWrite");
+                }
+                ((CadAttribute)Target).Text = value;
+            }
         }
     }
 

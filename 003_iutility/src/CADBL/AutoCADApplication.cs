@@ -242,9 +242,9 @@ namespace iutility.CADBL
                         DictionaryEntry de = (DictionaryEntry)item;
                         if (de.Key.ToString() == configname)
                         {
-                            // The entry's value is cast straight to PlotSettings, and the result
+                            // The entry's value is the page setup's id, opened here. The result
                             // is only used after the transaction has been disposed.
-                            psetting = (Autodesk.AutoCAD.DatabaseServices.PlotSettings)de.Value;
+                            psetting = (Autodesk.AutoCAD.DatabaseServices.PlotSettings)tr.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                             break;
                         }
                         else
@@ -436,24 +436,23 @@ namespace iutility.CADBL
                                                 {
                                                     try
                                                     {
-                                                        Autodesk.AutoCAD.DatabaseServices.AttributeReference att = (Autodesk.AutoCAD.DatabaseServices.AttributeReference)transactionManager.GetObject(attriddb, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                                                        Autodesk.AutoCAD.DatabaseServices.AttributeReference att = (Autodesk.AutoCAD.DatabaseServices.AttributeReference)transactionManager.GetObject(attriddb, mode == OpenMode.ForWrite ? Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite : Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                                                         // Inside a register title block every attribute is
                                                         // taken, even tags dwgdata does not have.
                                                         // GetStrParam is then read for tags that are missing
                                                         // from dwgdata.
                                                         if (dwgdata.GetKeys().Contains(att.Tag) || teleregblocks.Contains(attblock.Name.ToLower()))
                                                         {
-                                                            // Attributes are opened for read in this method, so
-                                                            // assigning TextString in write mode depends on the
-                                                            // host accepting the change.
+                                                            // In write mode the attributes are opened for write,
+                                                            // so TextString can be assigned.
                                                             if (mode == OpenMode.ForWrite)
                                                             {
                                                                 string attvalue = string.Empty;
-                                                                // Tag BLANKETTYP and values that name a form type or
-                                                                // the listed certificates are written in full. Any
-                                                                // other value is cut at the first space, so "A12
-                                                                // room 3" becomes "A12".
-                                                                if (att.Tag.ToLower().Trim() == "blankettyp" || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("BLANKETT") || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("DRIFT")
+                                                                // Values are written in full, except a BLANKETTYP value
+                                                                // that names no form type or listed certificate, which
+                                                                // is cut at the first space, so "A12 room 3" becomes
+                                                                // "A12".
+                                                                if (att.Tag.ToLower().Trim() != "blankettyp" || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("BLANKETT") || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("DRIFT")
                                                                     || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("ANLÄGGNINGSINTYG DATANÄT"))
                                                                 {
                                                                     attvalue = dwgdata.GetStrParam(att.Tag);
@@ -532,13 +531,13 @@ namespace iutility.CADBL
                                                 {
                                                     try
                                                     {
-                                                        Autodesk.AutoCAD.DatabaseServices.AttributeReference att = (Autodesk.AutoCAD.DatabaseServices.AttributeReference)transaction.GetObject(attriddb, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                                                        Autodesk.AutoCAD.DatabaseServices.AttributeReference att = (Autodesk.AutoCAD.DatabaseServices.AttributeReference)transaction.GetObject(attriddb, mode == OpenMode.ForWrite ? Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite : Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                                                         if (dwgdata.GetKeys().Contains(att.Tag) || teleregblocks.Contains(attblock.Name.ToLower()))
                                                         {
                                                             if (mode == OpenMode.ForWrite)
                                                             {
                                                                 string attvalue = string.Empty;
-                                                                if (att.Tag.ToLower().Trim() == "blankettyp" || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("BLANKETT") || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("DRIFT")
+                                                                if (att.Tag.ToLower().Trim() != "blankettyp" || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("BLANKETT") || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("DRIFT")
                                                                     || dwgdata.GetStrParam(att.Tag).ToUpper().Contains("ANLÄGGNINGSINTYG DATANÄT"))
                                                                 {
                                                                     attvalue = dwgdata.GetStrParam(att.Tag);
@@ -903,8 +902,8 @@ namespace iutility.CADBL
                 {
                     MessageBox.Show("Error 658 " + ex.Message + " " + ex.StackTrace);
                 }
-                // Default used to restore TILEMODE when no layout switch ever read the real value.
-                object orginalTilemode = 1;
+                // Read before any layout switch, as making a paper layout active sets TILEMODE to 0.
+                object orginalTilemode = this.Document.GetVariable("TILEMODE");
                 if (!isuppdated)
                 {
                     // Paper-space layouts are visited only when model space gave nothing. The scan
@@ -922,7 +921,6 @@ namespace iutility.CADBL
                             // layout must be made active and TILEMODE set to 0 before its entities
                             // can be read.
                             this.Document.ActiveLayout = layout;
-                            orginalTilemode = this.Document.GetVariable("TILEMODE");
                             this.Document.SetVariable("TILEMODE", 0);
                         }
                         catch (Exception ex)
@@ -1175,8 +1173,8 @@ namespace iutility.CADBL
         /// </summary>
         private void UpdateLogoInformation(DataMap dwgdata, WEC.AcadAttributeReference foretagfound, WEC.AcadBlock space, string block_name)
         {
-            // Deleting while walking by index shifts the later items down, so the item right after
-            // each deleted one is not checked.
+            // Deleting while walking by index shifts the later items down, so the index steps
+            // back after each delete and the item right after it is checked too.
             for (int j = 0; j < space.Count; j++)
             {
                 WEC.AcadBlockReference outherblock = space.Item(j) as WEC.AcadBlockReference;
@@ -1185,6 +1183,7 @@ namespace iutility.CADBL
                     if (outherblock.Name.ToLower().StartsWith("ixderologo"))
                     {
                         outherblock.Delete();
+                        j--;
                     }
                 }
             }
@@ -1758,8 +1757,8 @@ namespace iutility.CADBL
                 }
                 if (textstylelist.Where(s => s.ToLower() == "arial").ToArray().Length == 0)
                 {
-                    // The table is upgraded just before each add. Upgrading when it is already
-                    // open for write is expected to do nothing.
+                    // The table is upgraded just before the first add. The later adds upgrade
+                    // it only if it is not open for write yet, as a second upgrade throws.
                     stable.UpgradeOpen();
                     Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
                     tsarial.Name = "Arial";
@@ -1775,7 +1774,8 @@ namespace iutility.CADBL
                 }
                 if (textstylelist.Where(s => s.ToLower() == "isocp").ToArray().Length == 0)
                 {
-                    stable.UpgradeOpen();
+                    if (!stable.IsWriteEnabled)
+                        stable.UpgradeOpen();
                     Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
                     tsarial.Name = "Isocp";
                     stable.Add(tsarial);
@@ -1786,7 +1786,8 @@ namespace iutility.CADBL
                 }
                 if (textstylelist.Where(s => s.ToLower() == "isocp2").ToArray().Length == 0)
                 {
-                    stable.UpgradeOpen();
+                    if (!stable.IsWriteEnabled)
+                        stable.UpgradeOpen();
                     Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
                     tsarial.Name = "Isocp2";
                     stable.Add(tsarial);
@@ -2027,6 +2028,8 @@ namespace iutility.CADBL
                 {
                     MessageBox.Show(ex.Message + " " + ex.StackTrace);
                 }
+                // Cleared first, so the catch below closes only a drawing this call opened.
+                this.Document = null;
                 this.Document = this.App.Documents.Open(filename, Type.Missing, Type.Missing);
                 if (layoutconfig.PlotDateTime)
                     PlotStamp();
@@ -2309,7 +2312,8 @@ namespace iutility.CADBL
             }
             catch (Exception ex)
             {
-                this.Document.Close(false, Type.Missing);
+                if (this.Document != null)
+                    this.Document.Close(false, Type.Missing);
                 return "Plot Error: " + ex.Message + " " + ex.StackTrace;
             }
         }
@@ -2619,6 +2623,8 @@ namespace iutility.CADBL
                 // The working database from before the drawing is opened is kept here but never
                 // used later.
                 Autodesk.AutoCAD.DatabaseServices.Database mydb = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
+                // Cleared first, so the catch below closes only a drawing this call opened.
+                this.Document = null;
                 this.Document = this.App.Documents.Open(filename, Type.Missing, Type.Missing);
                 Autodesk.AutoCAD.DatabaseServices.Database db = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
 
@@ -2645,6 +2651,9 @@ namespace iutility.CADBL
                     // A model-space setup cannot be applied to a paper layout or the reverse.
                     if (ps.ModelType != modeltype)
                     {
+                        // The transaction on its database ends before the drawing is closed.
+                        tr.Dispose();
+                        this.Document.Close(false, Type.Missing);
                         return "Model type varies error";
                     }
                     object backgroundSetting = this.Document.GetVariable("BACKGROUNDPLOT");
@@ -2716,6 +2725,8 @@ namespace iutility.CADBL
             catch (System.Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show("Error PlotPredefinedPlotConfig " + ex.Message + " " + ex.StackTrace);
+                if (this.Document != null)
+                    this.Document.Close(false, Type.Missing);
                 return "false";
             }
         }
@@ -3065,6 +3076,7 @@ namespace iutility.CADBL
             Autodesk.AutoCAD.DatabaseServices.Database csfdb = new Autodesk.AutoCAD.DatabaseServices.Database(false, true);
             // Read the DWG into a side database
             csfdb.ReadDwgFile(fileinfo.FullName, System.IO.FileShare.Read, true, "");
+            using (csfdb)
             using (Autodesk.AutoCAD.DatabaseServices.Transaction currentTransaction = currentDB.TransactionManager.StartTransaction())
             {
                 using (Autodesk.AutoCAD.DatabaseServices.Transaction csfTransaction = csfdb.TransactionManager.StartTransaction())
