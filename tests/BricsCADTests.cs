@@ -323,6 +323,13 @@ public class BricsCADTests : IDisposable
         WithForms(f => { }, () => status = DLLWraper.Plot(path, layout));
 
         Assert.Equal("false", status);
+
+        string damaged = Path.Combine(dir, "trasig.dwg");
+        File.WriteAllText(damaged, "AC1024\n<CadDrawing><Blocks>");
+        WithForms(f => { }, () => status = DLLWraper.InvokePlotDrawingList(new List<string> { path, damaged }, PdfLayout("model")));
+
+        Assert.EndsWith(damaged + " : false" + Environment.NewLine, status);
+        Assert.Equal("AC1024\n<CadDrawing><Blocks>", File.ReadAllText(damaged));
     }
 
     [Fact]

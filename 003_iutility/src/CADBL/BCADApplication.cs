@@ -367,7 +367,8 @@ namespace iutility.CADBL
                     GblVal.AppendLog("Error 658 " + ex.Message + " " + ex.StackTrace);
                 }
 
-                object tilemode = 1;
+                // Read before any layout switch, as making a paper layout active sets TILEMODE to 0.
+                object tilemode = Document.GetVariable("TILEMODE");
                 GblVal.AppendLog(found.ToString() + " 1");
                 // Layouts are searched only when nothing matched in model space. The loop stops
                 // before the next layout once a match is found.
@@ -388,10 +389,9 @@ namespace iutility.CADBL
                         try
                         {
                             // Switching layout and setting TILEMODE to 0 makes PaperSpace refer to
-                            // that layout's paper space. The previous TILEMODE is kept to restore
-                            // afterwards.
+                            // that layout's paper space. The TILEMODE read before the loop is
+                            // restored afterwards.
                             Document.ActiveLayout = layout;
-                            tilemode = Document.GetVariable("TILEMODE");
                             Document.SetVariable("TILEMODE", 0);
                         }
                         catch (Exception ex)
@@ -432,8 +432,7 @@ namespace iutility.CADBL
                     }
                 }
 
-                // TILEMODE is restored only if the active layout could be read. If no layout was
-                // visited, tilemode keeps its default of 1.
+                // TILEMODE is restored only if the active layout could be read.
                 if (currentLayoutxx != null)
                 {
                     try
@@ -1507,6 +1506,8 @@ namespace iutility.CADBL
                 // plotted.
                 Form1 form = new Form1();
                 form.ShowDialog();
+                // Cleared first, so the catch below closes only a drawing this call opened.
+                Document = null;
                 Document = App.Documents.Open(filename);
                 Document.EndPlot += Document_EndPlot;
 
@@ -1924,9 +1925,10 @@ namespace iutility.CADBL
             }
             catch (System.Exception)
             {
-                ((IAcadDocument)Document).Close(true, filename);
-                // Any exception closes the drawing with saving and returns this string instead of
-                // "true".
+                if (Document != null)
+                    ((IAcadDocument)Document).Close(true, filename);
+                // Any exception closes the drawing this call opened with saving and returns this
+                // string instead of "true".
                 return "false";
             }
             #endregion
@@ -2252,6 +2254,11 @@ namespace iutility.CADBL
                     {
                         exttype = ".xps";
                     }
+                    // Background plotting is turned off so each plot has taken its OutputFile
+                    // before the next layout writes its own and the document is closed. The
+                    // earlier value is restored afterwards.
+                    object backgroundplot = Document.GetVariable("BACKGROUNDPLOT");
+                    Document.SetVariable("BACKGROUNDPLOT", 0);
                     if (modelLayout.Name.ToLower().StartsWith("model"))
                     {
                         string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + exttype;
@@ -2264,6 +2271,7 @@ namespace iutility.CADBL
                         DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
+                    Document.SetVariable("BACKGROUNDPLOT", backgroundplot);
                 }
                 else
                 {
