@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
 using System.Windows.Forms;
@@ -51,12 +52,12 @@ public class XSLMapperTests : IDisposable
         return path;
     }
 
-    private XSLMapper Open()
+    private XSLMapper Open(string source = null, string target = null)
     {
         XSLMapper form = new XSLMapper
         {
-            SourceXML = Xml("source.xml", "2A1", "Source", "RITNINGSNR", "A-101", "BENÄMNING", "Elcentral plan 2", "DATUM", "2026-12-13"),
-            TargetXML = Xml("target.xml", block.Handle, "Target", "RITNR", "", "BEN1", "", "DATUM", ""),
+            SourceXML = source ?? Xml("source.xml", "2A1", "Source", "RITNINGSNR", "A-101", "BENÄMNING", "Elcentral plan 2", "DATUM", "2026-12-13"),
+            TargetXML = target ?? Xml("target.xml", block.Handle, "Target", "RITNR", "", "BEN1", "", "DATUM", ""),
             MappingFileName = Path.Combine(dir, "A-101.mapg")
         };
         form.Show();
@@ -74,6 +75,12 @@ public class XSLMapperTests : IDisposable
         return tv.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == text);
     }
 
+    // A node of the tree by its text, at any depth.
+    private static TreeNode Node(TreeNodeCollection nodes, string text)
+    {
+        return nodes.Cast<TreeNode>().Select(n => n.Text == text ? n : Node(n.Nodes, text)).FirstOrDefault(n => n != null);
+    }
+
     private static void Raise(Control control, string onEvent, EventArgs e)
     {
         typeof(Control).GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
@@ -84,7 +91,7 @@ public class XSLMapperTests : IDisposable
     {
         Application.DoEvents();
         TreeView source = Tree(form, "tvSourceXML"), target = Tree(form, "tvTargetXML");
-        TreeNode node = Leaf(source, sourceTag), onto = Leaf(target, targetTag);
+        TreeNode node = Node(source.Nodes, sourceTag), onto = Leaf(target, targetTag);
         DataObject data = new DataObject(node);
         Point at = target.PointToScreen(new Point(onto.Bounds.X + 2, onto.Bounds.Y + onto.Bounds.Height / 2));
         Raise(source, "OnDragEnter", new DragEventArgs(data, 1, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.None));
@@ -125,6 +132,33 @@ public class XSLMapperTests : IDisposable
         Assert.True(form.IsDisposed);
         Assert.False(File.Exists(Path.Combine(dir, "A-101.mapg")));
         Assert.Equal(new[] { "", "", "" }, Texts());
+    }
+
+    [Fact]
+    public void OpenReadsUtf8FilesAsUtf8AndAnsiFilesAsAnsi()
+    {
+        // Encoding.Default is the ANSI code page, on a Swedish Windows Windows-1252 (Mono takes it from the locale).
+        FieldInfo ansi = typeof(Encoding).GetField("defaultEncoding", BindingFlags.NonPublic | BindingFlags.Static);
+        Encoding was = Encoding.Default;
+        ansi.SetValue(null, Encoding.GetEncoding(1252));
+        try
+        {
+            string source = Xml("source.xml", "2A1", "Source", "BENÄMNING", "Elcentral plan 2");
+            string target = Xml("target.xml", block.Handle, "Target", "BENÄMNING", "");
+            File.WriteAllText(source, File.ReadAllText(source), new UTF8Encoding(false));
+            File.WriteAllText(target, File.ReadAllText(target), Encoding.GetEncoding(1252));
+            XSLMapper form = Open(source, target);
+
+            Assert.Equal("BENÄMNING", Tree(form, "tvSourceXML").Nodes[0].Nodes[0].Nodes[0].Text);
+            Assert.Equal("BENÄMNING", Tree(form, "tvTargetXML").Nodes[0].Nodes[0].Nodes[0].Text);
+            Assert.Contains("tagstring=\"BENÄMNING\"", File.ReadAllText(source, new UTF8Encoding(false, true)));
+            Assert.Contains("tagstring=\"BENÄMNING\"", File.ReadAllText(target, new UTF8Encoding(false, true)));
+            Click(form, "btnCancel");
+        }
+        finally
+        {
+            ansi.SetValue(null, was);
+        }
     }
 
     [Fact]
@@ -182,6 +216,64 @@ public class XSLMapperTests : IDisposable
         Assert.Contains("(list \"BENÄMNING\" \"BEN1\")", lsp[2]);
         Assert.Equal(")", lsp[3]);
         Assert.Equal(new[] { "A-101", "Elcentral plan 2", "" }, Texts());
+    }
+
+    [Fact]
+    public void OkCopiesMappedAttributesAndSkipsAMappedNodeThatIsNoAttribute()
+    {
+        // The Source element also holds a child without tagstring, and the Source node itself is mapped.
+        string source = Xml("source.xml", "2A1", "Source", "RITNINGSNR", "A-101", "BENÄMNING", "Elcentral plan 2");
+        File.WriteAllText(source, File.ReadAllText(source).Replace("name=\"RAM\"><Attribute", "name=\"RAM\"><Revision nr=\"B\" /><Attribute"), Encoding.UTF8);
+        XSLMapper form = Open(source);
+        Drag(form, "Source:RAM", "BEN1");
+        Drag(form, "RITNINGSNR", "RITNR");
+        Click(form, "btnOK");
+
+        Assert.True(form.IsDisposed);
+        Assert.Equal(2, LispMappings().Length);
+        Assert.Equal(new[] { "A-101", "", "" }, Texts());
+    }
+
+    // A type that a mapping file does not hold; it counts how often it is deserialized.
+    [Serializable]
+    public class NoMapping
+    {
+        public static int Deserialized;
+
+        [OnDeserialized]
+        private void Count(StreamingContext context)
+        {
+            Deserialized++;
+        }
+    }
+
+    // What the (unwired) menu handler that loads a mapping file does: nodeMappings = LoadMippings(file).
+    private static void LoadMappings(XSLMapper form, string file)
+    {
+        object mappings = typeof(XSLMapper).GetMethod("LoadMippings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { file });
+        typeof(XSLMapper).GetField("nodeMappings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, mappings);
+    }
+
+    [Fact]
+    public void LoadMappingsReadsASavedFileAndKeepsTheMappingsOnAFileOfAnotherType()
+    {
+        XSLMapper form = Open();
+        Drag(form, "RITNINGSNR", "RITNR");
+        Click(form, "btnOK");
+        string saved = Path.Combine(dir, "A-101.mapg"), other = Path.Combine(dir, "other.mapg");
+        using (FileStream fs = File.Create(other))
+        {
+            new SoapFormatter().Serialize(fs, new NoMapping());
+        }
+        block.Attributes[0].Text = "";
+
+        form = Open();
+        LoadMappings(form, saved);
+        LoadMappings(form, other);
+        Click(form, "btnOK");
+
+        Assert.Equal(0, NoMapping.Deserialized);
+        Assert.Equal(new[] { "A-101", "", "" }, Texts());
     }
 
     [Fact]

@@ -704,8 +704,9 @@ namespace XSLBuilder
 				DialogResult result = SaveFileDlgXSL.ShowDialog();
 				if (!(result == DialogResult.Cancel))
 				{
+					string xsl = BuildXSL();
 					StreamWriter writer = new StreamWriter(File.Create(SaveFileDlgXSL.FileName));
-					writer.Write(BuildXSL());
+					writer.Write(xsl);
 					writer.Flush();
 					writer.Close();
 				}
@@ -1160,10 +1161,12 @@ namespace XSLBuilder
 				nvc = nodeMappings;
 				nvc.Add("SourceXMLFile", m_SourceXMLFilePath);
 				nvc.Add("TargetXMLFile", m_TargetXMLFilePath);
-				Stream stream1 = File.Open(fileName, FileMode.Create, FileAccess.ReadWrite);
-				sf.Serialize(stream1, nvc);
-				stream1.Flush();
-				stream1.Close();
+				using (Stream stream1 = File.Open(fileName, FileMode.Create, FileAccess.ReadWrite))
+				{
+					sf.Serialize(stream1, nvc);
+					stream1.Flush();
+					stream1.Close();
+				}
 			} catch (Exception exc)
 			{
 				Trace(exc.Message, 5);
@@ -1173,23 +1176,27 @@ namespace XSLBuilder
 		
 		private NameValueCollection LoadMippings (string fileName)
 		{
-			NameValueCollection nvc = default(NameValueCollection) ;
+			//on failure the current mappings stay
+			NameValueCollection nvc = nodeMappings;
 			try
 			{
 				System.Runtime.Serialization.Formatters.Soap.SoapFormatter sf = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
+				sf.Binder = new MappingBinder();
 				NameValueCollection nvc1;
-				FileStream stream1 = File.Open(fileName, FileMode.Open);
-				nvc1 = (NameValueCollection) sf.Deserialize(stream1);
-				
-				//Load source and target files
-				LoadSourceXML(nvc1.Get("SourceXMLFile"));
-				LoadTargetXML(nvc1.Get("TargetXMLFile"));
-				
-				nvc1.Remove("SourceXMLFile");
-				nvc1.Remove("TargetXMLFile");
-				
-				stream1.Close();
-				return nvc1;
+				using (FileStream stream1 = File.Open(fileName, FileMode.Open))
+				{
+					nvc1 = (NameValueCollection) sf.Deserialize(stream1);
+					
+					//Load source and target files
+					LoadSourceXML(nvc1.Get("SourceXMLFile"));
+					LoadTargetXML(nvc1.Get("TargetXMLFile"));
+					
+					nvc1.Remove("SourceXMLFile");
+					nvc1.Remove("TargetXMLFile");
+					
+					stream1.Close();
+					return nvc1;
+				}
 			}
 			catch (Exception exc)
 			{
@@ -1199,6 +1206,21 @@ namespace XSLBuilder
 
             return nvc;
         }
+
+		private class MappingBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			//a .mapg file holds a NameValueCollection of strings: bind only the types it is saved with
+			private static readonly Type[] mappingTypes = { typeof(NameValueCollection), typeof(System.Collections.ArrayList), typeof(string), typeof(string[]), typeof(object[]),
+				typeof(System.Collections.CaseInsensitiveHashCodeProvider), typeof(System.Collections.CaseInsensitiveComparer),
+				typeof(System.Globalization.CompareInfo), typeof(System.Globalization.TextInfo), typeof(System.Globalization.SortVersion), typeof(Guid) };
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = mappingTypes.FirstOrDefault(t => t.FullName == typeName);
+				if (type == null) throw new System.Runtime.Serialization.SerializationException("Type not allowed in a mapping file: " + typeName);
+				return type;
+			}
+		}
 
 		public string SourceXML
 		{
@@ -1232,18 +1254,21 @@ namespace XSLBuilder
 				//Initialize new instance variables
 				InitValues();
 
-				//Rewrite the XML srcs as UTF-8
+				//Rewrite the XML srcs as UTF-8; a src that is valid UTF-8 already is read as UTF-8, any other as ANSI
 				string sourceText, targetText;
+				byte[] sourceBytes = File.ReadAllBytes(SourceXML), targetBytes = File.ReadAllBytes(TargetXML);
+				Encoding sourceEncoding = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(sourceBytes)).SequenceEqual(sourceBytes) ? Encoding.UTF8 : Encoding.Default;
+				Encoding targetEncoding = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(targetBytes)).SequenceEqual(targetBytes) ? Encoding.UTF8 : Encoding.Default;
 				using (FileStream sourceStream = new FileStream(SourceXML, FileMode.Open))
 				{
-					using (StreamReader reader = new StreamReader(sourceStream, Encoding.Default))
+					using (StreamReader reader = new StreamReader(sourceStream, sourceEncoding))
 					{
 						sourceText = reader.ReadToEnd();
 					}
 				}
 				using (FileStream targetStream = new FileStream(TargetXML, FileMode.Open))
 				{
-					using (StreamReader reader = new StreamReader(targetStream, Encoding.Default))
+					using (StreamReader reader = new StreamReader(targetStream, targetEncoding))
 					{
 						targetText = reader.ReadToEnd();
 					}
@@ -1328,9 +1353,9 @@ namespace XSLBuilder
 						sn.Split('\\').Last() + "\" \"" + nodeMappings.GetKey(i).Split('\\').Last() + "\"))))";
 					fwriter.WriteLine(sb1.Trim());	// this straightfoward lisp builds a nested list of list
 					// now we need to get attribute source value, into target attrib
-					var attrib = srcDoc.GetElementsByTagName("Source")[0].ChildNodes.Cast<XmlNode>().Where(n => n.Attributes["tagstring"].Value == sn.Split('\\').Last()).FirstOrDefault();
-					// now copy to target drawing attrib
-					CopyAttribute(targetHandle, nodeMappings.GetKey(i).Split('\\').Last(), attrib.Attributes["textstring"].Value);
+					var attrib = srcDoc.GetElementsByTagName("Source")[0].ChildNodes.Cast<XmlNode>().Where(n => n.Attributes?["tagstring"]?.Value == sn.Split('\\').Last()).FirstOrDefault();
+					// now copy to target drawing attrib, where the mapped source node is an attribute
+					if (attrib != null) CopyAttribute(targetHandle, nodeMappings.GetKey(i).Split('\\').Last(), attrib.Attributes["textstring"].Value);
 				} // For
 				fwriter.WriteLine(")");
 			}
