@@ -430,6 +430,17 @@ public class IntelliCADTests : IDisposable
         Assert.StartsWith("Plot Error: Okänd plotter: Saknas.pc3", status);
         Assert.False(File.Exists(Path.Combine(dir, "a7e.pdf")));
         Assert.Empty(CadHost.Documents);
+
+        // A drawing that cannot be opened: the catch must not close (and save) the drawing of the
+        // earlier call over it.
+        string damaged = Path.Combine(dir, "trasig.dwg");
+        File.WriteAllText(damaged, "AC1024\n<CadDrawing><Blocks>");
+        IntelliCADApplication app = new IntelliCADApplication();
+        Shown(() => app.Plot(path, PlotConfig("Modell")));
+        Shown(() => status = app.Plot(damaged, PlotConfig("Modell")));
+
+        Assert.StartsWith("Plot Error: ", status);
+        Assert.Equal("AC1024\n<CadDrawing><Blocks>", File.ReadAllText(damaged));
     }
 
     // A8 on IntelliCAD: lists are returned, so through the IntelliCADApplication calls.

@@ -66,9 +66,32 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Drawing = drawing;
         }
 
+        /// <summary>The file read in, held open as the host holds it until CloseInput(true) or Dispose.</summary>
+        private FileStream input;
+
         public void ReadDwgFile(string fileName, FileShare fileSharing, bool allowCPConversion, string password)
         {
-            Drawing = CadDrawing.Open(fileName);
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, fileSharing);
+            try
+            {
+                Drawing = CadDrawing.Open(fileName);
+            }
+            catch
+            {
+                file.Dispose();
+                throw;
+            }
+            input = file;
+        }
+
+        /// <summary>The whole drawing is read already; closeFile closes the file read in.</summary>
+        public void CloseInput(bool closeFile)
+        {
+            if (closeFile && input != null)
+            {
+                input.Dispose();
+                input = null;
+            }
         }
 
         /// <summary>The COM object of this database.</summary>
@@ -112,8 +135,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { return new SecurityParameters(); }
         }
 
+        /// <summary>Saving over the file still held open as input fails, as in the host.</summary>
         public void SaveAs(string fileName, DwgVersion version)
         {
+            if (input != null && string.Equals(Path.GetFullPath(input.Name), Path.GetFullPath(fileName), StringComparison.OrdinalIgnoreCase))
+            {
+                throw new IOException("eFileSharingViolation: " + fileName);
+            }
             Drawing.Version = version == DwgVersion.Current ? "AC1032" : version.ToString();
             Drawing.Save(fileName);
         }
@@ -129,6 +157,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Dispose()
         {
+            CloseInput(true);
         }
     }
 

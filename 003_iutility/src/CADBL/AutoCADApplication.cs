@@ -627,7 +627,8 @@ namespace iutility.CADBL
                         transaction.Commit();
                     }
                     // Saves in AC1024 format whatever format the file had, overwriting it in
-                    // place.
+                    // place once the file it was read from is closed.
+                    db.CloseInput(true);
                     db.SaveAs(filename, Autodesk.AutoCAD.DatabaseServices.DwgVersion.AC1024);
                 }
             }

@@ -1897,6 +1897,8 @@ namespace iutility.CADBL
         {
             try
             {
+                // Cleared first, so the catch below closes only a drawing this call opened.
+                Document = null;
                 Document = (Document)App.Documents.Open(filename, false);
 
                 if (layoutconfig.PlotDateTime)
@@ -2288,7 +2290,8 @@ namespace iutility.CADBL
             }
             catch (Exception ex)
             {
-                Document.Close(true, filename);
+                if (Document != null)
+                    Document.Close(true, filename);
 
                 GblVal.AppendLog("Ln 2374 " + ex.Message + " " + ex.StackTrace);
                 return ("Plot Error: " + ex.Message + " " + ex.StackTrace);
