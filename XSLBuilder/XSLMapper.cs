@@ -808,7 +808,7 @@ namespace XSLBuilder
 				//start a dlg and save the mapping file
 				SaveFileDlgXSL.Filter = "Mapping Files(*.mapg)|*.mapg";
 				DialogResult dr = SaveFileDlgXSL.ShowDialog();
-				if (dr == DialogResult.OK) SaveMippings(SaveFileDlgXSL.FileName);
+				if (dr == DialogResult.OK) SaveMappings(SaveFileDlgXSL.FileName);
 			}
 			catch (Exception exc)
 			{
@@ -828,7 +828,7 @@ namespace XSLBuilder
 				if (dr == DialogResult.OK)
 				{
 					Trace("Opening mapping file :" + OpenFileDlgXML.FileName, 2);
-					nodeMappings = LoadMippings(OpenFileDlgXML.FileName);
+					nodeMappings = LoadMappings(OpenFileDlgXML.FileName);
 					ChangeNodeIcon();
 					_MappingChanged = true;
 				}
@@ -1151,7 +1151,7 @@ namespace XSLBuilder
 			return parentNodeRef;
 		}
 
-		private void SaveMippings(string fileName)
+		private void SaveMappings(string fileName)
 		{
 			//Save mappings in a .mapg file
 			try
@@ -1174,7 +1174,7 @@ namespace XSLBuilder
 			}
 		}
 		
-		private NameValueCollection LoadMippings (string fileName)
+		private NameValueCollection LoadMappings (string fileName)
 		{
 			//on failure the current mappings stay
 			NameValueCollection nvc = nodeMappings;
@@ -1322,14 +1322,14 @@ namespace XSLBuilder
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
 			//Save to mapping file
-			SaveMippings(MappingFileName);
+			SaveMappings(MappingFileName);
 			// save to LISP file here
-			SaveMippingsNotePad();
+			SaveMappingsAsLisp();
 			Close();
 			
 		}
 
-		private void SaveMippingsNotePad ()
+		private void SaveMappingsAsLisp ()
 		{
 			// loop thru xml mappings and save name value pair for old and new names, ready for load in LSP file
 			XmlDocument srcDoc = new XmlDocument();

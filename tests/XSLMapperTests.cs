@@ -247,10 +247,10 @@ public class XSLMapperTests : IDisposable
         }
     }
 
-    // What the (unwired) menu handler that loads a mapping file does: nodeMappings = LoadMippings(file).
+    // What the (unwired) menu handler that loads a mapping file does: nodeMappings = LoadMappings(file).
     private static void LoadMappings(XSLMapper form, string file)
     {
-        object mappings = typeof(XSLMapper).GetMethod("LoadMippings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { file });
+        object mappings = typeof(XSLMapper).GetMethod("LoadMappings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { file });
         typeof(XSLMapper).GetField("nodeMappings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, mappings);
     }
 
