@@ -29,8 +29,8 @@ namespace XSLBuilder
 		private bool _MappingChanged;
 		private bool IsDropped;
 		private bool IsNodeClicked;
-		private string srcxml;
-		private string trgtxml;
+		private string sourceXML;
+		private string targetXML;
 		private string saveMappingFile;
 		private string sourceHandle;
 		private string targetHandle;
@@ -937,37 +937,37 @@ namespace XSLBuilder
 			//it updates the colors for source and target nodes for mapped attributes
 			int i;
 			int nodeCount = nodeMappings.Count;
-			string sourcePath;
+			string nodePath;
 			TreeNode mappedNode;
 			
 			//Change colors of the source nodes
 			for (i = 0; i <= nodeCount - 1; i++)
 			{
-				sourcePath = nodeMappings[nodeMappings.GetKey(i)];
-				mappedNode = GetMappedNode(tvSourceXML, sourcePath);
+				nodePath = nodeMappings[nodeMappings.GetKey(i)];
+				mappedNode = GetMappedNode(tvSourceXML, nodePath);
 				if ((mappedNode != null)) ChangeSourceNodeIcon(mappedNode);
 			}
 			//Change colors of the target nodes
 			for (i = 0; i <= nodeCount - 1; i++)
 			{
-				sourcePath = nodeMappings.GetKey(i);
-				mappedNode = GetMappedNode(tvTargetXML, sourcePath);
+				nodePath = nodeMappings.GetKey(i);
+				mappedNode = GetMappedNode(tvTargetXML, nodePath);
 				if ((mappedNode != null)) ChangeTargetNodeIcon(mappedNode);
 			}
 		}
 
-		private void Trace(string msg, int seviority = 0)
+		private void Trace(string msg, int severity = 0)
 		{
-			if (seviority == 0) {
+			if (severity == 0) {
 				rtxtTrace.SelectionColor = Color.Black;
 			}
-			else if (seviority == 2) {
+			else if (severity == 2) {
 				rtxtTrace.SelectionColor = Color.Green;
 			}
-			else if (seviority == 3) {
+			else if (severity == 3) {
 				rtxtTrace.SelectionColor = Color.Maroon;
 			}
-			else if (seviority == 4) {
+			else if (severity == 4) {
 				rtxtTrace.SelectionColor = Color.PaleVioletRed;
 			} else {
 				rtxtTrace.SelectionColor = Color.Red;
@@ -1224,15 +1224,15 @@ namespace XSLBuilder
 
 		public string SourceXML
 		{
-			set { srcxml = value; }
-			get { return srcxml; }
+			set { sourceXML = value; }
+			get { return sourceXML; }
 		}
 
 
 		public string TargetXML
 		{
-			set { trgtxml = value; }
-			get { return trgtxml; }
+			set { targetXML = value; }
+			get { return targetXML; }
 		}
 		
 		public string MappingFileName
@@ -1336,7 +1336,7 @@ namespace XSLBuilder
 			srcDoc.XmlResolver = null;
 			srcDoc.Load(SourceXML);
 			int i;
-			int nodeCount = nodeMappings.Count; string sn;
+			int nodeCount = nodeMappings.Count; string sourcePath;
 			StringBuilder sb = new StringBuilder();
 			FileStream fs = new FileStream(MappingFileName.Replace(".mapg",".lsp"), FileMode.Create);
 			using (StreamWriter fwriter = new StreamWriter(fs, Encoding.UTF8))
@@ -1347,13 +1347,13 @@ namespace XSLBuilder
 				// first layer: list (list of list)
 				// setq map<date>_0 (append map<date>_0 (list (list old new)))
 				for (i = 0; i <= nodeCount - 3; i++) {		// the last two entries hold the source and target file paths added when saving
-					sn = nodeMappings[nodeMappings.GetKey(i)];
+					sourcePath = nodeMappings[nodeMappings.GetKey(i)];
 					// Add value pair old, new in list form
-					string sb1 = "(setq map" + dt + "_0 (append map" + dt + "_0 (list (list \"" +
-						sn.Split('\\').Last() + "\" \"" + nodeMappings.GetKey(i).Split('\\').Last() + "\"))))";
-					fwriter.WriteLine(sb1.Trim());	// this straightfoward lisp builds a nested list of list
+					string lispLine = "(setq map" + dt + "_0 (append map" + dt + "_0 (list (list \"" +
+						sourcePath.Split('\\').Last() + "\" \"" + nodeMappings.GetKey(i).Split('\\').Last() + "\"))))";
+					fwriter.WriteLine(lispLine.Trim());	// this straightfoward lisp builds a nested list of list
 					// now we need to get attribute source value, into target attrib
-					var attrib = srcDoc.GetElementsByTagName("Source")[0].ChildNodes.Cast<XmlNode>().Where(n => n.Attributes?["tagstring"]?.Value == sn.Split('\\').Last()).FirstOrDefault();
+					var attrib = srcDoc.GetElementsByTagName("Source")[0].ChildNodes.Cast<XmlNode>().Where(n => n.Attributes?["tagstring"]?.Value == sourcePath.Split('\\').Last()).FirstOrDefault();
 					// now copy to target drawing attrib, where the mapped source node is an attribute
 					if (attrib != null) CopyAttribute(targetHandle, nodeMappings.GetKey(i).Split('\\').Last(), attrib.Attributes["textstring"].Value);
 				} // For
