@@ -63,15 +63,15 @@ namespace XSLBuilder
 			get { return _btnCancel; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = btnCancel_Click;
+				System.EventHandler clickHandler = btnCancel_Click;
 				if (_btnCancel != null)
                 {
-					_btnCancel.Click -= Value;
+					_btnCancel.Click -= clickHandler;
                 }
 				_btnCancel = value;
 				if (_btnCancel != null)
                 {
-					_btnCancel.Click += Value;
+					_btnCancel.Click += clickHandler;
                 }
 			}
 		}
@@ -81,15 +81,15 @@ namespace XSLBuilder
 			get { return _btnOK; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = btnOK_Click;
+				System.EventHandler clickHandler = btnOK_Click;
 				if (_btnOK != null)
                 {
-					_btnOK.Click -= Value;
+					_btnOK.Click -= clickHandler;
                 }
 				_btnOK = value;
 				if (_btnOK != null)
                 {
-					_btnOK.Click += Value;
+					_btnOK.Click += clickHandler;
                 }
 			}
 		}
@@ -99,15 +99,15 @@ namespace XSLBuilder
 			get { return _tbcXSLEditor; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = tbcXSLEditor_SelectedIndexChanged;
+				System.EventHandler selectedIndexChangedHandler = tbcXSLEditor_SelectedIndexChanged;
 				if (_tbcXSLEditor != null)
 				{
-					_tbcXSLEditor.SelectedIndexChanged -= Value;
+					_tbcXSLEditor.SelectedIndexChanged -= selectedIndexChangedHandler;
 				}
 				_tbcXSLEditor = value;
 				if (_tbcXSLEditor != null)
 				{
-					_tbcXSLEditor.SelectedIndexChanged += Value;
+					_tbcXSLEditor.SelectedIndexChanged += selectedIndexChangedHandler;
 				}
 			}
 		}
@@ -150,15 +150,15 @@ namespace XSLBuilder
 			get { return _cmnuItemRemove; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = cmnuItemRemove_Click;
+				System.EventHandler clickHandler = cmnuItemRemove_Click;
 				if (_cmnuItemRemove != null)
 				{
-					_cmnuItemRemove.Click -= Value;
+					_cmnuItemRemove.Click -= clickHandler;
 				}
 				_cmnuItemRemove = value;
 				if (_cmnuItemRemove != null)
 				{
-					_cmnuItemRemove.Click += Value;
+					_cmnuItemRemove.Click += clickHandler;
 				}
 			}
 		}
@@ -168,15 +168,15 @@ namespace XSLBuilder
 			get { return _mnuItemRemoveAllMap; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = mnuItemRemoveAllMap_Click;
+				System.EventHandler clickHandler = mnuItemRemoveAllMap_Click;
 				if (_mnuItemRemoveAllMap != null)
 				{
-					_mnuItemRemoveAllMap.Click -= Value;
+					_mnuItemRemoveAllMap.Click -= clickHandler;
 				}
 				_mnuItemRemoveAllMap = value;
 				if (_mnuItemRemoveAllMap != null)
 				{
-					_mnuItemRemoveAllMap.Click += Value;
+					_mnuItemRemoveAllMap.Click += clickHandler;
 				}
 			}
 		}
