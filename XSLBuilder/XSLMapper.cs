@@ -1,4 +1,3 @@
-using Microsoft.VisualBasic;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -560,7 +559,7 @@ namespace XSLBuilder
 
 				//Find the target node under the drop point
 				TreeView trv = (TreeView)sender;
-				Point targetPoint = ((TreeView)sender).PointToClient(new Point(e.X, e.Y));
+				Point targetPoint = trv.PointToClient(new Point(e.X, e.Y));
 				TreeNode targetNode = trv.GetNodeAt(targetPoint);
 
 				//Determine if the target node is not the same as the source node
@@ -1049,7 +1048,7 @@ namespace XSLBuilder
 			XmlNode parentNodeRef, curNodeRef;
 			XmlAttribute curAttRef;
 			XmlNamespaceManager nsmgr = new XmlNamespaceManager(xslDoc.NameTable);
-			nsmgr.AddNamespace("xsl","http://www.w3.org/1999/XSL/Transform");
+			nsmgr.AddNamespace(_xslPrefix, _xslNameSpaceURI);
 			
 			if (!string.IsNullOrEmpty(m_TargetXMLPrefix)) nsmgr.AddNamespace(m_TargetXMLPrefix, m_TargetXMLNameSpaceURI);
 			if (!string.IsNullOrEmpty(m_SourceXMLPrefix)) nsmgr.AddNamespace(m_SourceXMLPrefix, m_SourceXMLNameSpaceURI);
@@ -1157,8 +1156,7 @@ namespace XSLBuilder
 			try
 			{
 				System.Runtime.Serialization.Formatters.Soap.SoapFormatter sf = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
-				NameValueCollection nvc = new NameValueCollection();
-				nvc = nodeMappings;
+				NameValueCollection nvc = nodeMappings;
 				nvc.Add("SourceXMLFile", m_SourceXMLFilePath);
 				nvc.Add("TargetXMLFile", m_TargetXMLFilePath);
 				using (Stream stream1 = File.Open(fileName, FileMode.Create, FileAccess.ReadWrite))
@@ -1337,7 +1335,6 @@ namespace XSLBuilder
 			srcDoc.Load(SourceXML);
 			int i;
 			int nodeCount = nodeMappings.Count; string sourcePath;
-			StringBuilder sb = new StringBuilder();
 			FileStream fs = new FileStream(MappingFileName.Replace(".mapg",".lsp"), FileMode.Create);
 			using (StreamWriter fwriter = new StreamWriter(fs, Encoding.UTF8))
 			{
