@@ -1,4 +1,3 @@
-using Microsoft.VisualBasic;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -29,8 +28,8 @@ namespace XSLBuilder
 		private bool _MappingChanged;
 		private bool IsDropped;
 		private bool IsNodeClicked;
-		private string srcxml;
-		private string trgtxml;
+		private string sourceXML;
+		private string targetXML;
 		private string saveMappingFile;
 		private string sourceHandle;
 		private string targetHandle;
@@ -63,15 +62,15 @@ namespace XSLBuilder
 			get { return _btnCancel; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = btnCancel_Click;
+				System.EventHandler clickHandler = btnCancel_Click;
 				if (_btnCancel != null)
                 {
-					_btnCancel.Click -= Value;
+					_btnCancel.Click -= clickHandler;
                 }
 				_btnCancel = value;
 				if (_btnCancel != null)
                 {
-					_btnCancel.Click += Value;
+					_btnCancel.Click += clickHandler;
                 }
 			}
 		}
@@ -81,15 +80,15 @@ namespace XSLBuilder
 			get { return _btnOK; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = btnOK_Click;
+				System.EventHandler clickHandler = btnOK_Click;
 				if (_btnOK != null)
                 {
-					_btnOK.Click -= Value;
+					_btnOK.Click -= clickHandler;
                 }
 				_btnOK = value;
 				if (_btnOK != null)
                 {
-					_btnOK.Click += Value;
+					_btnOK.Click += clickHandler;
                 }
 			}
 		}
@@ -99,15 +98,15 @@ namespace XSLBuilder
 			get { return _tbcXSLEditor; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = tbcXSLEditor_SelectedIndexChanged;
+				System.EventHandler selectedIndexChangedHandler = tbcXSLEditor_SelectedIndexChanged;
 				if (_tbcXSLEditor != null)
 				{
-					_tbcXSLEditor.SelectedIndexChanged -= Value;
+					_tbcXSLEditor.SelectedIndexChanged -= selectedIndexChangedHandler;
 				}
 				_tbcXSLEditor = value;
 				if (_tbcXSLEditor != null)
 				{
-					_tbcXSLEditor.SelectedIndexChanged += Value;
+					_tbcXSLEditor.SelectedIndexChanged += selectedIndexChangedHandler;
 				}
 			}
 		}
@@ -150,15 +149,15 @@ namespace XSLBuilder
 			get { return _cmnuItemRemove; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = cmnuItemRemove_Click;
+				System.EventHandler clickHandler = cmnuItemRemove_Click;
 				if (_cmnuItemRemove != null)
 				{
-					_cmnuItemRemove.Click -= Value;
+					_cmnuItemRemove.Click -= clickHandler;
 				}
 				_cmnuItemRemove = value;
 				if (_cmnuItemRemove != null)
 				{
-					_cmnuItemRemove.Click += Value;
+					_cmnuItemRemove.Click += clickHandler;
 				}
 			}
 		}
@@ -168,15 +167,15 @@ namespace XSLBuilder
 			get { return _mnuItemRemoveAllMap; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] set
 			{
-				System.EventHandler Value = mnuItemRemoveAllMap_Click;
+				System.EventHandler clickHandler = mnuItemRemoveAllMap_Click;
 				if (_mnuItemRemoveAllMap != null)
 				{
-					_mnuItemRemoveAllMap.Click -= Value;
+					_mnuItemRemoveAllMap.Click -= clickHandler;
 				}
 				_mnuItemRemoveAllMap = value;
 				if (_mnuItemRemoveAllMap != null)
 				{
-					_mnuItemRemoveAllMap.Click += Value;
+					_mnuItemRemoveAllMap.Click += clickHandler;
 				}
 			}
 		}
@@ -560,7 +559,7 @@ namespace XSLBuilder
 
 				//Find the target node under the drop point
 				TreeView trv = (TreeView)sender;
-				Point targetPoint = ((TreeView)sender).PointToClient(new Point(e.X, e.Y));
+				Point targetPoint = trv.PointToClient(new Point(e.X, e.Y));
 				TreeNode targetNode = trv.GetNodeAt(targetPoint);
 
 				//Determine if the target node is not the same as the source node
@@ -808,7 +807,7 @@ namespace XSLBuilder
 				//start a dlg and save the mapping file
 				SaveFileDlgXSL.Filter = "Mapping Files(*.mapg)|*.mapg";
 				DialogResult dr = SaveFileDlgXSL.ShowDialog();
-				if (dr == DialogResult.OK) SaveMippings(SaveFileDlgXSL.FileName);
+				if (dr == DialogResult.OK) SaveMappings(SaveFileDlgXSL.FileName);
 			}
 			catch (Exception exc)
 			{
@@ -828,7 +827,7 @@ namespace XSLBuilder
 				if (dr == DialogResult.OK)
 				{
 					Trace("Opening mapping file :" + OpenFileDlgXML.FileName, 2);
-					nodeMappings = LoadMippings(OpenFileDlgXML.FileName);
+					nodeMappings = LoadMappings(OpenFileDlgXML.FileName);
 					ChangeNodeIcon();
 					_MappingChanged = true;
 				}
@@ -937,37 +936,37 @@ namespace XSLBuilder
 			//it updates the colors for source and target nodes for mapped attributes
 			int i;
 			int nodeCount = nodeMappings.Count;
-			string sourcePath;
+			string nodePath;
 			TreeNode mappedNode;
 			
 			//Change colors of the source nodes
 			for (i = 0; i <= nodeCount - 1; i++)
 			{
-				sourcePath = nodeMappings[nodeMappings.GetKey(i)];
-				mappedNode = GetMappedNode(tvSourceXML, sourcePath);
+				nodePath = nodeMappings[nodeMappings.GetKey(i)];
+				mappedNode = GetMappedNode(tvSourceXML, nodePath);
 				if ((mappedNode != null)) ChangeSourceNodeIcon(mappedNode);
 			}
 			//Change colors of the target nodes
 			for (i = 0; i <= nodeCount - 1; i++)
 			{
-				sourcePath = nodeMappings.GetKey(i);
-				mappedNode = GetMappedNode(tvTargetXML, sourcePath);
+				nodePath = nodeMappings.GetKey(i);
+				mappedNode = GetMappedNode(tvTargetXML, nodePath);
 				if ((mappedNode != null)) ChangeTargetNodeIcon(mappedNode);
 			}
 		}
 
-		private void Trace(string msg, int seviority = 0)
+		private void Trace(string msg, int severity = 0)
 		{
-			if (seviority == 0) {
+			if (severity == 0) {
 				rtxtTrace.SelectionColor = Color.Black;
 			}
-			else if (seviority == 2) {
+			else if (severity == 2) {
 				rtxtTrace.SelectionColor = Color.Green;
 			}
-			else if (seviority == 3) {
+			else if (severity == 3) {
 				rtxtTrace.SelectionColor = Color.Maroon;
 			}
-			else if (seviority == 4) {
+			else if (severity == 4) {
 				rtxtTrace.SelectionColor = Color.PaleVioletRed;
 			} else {
 				rtxtTrace.SelectionColor = Color.Red;
@@ -1049,7 +1048,7 @@ namespace XSLBuilder
 			XmlNode parentNodeRef, curNodeRef;
 			XmlAttribute curAttRef;
 			XmlNamespaceManager nsmgr = new XmlNamespaceManager(xslDoc.NameTable);
-			nsmgr.AddNamespace("xsl","http://www.w3.org/1999/XSL/Transform");
+			nsmgr.AddNamespace(_xslPrefix, _xslNameSpaceURI);
 			
 			if (!string.IsNullOrEmpty(m_TargetXMLPrefix)) nsmgr.AddNamespace(m_TargetXMLPrefix, m_TargetXMLNameSpaceURI);
 			if (!string.IsNullOrEmpty(m_SourceXMLPrefix)) nsmgr.AddNamespace(m_SourceXMLPrefix, m_SourceXMLNameSpaceURI);
@@ -1151,14 +1150,13 @@ namespace XSLBuilder
 			return parentNodeRef;
 		}
 
-		private void SaveMippings(string fileName)
+		private void SaveMappings(string fileName)
 		{
 			//Save mappings in a .mapg file
 			try
 			{
 				System.Runtime.Serialization.Formatters.Soap.SoapFormatter sf = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
-				NameValueCollection nvc = new NameValueCollection();
-				nvc = nodeMappings;
+				NameValueCollection nvc = nodeMappings;
 				nvc.Add("SourceXMLFile", m_SourceXMLFilePath);
 				nvc.Add("TargetXMLFile", m_TargetXMLFilePath);
 				using (Stream stream1 = File.Open(fileName, FileMode.Create, FileAccess.ReadWrite))
@@ -1174,7 +1172,7 @@ namespace XSLBuilder
 			}
 		}
 		
-		private NameValueCollection LoadMippings (string fileName)
+		private NameValueCollection LoadMappings (string fileName)
 		{
 			//on failure the current mappings stay
 			NameValueCollection nvc = nodeMappings;
@@ -1224,15 +1222,15 @@ namespace XSLBuilder
 
 		public string SourceXML
 		{
-			set { srcxml = value; }
-			get { return srcxml; }
+			set { sourceXML = value; }
+			get { return sourceXML; }
 		}
 
 
 		public string TargetXML
 		{
-			set { trgtxml = value; }
-			get { return trgtxml; }
+			set { targetXML = value; }
+			get { return targetXML; }
 		}
 		
 		public string MappingFileName
@@ -1322,22 +1320,21 @@ namespace XSLBuilder
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
 			//Save to mapping file
-			SaveMippings(MappingFileName);
+			SaveMappings(MappingFileName);
 			// save to LISP file here
-			SaveMippingsNotePad();
+			SaveMappingsAsLisp();
 			Close();
 			
 		}
 
-		private void SaveMippingsNotePad ()
+		private void SaveMappingsAsLisp ()
 		{
 			// loop thru xml mappings and save name value pair for old and new names, ready for load in LSP file
 			XmlDocument srcDoc = new XmlDocument();
 			srcDoc.XmlResolver = null;
 			srcDoc.Load(SourceXML);
 			int i;
-			int nodeCount = nodeMappings.Count; string sn;
-			StringBuilder sb = new StringBuilder();
+			int nodeCount = nodeMappings.Count; string sourcePath;
 			FileStream fs = new FileStream(MappingFileName.Replace(".mapg",".lsp"), FileMode.Create);
 			using (StreamWriter fwriter = new StreamWriter(fs, Encoding.UTF8))
 			{
@@ -1347,13 +1344,13 @@ namespace XSLBuilder
 				// first layer: list (list of list)
 				// setq map<date>_0 (append map<date>_0 (list (list old new)))
 				for (i = 0; i <= nodeCount - 3; i++) {		// the last two entries hold the source and target file paths added when saving
-					sn = nodeMappings[nodeMappings.GetKey(i)];
+					sourcePath = nodeMappings[nodeMappings.GetKey(i)];
 					// Add value pair old, new in list form
-					string sb1 = "(setq map" + dt + "_0 (append map" + dt + "_0 (list (list \"" +
-						sn.Split('\\').Last() + "\" \"" + nodeMappings.GetKey(i).Split('\\').Last() + "\"))))";
-					fwriter.WriteLine(sb1.Trim());	// this straightfoward lisp builds a nested list of list
+					string lispLine = "(setq map" + dt + "_0 (append map" + dt + "_0 (list (list \"" +
+						sourcePath.Split('\\').Last() + "\" \"" + nodeMappings.GetKey(i).Split('\\').Last() + "\"))))";
+					fwriter.WriteLine(lispLine.Trim());	// this straightfoward lisp builds a nested list of list
 					// now we need to get attribute source value, into target attrib
-					var attrib = srcDoc.GetElementsByTagName("Source")[0].ChildNodes.Cast<XmlNode>().Where(n => n.Attributes?["tagstring"]?.Value == sn.Split('\\').Last()).FirstOrDefault();
+					var attrib = srcDoc.GetElementsByTagName("Source")[0].ChildNodes.Cast<XmlNode>().Where(n => n.Attributes?["tagstring"]?.Value == sourcePath.Split('\\').Last()).FirstOrDefault();
 					// now copy to target drawing attrib, where the mapped source node is an attribute
 					if (attrib != null) CopyAttribute(targetHandle, nodeMappings.GetKey(i).Split('\\').Last(), attrib.Attributes["textstring"].Value);
 				} // For
