@@ -409,7 +409,7 @@ namespace iutility.CADBL
                     Autodesk.AutoCAD.DatabaseServices.TransactionManager transactionManager = db.TransactionManager;
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = transactionManager.StartTransaction())
                     {
-                        bool isuppdated = false;
+                        bool titleblockfound = false;
                         // Model space is scanned first. Layouts are only searched when no register
                         // title block was found there.
                         using (Autodesk.AutoCAD.DatabaseServices.BlockTable blockTable = (Autodesk.AutoCAD.DatabaseServices.BlockTable)transactionManager.
@@ -430,9 +430,9 @@ namespace iutility.CADBL
                                             Autodesk.AutoCAD.DatabaseServices.BlockReference attblock = entity as Autodesk.AutoCAD.DatabaseServices.BlockReference;
                                             {
                                                 if (teleregblocks.Contains(attblock.Name.ToLower()))
-                                                    isuppdated = true;
-                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbatribs = attblock.AttributeCollection;
-                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbatribs)
+                                                    titleblockfound = true;
+                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbattribs = attblock.AttributeCollection;
+                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbattribs)
                                                 {
                                                     try
                                                     {
@@ -498,12 +498,12 @@ namespace iutility.CADBL
                         Autodesk.AutoCAD.DatabaseServices.DBDictionary layouts = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                         // The layout pass runs only when no register title block was in model
                         // space, and it stops at the first layout that has one.
-                        if (!isuppdated)
+                        if (!titleblockfound)
                         {
                             foreach (Autodesk.AutoCAD.DatabaseServices.DBDictionaryEntry item in layouts)
                             {
                                 DictionaryEntry de = (DictionaryEntry)item;
-                                if (isuppdated)
+                                if (titleblockfound)
                                 {
                                     break;
                                 }
@@ -525,9 +525,9 @@ namespace iutility.CADBL
                                             Autodesk.AutoCAD.DatabaseServices.BlockReference attblock = (Autodesk.AutoCAD.DatabaseServices.BlockReference)ent;
                                             {
                                                 if (teleregblocks.Contains(attblock.Name.ToLower()))
-                                                    isuppdated = true;
-                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbatribs = attblock.AttributeCollection;
-                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbatribs)
+                                                    titleblockfound = true;
+                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbattribs = attblock.AttributeCollection;
+                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbattribs)
                                                 {
                                                     try
                                                     {
@@ -839,20 +839,20 @@ namespace iutility.CADBL
                 // and Save act on it.
                 this.Document = this.App.Documents.Open(filename, Type.Missing, Type.Missing);
                 this.ModelSpace = this.Document.ModelSpace;
-                bool isuppdated = false;
+                bool titleblockfound = false;
                 foreach (AcadEntity ent in this.ModelSpace)
                 {
                     if (ent.EntityName == "AcDbBlockReference")
                     {
                         WEC.AcadBlockReference attblock = ent as WEC.AcadBlockReference;
                         if (teleregblocks.Contains(attblock.Name.ToLower()))
-                            isuppdated = true;
+                            titleblockfound = true;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = atribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
+                                Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = attribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     // In model space, a register title block only has all its
@@ -861,7 +861,7 @@ namespace iutility.CADBL
                                     {
                                         // Any matching attribute, not only one in a register title
                                         // block, stops the layout scan.
-                                        isuppdated = true;
+                                        titleblockfound = true;
                                         if (mode == OpenMode.ForWrite)
                                         {
                                             string attvalue = string.Empty;
@@ -904,8 +904,8 @@ namespace iutility.CADBL
                     MessageBox.Show("Error 658 " + ex.Message + " " + ex.StackTrace);
                 }
                 // Read before any layout switch, as making a paper layout active sets TILEMODE to 0.
-                object orginalTilemode = this.Document.GetVariable("TILEMODE");
-                if (!isuppdated)
+                object originalTilemode = this.Document.GetVariable("TILEMODE");
+                if (!titleblockfound)
                 {
                     // Paper-space layouts are visited only when model space gave nothing. The scan
                     // moves on until a layout yields a match.
@@ -914,7 +914,7 @@ namespace iutility.CADBL
                         //if someone had written model and not Model in the title
                         if (layout.Name.ToLower().Contains("model"))
                             continue;
-                        if (isuppdated)
+                        if (titleblockfound)
                             continue;
                         try
                         {
@@ -935,18 +935,18 @@ namespace iutility.CADBL
                             {
                                 WEC.AcadBlockReference attblock = ent as WEC.AcadBlockReference;
                                 if (teleregblocks.Contains(attblock.Name.ToLower()))
-                                    isuppdated = true;
+                                    titleblockfound = true;
                                 if (attblock.HasAttributes)
                                 {
-                                    object[] atribs = attblock.GetAttributes();
-                                    for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                    object[] attribs = attblock.GetAttributes();
+                                    for (int attindex = 0; attindex < attribs.Length; attindex++)
                                     {
-                                        Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = atribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
+                                        Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = attribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
                                         if (att.ObjectName == "AcDbAttribute")
                                         {
                                             if (dwgdata.GetKeys().Contains(att.TagString) || (teleregblocks.Contains(attblock.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
                                             {
-                                                isuppdated = true;
+                                                titleblockfound = true;
                                                 if (mode == OpenMode.ForWrite)
                                                 {
                                                     string attvalue = string.Empty;
@@ -987,7 +987,7 @@ namespace iutility.CADBL
                 {
                     try
                     {
-                        this.Document.SetVariable("TILEMODE", orginalTilemode);
+                        this.Document.SetVariable("TILEMODE", originalTilemode);
                     }
                     catch (Exception ex)
                     {
@@ -1061,11 +1061,11 @@ namespace iutility.CADBL
                     {
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
+                            object[] attribs = attblock.GetAttributes();
                             WEC.AcadAttributeReference foretagfound = null;
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 // The FOR4 attribute is the anchor the logo is placed from. If
                                 // several blocks have one, each of them triggers its own logo
                                 // update.
@@ -1178,12 +1178,12 @@ namespace iutility.CADBL
             // back after each delete and the item right after it is checked too.
             for (int j = 0; j < space.Count; j++)
             {
-                WEC.AcadBlockReference outherblock = space.Item(j) as WEC.AcadBlockReference;
-                if (outherblock != null)
+                WEC.AcadBlockReference otherblock = space.Item(j) as WEC.AcadBlockReference;
+                if (otherblock != null)
                 {
-                    if (outherblock.Name.ToLower().StartsWith("ixderologo"))
+                    if (otherblock.Name.ToLower().StartsWith("ixderologo"))
                     {
-                        outherblock.Delete();
+                        otherblock.Delete();
                         j--;
                     }
                 }
@@ -1218,8 +1218,8 @@ namespace iutility.CADBL
             {
                 MessageBox.Show("Error 969 " + ex.Message + " " + ex.StackTrace);
             }
-            object orginalTilemode = 1;
-            orginalTilemode = this.Document.GetVariable("TILEMODE");
+            object originalTilemode = 1;
+            originalTilemode = this.Document.GetVariable("TILEMODE");
 
             foreach (WEC.AcadLayout layout in this.Document.Layouts)
             {
@@ -1256,10 +1256,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(attblock.Name);
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     string attvalue = string.Empty;
                                     GblVal.AppendLog("attribute name " + att.TagString);
                                     if (dwgdata.Keys.Contains(att.TagString))
@@ -1299,10 +1299,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(attblock.Name);
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     string attvalue = string.Empty;
                                     GblVal.AppendLog("attribute name " + att.TagString);
                                     if (dwgdata.Keys.Contains(att.TagString))
@@ -1337,7 +1337,7 @@ namespace iutility.CADBL
             {
                 // The TILEMODE saved before the loop is restored, but the active layout is left at
                 // the last layout visited.
-                this.Document.SetVariable("TILEMODE", orginalTilemode);
+                this.Document.SetVariable("TILEMODE", originalTilemode);
             }
             catch (Exception ex)
             {
@@ -1542,10 +1542,10 @@ namespace iutility.CADBL
                         WEC.AcadBlockReference attblock = finditem as WEC.AcadBlockReference;
                         if (attblock.HasAttributes)
                             {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     if (teleregattriblist.Contains(att.TagString.ToLower()))
@@ -1569,7 +1569,7 @@ namespace iutility.CADBL
                     // entities. TILEMODE is not restored, since the drawing is closed without
                     // saving.
                     thisdrawing.ActiveLayout = layout;
-                    object orginalTLMODE = thisdrawing.GetVariable("TILEMODE");
+                    object originalTilemode = thisdrawing.GetVariable("TILEMODE");
                     thisdrawing.SetVariable("TILEMODE", 0);
                     for (int i = 0; i < thisdrawing.PaperSpace.Count; i++)
                     {
@@ -1591,10 +1591,10 @@ namespace iutility.CADBL
                             WEC.AcadBlockReference attblock = finditem as WEC.AcadBlockReference;
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     if (att.ObjectName == "AcDbAttribute")
                                     {
                                         if (teleregattriblist.Contains(att.TagString.ToLower()))
@@ -1867,10 +1867,10 @@ namespace iutility.CADBL
             WEC.AcadBlockReference blockReference = (WEC.AcadBlockReference)this.App.ActiveDocument.HandleToObject(targetHandle);
             if (blockReference.HasAttributes)
             {
-                object[] atribs = blockReference.GetAttributes();
-                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                object[] attribs = blockReference.GetAttributes();
+                for (int attindex = 0; attindex < attribs.Length; attindex++)
                 {
-                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                     if (att.ObjectName == "AcDbAttribute")
                     {
                         // Tag comparison ignores case. Every attribute with that tag in the block
@@ -2591,10 +2591,10 @@ namespace iutility.CADBL
                     {
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.TagString.ToUpper() == "UTSKRIVEN")
                                 {
                                     att.TextString = System.DateTime.Now.ToString("yyyy-MM-dd__HH:mm");
@@ -2772,10 +2772,10 @@ namespace iutility.CADBL
                         dr["BLOCKNAME"] = blockname1;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     // Only tags that have a matching column are copied. Other
@@ -2830,10 +2830,10 @@ namespace iutility.CADBL
                         dr["BLOCKNAME"] = blockname;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     if (dt.Columns.Contains(att.TagString))
@@ -2890,10 +2890,10 @@ namespace iutility.CADBL
                             dr["BLOCKNAME"] = blockname1;
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     if (att.ObjectName == "AcDbAttribute")
                                     {
                                         if (dt.Columns.Contains(att.TagString))
@@ -2981,10 +2981,10 @@ namespace iutility.CADBL
                         dr["BLOCKNAME"] = blockname;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     if (dt.Columns.Contains(att.TagString))
