@@ -314,16 +314,16 @@ namespace iutility.CADBL
         {
             using (var trans = db.TransactionManager.StartTransaction())
             {
-                Autodesk.AutoCAD.DatabaseServices.Entity selobject = trans.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Entity;
-                if (selobject != null)
+                Autodesk.AutoCAD.DatabaseServices.Entity entity = trans.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Entity;
+                if (entity != null)
                 {
                     // The entity is opened for read first, so it must be upgraded before its
                     // extension dictionary can be created.
-                    selobject.UpgradeOpen();
+                    entity.UpgradeOpen();
                     // Only creates the dictionary if the entity has none, so calling this again on
                     // the same entity keeps earlier keys.
-                    selobject.CreateExtensionDictionary();
-                    Autodesk.AutoCAD.DatabaseServices.DBDictionary exdictionary = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)trans.GetObject(selobject.ExtensionDictionary,
+                    entity.CreateExtensionDictionary();
+                    Autodesk.AutoCAD.DatabaseServices.DBDictionary exdictionary = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)trans.GetObject(entity.ExtensionDictionary,
                         Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
                     Autodesk.AutoCAD.DatabaseServices.Xrecord xrecord = new Autodesk.AutoCAD.DatabaseServices.Xrecord();
                     xrecord.Data = resbuf;
@@ -459,8 +459,8 @@ namespace iutility.CADBL
                                                                 }
                                                                 else
                                                                 {
-                                                                    string pattern = dwgdata.GetStrParam(att.Tag);
-                                                                    attvalue = pattern.Split(' ').First();
+                                                                    string fullvalue = dwgdata.GetStrParam(att.Tag);
+                                                                    attvalue = fullvalue.Split(' ').First();
                                                                 }
                                                                 // This phrase is matched without regard to case, but
                                                                 // the stored text always has this exact spelling.
@@ -508,12 +508,12 @@ namespace iutility.CADBL
                                     break;
                                 }
                                 Autodesk.AutoCAD.DatabaseServices.Layout lay = (Autodesk.AutoCAD.DatabaseServices.Layout)transaction.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
-                                Autodesk.AutoCAD.DatabaseServices.BlockTableRecord bt = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(lay.BlockTableRecordId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                                Autodesk.AutoCAD.DatabaseServices.BlockTableRecord layoutblock = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(lay.BlockTableRecordId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                                 // The layout dictionary also lists the model layout, whose block
                                 // is model space, so model space can be read a second time here.
-                                if (bt.IsLayout)
+                                if (layoutblock.IsLayout)
                                 {
-                                    Autodesk.AutoCAD.DatabaseServices.BlockTableRecordEnumerator iterator = bt.GetEnumerator();
+                                    Autodesk.AutoCAD.DatabaseServices.BlockTableRecordEnumerator iterator = layoutblock.GetEnumerator();
                                     while (iterator.MoveNext())
                                     {
                                         Autodesk.AutoCAD.DatabaseServices.Entity ent = (Autodesk.AutoCAD.DatabaseServices.Entity)transaction.GetObject(iterator.Current, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
@@ -544,8 +544,8 @@ namespace iutility.CADBL
                                                                 }
                                                                 else
                                                                 {
-                                                                    string pattern = dwgdata.GetStrParam(att.Tag);
-                                                                    attvalue = pattern.Split(' ').First();
+                                                                    string fullvalue = dwgdata.GetStrParam(att.Tag);
+                                                                    attvalue = fullvalue.Split(' ').First();
                                                                 }
                                                                 if (dwgdata.GetStrParam(att.Tag).ToUpper().Contains("STYCKLISTA KLASS B"))
                                                                 {
@@ -581,27 +581,27 @@ namespace iutility.CADBL
                         }
                         Autodesk.AutoCAD.DatabaseServices.DBDictionary namedobjectsdictionary = transaction.GetObject(db.NamedObjectsDictionaryId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)
                             as Autodesk.AutoCAD.DatabaseServices.DBDictionary;
-                        Autodesk.AutoCAD.DatabaseServices.DBDictionary cadditem = null;
+                        Autodesk.AutoCAD.DatabaseServices.DBDictionary teledictionary = null;
                         // Creates the named dictionary the first time and reuses it afterwards.
                         // The same key is read by SetXData and GetDrawingType through COM.
                         if (namedobjectsdictionary.Contains("IxdeRoTELE"))
-                            cadditem = transaction.GetObject(namedobjectsdictionary["IxdeRoTELE"],
+                            teledictionary = transaction.GetObject(namedobjectsdictionary["IxdeRoTELE"],
                              Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.DBDictionary;
-                        if (cadditem == null)
+                        if (teledictionary == null)
                         {
-                            cadditem = new Autodesk.AutoCAD.DatabaseServices.DBDictionary();
-                            namedobjectsdictionary.SetAt("IxdeRoTELE", cadditem);
-                            transaction.AddNewlyCreatedDBObject(cadditem, true);
+                            teledictionary = new Autodesk.AutoCAD.DatabaseServices.DBDictionary();
+                            namedobjectsdictionary.SetAt("IxdeRoTELE", teledictionary);
+                            transaction.AddNewlyCreatedDBObject(teledictionary, true);
                         }
 
                         Autodesk.AutoCAD.DatabaseServices.Xrecord xrecord = null;
                         // An existing TeleRegImported record is overwritten rather than added to.
-                        if (cadditem.Contains("TeleRegImported"))
-                            xrecord = transaction.GetObject(cadditem["TeleRegImported"], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Xrecord;
+                        if (teledictionary.Contains("TeleRegImported"))
+                            xrecord = transaction.GetObject(teledictionary["TeleRegImported"], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Xrecord;
                         if (xrecord == null)
                         {
                             xrecord = new Autodesk.AutoCAD.DatabaseServices.Xrecord();
-                            cadditem.SetAt("TeleRegImported", xrecord);
+                            teledictionary.SetAt("TeleRegImported", xrecord);
                             transaction.AddNewlyCreatedDBObject(xrecord, true);
                         }
 
@@ -648,7 +648,7 @@ namespace iutility.CADBL
             {
                 Autodesk.AutoCAD.DatabaseServices.TypedValue[] param = rbfArgs.AsArray();
                 // Only param[0] is used. A call with an empty argument list fails at this index.
-                var selectedresource = new FileInfo(Convert.ToString(param[0].Value));
+                var drawingfile = new FileInfo(Convert.ToString(param[0].Value));
                 DataMap allmapping = new DataMap();
                 // The tag names of the register title block. The values are empty because they
                 // only select which attributes to read. RAD1 is set twice, which leaves one key.
@@ -677,7 +677,7 @@ namespace iutility.CADBL
                 // it is copied through to the result.
                 allmapping.SetParam("DWG_FROM_TELEREG", "YES");
                 allmapping.SetParam("FilNamn", "");
-                string filename = selectedresource.FullName;
+                string filename = drawingfile.FullName;
                 if (System.IO.File.Exists(filename))
                 {
                     // Makes the opened drawing close again after the read.
@@ -735,8 +735,8 @@ namespace iutility.CADBL
             if (rbfArgs != null)
             {
                 Autodesk.AutoCAD.DatabaseServices.TypedValue[] param = rbfArgs.AsArray();
-                var selectedresource = new FileInfo(Convert.ToString(param[0].Value));
-                this.Document = this.App.Documents.Open(selectedresource.FullName, Type.Missing, Type.Missing);
+                var drawingfile = new FileInfo(Convert.ToString(param[0].Value));
+                this.Document = this.App.Documents.Open(drawingfile.FullName, Type.Missing, Type.Missing);
             }
         }
 
@@ -872,8 +872,8 @@ namespace iutility.CADBL
                                             }
                                             else
                                             {
-                                                string pattern = dwgdata.GetStrParam(att.TagString);
-                                                attvalue = pattern.Split(' ').First();
+                                                string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                                attvalue = fullvalue.Split(' ').First();
                                             }
                                             if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                             {
@@ -957,8 +957,8 @@ namespace iutility.CADBL
                                                     }
                                                     else
                                                     {
-                                                        string pattern = dwgdata.GetStrParam(att.TagString);
-                                                        attvalue = pattern.Split(' ').First();
+                                                        string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                                        attvalue = fullvalue.Split(' ').First();
                                                     }
                                                     if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                                     {
@@ -1115,8 +1115,8 @@ namespace iutility.CADBL
                                     {
                                         // A BLANKETTYP value naming no form type keeps only the text
                                         // before the first space, for example "B-12 plan" becomes "B-12".
-                                        string pattern = dwgdata.GetStrParam(att.TagString);
-                                        attvalue = pattern.Split(' ').First();
+                                        string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                        attvalue = fullvalue.Split(' ').First();
                                     }
                                     if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                     {
@@ -1272,8 +1272,8 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string pattern = dwgdata.GetStrParam(att.TagString);
-                                            attvalue = pattern.Split(' ').First();
+                                            string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                            attvalue = fullvalue.Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -1315,8 +1315,8 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string pattern = dwgdata.GetStrParam(att.TagString);
-                                            attvalue = pattern.Split(' ').First();
+                                            string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                            attvalue = fullvalue.Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -1363,28 +1363,28 @@ namespace iutility.CADBL
         {
             try
             {
-                WEC.AcadDictionary group = null;
+                WEC.AcadDictionary teledictionary = null;
                 this.Document = this.App.ActiveDocument;
                 try
                 {
                     // Item throws when the key is missing. The empty catch turns that into null so
                     // the dictionary is created below.
-                    group = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
+                    teledictionary = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (group == null)
+                if (teledictionary == null)
                 {
-                    group = this.Document.Dictionaries.Add("IxdeRoTELE");
+                    teledictionary = this.Document.Dictionaries.Add("IxdeRoTELE");
                 }
-                if (group != null)
+                if (teledictionary != null)
                 {
                     WEC.AcadXRecord xrecord = null;
                     try
                     {
-                        xrecord = (AcadXRecord)group.Item("LTC");
+                        xrecord = (AcadXRecord)teledictionary.Item("LTC");
                     }
                     catch (Exception ex)
                     {
@@ -1392,21 +1392,21 @@ namespace iutility.CADBL
                     }
                     if (xrecord == null)
                     {
-                        xrecord = group.AddXRecord("LTC");
+                        xrecord = teledictionary.AddXRecord("LTC");
                     }
                     if (xrecord != null)
                     {
-                        short cddata = new short();
+                        short groupcode = new short();
                         short[] codes = new short[] { };
                         object[] values = new object[] { };
 
-                        cddata = 1;
+                        groupcode = 1;
 
                         foreach (string attrib in data.GetKeys())
                         {
                             Array.Resize<short>(ref codes, codes.Length + 1);
                             Array.Resize<object>(ref values, values.Length + 1);
-                            codes.SetValue(cddata, codes.Length - 1);
+                            codes.SetValue(groupcode, codes.Length - 1);
                             values.SetValue(data.GetStrParam(attrib), values.Length - 1);
                         }
                         // Each call replaces the whole record, and an empty data map writes an
@@ -1429,27 +1429,27 @@ namespace iutility.CADBL
         {
             try
             {
-                WEC.AcadDictionary group = null;
+                WEC.AcadDictionary teledictionary = null;
                 try
                 {
-                    // A missing dictionary raises an error that is swallowed here, leaving group
-                    // null.
-                    group = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
+                    // A missing dictionary raises an error that is swallowed here, leaving
+                    // teledictionary null.
+                    teledictionary = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (group == null)
+                if (teledictionary == null)
                 {
-                    group = this.Document.Dictionaries.Add("IxdeRoTELE");
+                    teledictionary = this.Document.Dictionaries.Add("IxdeRoTELE");
                 }
-                if (group != null)
+                if (teledictionary != null)
                 {
                     WEC.AcadXRecord xrecord = null;
                     try
                     {
-                        xrecord = (AcadXRecord)group.Item("TeleRegImported");
+                        xrecord = (AcadXRecord)teledictionary.Item("TeleRegImported");
                     }
                     catch (Exception ex)
                     {
@@ -1457,14 +1457,14 @@ namespace iutility.CADBL
                     }
                     if (xrecord == null)
                     {
-                        xrecord = group.AddXRecord("TeleRegImported");
+                        xrecord = teledictionary.AddXRecord("TeleRegImported");
                     }
                     if (xrecord != null)
                     {
-                        short cddata = new short();
+                        short groupcode = new short();
                         short[] codes = new short[] { };
                         object[] values = new object[] { };
-                        cddata = 1;
+                        groupcode = 1;
                         bool updateteleregfromdrawing = false;
 
                         foreach (string attrib in data.GetKeys())
@@ -1473,7 +1473,7 @@ namespace iutility.CADBL
                             {
                                 Array.Resize<short>(ref codes, codes.Length + 1);
                                 Array.Resize<object>(ref values, values.Length + 1);
-                                codes.SetValue(cddata, codes.Length - 1);
+                                codes.SetValue(groupcode, codes.Length - 1);
                                 values.SetValue(attrib + "|" + data.GetStrParam("DWG_FROM_TELEREG"), values.Length - 1);
                                 updateteleregfromdrawing = true;
                             }
@@ -1610,21 +1610,21 @@ namespace iutility.CADBL
                 }
 
                 //then check for xdata
-                WEC.AcadDictionary group = null;
+                WEC.AcadDictionary teledictionary = null;
                 try
                 {
-                    group = (Autodesk.AutoCAD.Interop.Common.AcadDictionary)thisdrawing.Dictionaries.Item("IxdeRoTELE");
+                    teledictionary = (Autodesk.AutoCAD.Interop.Common.AcadDictionary)thisdrawing.Dictionaries.Item("IxdeRoTELE");
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (group != null)
+                if (teledictionary != null)
                 {
                     WEC.AcadXRecord xrecord = null;
                     try
                     {
-                        xrecord = (Autodesk.AutoCAD.Interop.Common.AcadXRecord)group.Item("TeleRegImported");
+                        xrecord = (Autodesk.AutoCAD.Interop.Common.AcadXRecord)teledictionary.Item("TeleRegImported");
                     }
                     catch (Exception ex)
                     {
@@ -1777,25 +1777,25 @@ namespace iutility.CADBL
                 {
                     if (!stable.IsWriteEnabled)
                         stable.UpgradeOpen();
-                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
-                    tsarial.Name = "Isocp";
-                    stable.Add(tsarial);
-                    tsarial.TextSize = 0;
-                    tsarial.FileName = "isocp.shx";
-                    textstylelist.Add(tsarial.Name);
-                    tr.AddNewlyCreatedDBObject(tsarial, true);
+                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsisocp = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
+                    tsisocp.Name = "Isocp";
+                    stable.Add(tsisocp);
+                    tsisocp.TextSize = 0;
+                    tsisocp.FileName = "isocp.shx";
+                    textstylelist.Add(tsisocp.Name);
+                    tr.AddNewlyCreatedDBObject(tsisocp, true);
                 }
                 if (textstylelist.Where(s => s.ToLower() == "isocp2").ToArray().Length == 0)
                 {
                     if (!stable.IsWriteEnabled)
                         stable.UpgradeOpen();
-                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
-                    tsarial.Name = "Isocp2";
-                    stable.Add(tsarial);
-                    tsarial.TextSize = 0;
-                    tsarial.FileName = "isocp2.shx";
-                    textstylelist.Add(tsarial.Name);
-                    tr.AddNewlyCreatedDBObject(tsarial, true);
+                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsisocp2 = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
+                    tsisocp2.Name = "Isocp2";
+                    stable.Add(tsisocp2);
+                    tsisocp2.TextSize = 0;
+                    tsisocp2.FileName = "isocp2.shx";
+                    textstylelist.Add(tsisocp2.Name);
+                    tr.AddNewlyCreatedDBObject(tsisocp2, true);
                 }
                 tr.Commit();
             }
@@ -1847,11 +1847,11 @@ namespace iutility.CADBL
             AcadLineTypes linetypes = this.App.ActiveDocument.Linetypes;
             for (int i = 0; i < linetypes.Count; i++)
             {
-                AcadLineType sty = linetypes.Item(i);
-                if (sty.Name != null)
+                AcadLineType linetype = linetypes.Item(i);
+                if (linetype.Name != null)
                 {
-                    if (sty.Name != string.Empty)
-                        linetypelist.Add(sty.Name);
+                    if (linetype.Name != string.Empty)
+                        linetypelist.Add(linetype.Name);
                 }
             }
             return linetypelist;
@@ -2046,13 +2046,13 @@ namespace iutility.CADBL
                 else if (layoutconfig.PaperArea.ToLower() == "layouts")
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
-                    for (int layoutcount = 0; layoutcount < this.Document.Layouts.Count; layoutcount++)
+                    for (int layoutindex = 0; layoutindex < this.Document.Layouts.Count; layoutindex++)
                     {
-                        if (this.Document.Layouts.Item(layoutcount).Name.ToLower().Contains("model"))
+                        if (this.Document.Layouts.Item(layoutindex).Name.ToLower().Contains("model"))
                             continue;
                         // Each layout's result text goes on its own line, so the combined text
                         // lists one line per plotted layout.
-                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutcount));
+                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutindex));
 
                     }
                     this.Document.Close(false, Type.Missing);
@@ -2061,9 +2061,9 @@ namespace iutility.CADBL
                 else if (layoutconfig.PaperArea.ToLower() == "model & layouts")
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
-                    for (int layoutcount = 0; layoutcount < this.Document.Layouts.Count; layoutcount++)
+                    for (int layoutindex = 0; layoutindex < this.Document.Layouts.Count; layoutindex++)
                     {
-                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutcount));
+                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutindex));
                     }
                     this.Document.Close(false, Type.Missing);
                     return sb.ToString();
@@ -2227,7 +2227,7 @@ namespace iutility.CADBL
                 try
                 {
                     currentLayout.RefreshPlotDeviceInfo();
-                    object ca = currentLayout.GetCanonicalMediaNames();
+                    object medianames = currentLayout.GetCanonicalMediaNames();
                     currentLayout.PlotRotation = Autodesk.AutoCAD.Interop.Common.AcPlotRotation.ac0degrees;
                     string mediasize = GetPaperSize(layoutconfig, extentsdifference_x, extentsdifference_y);
                     // The key from GetPaperSize is turned into the device's canonical ISO names. A
@@ -2480,7 +2480,7 @@ namespace iutility.CADBL
                 try
                 {
                     currentLayout.RefreshPlotDeviceInfo();
-                    object ca = currentLayout.GetCanonicalMediaNames();
+                    object medianames = currentLayout.GetCanonicalMediaNames();
                     currentLayout.PlotRotation = Autodesk.AutoCAD.Interop.Common.AcPlotRotation.ac0degrees;
                     string mediasize = GetPaperSize(layoutconfig, extmax[0] - extmin[0], extmax[1] - extmin[1]);
                     switch (mediasize.ToLower())
@@ -2765,8 +2765,8 @@ namespace iutility.CADBL
                                 continue;
                         System.Data.DataRow dr = dt.NewRow();
 
-                        double[] insertionpoint2 = attblock.InsertionPoint;
-                        dr["YCOORD"] = insertionpoint2[1];
+                        double[] insertionpoint = attblock.InsertionPoint;
+                        dr["YCOORD"] = insertionpoint[1];
                         // Both block names are recorded under the first name, so BLOCKNAME does
                         // not tell the two apart.
                         dr["BLOCKNAME"] = blockname1;
@@ -2825,8 +2825,8 @@ namespace iutility.CADBL
                             continue;
                         System.Data.DataRow dr = dt.NewRow();
 
-                        double[] insertionpoint2 = attblock.InsertionPoint;
-                        dr["YCOORD"] = insertionpoint2[1];
+                        double[] insertionpoint = attblock.InsertionPoint;
+                        dr["YCOORD"] = insertionpoint[1];
                         dr["BLOCKNAME"] = blockname;
                         if (attblock.HasAttributes)
                         {
@@ -2873,7 +2873,7 @@ namespace iutility.CADBL
                 dt.Columns.Add("ATT-ARTBET", typeof(WEC.AcadAttributeReference));
                 dt.Columns.Add("YCOORD", typeof(double));
                 dt.Columns.Add("BLOCKNAME", typeof(string));
-                string blockname1 = "PROTOKOLL RAD";
+                string blockname = "PROTOKOLL RAD";
                 try
                 {
                     foreach (WEC.AcadEntity ent in this.ModelSpace)
@@ -2881,13 +2881,13 @@ namespace iutility.CADBL
                         if (ent.EntityName == "AcDbBlockReference")
                         {
                             WEC.AcadBlockReference attblock = ent as WEC.AcadBlockReference;
-                            if (attblock.Name.ToUpper() != blockname1)
+                            if (attblock.Name.ToUpper() != blockname)
                                 continue;
                             System.Data.DataRow dr = dt.NewRow();
 
-                            double[] insertionpoint2 = attblock.InsertionPoint;
-                            dr["YCOORD"] = insertionpoint2[1];
-                            dr["BLOCKNAME"] = blockname1;
+                            double[] insertionpoint = attblock.InsertionPoint;
+                            dr["YCOORD"] = insertionpoint[1];
+                            dr["BLOCKNAME"] = blockname;
                             if (attblock.HasAttributes)
                             {
                                 object[] attribs = attblock.GetAttributes();
@@ -2919,12 +2919,12 @@ namespace iutility.CADBL
                 {
                     // Sorting both sides by descending Y pairs the top row of the drawing with the
                     // top row of the new table.
-                    System.Data.DataRow[] newdv = newdt.Select("", "YCOORD DESC");
-                    System.Data.DataRow[] olddv = dt.Select("", "YCOORD DESC");
-                    for (int rowindex = 0; rowindex < olddv.Length; rowindex++)
+                    System.Data.DataRow[] newrows = newdt.Select("", "YCOORD DESC");
+                    System.Data.DataRow[] oldrows = dt.Select("", "YCOORD DESC");
+                    for (int rowindex = 0; rowindex < oldrows.Length; rowindex++)
                     {
-                        System.Data.DataRow newdr = newdv[rowindex];
-                        System.Data.DataRow olddr = olddv[rowindex];
+                        System.Data.DataRow newdr = newrows[rowindex];
+                        System.Data.DataRow olddr = oldrows[rowindex];
                         // Columns holding no attribute object, such as YCOORD and BLOCKNAME, give
                         // null and are skipped.
                         for (int colindex = 0; colindex < dt.Columns.Count; colindex++)
@@ -2976,8 +2976,8 @@ namespace iutility.CADBL
                             continue;
                         System.Data.DataRow dr = dt.NewRow();
 
-                        double[] insertionpoint2 = attblock.InsertionPoint;
-                        dr["YCOORD"] = insertionpoint2[1];
+                        double[] insertionpoint = attblock.InsertionPoint;
+                        dr["YCOORD"] = insertionpoint[1];
                         dr["BLOCKNAME"] = blockname;
                         if (attblock.HasAttributes)
                         {
@@ -3000,8 +3000,8 @@ namespace iutility.CADBL
 
                 System.Data.DataTable newdt = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
-                System.Data.DataRow[] newdv = newdt.Select("", "YCOORD DESC");
-                System.Data.DataRow[] olddv = dt.Select("", "YCOORD DESC");
+                System.Data.DataRow[] newrows = newdt.Select("", "YCOORD DESC");
+                System.Data.DataRow[] oldrows = dt.Select("", "YCOORD DESC");
 
                 //MAP COLUMS FOR SAVE TO DRAWING
                 DataMap map = new DataMap();
@@ -3010,10 +3010,10 @@ namespace iutility.CADBL
                 map.SetParam("ATT-RUM", "ATT-RUM");
                 map.SetParam("ATT-ANTAL", "ATT-ANTAL");
                 map.SetParam("ATT-ARTBET", "ATT-ENHET");
-                for (int rowindex = 0; rowindex < olddv.Length; rowindex++)
+                for (int rowindex = 0; rowindex < oldrows.Length; rowindex++)
                 {
-                    System.Data.DataRow newdr = newdv[rowindex];
-                    System.Data.DataRow olddr = olddv[rowindex];
+                    System.Data.DataRow newdr = newrows[rowindex];
+                    System.Data.DataRow olddr = oldrows[rowindex];
                     for (int colindex = 0; colindex < dt.Columns.Count; colindex++)
                     {
                         WEC.AcadAttributeReference att = olddr[dt.Columns[colindex].ColumnName] as WEC.AcadAttributeReference;
@@ -3093,19 +3093,19 @@ namespace iutility.CADBL
 
                             if (de.Key.ToString() == configname)
                             {
-                                Autodesk.AutoCAD.DatabaseServices.PlotSettings readcsfiltemPS = (Autodesk.AutoCAD.DatabaseServices.PlotSettings)csfTransaction.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                                Autodesk.AutoCAD.DatabaseServices.PlotSettings csfPS = (Autodesk.AutoCAD.DatabaseServices.PlotSettings)csfTransaction.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                                 // A new paper-type setup is added under the source name first,
                                 // then CopyFrom overwrites all its settings, model type included.
-                                Autodesk.AutoCAD.DatabaseServices.PlotSettings var_currentPS = new Autodesk.AutoCAD.DatabaseServices.PlotSettings(false);
-                                var_currentPS.PlotSettingsName = readcsfiltemPS.PlotSettingsName;
+                                Autodesk.AutoCAD.DatabaseServices.PlotSettings currentPS = new Autodesk.AutoCAD.DatabaseServices.PlotSettings(false);
+                                currentPS.PlotSettingsName = csfPS.PlotSettingsName;
                                 // The setup must be added to the target dictionary and registered
                                 // with the transaction before it can be opened for write and
                                 // filled.
-                                var_currentPS.AddToPlotSettingsDictionary(currentDB);
-                                currentTransaction.AddNewlyCreatedDBObject(var_currentPS, true);
+                                currentPS.AddToPlotSettingsDictionary(currentDB);
+                                currentTransaction.AddNewlyCreatedDBObject(currentPS, true);
 
-                                var_currentPS.UpgradeOpen();
-                                var_currentPS.CopyFrom(readcsfiltemPS);
+                                currentPS.UpgradeOpen();
+                                currentPS.CopyFrom(csfPS);
                             }
                         }
                     }
