@@ -180,8 +180,7 @@ namespace iutility.CADBL
             // Adding a plot configuration is the only route shown here to reach GetPlotDeviceNames
             // through COM.
             newpconfig = this.App.ActiveDocument.PlotConfigurations.Add("setup_15072014", Type.Missing);
-            object canonicalmedianames = newpconfig.GetPlotDeviceNames();
-            return canonicalmedianames;
+            return newpconfig.GetPlotDeviceNames();
         }
 
         /// <summary>
@@ -1004,8 +1003,8 @@ namespace iutility.CADBL
                 // parts list. The table is put in the result under SYSTEM.DATA.DATATABLE.
                 if (dwgdata.GetBoolParam("STYCKLISTA") == true)
                 {
-                    if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT14GS" ||
-                        dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT25GS")
+                    if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT14GS" ||
+                        dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT25GS")
                     {
                         ReadAttributeDataAPPARATLISTA(returndm);
                     }
@@ -1695,7 +1694,7 @@ namespace iutility.CADBL
         {
             var hwnd = new IntPtr(app.HWND);
             uint hostProcessId = 0;
-            var threadId = GetWindowThreadProcessId(hwnd, out hostProcessId);
+            GetWindowThreadProcessId(hwnd, out hostProcessId);
 
             return processId == 0 || hostProcessId == processId;
         }
@@ -1891,8 +1890,7 @@ namespace iutility.CADBL
         public override object GetPaperList()
         {
             // The media names of the "Model" layout depend on the plot device set on that layout.
-            object papersizelist = this.App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
-            return papersizelist;
+            return this.App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
         }
 
         /// <summary>
@@ -1906,8 +1904,7 @@ namespace iutility.CADBL
             newpconfig = this.App.ActiveDocument.PlotConfigurations.Add("setup_24092014", Type.Missing);
             newpconfig.ConfigName = plotdevicename;
             newpconfig.RefreshPlotDeviceInfo();
-            object canonicalmedianames = newpconfig.GetCanonicalMediaNames();
-            return canonicalmedianames;
+            return newpconfig.GetCanonicalMediaNames();
         }
 
         /// <summary>
@@ -2532,11 +2529,11 @@ namespace iutility.CADBL
                         // Model space is written as "<name><ext>" and a layout as
                         // "<name>-<layout><ext>". For example layout A1 of Plan.dwg gives
                         // "Plan-A1.pdf".
-                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + "" + extension, Type.Missing);
+                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + extension, Type.Missing);
                     }
                     else
                     {
-                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + "-" + currentLayout.Name + "" + extension, Type.Missing);
+                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + "-" + currentLayout.Name + extension, Type.Missing);
                     }
                 }
                 else
@@ -3045,12 +3042,12 @@ namespace iutility.CADBL
                 {
                     MessageBox.Show(fileinfo.FullName + " file exists");
                     fileinfo.Delete();
-                    ((WEI.AcadDocument)(this.App.ActiveDocument)).SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
+                    this.App.ActiveDocument.SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
                 }
                 else
                 {
                     MessageBox.Show(fileinfo.FullName + " file not exists saveas");
-                    ((WEI.AcadDocument)(this.App.ActiveDocument)).SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
+                    this.App.ActiveDocument.SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
                 }
             }
             catch (Exception ex)
