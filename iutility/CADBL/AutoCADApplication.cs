@@ -2715,8 +2715,8 @@ namespace iutility.CADBL
                     tr.Commit();
                     this.Document.SetVariable("BACKGROUNDPLOT", backgroundSetting);
                 }
-                // Closed without saving, so the page setup copied in is not kept in the drawing
-                // file.
+                // Closed without saving. A page setup copied in stays in the file all the same,
+                // as CopyPlotSetting saved the drawing.
                 this.Document.Close(false, Type.Missing);
                 return "true";
             }
