@@ -180,8 +180,7 @@ namespace iutility.CADBL
             // Adding a plot configuration is the only route shown here to reach GetPlotDeviceNames
             // through COM.
             newpconfig = this.App.ActiveDocument.PlotConfigurations.Add("setup_15072014", Type.Missing);
-            object canonicalmedianames = newpconfig.GetPlotDeviceNames();
-            return canonicalmedianames;
+            return newpconfig.GetPlotDeviceNames();
         }
 
         /// <summary>
@@ -314,16 +313,16 @@ namespace iutility.CADBL
         {
             using (var trans = db.TransactionManager.StartTransaction())
             {
-                Autodesk.AutoCAD.DatabaseServices.Entity selobject = trans.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Entity;
-                if (selobject != null)
+                Autodesk.AutoCAD.DatabaseServices.Entity entity = trans.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Entity;
+                if (entity != null)
                 {
                     // The entity is opened for read first, so it must be upgraded before its
                     // extension dictionary can be created.
-                    selobject.UpgradeOpen();
+                    entity.UpgradeOpen();
                     // Only creates the dictionary if the entity has none, so calling this again on
                     // the same entity keeps earlier keys.
-                    selobject.CreateExtensionDictionary();
-                    Autodesk.AutoCAD.DatabaseServices.DBDictionary exdictionary = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)trans.GetObject(selobject.ExtensionDictionary,
+                    entity.CreateExtensionDictionary();
+                    Autodesk.AutoCAD.DatabaseServices.DBDictionary exdictionary = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)trans.GetObject(entity.ExtensionDictionary,
                         Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
                     Autodesk.AutoCAD.DatabaseServices.Xrecord xrecord = new Autodesk.AutoCAD.DatabaseServices.Xrecord();
                     xrecord.Data = resbuf;
@@ -409,7 +408,7 @@ namespace iutility.CADBL
                     Autodesk.AutoCAD.DatabaseServices.TransactionManager transactionManager = db.TransactionManager;
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = transactionManager.StartTransaction())
                     {
-                        bool isuppdated = false;
+                        bool titleblockfound = false;
                         // Model space is scanned first. Layouts are only searched when no register
                         // title block was found there.
                         using (Autodesk.AutoCAD.DatabaseServices.BlockTable blockTable = (Autodesk.AutoCAD.DatabaseServices.BlockTable)transactionManager.
@@ -430,9 +429,9 @@ namespace iutility.CADBL
                                             Autodesk.AutoCAD.DatabaseServices.BlockReference attblock = entity as Autodesk.AutoCAD.DatabaseServices.BlockReference;
                                             {
                                                 if (teleregblocks.Contains(attblock.Name.ToLower()))
-                                                    isuppdated = true;
-                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbatribs = attblock.AttributeCollection;
-                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbatribs)
+                                                    titleblockfound = true;
+                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbattribs = attblock.AttributeCollection;
+                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbattribs)
                                                 {
                                                     try
                                                     {
@@ -459,8 +458,8 @@ namespace iutility.CADBL
                                                                 }
                                                                 else
                                                                 {
-                                                                    string pattern = dwgdata.GetStrParam(att.Tag);
-                                                                    attvalue = pattern.Split(' ').First();
+                                                                    string fullvalue = dwgdata.GetStrParam(att.Tag);
+                                                                    attvalue = fullvalue.Split(' ').First();
                                                                 }
                                                                 // This phrase is matched without regard to case, but
                                                                 // the stored text always has this exact spelling.
@@ -498,22 +497,22 @@ namespace iutility.CADBL
                         Autodesk.AutoCAD.DatabaseServices.DBDictionary layouts = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                         // The layout pass runs only when no register title block was in model
                         // space, and it stops at the first layout that has one.
-                        if (!isuppdated)
+                        if (!titleblockfound)
                         {
                             foreach (Autodesk.AutoCAD.DatabaseServices.DBDictionaryEntry item in layouts)
                             {
                                 DictionaryEntry de = (DictionaryEntry)item;
-                                if (isuppdated)
+                                if (titleblockfound)
                                 {
                                     break;
                                 }
                                 Autodesk.AutoCAD.DatabaseServices.Layout lay = (Autodesk.AutoCAD.DatabaseServices.Layout)transaction.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
-                                Autodesk.AutoCAD.DatabaseServices.BlockTableRecord bt = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(lay.BlockTableRecordId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                                Autodesk.AutoCAD.DatabaseServices.BlockTableRecord layoutblock = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(lay.BlockTableRecordId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                                 // The layout dictionary also lists the model layout, whose block
                                 // is model space, so model space can be read a second time here.
-                                if (bt.IsLayout)
+                                if (layoutblock.IsLayout)
                                 {
-                                    Autodesk.AutoCAD.DatabaseServices.BlockTableRecordEnumerator iterator = bt.GetEnumerator();
+                                    Autodesk.AutoCAD.DatabaseServices.BlockTableRecordEnumerator iterator = layoutblock.GetEnumerator();
                                     while (iterator.MoveNext())
                                     {
                                         Autodesk.AutoCAD.DatabaseServices.Entity ent = (Autodesk.AutoCAD.DatabaseServices.Entity)transaction.GetObject(iterator.Current, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
@@ -525,9 +524,9 @@ namespace iutility.CADBL
                                             Autodesk.AutoCAD.DatabaseServices.BlockReference attblock = (Autodesk.AutoCAD.DatabaseServices.BlockReference)ent;
                                             {
                                                 if (teleregblocks.Contains(attblock.Name.ToLower()))
-                                                    isuppdated = true;
-                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbatribs = attblock.AttributeCollection;
-                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbatribs)
+                                                    titleblockfound = true;
+                                                Autodesk.AutoCAD.DatabaseServices.AttributeCollection dbattribs = attblock.AttributeCollection;
+                                                foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attriddb in dbattribs)
                                                 {
                                                     try
                                                     {
@@ -544,8 +543,8 @@ namespace iutility.CADBL
                                                                 }
                                                                 else
                                                                 {
-                                                                    string pattern = dwgdata.GetStrParam(att.Tag);
-                                                                    attvalue = pattern.Split(' ').First();
+                                                                    string fullvalue = dwgdata.GetStrParam(att.Tag);
+                                                                    attvalue = fullvalue.Split(' ').First();
                                                                 }
                                                                 if (dwgdata.GetStrParam(att.Tag).ToUpper().Contains("STYCKLISTA KLASS B"))
                                                                 {
@@ -581,27 +580,27 @@ namespace iutility.CADBL
                         }
                         Autodesk.AutoCAD.DatabaseServices.DBDictionary namedobjectsdictionary = transaction.GetObject(db.NamedObjectsDictionaryId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)
                             as Autodesk.AutoCAD.DatabaseServices.DBDictionary;
-                        Autodesk.AutoCAD.DatabaseServices.DBDictionary cadditem = null;
+                        Autodesk.AutoCAD.DatabaseServices.DBDictionary teledictionary = null;
                         // Creates the named dictionary the first time and reuses it afterwards.
                         // The same key is read by SetXData and GetDrawingType through COM.
                         if (namedobjectsdictionary.Contains("IxdeRoTELE"))
-                            cadditem = transaction.GetObject(namedobjectsdictionary["IxdeRoTELE"],
+                            teledictionary = transaction.GetObject(namedobjectsdictionary["IxdeRoTELE"],
                              Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.DBDictionary;
-                        if (cadditem == null)
+                        if (teledictionary == null)
                         {
-                            cadditem = new Autodesk.AutoCAD.DatabaseServices.DBDictionary();
-                            namedobjectsdictionary.SetAt("IxdeRoTELE", cadditem);
-                            transaction.AddNewlyCreatedDBObject(cadditem, true);
+                            teledictionary = new Autodesk.AutoCAD.DatabaseServices.DBDictionary();
+                            namedobjectsdictionary.SetAt("IxdeRoTELE", teledictionary);
+                            transaction.AddNewlyCreatedDBObject(teledictionary, true);
                         }
 
                         Autodesk.AutoCAD.DatabaseServices.Xrecord xrecord = null;
                         // An existing TeleRegImported record is overwritten rather than added to.
-                        if (cadditem.Contains("TeleRegImported"))
-                            xrecord = transaction.GetObject(cadditem["TeleRegImported"], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Xrecord;
+                        if (teledictionary.Contains("TeleRegImported"))
+                            xrecord = transaction.GetObject(teledictionary["TeleRegImported"], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Xrecord;
                         if (xrecord == null)
                         {
                             xrecord = new Autodesk.AutoCAD.DatabaseServices.Xrecord();
-                            cadditem.SetAt("TeleRegImported", xrecord);
+                            teledictionary.SetAt("TeleRegImported", xrecord);
                             transaction.AddNewlyCreatedDBObject(xrecord, true);
                         }
 
@@ -648,7 +647,7 @@ namespace iutility.CADBL
             {
                 Autodesk.AutoCAD.DatabaseServices.TypedValue[] param = rbfArgs.AsArray();
                 // Only param[0] is used. A call with an empty argument list fails at this index.
-                var selectedresource = new FileInfo(Convert.ToString(param[0].Value));
+                var drawingfile = new FileInfo(Convert.ToString(param[0].Value));
                 DataMap allmapping = new DataMap();
                 // The tag names of the register title block. The values are empty because they
                 // only select which attributes to read. RAD1 is set twice, which leaves one key.
@@ -677,7 +676,7 @@ namespace iutility.CADBL
                 // it is copied through to the result.
                 allmapping.SetParam("DWG_FROM_TELEREG", "YES");
                 allmapping.SetParam("FilNamn", "");
-                string filename = selectedresource.FullName;
+                string filename = drawingfile.FullName;
                 if (System.IO.File.Exists(filename))
                 {
                     // Makes the opened drawing close again after the read.
@@ -735,8 +734,8 @@ namespace iutility.CADBL
             if (rbfArgs != null)
             {
                 Autodesk.AutoCAD.DatabaseServices.TypedValue[] param = rbfArgs.AsArray();
-                var selectedresource = new FileInfo(Convert.ToString(param[0].Value));
-                this.Document = this.App.Documents.Open(selectedresource.FullName, Type.Missing, Type.Missing);
+                var drawingfile = new FileInfo(Convert.ToString(param[0].Value));
+                this.Document = this.App.Documents.Open(drawingfile.FullName, Type.Missing, Type.Missing);
             }
         }
 
@@ -839,20 +838,20 @@ namespace iutility.CADBL
                 // and Save act on it.
                 this.Document = this.App.Documents.Open(filename, Type.Missing, Type.Missing);
                 this.ModelSpace = this.Document.ModelSpace;
-                bool isuppdated = false;
+                bool titleblockfound = false;
                 foreach (AcadEntity ent in this.ModelSpace)
                 {
                     if (ent.EntityName == "AcDbBlockReference")
                     {
                         WEC.AcadBlockReference attblock = ent as WEC.AcadBlockReference;
                         if (teleregblocks.Contains(attblock.Name.ToLower()))
-                            isuppdated = true;
+                            titleblockfound = true;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = atribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
+                                Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = attribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     // In model space, a register title block only has all its
@@ -861,7 +860,7 @@ namespace iutility.CADBL
                                     {
                                         // Any matching attribute, not only one in a register title
                                         // block, stops the layout scan.
-                                        isuppdated = true;
+                                        titleblockfound = true;
                                         if (mode == OpenMode.ForWrite)
                                         {
                                             string attvalue = string.Empty;
@@ -872,8 +871,8 @@ namespace iutility.CADBL
                                             }
                                             else
                                             {
-                                                string pattern = dwgdata.GetStrParam(att.TagString);
-                                                attvalue = pattern.Split(' ').First();
+                                                string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                                attvalue = fullvalue.Split(' ').First();
                                             }
                                             if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                             {
@@ -904,8 +903,8 @@ namespace iutility.CADBL
                     MessageBox.Show("Error 658 " + ex.Message + " " + ex.StackTrace);
                 }
                 // Read before any layout switch, as making a paper layout active sets TILEMODE to 0.
-                object orginalTilemode = this.Document.GetVariable("TILEMODE");
-                if (!isuppdated)
+                object originalTilemode = this.Document.GetVariable("TILEMODE");
+                if (!titleblockfound)
                 {
                     // Paper-space layouts are visited only when model space gave nothing. The scan
                     // moves on until a layout yields a match.
@@ -914,7 +913,7 @@ namespace iutility.CADBL
                         //if someone had written model and not Model in the title
                         if (layout.Name.ToLower().Contains("model"))
                             continue;
-                        if (isuppdated)
+                        if (titleblockfound)
                             continue;
                         try
                         {
@@ -935,18 +934,18 @@ namespace iutility.CADBL
                             {
                                 WEC.AcadBlockReference attblock = ent as WEC.AcadBlockReference;
                                 if (teleregblocks.Contains(attblock.Name.ToLower()))
-                                    isuppdated = true;
+                                    titleblockfound = true;
                                 if (attblock.HasAttributes)
                                 {
-                                    object[] atribs = attblock.GetAttributes();
-                                    for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                    object[] attribs = attblock.GetAttributes();
+                                    for (int attindex = 0; attindex < attribs.Length; attindex++)
                                     {
-                                        Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = atribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
+                                        Autodesk.AutoCAD.Interop.Common.AcadAttributeReference att = attribs[attindex] as Autodesk.AutoCAD.Interop.Common.AcadAttributeReference;
                                         if (att.ObjectName == "AcDbAttribute")
                                         {
                                             if (dwgdata.GetKeys().Contains(att.TagString) || (teleregblocks.Contains(attblock.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
                                             {
-                                                isuppdated = true;
+                                                titleblockfound = true;
                                                 if (mode == OpenMode.ForWrite)
                                                 {
                                                     string attvalue = string.Empty;
@@ -957,8 +956,8 @@ namespace iutility.CADBL
                                                     }
                                                     else
                                                     {
-                                                        string pattern = dwgdata.GetStrParam(att.TagString);
-                                                        attvalue = pattern.Split(' ').First();
+                                                        string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                                        attvalue = fullvalue.Split(' ').First();
                                                     }
                                                     if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                                     {
@@ -987,7 +986,7 @@ namespace iutility.CADBL
                 {
                     try
                     {
-                        this.Document.SetVariable("TILEMODE", orginalTilemode);
+                        this.Document.SetVariable("TILEMODE", originalTilemode);
                     }
                     catch (Exception ex)
                     {
@@ -1004,8 +1003,8 @@ namespace iutility.CADBL
                 // parts list. The table is put in the result under SYSTEM.DATA.DATATABLE.
                 if (dwgdata.GetBoolParam("STYCKLISTA") == true)
                 {
-                    if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT14GS" ||
-                        dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT25GS")
+                    if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT14GS" ||
+                        dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT25GS")
                     {
                         ReadAttributeDataAPPARATLISTA(returndm);
                     }
@@ -1061,11 +1060,11 @@ namespace iutility.CADBL
                     {
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
+                            object[] attribs = attblock.GetAttributes();
                             WEC.AcadAttributeReference foretagfound = null;
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 // The FOR4 attribute is the anchor the logo is placed from. If
                                 // several blocks have one, each of them triggers its own logo
                                 // update.
@@ -1115,8 +1114,8 @@ namespace iutility.CADBL
                                     {
                                         // A BLANKETTYP value naming no form type keeps only the text
                                         // before the first space, for example "B-12 plan" becomes "B-12".
-                                        string pattern = dwgdata.GetStrParam(att.TagString);
-                                        attvalue = pattern.Split(' ').First();
+                                        string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                        attvalue = fullvalue.Split(' ').First();
                                     }
                                     if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                     {
@@ -1178,12 +1177,12 @@ namespace iutility.CADBL
             // back after each delete and the item right after it is checked too.
             for (int j = 0; j < space.Count; j++)
             {
-                WEC.AcadBlockReference outherblock = space.Item(j) as WEC.AcadBlockReference;
-                if (outherblock != null)
+                WEC.AcadBlockReference otherblock = space.Item(j) as WEC.AcadBlockReference;
+                if (otherblock != null)
                 {
-                    if (outherblock.Name.ToLower().StartsWith("ixderologo"))
+                    if (otherblock.Name.ToLower().StartsWith("ixderologo"))
                     {
-                        outherblock.Delete();
+                        otherblock.Delete();
                         j--;
                     }
                 }
@@ -1218,8 +1217,8 @@ namespace iutility.CADBL
             {
                 MessageBox.Show("Error 969 " + ex.Message + " " + ex.StackTrace);
             }
-            object orginalTilemode = 1;
-            orginalTilemode = this.Document.GetVariable("TILEMODE");
+            object originalTilemode = 1;
+            originalTilemode = this.Document.GetVariable("TILEMODE");
 
             foreach (WEC.AcadLayout layout in this.Document.Layouts)
             {
@@ -1256,10 +1255,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(attblock.Name);
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     string attvalue = string.Empty;
                                     GblVal.AppendLog("attribute name " + att.TagString);
                                     if (dwgdata.Keys.Contains(att.TagString))
@@ -1272,8 +1271,8 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string pattern = dwgdata.GetStrParam(att.TagString);
-                                            attvalue = pattern.Split(' ').First();
+                                            string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                            attvalue = fullvalue.Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -1299,10 +1298,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(attblock.Name);
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     string attvalue = string.Empty;
                                     GblVal.AppendLog("attribute name " + att.TagString);
                                     if (dwgdata.Keys.Contains(att.TagString))
@@ -1315,8 +1314,8 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string pattern = dwgdata.GetStrParam(att.TagString);
-                                            attvalue = pattern.Split(' ').First();
+                                            string fullvalue = dwgdata.GetStrParam(att.TagString);
+                                            attvalue = fullvalue.Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(att.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -1337,7 +1336,7 @@ namespace iutility.CADBL
             {
                 // The TILEMODE saved before the loop is restored, but the active layout is left at
                 // the last layout visited.
-                this.Document.SetVariable("TILEMODE", orginalTilemode);
+                this.Document.SetVariable("TILEMODE", originalTilemode);
             }
             catch (Exception ex)
             {
@@ -1363,28 +1362,28 @@ namespace iutility.CADBL
         {
             try
             {
-                WEC.AcadDictionary group = null;
+                WEC.AcadDictionary teledictionary = null;
                 this.Document = this.App.ActiveDocument;
                 try
                 {
                     // Item throws when the key is missing. The empty catch turns that into null so
                     // the dictionary is created below.
-                    group = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
+                    teledictionary = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (group == null)
+                if (teledictionary == null)
                 {
-                    group = this.Document.Dictionaries.Add("IxdeRoTELE");
+                    teledictionary = this.Document.Dictionaries.Add("IxdeRoTELE");
                 }
-                if (group != null)
+                if (teledictionary != null)
                 {
                     WEC.AcadXRecord xrecord = null;
                     try
                     {
-                        xrecord = (AcadXRecord)group.Item("LTC");
+                        xrecord = (AcadXRecord)teledictionary.Item("LTC");
                     }
                     catch (Exception ex)
                     {
@@ -1392,21 +1391,21 @@ namespace iutility.CADBL
                     }
                     if (xrecord == null)
                     {
-                        xrecord = group.AddXRecord("LTC");
+                        xrecord = teledictionary.AddXRecord("LTC");
                     }
                     if (xrecord != null)
                     {
-                        short cddata = new short();
+                        short groupcode = new short();
                         short[] codes = new short[] { };
                         object[] values = new object[] { };
 
-                        cddata = 1;
+                        groupcode = 1;
 
                         foreach (string attrib in data.GetKeys())
                         {
                             Array.Resize<short>(ref codes, codes.Length + 1);
                             Array.Resize<object>(ref values, values.Length + 1);
-                            codes.SetValue(cddata, codes.Length - 1);
+                            codes.SetValue(groupcode, codes.Length - 1);
                             values.SetValue(data.GetStrParam(attrib), values.Length - 1);
                         }
                         // Each call replaces the whole record, and an empty data map writes an
@@ -1429,27 +1428,27 @@ namespace iutility.CADBL
         {
             try
             {
-                WEC.AcadDictionary group = null;
+                WEC.AcadDictionary teledictionary = null;
                 try
                 {
-                    // A missing dictionary raises an error that is swallowed here, leaving group
-                    // null.
-                    group = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
+                    // A missing dictionary raises an error that is swallowed here, leaving
+                    // teledictionary null.
+                    teledictionary = (AcadDictionary)this.Document.Dictionaries.Item("IxdeRoTELE");
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (group == null)
+                if (teledictionary == null)
                 {
-                    group = this.Document.Dictionaries.Add("IxdeRoTELE");
+                    teledictionary = this.Document.Dictionaries.Add("IxdeRoTELE");
                 }
-                if (group != null)
+                if (teledictionary != null)
                 {
                     WEC.AcadXRecord xrecord = null;
                     try
                     {
-                        xrecord = (AcadXRecord)group.Item("TeleRegImported");
+                        xrecord = (AcadXRecord)teledictionary.Item("TeleRegImported");
                     }
                     catch (Exception ex)
                     {
@@ -1457,14 +1456,14 @@ namespace iutility.CADBL
                     }
                     if (xrecord == null)
                     {
-                        xrecord = group.AddXRecord("TeleRegImported");
+                        xrecord = teledictionary.AddXRecord("TeleRegImported");
                     }
                     if (xrecord != null)
                     {
-                        short cddata = new short();
+                        short groupcode = new short();
                         short[] codes = new short[] { };
                         object[] values = new object[] { };
-                        cddata = 1;
+                        groupcode = 1;
                         bool updateteleregfromdrawing = false;
 
                         foreach (string attrib in data.GetKeys())
@@ -1473,7 +1472,7 @@ namespace iutility.CADBL
                             {
                                 Array.Resize<short>(ref codes, codes.Length + 1);
                                 Array.Resize<object>(ref values, values.Length + 1);
-                                codes.SetValue(cddata, codes.Length - 1);
+                                codes.SetValue(groupcode, codes.Length - 1);
                                 values.SetValue(attrib + "|" + data.GetStrParam("DWG_FROM_TELEREG"), values.Length - 1);
                                 updateteleregfromdrawing = true;
                             }
@@ -1542,10 +1541,10 @@ namespace iutility.CADBL
                         WEC.AcadBlockReference attblock = finditem as WEC.AcadBlockReference;
                         if (attblock.HasAttributes)
                             {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     if (teleregattriblist.Contains(att.TagString.ToLower()))
@@ -1569,7 +1568,7 @@ namespace iutility.CADBL
                     // entities. TILEMODE is not restored, since the drawing is closed without
                     // saving.
                     thisdrawing.ActiveLayout = layout;
-                    object orginalTLMODE = thisdrawing.GetVariable("TILEMODE");
+                    object originalTilemode = thisdrawing.GetVariable("TILEMODE");
                     thisdrawing.SetVariable("TILEMODE", 0);
                     for (int i = 0; i < thisdrawing.PaperSpace.Count; i++)
                     {
@@ -1591,10 +1590,10 @@ namespace iutility.CADBL
                             WEC.AcadBlockReference attblock = finditem as WEC.AcadBlockReference;
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     if (att.ObjectName == "AcDbAttribute")
                                     {
                                         if (teleregattriblist.Contains(att.TagString.ToLower()))
@@ -1610,21 +1609,21 @@ namespace iutility.CADBL
                 }
 
                 //then check for xdata
-                WEC.AcadDictionary group = null;
+                WEC.AcadDictionary teledictionary = null;
                 try
                 {
-                    group = (Autodesk.AutoCAD.Interop.Common.AcadDictionary)thisdrawing.Dictionaries.Item("IxdeRoTELE");
+                    teledictionary = (Autodesk.AutoCAD.Interop.Common.AcadDictionary)thisdrawing.Dictionaries.Item("IxdeRoTELE");
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (group != null)
+                if (teledictionary != null)
                 {
                     WEC.AcadXRecord xrecord = null;
                     try
                     {
-                        xrecord = (Autodesk.AutoCAD.Interop.Common.AcadXRecord)group.Item("TeleRegImported");
+                        xrecord = (Autodesk.AutoCAD.Interop.Common.AcadXRecord)teledictionary.Item("TeleRegImported");
                     }
                     catch (Exception ex)
                     {
@@ -1695,7 +1694,7 @@ namespace iutility.CADBL
         {
             var hwnd = new IntPtr(app.HWND);
             uint hostProcessId = 0;
-            var threadId = GetWindowThreadProcessId(hwnd, out hostProcessId);
+            GetWindowThreadProcessId(hwnd, out hostProcessId);
 
             return processId == 0 || hostProcessId == processId;
         }
@@ -1777,25 +1776,25 @@ namespace iutility.CADBL
                 {
                     if (!stable.IsWriteEnabled)
                         stable.UpgradeOpen();
-                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
-                    tsarial.Name = "Isocp";
-                    stable.Add(tsarial);
-                    tsarial.TextSize = 0;
-                    tsarial.FileName = "isocp.shx";
-                    textstylelist.Add(tsarial.Name);
-                    tr.AddNewlyCreatedDBObject(tsarial, true);
+                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsisocp = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
+                    tsisocp.Name = "Isocp";
+                    stable.Add(tsisocp);
+                    tsisocp.TextSize = 0;
+                    tsisocp.FileName = "isocp.shx";
+                    textstylelist.Add(tsisocp.Name);
+                    tr.AddNewlyCreatedDBObject(tsisocp, true);
                 }
                 if (textstylelist.Where(s => s.ToLower() == "isocp2").ToArray().Length == 0)
                 {
                     if (!stable.IsWriteEnabled)
                         stable.UpgradeOpen();
-                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsarial = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
-                    tsarial.Name = "Isocp2";
-                    stable.Add(tsarial);
-                    tsarial.TextSize = 0;
-                    tsarial.FileName = "isocp2.shx";
-                    textstylelist.Add(tsarial.Name);
-                    tr.AddNewlyCreatedDBObject(tsarial, true);
+                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord tsisocp2 = new Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord();
+                    tsisocp2.Name = "Isocp2";
+                    stable.Add(tsisocp2);
+                    tsisocp2.TextSize = 0;
+                    tsisocp2.FileName = "isocp2.shx";
+                    textstylelist.Add(tsisocp2.Name);
+                    tr.AddNewlyCreatedDBObject(tsisocp2, true);
                 }
                 tr.Commit();
             }
@@ -1847,11 +1846,11 @@ namespace iutility.CADBL
             AcadLineTypes linetypes = this.App.ActiveDocument.Linetypes;
             for (int i = 0; i < linetypes.Count; i++)
             {
-                AcadLineType sty = linetypes.Item(i);
-                if (sty.Name != null)
+                AcadLineType linetype = linetypes.Item(i);
+                if (linetype.Name != null)
                 {
-                    if (sty.Name != string.Empty)
-                        linetypelist.Add(sty.Name);
+                    if (linetype.Name != string.Empty)
+                        linetypelist.Add(linetype.Name);
                 }
             }
             return linetypelist;
@@ -1867,10 +1866,10 @@ namespace iutility.CADBL
             WEC.AcadBlockReference blockReference = (WEC.AcadBlockReference)this.App.ActiveDocument.HandleToObject(targetHandle);
             if (blockReference.HasAttributes)
             {
-                object[] atribs = blockReference.GetAttributes();
-                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                object[] attribs = blockReference.GetAttributes();
+                for (int attindex = 0; attindex < attribs.Length; attindex++)
                 {
-                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                     if (att.ObjectName == "AcDbAttribute")
                     {
                         // Tag comparison ignores case. Every attribute with that tag in the block
@@ -1891,8 +1890,7 @@ namespace iutility.CADBL
         public override object GetPaperList()
         {
             // The media names of the "Model" layout depend on the plot device set on that layout.
-            object papersizelist = this.App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
-            return papersizelist;
+            return this.App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
         }
 
         /// <summary>
@@ -1906,8 +1904,7 @@ namespace iutility.CADBL
             newpconfig = this.App.ActiveDocument.PlotConfigurations.Add("setup_24092014", Type.Missing);
             newpconfig.ConfigName = plotdevicename;
             newpconfig.RefreshPlotDeviceInfo();
-            object canonicalmedianames = newpconfig.GetCanonicalMediaNames();
-            return canonicalmedianames;
+            return newpconfig.GetCanonicalMediaNames();
         }
 
         /// <summary>
@@ -2046,13 +2043,13 @@ namespace iutility.CADBL
                 else if (layoutconfig.PaperArea.ToLower() == "layouts")
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
-                    for (int layoutcount = 0; layoutcount < this.Document.Layouts.Count; layoutcount++)
+                    for (int layoutindex = 0; layoutindex < this.Document.Layouts.Count; layoutindex++)
                     {
-                        if (this.Document.Layouts.Item(layoutcount).Name.ToLower().Contains("model"))
+                        if (this.Document.Layouts.Item(layoutindex).Name.ToLower().Contains("model"))
                             continue;
                         // Each layout's result text goes on its own line, so the combined text
                         // lists one line per plotted layout.
-                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutcount));
+                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutindex));
 
                     }
                     this.Document.Close(false, Type.Missing);
@@ -2061,9 +2058,9 @@ namespace iutility.CADBL
                 else if (layoutconfig.PaperArea.ToLower() == "model & layouts")
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
-                    for (int layoutcount = 0; layoutcount < this.Document.Layouts.Count; layoutcount++)
+                    for (int layoutindex = 0; layoutindex < this.Document.Layouts.Count; layoutindex++)
                     {
-                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutcount));
+                        sb.AppendLine(this.PlotLayout(filename, layoutconfig, layoutindex));
                     }
                     this.Document.Close(false, Type.Missing);
                     return sb.ToString();
@@ -2227,7 +2224,7 @@ namespace iutility.CADBL
                 try
                 {
                     currentLayout.RefreshPlotDeviceInfo();
-                    object ca = currentLayout.GetCanonicalMediaNames();
+                    object medianames = currentLayout.GetCanonicalMediaNames();
                     currentLayout.PlotRotation = Autodesk.AutoCAD.Interop.Common.AcPlotRotation.ac0degrees;
                     string mediasize = GetPaperSize(layoutconfig, extentsdifference_x, extentsdifference_y);
                     // The key from GetPaperSize is turned into the device's canonical ISO names. A
@@ -2480,7 +2477,7 @@ namespace iutility.CADBL
                 try
                 {
                     currentLayout.RefreshPlotDeviceInfo();
-                    object ca = currentLayout.GetCanonicalMediaNames();
+                    object medianames = currentLayout.GetCanonicalMediaNames();
                     currentLayout.PlotRotation = Autodesk.AutoCAD.Interop.Common.AcPlotRotation.ac0degrees;
                     string mediasize = GetPaperSize(layoutconfig, extmax[0] - extmin[0], extmax[1] - extmin[1]);
                     switch (mediasize.ToLower())
@@ -2532,11 +2529,11 @@ namespace iutility.CADBL
                         // Model space is written as "<name><ext>" and a layout as
                         // "<name>-<layout><ext>". For example layout A1 of Plan.dwg gives
                         // "Plan-A1.pdf".
-                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + "" + extension, Type.Missing);
+                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + extension, Type.Missing);
                     }
                     else
                     {
-                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + "-" + currentLayout.Name + "" + extension, Type.Missing);
+                        plot.PlotToFile(layoutconfig.PlotToFolder + "\\" + loadedfilename.Substring(0, loadedfilename.Length - 4) + "-" + currentLayout.Name + extension, Type.Missing);
                     }
                 }
                 else
@@ -2591,10 +2588,10 @@ namespace iutility.CADBL
                     {
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.TagString.ToUpper() == "UTSKRIVEN")
                                 {
                                     att.TextString = System.DateTime.Now.ToString("yyyy-MM-dd__HH:mm");
@@ -2718,8 +2715,8 @@ namespace iutility.CADBL
                     tr.Commit();
                     this.Document.SetVariable("BACKGROUNDPLOT", backgroundSetting);
                 }
-                // Closed without saving, so the page setup copied in is not kept in the drawing
-                // file.
+                // Closed without saving. A page setup copied in stays in the file all the same,
+                // as CopyPlotSetting saved the drawing.
                 this.Document.Close(false, Type.Missing);
                 return "true";
             }
@@ -2765,17 +2762,17 @@ namespace iutility.CADBL
                                 continue;
                         System.Data.DataRow dr = dt.NewRow();
 
-                        double[] insertionpoint2 = attblock.InsertionPoint;
-                        dr["YCOORD"] = insertionpoint2[1];
+                        double[] insertionpoint = attblock.InsertionPoint;
+                        dr["YCOORD"] = insertionpoint[1];
                         // Both block names are recorded under the first name, so BLOCKNAME does
                         // not tell the two apart.
                         dr["BLOCKNAME"] = blockname1;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     // Only tags that have a matching column are copied. Other
@@ -2825,15 +2822,15 @@ namespace iutility.CADBL
                             continue;
                         System.Data.DataRow dr = dt.NewRow();
 
-                        double[] insertionpoint2 = attblock.InsertionPoint;
-                        dr["YCOORD"] = insertionpoint2[1];
+                        double[] insertionpoint = attblock.InsertionPoint;
+                        dr["YCOORD"] = insertionpoint[1];
                         dr["BLOCKNAME"] = blockname;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     if (dt.Columns.Contains(att.TagString))
@@ -2873,7 +2870,7 @@ namespace iutility.CADBL
                 dt.Columns.Add("ATT-ARTBET", typeof(WEC.AcadAttributeReference));
                 dt.Columns.Add("YCOORD", typeof(double));
                 dt.Columns.Add("BLOCKNAME", typeof(string));
-                string blockname1 = "PROTOKOLL RAD";
+                string blockname = "PROTOKOLL RAD";
                 try
                 {
                     foreach (WEC.AcadEntity ent in this.ModelSpace)
@@ -2881,19 +2878,19 @@ namespace iutility.CADBL
                         if (ent.EntityName == "AcDbBlockReference")
                         {
                             WEC.AcadBlockReference attblock = ent as WEC.AcadBlockReference;
-                            if (attblock.Name.ToUpper() != blockname1)
+                            if (attblock.Name.ToUpper() != blockname)
                                 continue;
                             System.Data.DataRow dr = dt.NewRow();
 
-                            double[] insertionpoint2 = attblock.InsertionPoint;
-                            dr["YCOORD"] = insertionpoint2[1];
-                            dr["BLOCKNAME"] = blockname1;
+                            double[] insertionpoint = attblock.InsertionPoint;
+                            dr["YCOORD"] = insertionpoint[1];
+                            dr["BLOCKNAME"] = blockname;
                             if (attblock.HasAttributes)
                             {
-                                object[] atribs = attblock.GetAttributes();
-                                for (int attindex = 0; attindex < atribs.Length; attindex++)
+                                object[] attribs = attblock.GetAttributes();
+                                for (int attindex = 0; attindex < attribs.Length; attindex++)
                                 {
-                                    WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                    WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                     if (att.ObjectName == "AcDbAttribute")
                                     {
                                         if (dt.Columns.Contains(att.TagString))
@@ -2919,12 +2916,12 @@ namespace iutility.CADBL
                 {
                     // Sorting both sides by descending Y pairs the top row of the drawing with the
                     // top row of the new table.
-                    System.Data.DataRow[] newdv = newdt.Select("", "YCOORD DESC");
-                    System.Data.DataRow[] olddv = dt.Select("", "YCOORD DESC");
-                    for (int rowindex = 0; rowindex < olddv.Length; rowindex++)
+                    System.Data.DataRow[] newrows = newdt.Select("", "YCOORD DESC");
+                    System.Data.DataRow[] oldrows = dt.Select("", "YCOORD DESC");
+                    for (int rowindex = 0; rowindex < oldrows.Length; rowindex++)
                     {
-                        System.Data.DataRow newdr = newdv[rowindex];
-                        System.Data.DataRow olddr = olddv[rowindex];
+                        System.Data.DataRow newdr = newrows[rowindex];
+                        System.Data.DataRow olddr = oldrows[rowindex];
                         // Columns holding no attribute object, such as YCOORD and BLOCKNAME, give
                         // null and are skipped.
                         for (int colindex = 0; colindex < dt.Columns.Count; colindex++)
@@ -2976,15 +2973,15 @@ namespace iutility.CADBL
                             continue;
                         System.Data.DataRow dr = dt.NewRow();
 
-                        double[] insertionpoint2 = attblock.InsertionPoint;
-                        dr["YCOORD"] = insertionpoint2[1];
+                        double[] insertionpoint = attblock.InsertionPoint;
+                        dr["YCOORD"] = insertionpoint[1];
                         dr["BLOCKNAME"] = blockname;
                         if (attblock.HasAttributes)
                         {
-                            object[] atribs = attblock.GetAttributes();
-                            for (int attindex = 0; attindex < atribs.Length; attindex++)
+                            object[] attribs = attblock.GetAttributes();
+                            for (int attindex = 0; attindex < attribs.Length; attindex++)
                             {
-                                WEC.AcadAttributeReference att = atribs[attindex] as WEC.AcadAttributeReference;
+                                WEC.AcadAttributeReference att = attribs[attindex] as WEC.AcadAttributeReference;
                                 if (att.ObjectName == "AcDbAttribute")
                                 {
                                     if (dt.Columns.Contains(att.TagString))
@@ -3000,8 +2997,8 @@ namespace iutility.CADBL
 
                 System.Data.DataTable newdt = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
-                System.Data.DataRow[] newdv = newdt.Select("", "YCOORD DESC");
-                System.Data.DataRow[] olddv = dt.Select("", "YCOORD DESC");
+                System.Data.DataRow[] newrows = newdt.Select("", "YCOORD DESC");
+                System.Data.DataRow[] oldrows = dt.Select("", "YCOORD DESC");
 
                 //MAP COLUMS FOR SAVE TO DRAWING
                 DataMap map = new DataMap();
@@ -3010,10 +3007,10 @@ namespace iutility.CADBL
                 map.SetParam("ATT-RUM", "ATT-RUM");
                 map.SetParam("ATT-ANTAL", "ATT-ANTAL");
                 map.SetParam("ATT-ARTBET", "ATT-ENHET");
-                for (int rowindex = 0; rowindex < olddv.Length; rowindex++)
+                for (int rowindex = 0; rowindex < oldrows.Length; rowindex++)
                 {
-                    System.Data.DataRow newdr = newdv[rowindex];
-                    System.Data.DataRow olddr = olddv[rowindex];
+                    System.Data.DataRow newdr = newrows[rowindex];
+                    System.Data.DataRow olddr = oldrows[rowindex];
                     for (int colindex = 0; colindex < dt.Columns.Count; colindex++)
                     {
                         WEC.AcadAttributeReference att = olddr[dt.Columns[colindex].ColumnName] as WEC.AcadAttributeReference;
@@ -3045,12 +3042,12 @@ namespace iutility.CADBL
                 {
                     MessageBox.Show(fileinfo.FullName + " file exists");
                     fileinfo.Delete();
-                    ((WEI.AcadDocument)(this.App.ActiveDocument)).SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
+                    this.App.ActiveDocument.SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
                 }
                 else
                 {
                     MessageBox.Show(fileinfo.FullName + " file not exists saveas");
-                    ((WEI.AcadDocument)(this.App.ActiveDocument)).SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
+                    this.App.ActiveDocument.SaveAs(fileinfo.FullName, Type.Missing, Type.Missing);
                 }
             }
             catch (Exception ex)
@@ -3093,19 +3090,19 @@ namespace iutility.CADBL
 
                             if (de.Key.ToString() == configname)
                             {
-                                Autodesk.AutoCAD.DatabaseServices.PlotSettings readcsfiltemPS = (Autodesk.AutoCAD.DatabaseServices.PlotSettings)csfTransaction.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                                Autodesk.AutoCAD.DatabaseServices.PlotSettings csfPS = (Autodesk.AutoCAD.DatabaseServices.PlotSettings)csfTransaction.GetObject((Autodesk.AutoCAD.DatabaseServices.ObjectId)de.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                                 // A new paper-type setup is added under the source name first,
                                 // then CopyFrom overwrites all its settings, model type included.
-                                Autodesk.AutoCAD.DatabaseServices.PlotSettings var_currentPS = new Autodesk.AutoCAD.DatabaseServices.PlotSettings(false);
-                                var_currentPS.PlotSettingsName = readcsfiltemPS.PlotSettingsName;
+                                Autodesk.AutoCAD.DatabaseServices.PlotSettings currentPS = new Autodesk.AutoCAD.DatabaseServices.PlotSettings(false);
+                                currentPS.PlotSettingsName = csfPS.PlotSettingsName;
                                 // The setup must be added to the target dictionary and registered
                                 // with the transaction before it can be opened for write and
                                 // filled.
-                                var_currentPS.AddToPlotSettingsDictionary(currentDB);
-                                currentTransaction.AddNewlyCreatedDBObject(var_currentPS, true);
+                                currentPS.AddToPlotSettingsDictionary(currentDB);
+                                currentTransaction.AddNewlyCreatedDBObject(currentPS, true);
 
-                                var_currentPS.UpgradeOpen();
-                                var_currentPS.CopyFrom(readcsfiltemPS);
+                                currentPS.UpgradeOpen();
+                                currentPS.CopyFrom(csfPS);
                             }
                         }
                     }
