@@ -212,114 +212,114 @@ namespace iutility
                 sdsPostCommand2(cmd);
             }
         }
-        public static void InvokeacedGetEnv(string cenvariable, StringBuilder sb)
+        public static void InvokeacedGetEnv(string variable, StringBuilder sb)
         {
             // There is no bitness switch here, because acedGetEnv is exported under a plain,
             // unmangled name in both builds.
             if (GblVal.acadexe =="2012")
-                acedGetEnv2012(cenvariable, sb);
+                acedGetEnv2012(variable, sb);
             else
-                acedGetEnv2013(cenvariable, sb);
+                acedGetEnv2013(variable, sb);
         }
-        public static void InvokeacedGetVar(string p, StringBuilder sb)
+        public static void InvokeacedGetVar(string variable, StringBuilder sb)
         {
             if (Environment.Is64BitProcess)
             {
-                acedGetVarx64(p, sb);
+                acedGetVarx64(variable, sb);
             }
             else
             {
-                acedGetVar(p, sb);
+                acedGetVar(variable, sb);
             }
         }
 
-        public static void Invokesds_GetVar(string p, StringBuilder sb)
+        public static void Invokesds_GetVar(string variable, StringBuilder sb)
         {
             if (Environment.Is64BitProcess)
             {
-                sds_GetVarx64(p, sb);
+                sds_GetVarx64(variable, sb);
             }
             else
             {
-                sds_GetVar(p, sb);
+                sds_GetVar(variable, sb);
             }
         }
-        public static void Invokesds_getenv(string p, StringBuilder sbST)
+        public static void Invokesds_getenv(string variable, StringBuilder sb)
         {
             // A value of "2012" picks the 2012 export before the registry key is read. Otherwise
             // the key file is opened and read up to four times for one call.
             if (GblVal.acadexe == "2012")
-                sds_getenv2012(p, sbST);
+                sds_getenv2012(variable, sb);
             else if (GetACRegistryKey().ToLower().Contains("r17") || GetACRegistryKey().ToLower().Contains("r18")|| GetACRegistryKey().ToLower().Contains("r19") || GetACRegistryKey().ToLower().Contains("r20"))
-                sds_getenv2017(p, sbST);
+                sds_getenv2017(variable, sb);
             else
-                sds_getenv2013(p, sbST);
+                sds_getenv2013(variable, sb);
         }
-        public static void InvokeacedSetEnv(string cenvariable, string value)
+        public static void InvokeacedSetEnv(string variable, string value)
         {
             if (GblVal.acadexe == "2012")
-                acedSetEnv2012(cenvariable, value);
+                acedSetEnv2012(variable, value);
             else
-                acedSetEnv2013(cenvariable, value);
+                acedSetEnv2013(variable, value);
         }
-        public static void Invokesds_setenv(string cenvariable, string value)
+        public static void Invokesds_setenv(string variable, string value)
         {
             // This uses the same version checks as Invokesds_getenv, so get and set resolve to the
             // same host export for a given key.
             if (GblVal.acadexe == "2012")
-                sds_setenv2012(cenvariable, value);
+                sds_setenv2012(variable, value);
             else if (GetACRegistryKey().ToLower().Contains("r17") || GetACRegistryKey().ToLower().Contains("r18") || GetACRegistryKey().ToLower().Contains("r19") || GetACRegistryKey().ToLower().Contains("r20"))
-                sds_setenv2017(cenvariable, value);
+                sds_setenv2017(variable, value);
             else
-                sds_setenv2013(cenvariable, value);
+                sds_setenv2013(variable, value);
         }
-        public static void InvokeacedSetVar(string p, double p_2)
+        public static void InvokeacedSetVar(string variable, double value)
         {
             if (Environment.Is64BitProcess)
             {
-                acedSetVarx64(p, p_2);
+                acedSetVarx64(variable, value);
             }
             else
             {
-                acedSetVar(p, p_2);
+                acedSetVar(variable, value);
             }
 
         }
-        public static void Invokesds_SetVar(string p, double p_2)
+        public static void Invokesds_SetVar(string variable, double value)
         {
             if (Environment.Is64BitProcess)
             {
-                sds_SetVarx64(p, p_2);
+                sds_SetVarx64(variable, value);
             }
             else
             {
-                sds_SetVar(p, p_2);
+                sds_SetVar(variable, value);
             }
         }
 
-        public static void Invokeads_SetTextStyle(string p, StringBuilder sb)
+        public static void Invokeads_SetTextStyle(string sym, StringBuilder sb)
         {
             if (Environment.Is64BitProcess)
             {              
-                ads_SetTextStylex64(p, sb);
+                ads_SetTextStylex64(sym, sb);
             }
             else
             {
 
-                ads_SetTextStyle(p, sb);
+                ads_SetTextStyle(sym, sb);
             }
 
         }
-        public static void Invokesds_SetTextStyle(string p, StringBuilder sb)
+        public static void Invokesds_SetTextStyle(string sym, StringBuilder sb)
         {
             if (Environment.Is64BitProcess)
             {
-                sds_SetTextStylex64(p, sb);
+                sds_SetTextStylex64(sym, sb);
             }
             else
             {
 
-                sds_SetTextStyle(p, sb);
+                sds_SetTextStyle(sym, sb);
             }
         }
         /// <summary>
@@ -398,12 +398,12 @@ namespace iutility
         /// <summary>
         /// Show message in autocad/unocad editor
         /// </summary>
-        /// <param name="p">String message</param>
-        public static void WriteMessage(string p)
+        /// <param name="message">String message</param>
+        public static void WriteMessage(string message)
         {
             // This relies on GblVal.CADApp having been set by an earlier GetCADApp call, which the
             // host's start makes. It is null after a call with an unknown module name.
-            GblVal.CADApp.WriteMessage(p);
+            GblVal.CADApp.WriteMessage(message);
         }
         public static void openDrawing(String fullfilename)
         {
