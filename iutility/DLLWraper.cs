@@ -328,21 +328,21 @@ namespace iutility
         /// </summary>
         public static ICADApplication GetCADApp()
         {
-            CADApplication ixdero = new CADApp();
+            CADApplication factory = new CADApp();
             ICADApplication capp=null;
             // ToLower makes the match case-insensitive. ParentModuleName must not be null, or this
             // throws.
             if (GblVal.ParentModuleName.ToLower() == "acad")
             {
-                capp = ixdero.Get(CADApplicationType.acad);
+                capp = factory.Get(CADApplicationType.acad);
             }
             else if (GblVal.ParentModuleName.ToLower() == "icad")
             {
-                capp = ixdero.Get(CADApplicationType.icad);
+                capp = factory.Get(CADApplicationType.icad);
             }
             else if (GblVal.ParentModuleName.ToLower() == "bcad")
             {
-                capp = ixdero.Get(CADApplicationType.bcad);
+                capp = factory.Get(CADApplicationType.bcad);
             }
             GblVal.CADApp = capp;
             return capp;
@@ -491,23 +491,23 @@ namespace iutility
         public static List<string> GetPlotConfigurationNameList()
         {
             ICADApplication icad = GetCADApp();
-            List<string> plotdevices = icad.GetPlotConfigurationNameList();
+            List<string> plotconfigurations = icad.GetPlotConfigurationNameList();
             icad.UnLoadIxdeRoTELE();
-            return plotdevices;
+            return plotconfigurations;
         }
         public static object GetPlotStyleTableNames()
         {
             ICADApplication icad = GetCADApp();
-            object plotdevices = icad.GetPlotStyleTableNames();
+            object plotstyletables = icad.GetPlotStyleTableNames();
             icad.UnLoadIxdeRoTELE();
-            return plotdevices;
+            return plotstyletables;
         }
         public static List<string> GetTextStyleList()
         {
             ICADApplication icad = GetCADApp();
-            List<string> plotdevices = icad.GetTextStyleList();
+            List<string> textstyles = icad.GetTextStyleList();
             icad.UnLoadIxdeRoTELE();
-            return plotdevices;
+            return textstyles;
         }
         public static List<string> GetLineTypeListTest()
         {
@@ -516,9 +516,9 @@ namespace iutility
         public static List<string> GetLineTypeList()
         {
             ICADApplication icad = GetCADApp();
-            List<string> plotdevices = icad.GetLineTypeList();
+            List<string> linetypes = icad.GetLineTypeList();
             icad.UnLoadIxdeRoTELE();
-            return plotdevices;
+            return linetypes;
         }   
         /// <summary>
         /// Each file is plotted separately, so one failure is written into the result and the loop
