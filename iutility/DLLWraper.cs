@@ -156,8 +156,7 @@ namespace iutility
         /// </summary>
         public static List<KeyValuePair<string,string>> GetTextStyleFontFileList()
         {
-            List<KeyValuePair<string,string>> fontfilelist = new List<KeyValuePair<string, string>>();
-            return fontfilelist;
+            return new List<KeyValuePair<string, string>>();
         }
         /// <summary>
         /// This always reports that the font file exists, whatever the style name.
