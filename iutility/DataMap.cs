@@ -80,19 +80,19 @@ namespace iutility
         /// <param name="dt">Data table</param>
         public DataMap(DataTable dt) : this()
         {
-            int iColCount;
+            int iRowCount;
             string[] sKey;
             int i;
 
             // Expects a key in column 0 and a value in column 1 of each row; a later duplicate key
             // overwrites the earlier value but keeps its first position.
-            iColCount = dt.Rows.Count;
-            sKey = new string[iColCount];
-            for(i = 0; i < iColCount; i++)
+            iRowCount = dt.Rows.Count;
+            sKey = new string[iRowCount];
+            for(i = 0; i < iRowCount; i++)
             {
                 sKey[i] = Convert.ToString(dt.Rows[i][0]);
             }
-            for(i = 0; i < iColCount; i++)
+            for(i = 0; i < iRowCount; i++)
             {
                 SetParam(sKey[i], dt.Rows[i][1]);
             }
