@@ -12,10 +12,10 @@ namespace iutility
         /// <summary>
         /// Delegate types let each method re-invoke itself on the control's UI thread.
         /// </summary>
-        delegate void AddTextDelegate(Control ctrl, string displaystringFtpStatus);
-        delegate void EnableCtrlDelegate(Control ctrl, bool EnableButton);
-        delegate void EnableCtrlAndTextDelegate(Control ctrl, bool EnableButton, string displaystringFtpStatus);
-        delegate void VisibleCtrlDelegate(Control ctrl, bool EnableButton, string displayStr);
+        delegate void AddTextDelegate(Control ctrl, string displayString);
+        delegate void EnableCtrlDelegate(Control ctrl, bool enableOrNot);
+        delegate void EnableCtrlAndTextDelegate(Control ctrl, bool enableOrNot, string displayString);
+        delegate void VisibleCtrlDelegate(Control ctrl, bool visibleOrNot, string displayStr);
         /// <summary>
         /// To add new text to control
         /// </summary>
@@ -152,18 +152,18 @@ namespace iutility
             }
         }
 
-        public void VisibleControl(Control Ctrl, bool EnableOrNot, string DisplayString)
+        public void VisibleControl(Control Ctrl, bool VisibleOrNot, string DisplayString)
         {
             try
             {
                 if (Ctrl.InvokeRequired)
                 {
-                    Ctrl.Invoke(new DelegateClass.VisibleCtrlDelegate(VisibleControl), new object[] { Ctrl, EnableOrNot, DisplayString });
+                    Ctrl.Invoke(new DelegateClass.VisibleCtrlDelegate(VisibleControl), new object[] { Ctrl, VisibleOrNot, DisplayString });
                 }
                 else
                 {
                     // Sets visibility and text together; the text is written even when hiding.
-                    Ctrl.Visible = EnableOrNot;
+                    Ctrl.Visible = VisibleOrNot;
                     Ctrl.Text = DisplayString;
                     Ctrl.Refresh();
                 }
