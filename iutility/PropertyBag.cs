@@ -138,36 +138,36 @@ namespace iutility
 			Type			t		= to.GetType();
 			// Only static fields are filled, so the instance passed in serves only to name its
 			// type.
-			FieldInfo[]		pis		= t.GetFields(BindingFlags.Public | BindingFlags.Static);
+			FieldInfo[]		fis		= t.GetFields(BindingFlags.Public | BindingFlags.Static);
 
-			for(int j=0;j<pis.Length;j++)
+			for(int j=0;j<fis.Length;j++)
 			{
-				if(pis[j].FieldType == typeof(double))
+				if(fis[j].FieldType == typeof(double))
 				{
-					if(!dm.IsEmpty(pis[j].Name)) pis[j].SetValue(t, dm.GetDoubleParam(pis[j].Name));
+					if(!dm.IsEmpty(fis[j].Name)) fis[j].SetValue(t, dm.GetDoubleParam(fis[j].Name));
 				}
 
-				if(pis[j].FieldType == typeof(int))
+				if(fis[j].FieldType == typeof(int))
 				{
-					if(!dm.IsEmpty(pis[j].Name)) pis[j].SetValue(t, dm.GetIntParam(pis[j].Name));
+					if(!dm.IsEmpty(fis[j].Name)) fis[j].SetValue(t, dm.GetIntParam(fis[j].Name));
 				}
-				else if(pis[j].FieldType == typeof(string))
+				else if(fis[j].FieldType == typeof(string))
 				{
-					if(!dm.IsEmpty(pis[j].Name)) pis[j].SetValue(t, dm.GetStrParam(pis[j].Name));
+					if(!dm.IsEmpty(fis[j].Name)) fis[j].SetValue(t, dm.GetStrParam(fis[j].Name));
 				}
-				else if(pis[j].FieldType == typeof(bool))
+				else if(fis[j].FieldType == typeof(bool))
 				{
-					if(!dm.IsEmpty(pis[j].Name))
+					if(!dm.IsEmpty(fis[j].Name))
 					{
 						// Only the exact text "1" gives true; any other non-empty text gives
 						// false.
-						if(@"1".Equals(dm.GetStrParam(pis[j].Name)))
+						if(@"1".Equals(dm.GetStrParam(fis[j].Name)))
 						{
-							pis[j].SetValue(t, true);
+							fis[j].SetValue(t, true);
 						}
 						else
 						{
-							pis[j].SetValue(t, false);
+							fis[j].SetValue(t, false);
 						}
 					}
 				}
