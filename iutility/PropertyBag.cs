@@ -161,7 +161,7 @@ namespace iutility
 					{
 						// Only the exact text "1" gives true; any other non-empty text gives
 						// false.
-						if(@"1".Equals(dm.GetStrParam(fis[j].Name)))
+						if(Constants.FLG_ON.Equals(dm.GetStrParam(fis[j].Name)))
 						{
 							fis[j].SetValue(t, true);
 						}
