@@ -18,10 +18,7 @@ using IxdeRo_TELE_Setup;
 using Microsoft.Win32;
 
 //teigha
-using System.Diagnostics;
-using System.IO;
 using Teigha.DatabaseServices;
-using System.Runtime.InteropServices;
 using IcAp = IntelliCAD.ApplicationServices.Core.Application;
 using Entity = IntelliCAD.Entity;
 using Layout = IntelliCAD.Layout;
