@@ -154,14 +154,12 @@ namespace iutility.CADBL
             }
 
             // end get IxdeRo PDF Profiles
-            object o = names.Distinct().ToArray();
-
-            return o;
+            return names.Distinct().ToArray();
         }
 
         public override List<string> GetPlotConfigurationNameList()
         {
-            Document = (Document)App.ActiveDocument;
+            Document = App.ActiveDocument;
             List<string> names = new List<string>();
             foreach (PlotConfiguration pc in App.ActiveDocument.PlotConfigurations)
             {
@@ -188,16 +186,14 @@ namespace iutility.CADBL
                 DirectoryInfo di = new DirectoryInfo(path);
                 if (!di.Exists)
                     continue;
-                FileInfo[] fi = new FileInfo[0];
-                fi = di.GetFiles("*.stb");
+                FileInfo[] stbfiles = di.GetFiles("*.stb");
 
-                FileInfo[] fi2 = new FileInfo[0];
-                fi2 = di.GetFiles("*.ctb");
+                FileInfo[] ctbfiles = di.GetFiles("*.ctb");
 
                 if (Convert.ToInt16(App.ActiveDocument.GetVariable("PSTYLEMODE")) == 1)
-                    filenames.AddRange(fi2.Select(f => f.Name).ToArray());
+                    filenames.AddRange(ctbfiles.Select(f => f.Name).ToArray());
                 else
-                    filenames.AddRange(fi.Select(f => f.Name).ToArray());
+                    filenames.AddRange(stbfiles.Select(f => f.Name).ToArray());
             }
 
             return filenames.ToArray();
@@ -418,7 +414,7 @@ namespace iutility.CADBL
 
             // Called for its side effect: it ensures the Arial, Isocp and Isocp2 text styles exist
             // in the active document.
-            List<string> blocksused = GetTextStyleList();
+            GetTextStyleList();
 
             List<string> stampers = new List<string>();
 
@@ -627,8 +623,8 @@ namespace iutility.CADBL
             {
                 // Blankett types 14GS and 25GS carry an apparatus list; any other type is read as
                 // a parts list.
-                if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT14GS" ||
-                    dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT25GS")
+                if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT14GS" ||
+                    dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT25GS")
                     ReadAttributeDataAPPARATLISTA(returndm);
                 else ReadAttributeDataSTYCKLISTA(returndm);
             }
@@ -1237,7 +1233,7 @@ namespace iutility.CADBL
 
                 IntelliCAD.Application p = App;
 
-                List<string> arialtextstyle = GetTextStyleList();
+                GetTextStyleList();
 
                 if (!p.Preferences.Files.BlockFilePath.Contains(GblVal.AppPath))
                 {
@@ -1670,9 +1666,7 @@ namespace iutility.CADBL
 
         public override object GetPaperList()
         {
-            object o = App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
-
-            return o;
+            return App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
         }
 
         /// <summary>
@@ -2912,7 +2906,7 @@ namespace iutility.CADBL
 
                             if (table.Columns.Contains(attr.TagString))
                             {
-                                row[attr.TagString] = attr.TextString; ;
+                                row[attr.TagString] = attr.TextString;
                             }
                         }
 
@@ -2973,7 +2967,7 @@ namespace iutility.CADBL
 
                             if (table.Columns.Contains(attr.TagString))
                             {
-                                row[attr.TagString] = attr.TextString; ;
+                                row[attr.TagString] = attr.TextString;
                             }
                         }
 
@@ -3033,7 +3027,7 @@ namespace iutility.CADBL
                             {
                                 // The attribute object itself is stored, not its text, so the
                                 // later pass can assign TextString straight onto the drawing.
-                                row[attr.TagString] = attr; ;
+                                row[attr.TagString] = attr;
                             }
                         }
 
@@ -3114,7 +3108,7 @@ namespace iutility.CADBL
 
                             if (table.Columns.Contains(attr.TagString))
                             {
-                                row[attr.TagString] = attr; ;
+                                row[attr.TagString] = attr;
                             }
                         }
 
