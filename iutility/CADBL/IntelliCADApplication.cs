@@ -240,7 +240,7 @@ namespace iutility.CADBL
                 using (Teigha.Runtime.Services services = new Teigha.Runtime.Services())
                 {
                     
-                        using (Database ExtaratDB = new Database(false, false)) // buildDefaultDrawing:=false
+                        using (Database ExtractDB = new Database(false, false)) // buildDefaultDrawing:=false
                         {
                             MessageBox.Show("in using (Database TempDB = new Database(false, true))");
                             if (File.Exists(filename))
@@ -248,15 +248,15 @@ namespace iutility.CADBL
                                 MessageBox.Show("in if(System.IO.File.Exists(filename))");
                                 // The file is opened for sharing with readers and writers, so a
                                 // drawing already open in the editor can still be read.
-                                ExtaratDB.ReadDwgFile(filename, FileShare.ReadWrite, true, null);
+                                ExtractDB.ReadDwgFile(filename, FileShare.ReadWrite, true, null);
 
-                                TransactionManager tm = ExtaratDB.TransactionManager;
+                                TransactionManager tm = ExtractDB.TransactionManager;
 
                                 {
                                     using (Transaction myT = tm.StartTransaction())
                                     {
                                        
-                                        using (BlockTable otherBlockTable = (BlockTable)tm.GetObject(ExtaratDB.BlockTableId, Teigha.DatabaseServices.OpenMode.ForRead))
+                                        using (BlockTable otherBlockTable = (BlockTable)tm.GetObject(ExtractDB.BlockTableId, Teigha.DatabaseServices.OpenMode.ForRead))
                                         {
                                             using (BlockTableRecord otherMsBlockTableRecord = (BlockTableRecord)tm.GetObject(otherBlockTable[BlockTableRecord.ModelSpace], Teigha.DatabaseServices.OpenMode.ForRead))
                                             {
@@ -333,8 +333,8 @@ namespace iutility.CADBL
                                     // once the file it was read from is closed.
                                     if (mode == OpenMode.ForWrite)
                                     {
-                                        ExtaratDB.CloseInput(true);
-                                        ExtaratDB.SaveAs(filename, DwgVersion.AC1027);
+                                        ExtractDB.CloseInput(true);
+                                        ExtractDB.SaveAs(filename, DwgVersion.AC1027);
                                     }
                                 }
                             }
@@ -436,7 +436,7 @@ namespace iutility.CADBL
             ModelSpace = Document.ModelSpace;
 
 
-            bool FOUND_IN_MODELSPACE = false;
+            bool titleblockfound = false;
             foreach (Entity entity in ModelSpace)
             {
                 if (entity.EntityName == "BlockInsert")
@@ -445,7 +445,7 @@ namespace iutility.CADBL
 
                     if (stampers.Contains(block.Name.ToLower()))
                     {
-                        FOUND_IN_MODELSPACE = true;
+                        titleblockfound = true;
                     }
 
                     if (block.HasAttributes)
@@ -457,7 +457,7 @@ namespace iutility.CADBL
                             IntelliCAD.Attribute attr = attrs.Item(i);
                             if (dwgdata.GetKeys().Contains(attr.TagString) || stampers.Contains(block.Name.ToLower()))
                             {
-                                FOUND_IN_MODELSPACE = true;
+                                titleblockfound = true;
                                 if (mode == OpenMode.ForWrite)
                                 {
                                     string textvalue = string.Empty;
@@ -504,7 +504,7 @@ namespace iutility.CADBL
 
             // Layouts are searched only when no stamp or matching attribute was found in model
             // space, and the search stops at the first layout that has one.
-            if (!FOUND_IN_MODELSPACE)
+            if (!titleblockfound)
             {
                 foreach (Layout lay in Document.Layouts)
                 {
@@ -513,7 +513,7 @@ namespace iutility.CADBL
                     else
                     {
 
-                        if (!FOUND_IN_MODELSPACE)
+                        if (!titleblockfound)
                         {
                             try
                             {
@@ -541,7 +541,7 @@ namespace iutility.CADBL
 
                                     if (stampers.Contains(block2.Name.ToLower()))
                                     {
-                                        FOUND_IN_MODELSPACE = true;
+                                        titleblockfound = true;
                                     }
                                     
                                     if (block2.HasAttributes)
@@ -554,7 +554,7 @@ namespace iutility.CADBL
 
                                             if (dwgdata.GetKeys().Contains(attr.TagString) || stampers.Contains(block2.Name.ToLower()))
                                             {
-                                                FOUND_IN_MODELSPACE = true;
+                                                titleblockfound = true;
                                                 if (mode == OpenMode.ForWrite)
                                                 {
                                                     string textvalue = string.Empty;
@@ -1066,11 +1066,11 @@ namespace iutility.CADBL
                 MessageBox.Show(apps.Length.ToString() + " " + application.ProcessID.ToString() + " " + processId.ToString());
             }
 
-            IntelliCAD.Application[] apps2 = activeObjectsList.SelectMany(pair => pair.Value).OfType<IntelliCAD.Application>()
+            IntelliCAD.Application[] matchingApps = activeObjectsList.SelectMany(pair => pair.Value).OfType<IntelliCAD.Application>()
                 .Where(app => CheckProcessId(app, processId)).ToArray();
 
-            MessageBox.Show(apps2.Length.ToString() + " " + processId.ToString());
-            return apps2.FirstOrDefault();
+            MessageBox.Show(matchingApps.Length.ToString() + " " + processId.ToString());
+            return matchingApps.FirstOrDefault();
         }
 
         /// <summary>
@@ -1131,16 +1131,16 @@ namespace iutility.CADBL
         private static List<IntPtr> GetRootWindowsOfProcess(int pid)
         {
             List<IntPtr> rootWindows = GetChildWindows(IntPtr.Zero);
-            List<IntPtr> dsProcRootWindows = new List<IntPtr>();
+            List<IntPtr> procRootWindows = new List<IntPtr>();
             foreach (IntPtr hWnd in rootWindows)
             {
                 uint lpdwProcessId;
                 WindowsInterop.User32.GetWindowThreadProcessId(hWnd, out lpdwProcessId);
                 if (lpdwProcessId == pid)
-                    dsProcRootWindows.Add(hWnd);
+                    procRootWindows.Add(hWnd);
             }
 
-            return dsProcRootWindows;
+            return procRootWindows;
         }
         private static bool CheckProcessId(IntelliCAD.Application app, int processId)
         {
@@ -1231,41 +1231,41 @@ namespace iutility.CADBL
                         return false;
                 }
 
-                IntelliCAD.Application p = App;
+                IntelliCAD.Application application = App;
 
                 GetTextStyleList();
 
-                if (!p.Preferences.Files.BlockFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.BlockFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.BlockFilePath = p.Preferences.Files.BlockFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.BlockFilePath = application.Preferences.Files.BlockFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.ColorBookPath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.ColorBookPath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.ColorBookPath = p.Preferences.Files.ColorBookPath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.ColorBookPath = application.Preferences.Files.ColorBookPath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.DrawingFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.DrawingFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.DrawingFilePath = p.Preferences.Files.DrawingFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.DrawingFilePath = application.Preferences.Files.DrawingFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.FontFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.FontFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.FontFilePath = p.Preferences.Files.FontFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.FontFilePath = application.Preferences.Files.FontFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.HelpFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.HelpFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.HelpFilePath = p.Preferences.Files.HelpFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.HelpFilePath = application.Preferences.Files.HelpFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.LogFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.LogFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.LogFilePath = p.Preferences.Files.LogFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.LogFilePath = application.Preferences.Files.LogFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.PrintOutputPath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.PrintOutputPath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.PrintOutputPath = p.Preferences.Files.PrintOutputPath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.PrintOutputPath = application.Preferences.Files.PrintOutputPath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.PrintStylePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.PrintStylePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.PrintStylePath = p.Preferences.Files.PrintStylePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.PrintStylePath = application.Preferences.Files.PrintStylePath + ";" + GblVal.AppPath;
                 }
             }
             catch (Exception ex)
@@ -1293,7 +1293,7 @@ namespace iutility.CADBL
             bool error = false;
             Document d = (Document)App.Documents.Open(filename, false);
 
-            object AppNames = new object[0];
+            object DataTypes = new object[0];
             object Data = new object[0];
 
             List<string> stampers = new List<string>();
@@ -1429,7 +1429,7 @@ namespace iutility.CADBL
                     }
                     if (xrecord != null)
                     {
-                        xrecord.GetXRecordData(out AppNames, out Data);
+                        xrecord.GetXRecordData(out DataTypes, out Data);
                     }
 
                 }
