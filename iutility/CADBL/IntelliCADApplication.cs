@@ -2200,7 +2200,7 @@ namespace iutility.CADBL
                 try
                 {
                     layout.RefreshPlotDeviceInfo();
-                    object papersizezez = layout.GetCanonicalMediaNames();
+                    object medianames = layout.GetCanonicalMediaNames();
 
                     // The canonical names A3 and A4 must exist on the chosen device; setting a
                     // name the device lacks throws and is only reported.
@@ -2236,7 +2236,7 @@ namespace iutility.CADBL
                 if (layoutconfig.PlotFile)
                 {
                     string oldfile = new FileInfo(filename).Name;
-                    FileInfo orginalfile = new FileInfo(filename);
+                    FileInfo originalfile = new FileInfo(filename);
                     string fileext = string.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
                     { fileext = ".pdf"; }
@@ -2514,7 +2514,7 @@ namespace iutility.CADBL
                 try
                 {
                     layout.RefreshPlotDeviceInfo();
-                    object papersizezez = layout.GetCanonicalMediaNames();
+                    object medianames = layout.GetCanonicalMediaNames();
 
                     switch (GetPaperSize(layoutconfig, width, height).ToLower())
                     {
@@ -2548,7 +2548,7 @@ namespace iutility.CADBL
                 if (layoutconfig.PlotFile)
                 {
                     string oldfile = Document.Name;
-                    FileInfo orginalfile = new FileInfo(filename);
+                    FileInfo originalfile = new FileInfo(filename);
                     string fileext = string.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
                     { fileext = ".pdf"; }
@@ -2755,7 +2755,7 @@ namespace iutility.CADBL
                 if (layoutconfig.PlotFile)
                 {
                     string oldfile = Document.Name; 
-                    FileInfo orginalfile = new FileInfo(filename);
+                    FileInfo originalfile = new FileInfo(filename);
                     string fileext = string.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
                     { fileext = ".pdf"; }
@@ -2813,10 +2813,10 @@ namespace iutility.CADBL
 
                 if (!psd.Contains(plotconfigname)) return plotconfigname + " not found error ";
 
-                ObjectId psEntryToRemove = psd.GetAt(plotconfigname);
+                ObjectId plotSettingsId = psd.GetAt(plotconfigname);
                 bool modelPaperflag = layout.ModelType;
 
-                PlotSettings plotObj = tr.GetObject(psEntryToRemove, Teigha.DatabaseServices.OpenMode.ForRead) as PlotSettings;
+                PlotSettings plotObj = tr.GetObject(plotSettingsId, Teigha.DatabaseServices.OpenMode.ForRead) as PlotSettings;
 
                 if (!(plotObj.ModelType == modelPaperflag))
                 {
