@@ -3037,26 +3037,26 @@ namespace iutility.CADBL
             }
 
             
-            DataTable excelRows = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+            DataTable incomingTable = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
             // Both tables are sorted by YCOORD descending so that rows are paired top to bottom on
             // the sheet; row i of the drawing gets row i of the incoming table.
-            DataRow[] sortedExcelRows = excelRows.Select("", "YCOORD DESC");
+            DataRow[] sortedIncomingRows = incomingTable.Select("", "YCOORD DESC");
             DataRow[] sortedRowsToBeUpdated = table.Select("", "YCOORD DESC");
 
             // The loop stops at the shorter of the two tables, so surplus rows on either side are
             // left unchanged.
-            for (int i = 0; i < sortedRowsToBeUpdated.Length && i < sortedExcelRows.Length; i++)
+            for (int i = 0; i < sortedRowsToBeUpdated.Length && i < sortedIncomingRows.Length; i++)
             {
-                DataRow sortedExcelRow = sortedExcelRows[i];
+                DataRow sortedIncomingRow = sortedIncomingRows[i];
                 DataRow sortedRowToBeUpdated = sortedRowsToBeUpdated[i];
-                for (int i2 = 0; i2 < table.Columns.Count; i2++)
+                for (int col = 0; col < table.Columns.Count; col++)
                 {
-                    IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[i2].ColumnName] as IntelliCAD.Attribute;
+                    IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[col].ColumnName] as IntelliCAD.Attribute;
 
                     if (attribute != null)
                     {
-                        attribute.TextString = sortedExcelRow[table.Columns[i2].ColumnName].ToString();
+                        attribute.TextString = sortedIncomingRow[table.Columns[col].ColumnName].ToString();
                     }
                 }
             }
@@ -3064,7 +3064,7 @@ namespace iutility.CADBL
 
         /// <summary>
         /// Writes incoming apparatus-list values into the PROTOKOLL RAD blocks, translating each
-        /// column name through columnxld first.
+        /// column name through columnmap first.
         /// </summary>
         private void WriteAttributeDataAPPARATLISTA(DataMap dwgdata)
         {
@@ -3118,32 +3118,32 @@ namespace iutility.CADBL
             }
 
 
-            DataTable excelRows = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+            DataTable incomingTable = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
-            DataRow[] sortedExcelRows = excelRows.Select("", "YCOORD DESC");
+            DataRow[] sortedIncomingRows = incomingTable.Select("", "YCOORD DESC");
             DataRow[] sortedRowsToBeUpdated = table.Select("", "YCOORD DESC");
 
             // Maps each column of the drawing table to the column name used in the incoming table,
             // for example ATT-REFERENSBETECKNING is filled from ATT-POSNR and ATT-ARTBET from
             // ATT-ENHET.
-            DataMap columnxld = new DataMap();
-            columnxld.SetParam("ATT-REFERENSBETECKNING", "ATT-POSNR");
-            columnxld.SetParam("ATT-HUSPLAN", "ATT-PLAN");
-            columnxld.SetParam("ATT-RUM", "ATT-RUM");
-            columnxld.SetParam("ATT-ANTAL", "ATT-ANTAL");
-            columnxld.SetParam("ATT-ARTBET", "ATT-ENHET");
+            DataMap columnmap = new DataMap();
+            columnmap.SetParam("ATT-REFERENSBETECKNING", "ATT-POSNR");
+            columnmap.SetParam("ATT-HUSPLAN", "ATT-PLAN");
+            columnmap.SetParam("ATT-RUM", "ATT-RUM");
+            columnmap.SetParam("ATT-ANTAL", "ATT-ANTAL");
+            columnmap.SetParam("ATT-ARTBET", "ATT-ENHET");
 
             for (int i = 0; i < sortedRowsToBeUpdated.Length; i++)
             {
-                DataRow sortedExcelRow = null;
+                DataRow sortedIncomingRow = null;
                 try
                 {
-                    sortedExcelRow = sortedExcelRows[i];
+                    sortedIncomingRow = sortedIncomingRows[i];
 
                 }
                 catch (Exception ex)
                 { 
-                    GblVal.AppendLog("SortedRows.Length " + sortedExcelRows.Length.ToString() + " i = " + i.ToString());
+                    GblVal.AppendLog("SortedRows.Length " + sortedIncomingRows.Length.ToString() + " i = " + i.ToString());
                 }
 
                 DataRow sortedRowToBeUpdated = null; 
@@ -3159,18 +3159,18 @@ namespace iutility.CADBL
 
                 // A missing row on either side is skipped, so surplus rows in either table are
                 // left unchanged instead of stopping the update.
-                if (sortedExcelRow == null || sortedRowToBeUpdated == null)
+                if (sortedIncomingRow == null || sortedRowToBeUpdated == null)
                 { 
                 }
                 else
                 {
-                    for (int i2 = 0; i2 < table.Columns.Count; i2++)
+                    for (int col = 0; col < table.Columns.Count; col++)
                     {
-                        IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[i2].ColumnName] as IntelliCAD.Attribute;
+                        IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[col].ColumnName] as IntelliCAD.Attribute;
 
                         if (attribute != null)
                         {
-                            attribute.TextString = sortedExcelRow[columnxld.GetStrParam(table.Columns[i2].ColumnName)].ToString();
+                            attribute.TextString = sortedIncomingRow[columnmap.GetStrParam(table.Columns[col].ColumnName)].ToString();
                         }
                     }
                 }
