@@ -699,8 +699,6 @@ namespace iutility.CADBL
                                     {
 
 
-                                        #region IxdeRoLogo_manuell
-
                                         try
                                         {
                                             
@@ -733,7 +731,6 @@ namespace iutility.CADBL
                                         {
                                             GblVal.AppendLog(" LN 692 attribute name " + attr.TagString + " : value = " + dwgdata.GetStrParam(attr.TagString) + " " + ex.Message + " " + ex.StackTrace);
                                         }
-                                        #endregion
                                     }
                                     else
                                     {
