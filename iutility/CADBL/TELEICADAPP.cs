@@ -17,13 +17,13 @@ namespace iutility.CADBL
             try
             {
                 HostApplicationServices hostApplicationServices = HostApplicationServices.Current;
-                Database tmp = HostApplicationServices.WorkingDatabase;
+                Database workingDatabase = HostApplicationServices.WorkingDatabase;
                 // The cast assumes the working database belongs to an IntelliCAD document. A
                 // failure is caught and shown below, not rethrown.
-                IntelliCAD.Document idw = (IntelliCAD.Document)tmp.AcadDatabase;
-                IntelliCAD.Application rapp = idw.Application;
+                IntelliCAD.Document document = (IntelliCAD.Document)workingDatabase.AcadDatabase;
+                IntelliCAD.Application application = document.Application;
 
-                MessageBox.Show(rapp.FullName);
+                MessageBox.Show(application.FullName);
             }catch(System.Exception e)
             {
                 MessageBox.Show(e.Message+" "+e.StackTrace);
