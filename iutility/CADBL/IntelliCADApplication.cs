@@ -18,10 +18,7 @@ using IxdeRo_TELE_Setup;
 using Microsoft.Win32;
 
 //teigha
-using System.Diagnostics;
-using System.IO;
 using Teigha.DatabaseServices;
-using System.Runtime.InteropServices;
 using IcAp = IntelliCAD.ApplicationServices.Core.Application;
 using Entity = IntelliCAD.Entity;
 using Layout = IntelliCAD.Layout;
@@ -157,14 +154,12 @@ namespace iutility.CADBL
             }
 
             // end get IxdeRo PDF Profiles
-            object o = names.Distinct().ToArray();
-
-            return o;
+            return names.Distinct().ToArray();
         }
 
         public override List<string> GetPlotConfigurationNameList()
         {
-            Document = (Document)App.ActiveDocument;
+            Document = App.ActiveDocument;
             List<string> names = new List<string>();
             foreach (PlotConfiguration pc in App.ActiveDocument.PlotConfigurations)
             {
@@ -191,16 +186,14 @@ namespace iutility.CADBL
                 DirectoryInfo di = new DirectoryInfo(path);
                 if (!di.Exists)
                     continue;
-                FileInfo[] fi = new FileInfo[0];
-                fi = di.GetFiles("*.stb");
+                FileInfo[] stbfiles = di.GetFiles("*.stb");
 
-                FileInfo[] fi2 = new FileInfo[0];
-                fi2 = di.GetFiles("*.ctb");
+                FileInfo[] ctbfiles = di.GetFiles("*.ctb");
 
                 if (Convert.ToInt16(App.ActiveDocument.GetVariable("PSTYLEMODE")) == 1)
-                    filenames.AddRange(fi2.Select(f => f.Name).ToArray());
+                    filenames.AddRange(ctbfiles.Select(f => f.Name).ToArray());
                 else
-                    filenames.AddRange(fi.Select(f => f.Name).ToArray());
+                    filenames.AddRange(stbfiles.Select(f => f.Name).ToArray());
             }
 
             return filenames.ToArray();
@@ -247,7 +240,7 @@ namespace iutility.CADBL
                 using (Teigha.Runtime.Services services = new Teigha.Runtime.Services())
                 {
                     
-                        using (Database ExtaratDB = new Database(false, false)) // buildDefaultDrawing:=false
+                        using (Database ExtractDB = new Database(false, false)) // buildDefaultDrawing:=false
                         {
                             MessageBox.Show("in using (Database TempDB = new Database(false, true))");
                             if (File.Exists(filename))
@@ -255,15 +248,15 @@ namespace iutility.CADBL
                                 MessageBox.Show("in if(System.IO.File.Exists(filename))");
                                 // The file is opened for sharing with readers and writers, so a
                                 // drawing already open in the editor can still be read.
-                                ExtaratDB.ReadDwgFile(filename, FileShare.ReadWrite, true, null);
+                                ExtractDB.ReadDwgFile(filename, FileShare.ReadWrite, true, null);
 
-                                TransactionManager tm = ExtaratDB.TransactionManager;
+                                TransactionManager tm = ExtractDB.TransactionManager;
 
                                 {
                                     using (Transaction myT = tm.StartTransaction())
                                     {
                                        
-                                        using (BlockTable otherBlockTable = (BlockTable)tm.GetObject(ExtaratDB.BlockTableId, Teigha.DatabaseServices.OpenMode.ForRead))
+                                        using (BlockTable otherBlockTable = (BlockTable)tm.GetObject(ExtractDB.BlockTableId, Teigha.DatabaseServices.OpenMode.ForRead))
                                         {
                                             using (BlockTableRecord otherMsBlockTableRecord = (BlockTableRecord)tm.GetObject(otherBlockTable[BlockTableRecord.ModelSpace], Teigha.DatabaseServices.OpenMode.ForRead))
                                             {
@@ -340,8 +333,8 @@ namespace iutility.CADBL
                                     // once the file it was read from is closed.
                                     if (mode == OpenMode.ForWrite)
                                     {
-                                        ExtaratDB.CloseInput(true);
-                                        ExtaratDB.SaveAs(filename, DwgVersion.AC1027);
+                                        ExtractDB.CloseInput(true);
+                                        ExtractDB.SaveAs(filename, DwgVersion.AC1027);
                                     }
                                 }
                             }
@@ -421,7 +414,7 @@ namespace iutility.CADBL
 
             // Called for its side effect: it ensures the Arial, Isocp and Isocp2 text styles exist
             // in the active document.
-            List<string> blocksused = GetTextStyleList();
+            GetTextStyleList();
 
             List<string> stampers = new List<string>();
 
@@ -443,7 +436,7 @@ namespace iutility.CADBL
             ModelSpace = Document.ModelSpace;
 
 
-            bool FOUND_IN_MODELSPACE = false;
+            bool titleblockfound = false;
             foreach (Entity entity in ModelSpace)
             {
                 if (entity.EntityName == "BlockInsert")
@@ -452,7 +445,7 @@ namespace iutility.CADBL
 
                     if (stampers.Contains(block.Name.ToLower()))
                     {
-                        FOUND_IN_MODELSPACE = true;
+                        titleblockfound = true;
                     }
 
                     if (block.HasAttributes)
@@ -464,7 +457,7 @@ namespace iutility.CADBL
                             IntelliCAD.Attribute attr = attrs.Item(i);
                             if (dwgdata.GetKeys().Contains(attr.TagString) || stampers.Contains(block.Name.ToLower()))
                             {
-                                FOUND_IN_MODELSPACE = true;
+                                titleblockfound = true;
                                 if (mode == OpenMode.ForWrite)
                                 {
                                     string textvalue = string.Empty;
@@ -511,7 +504,7 @@ namespace iutility.CADBL
 
             // Layouts are searched only when no stamp or matching attribute was found in model
             // space, and the search stops at the first layout that has one.
-            if (!FOUND_IN_MODELSPACE)
+            if (!titleblockfound)
             {
                 foreach (Layout lay in Document.Layouts)
                 {
@@ -520,7 +513,7 @@ namespace iutility.CADBL
                     else
                     {
 
-                        if (!FOUND_IN_MODELSPACE)
+                        if (!titleblockfound)
                         {
                             try
                             {
@@ -548,7 +541,7 @@ namespace iutility.CADBL
 
                                     if (stampers.Contains(block2.Name.ToLower()))
                                     {
-                                        FOUND_IN_MODELSPACE = true;
+                                        titleblockfound = true;
                                     }
                                     
                                     if (block2.HasAttributes)
@@ -561,7 +554,7 @@ namespace iutility.CADBL
 
                                             if (dwgdata.GetKeys().Contains(attr.TagString) || stampers.Contains(block2.Name.ToLower()))
                                             {
-                                                FOUND_IN_MODELSPACE = true;
+                                                titleblockfound = true;
                                                 if (mode == OpenMode.ForWrite)
                                                 {
                                                     string textvalue = string.Empty;
@@ -630,8 +623,8 @@ namespace iutility.CADBL
             {
                 // Blankett types 14GS and 25GS carry an apparatus list; any other type is read as
                 // a parts list.
-                if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT14GS" ||
-                    dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToString().ToUpper() == "BLANKETT25GS")
+                if (dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT14GS" ||
+                    dwgdata.GetStrParam("BLANKETTYPListSelectedValue").ToUpper() == "BLANKETT25GS")
                     ReadAttributeDataAPPARATLISTA(returndm);
                 else ReadAttributeDataSTYCKLISTA(returndm);
             }
@@ -706,8 +699,6 @@ namespace iutility.CADBL
                                     {
 
 
-                                        #region IxdeRoLogo_manuell
-
                                         try
                                         {
                                             
@@ -740,7 +731,6 @@ namespace iutility.CADBL
                                         {
                                             GblVal.AppendLog(" LN 692 attribute name " + attr.TagString + " : value = " + dwgdata.GetStrParam(attr.TagString) + " " + ex.Message + " " + ex.StackTrace);
                                         }
-                                        #endregion
                                     }
                                     else
                                     {
@@ -1073,11 +1063,11 @@ namespace iutility.CADBL
                 MessageBox.Show(apps.Length.ToString() + " " + application.ProcessID.ToString() + " " + processId.ToString());
             }
 
-            IntelliCAD.Application[] apps2 = activeObjectsList.SelectMany(pair => pair.Value).OfType<IntelliCAD.Application>()
+            IntelliCAD.Application[] matchingApps = activeObjectsList.SelectMany(pair => pair.Value).OfType<IntelliCAD.Application>()
                 .Where(app => CheckProcessId(app, processId)).ToArray();
 
-            MessageBox.Show(apps2.Length.ToString() + " " + processId.ToString());
-            return apps2.FirstOrDefault();
+            MessageBox.Show(matchingApps.Length.ToString() + " " + processId.ToString());
+            return matchingApps.FirstOrDefault();
         }
 
         /// <summary>
@@ -1138,16 +1128,16 @@ namespace iutility.CADBL
         private static List<IntPtr> GetRootWindowsOfProcess(int pid)
         {
             List<IntPtr> rootWindows = GetChildWindows(IntPtr.Zero);
-            List<IntPtr> dsProcRootWindows = new List<IntPtr>();
+            List<IntPtr> procRootWindows = new List<IntPtr>();
             foreach (IntPtr hWnd in rootWindows)
             {
                 uint lpdwProcessId;
                 WindowsInterop.User32.GetWindowThreadProcessId(hWnd, out lpdwProcessId);
                 if (lpdwProcessId == pid)
-                    dsProcRootWindows.Add(hWnd);
+                    procRootWindows.Add(hWnd);
             }
 
-            return dsProcRootWindows;
+            return procRootWindows;
         }
         private static bool CheckProcessId(IntelliCAD.Application app, int processId)
         {
@@ -1238,41 +1228,41 @@ namespace iutility.CADBL
                         return false;
                 }
 
-                IntelliCAD.Application p = App;
+                IntelliCAD.Application application = App;
 
-                List<string> arialtextstyle = GetTextStyleList();
+                GetTextStyleList();
 
-                if (!p.Preferences.Files.BlockFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.BlockFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.BlockFilePath = p.Preferences.Files.BlockFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.BlockFilePath = application.Preferences.Files.BlockFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.ColorBookPath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.ColorBookPath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.ColorBookPath = p.Preferences.Files.ColorBookPath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.ColorBookPath = application.Preferences.Files.ColorBookPath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.DrawingFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.DrawingFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.DrawingFilePath = p.Preferences.Files.DrawingFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.DrawingFilePath = application.Preferences.Files.DrawingFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.FontFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.FontFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.FontFilePath = p.Preferences.Files.FontFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.FontFilePath = application.Preferences.Files.FontFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.HelpFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.HelpFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.HelpFilePath = p.Preferences.Files.HelpFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.HelpFilePath = application.Preferences.Files.HelpFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.LogFilePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.LogFilePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.LogFilePath = p.Preferences.Files.LogFilePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.LogFilePath = application.Preferences.Files.LogFilePath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.PrintOutputPath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.PrintOutputPath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.PrintOutputPath = p.Preferences.Files.PrintOutputPath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.PrintOutputPath = application.Preferences.Files.PrintOutputPath + ";" + GblVal.AppPath;
                 }
-                if (!p.Preferences.Files.PrintStylePath.Contains(GblVal.AppPath))
+                if (!application.Preferences.Files.PrintStylePath.Contains(GblVal.AppPath))
                 {
-                    p.Preferences.Files.PrintStylePath = p.Preferences.Files.PrintStylePath + ";" + GblVal.AppPath;
+                    application.Preferences.Files.PrintStylePath = application.Preferences.Files.PrintStylePath + ";" + GblVal.AppPath;
                 }
             }
             catch (Exception ex)
@@ -1300,7 +1290,7 @@ namespace iutility.CADBL
             bool error = false;
             Document d = (Document)App.Documents.Open(filename, false);
 
-            object AppNames = new object[0];
+            object DataTypes = new object[0];
             object Data = new object[0];
 
             List<string> stampers = new List<string>();
@@ -1436,7 +1426,7 @@ namespace iutility.CADBL
                     }
                     if (xrecord != null)
                     {
-                        xrecord.GetXRecordData(out AppNames, out Data);
+                        xrecord.GetXRecordData(out DataTypes, out Data);
                     }
 
                 }
@@ -1673,9 +1663,7 @@ namespace iutility.CADBL
 
         public override object GetPaperList()
         {
-            object o = App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
-
-            return o;
+            return App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
         }
 
         /// <summary>
@@ -2209,7 +2197,7 @@ namespace iutility.CADBL
                 try
                 {
                     layout.RefreshPlotDeviceInfo();
-                    object papersizezez = layout.GetCanonicalMediaNames();
+                    object medianames = layout.GetCanonicalMediaNames();
 
                     // The canonical names A3 and A4 must exist on the chosen device; setting a
                     // name the device lacks throws and is only reported.
@@ -2245,7 +2233,7 @@ namespace iutility.CADBL
                 if (layoutconfig.PlotFile)
                 {
                     string oldfile = new FileInfo(filename).Name;
-                    FileInfo orginalfile = new FileInfo(filename);
+                    FileInfo originalfile = new FileInfo(filename);
                     string fileext = string.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
                     { fileext = ".pdf"; }
@@ -2523,7 +2511,7 @@ namespace iutility.CADBL
                 try
                 {
                     layout.RefreshPlotDeviceInfo();
-                    object papersizezez = layout.GetCanonicalMediaNames();
+                    object medianames = layout.GetCanonicalMediaNames();
 
                     switch (GetPaperSize(layoutconfig, width, height).ToLower())
                     {
@@ -2557,7 +2545,7 @@ namespace iutility.CADBL
                 if (layoutconfig.PlotFile)
                 {
                     string oldfile = Document.Name;
-                    FileInfo orginalfile = new FileInfo(filename);
+                    FileInfo originalfile = new FileInfo(filename);
                     string fileext = string.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
                     { fileext = ".pdf"; }
@@ -2764,7 +2752,7 @@ namespace iutility.CADBL
                 if (layoutconfig.PlotFile)
                 {
                     string oldfile = Document.Name; 
-                    FileInfo orginalfile = new FileInfo(filename);
+                    FileInfo originalfile = new FileInfo(filename);
                     string fileext = string.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
                     { fileext = ".pdf"; }
@@ -2822,10 +2810,10 @@ namespace iutility.CADBL
 
                 if (!psd.Contains(plotconfigname)) return plotconfigname + " not found error ";
 
-                ObjectId psEntryToRemove = psd.GetAt(plotconfigname);
+                ObjectId plotSettingsId = psd.GetAt(plotconfigname);
                 bool modelPaperflag = layout.ModelType;
 
-                PlotSettings plotObj = tr.GetObject(psEntryToRemove, Teigha.DatabaseServices.OpenMode.ForRead) as PlotSettings;
+                PlotSettings plotObj = tr.GetObject(plotSettingsId, Teigha.DatabaseServices.OpenMode.ForRead) as PlotSettings;
 
                 if (!(plotObj.ModelType == modelPaperflag))
                 {
@@ -2915,7 +2903,7 @@ namespace iutility.CADBL
 
                             if (table.Columns.Contains(attr.TagString))
                             {
-                                row[attr.TagString] = attr.TextString; ;
+                                row[attr.TagString] = attr.TextString;
                             }
                         }
 
@@ -2976,7 +2964,7 @@ namespace iutility.CADBL
 
                             if (table.Columns.Contains(attr.TagString))
                             {
-                                row[attr.TagString] = attr.TextString; ;
+                                row[attr.TagString] = attr.TextString;
                             }
                         }
 
@@ -3036,7 +3024,7 @@ namespace iutility.CADBL
                             {
                                 // The attribute object itself is stored, not its text, so the
                                 // later pass can assign TextString straight onto the drawing.
-                                row[attr.TagString] = attr; ;
+                                row[attr.TagString] = attr;
                             }
                         }
 
@@ -3046,26 +3034,26 @@ namespace iutility.CADBL
             }
 
             
-            DataTable excelRows = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+            DataTable incomingTable = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
             // Both tables are sorted by YCOORD descending so that rows are paired top to bottom on
             // the sheet; row i of the drawing gets row i of the incoming table.
-            DataRow[] sortedExcelRows = excelRows.Select("", "YCOORD DESC");
+            DataRow[] sortedIncomingRows = incomingTable.Select("", "YCOORD DESC");
             DataRow[] sortedRowsToBeUpdated = table.Select("", "YCOORD DESC");
 
             // The loop stops at the shorter of the two tables, so surplus rows on either side are
             // left unchanged.
-            for (int i = 0; i < sortedRowsToBeUpdated.Length && i < sortedExcelRows.Length; i++)
+            for (int i = 0; i < sortedRowsToBeUpdated.Length && i < sortedIncomingRows.Length; i++)
             {
-                DataRow sortedExcelRow = sortedExcelRows[i];
+                DataRow sortedIncomingRow = sortedIncomingRows[i];
                 DataRow sortedRowToBeUpdated = sortedRowsToBeUpdated[i];
-                for (int i2 = 0; i2 < table.Columns.Count; i2++)
+                for (int col = 0; col < table.Columns.Count; col++)
                 {
-                    IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[i2].ColumnName] as IntelliCAD.Attribute;
+                    IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[col].ColumnName] as IntelliCAD.Attribute;
 
                     if (attribute != null)
                     {
-                        attribute.TextString = sortedExcelRow[table.Columns[i2].ColumnName].ToString();
+                        attribute.TextString = sortedIncomingRow[table.Columns[col].ColumnName].ToString();
                     }
                 }
             }
@@ -3073,7 +3061,7 @@ namespace iutility.CADBL
 
         /// <summary>
         /// Writes incoming apparatus-list values into the PROTOKOLL RAD blocks, translating each
-        /// column name through columnxld first.
+        /// column name through columnmap first.
         /// </summary>
         private void WriteAttributeDataAPPARATLISTA(DataMap dwgdata)
         {
@@ -3117,7 +3105,7 @@ namespace iutility.CADBL
 
                             if (table.Columns.Contains(attr.TagString))
                             {
-                                row[attr.TagString] = attr; ;
+                                row[attr.TagString] = attr;
                             }
                         }
 
@@ -3127,32 +3115,32 @@ namespace iutility.CADBL
             }
 
 
-            DataTable excelRows = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+            DataTable incomingTable = (DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
-            DataRow[] sortedExcelRows = excelRows.Select("", "YCOORD DESC");
+            DataRow[] sortedIncomingRows = incomingTable.Select("", "YCOORD DESC");
             DataRow[] sortedRowsToBeUpdated = table.Select("", "YCOORD DESC");
 
             // Maps each column of the drawing table to the column name used in the incoming table,
             // for example ATT-REFERENSBETECKNING is filled from ATT-POSNR and ATT-ARTBET from
             // ATT-ENHET.
-            DataMap columnxld = new DataMap();
-            columnxld.SetParam("ATT-REFERENSBETECKNING", "ATT-POSNR");
-            columnxld.SetParam("ATT-HUSPLAN", "ATT-PLAN");
-            columnxld.SetParam("ATT-RUM", "ATT-RUM");
-            columnxld.SetParam("ATT-ANTAL", "ATT-ANTAL");
-            columnxld.SetParam("ATT-ARTBET", "ATT-ENHET");
+            DataMap columnmap = new DataMap();
+            columnmap.SetParam("ATT-REFERENSBETECKNING", "ATT-POSNR");
+            columnmap.SetParam("ATT-HUSPLAN", "ATT-PLAN");
+            columnmap.SetParam("ATT-RUM", "ATT-RUM");
+            columnmap.SetParam("ATT-ANTAL", "ATT-ANTAL");
+            columnmap.SetParam("ATT-ARTBET", "ATT-ENHET");
 
             for (int i = 0; i < sortedRowsToBeUpdated.Length; i++)
             {
-                DataRow sortedExcelRow = null;
+                DataRow sortedIncomingRow = null;
                 try
                 {
-                    sortedExcelRow = sortedExcelRows[i];
+                    sortedIncomingRow = sortedIncomingRows[i];
 
                 }
                 catch (Exception ex)
                 { 
-                    GblVal.AppendLog("SortedRows.Length " + sortedExcelRows.Length.ToString() + " i = " + i.ToString());
+                    GblVal.AppendLog("SortedRows.Length " + sortedIncomingRows.Length.ToString() + " i = " + i.ToString());
                 }
 
                 DataRow sortedRowToBeUpdated = null; 
@@ -3168,18 +3156,18 @@ namespace iutility.CADBL
 
                 // A missing row on either side is skipped, so surplus rows in either table are
                 // left unchanged instead of stopping the update.
-                if (sortedExcelRow == null || sortedRowToBeUpdated == null)
+                if (sortedIncomingRow == null || sortedRowToBeUpdated == null)
                 { 
                 }
                 else
                 {
-                    for (int i2 = 0; i2 < table.Columns.Count; i2++)
+                    for (int col = 0; col < table.Columns.Count; col++)
                     {
-                        IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[i2].ColumnName] as IntelliCAD.Attribute;
+                        IntelliCAD.Attribute attribute = sortedRowToBeUpdated[table.Columns[col].ColumnName] as IntelliCAD.Attribute;
 
                         if (attribute != null)
                         {
-                            attribute.TextString = sortedExcelRow[columnxld.GetStrParam(table.Columns[i2].ColumnName)].ToString();
+                            attribute.TextString = sortedIncomingRow[columnmap.GetStrParam(table.Columns[col].ColumnName)].ToString();
                         }
                     }
                 }
