@@ -337,10 +337,10 @@ namespace iutility.CADBL
                         }
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (dwgdata.GetKeys().Contains(attribute.TagString) || (expectedblocknamestele.Contains(blockref.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
@@ -410,10 +410,10 @@ namespace iutility.CADBL
                                 }
                                 if (blockref.HasAttributes)
                                 {
-                                    dynamic attributes = (dynamic)blockref.GetAttributes();
+                                    dynamic attributes = blockref.GetAttributes();
                                     for (int i1 = 0; i1 < attributes.Length; i1++)
                                     {
-                                        AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                        AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                         if (attribute.ObjectName == "AcDbAttribute")
                                         {
                                             if (dwgdata.GetKeys().Contains(attribute.TagString) || (expectedblocknamestele.Contains(blockref.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
@@ -505,11 +505,11 @@ namespace iutility.CADBL
                     {
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             AcadAttributeReference foretagfoundattribute = null;
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 // The FOR4 attribute, matched case-insensitively, is remembered as
                                 // the anchor for placing the logo.
                                 if (attribute.TagString.ToLower() == "for4") foretagfoundattribute = attribute;
@@ -761,10 +761,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(blockref.Name);
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
+                                dynamic attributes = blockref.GetAttributes();
                                 for (int i1 = 0; i1 < attributes.Length; i1++)
                                 {
-                                    AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                     string tmpval = String.Empty;
                                     GblVal.AppendLog("attribute name " + attribute.TagString );
                                     if (dwgdata.Keys.Contains(attribute.TagString))
@@ -803,10 +803,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(blockref.Name);
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
+                                dynamic attributes = blockref.GetAttributes();
                                 for (int i1 = 0; i1 < attributes.Length; i1++)
                                 {
-                                    AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                     GblVal.AppendLog("attribute name " + attribute.TagString);
                                     string tmpval = String.Empty;
                                     if (dwgdata.Keys.Contains(attribute.TagString))
@@ -1022,7 +1022,7 @@ namespace iutility.CADBL
                             AcadBlockReference blockref = (_ent as AcadBlockReference);
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
+                                dynamic attributes = blockref.GetAttributes();
                                 foreach (dynamic attribute in attributes)
                                 {
                                     if (attribute.ObjectName == "AcDbAttribute")
@@ -1074,7 +1074,7 @@ namespace iutility.CADBL
                                 AcadBlockReference blockref = (_ent as AcadBlockReference);
                                 if (blockref.HasAttributes)
                                 {
-                                    dynamic attributes = (dynamic)blockref.GetAttributes();
+                                    dynamic attributes = blockref.GetAttributes();
                                     foreach (dynamic attribute in attributes)
                                     {
                                         if (attribute.ObjectName == "AcDbAttribute")
@@ -1334,7 +1334,7 @@ namespace iutility.CADBL
 
             if (_blockent.HasAttributes)
             {
-                dynamic attributes = (dynamic)_blockent.GetAttributes();
+                dynamic attributes = _blockent.GetAttributes();
                 foreach (dynamic attribute in attributes)
                 {
                     if (attribute.ObjectName == "AcDbAttribute")
@@ -1381,10 +1381,10 @@ namespace iutility.CADBL
                     {
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 if (attribute.TagString.ToUpper() == "UTSKRIVEN")
                                 {
                                     // UTSKRIVEN is stamped with the current local time, for
@@ -2363,10 +2363,10 @@ namespace iutility.CADBL
                         r["BLOCKNAME"] = blocknamereference;
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returnvalues.Columns.Contains(attribute.TagString))
@@ -2417,10 +2417,10 @@ namespace iutility.CADBL
                         r["BLOCKNAME"] = blocknamereference;
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returnvalues.Columns.Contains(attribute.TagString))
@@ -2471,10 +2471,10 @@ namespace iutility.CADBL
                             r["BLOCKNAME"] = blocknamereference;
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
+                                dynamic attributes = blockref.GetAttributes();
                                 for (int i1 = 0; i1 < attributes.Length; i1++)
                                 {
-                                    AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                     if (attribute.ObjectName == "AcDbAttribute")
                                     {
                                         if (returndata.Columns.Contains(attribute.TagString))
@@ -2560,10 +2560,10 @@ namespace iutility.CADBL
                         r["BLOCKNAME"] = blocknamereference;
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returndata.Columns.Contains(attribute.TagString))
