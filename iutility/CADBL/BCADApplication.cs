@@ -892,7 +892,7 @@ namespace iutility.CADBL
                     {
                         // Every value is stored with group code 1, as text, in key order. Keys
                         // themselves are not stored.
-                        short _type = (short)1;
+                        short _type = 1;
                         short[] _types = new short[0];
                         object[] _values = new object[0];
                         foreach (string keyname in data.GetKeys())
@@ -946,7 +946,7 @@ namespace iutility.CADBL
 
                     if (_xrecord != null)
                     {
-                        short _type = (short)1;
+                        short _type = 1;
                         short[] _types = new short[0];
                         object[] _values = new object[0];
                         bool found = false;
@@ -1792,7 +1792,7 @@ namespace iutility.CADBL
                     // Landscape media are set with a 90-degree plot rotation. Portrait keeps the 0
                     // degrees set just above, so rotation must be reset before this switch each
                     // time.
-                    switch (((string)returnvalue).ToLower())
+                    switch (returnvalue.ToLower())
                     {
                         case "ixderotelea3mml":
                             try
@@ -2203,7 +2203,7 @@ namespace iutility.CADBL
                     plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
                     string returnvalue = GetPaperSize(layoutconfig, width, height);
                     layoutconfig.CanonicalMediaName = returnvalue;
-                    switch (((string)returnvalue).ToLower())
+                    switch (returnvalue.ToLower())
                     {
                         case "ixderotelea3mml":
                             modelLayout.CanonicalMediaName = "A3";
