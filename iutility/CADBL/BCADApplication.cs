@@ -558,8 +558,7 @@ namespace iutility.CADBL
                                     }
                                     else
                                     {
-                                        string tmpval2 = dwgdata.GetStrParam(attribute.TagString);
-                                        tmpval = tmpval2.Split(' ').First();
+                                        tmpval = dwgdata.GetStrParam(attribute.TagString).Split(' ').First();
                                     }
 
                                     // Any value containing STYCKLISTA KLASS B, in any case, is
@@ -727,7 +726,6 @@ namespace iutility.CADBL
             {
                 MessageBox.Show("Error 1011 " + ex.Message + " " + ex.StackTrace);
             }
-            tilemode = 1;
             tilemode = Document.GetVariable("TILEMODE");
 
             bool found = false;
@@ -776,8 +774,7 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string tmpval2 = dwgdata.GetStrParam(attribute.TagString);
-                                            tmpval = tmpval2.Split(' ').First();
+                                            tmpval = dwgdata.GetStrParam(attribute.TagString).Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(attribute.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -818,8 +815,7 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string tmpval2 = dwgdata.GetStrParam(attribute.TagString);
-                                            tmpval = tmpval2.Split(' ').First();
+                                            tmpval = dwgdata.GetStrParam(attribute.TagString).Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(attribute.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -1355,8 +1351,7 @@ namespace iutility.CADBL
             // Device info is refreshed first so the media names reflect the current plotter of the
             // Model layout.
             App.ActiveDocument.Layouts.Item("Model").RefreshPlotDeviceInfo();
-            object tempobject = App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
-            return tempobject;
+            return App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
         }
 
 
@@ -1514,8 +1509,7 @@ namespace iutility.CADBL
                 // The plot stamp is written and saved before any plot settings are changed.
                 if (layoutconfig.PlotDateTime) PlotStamp();
 
-                AcadLayout modelLayout = null;
-                modelLayout = Document.ModelSpace.Layout;
+                AcadLayout modelLayout = Document.ModelSpace.Layout;
 
                 AcadPlotConfiguration plotconfigdevicedefault = ((IAcadPlotConfigurations)Document.PlotConfigurations).Add("PDF");
                 plotconfigdevicedefault.ConfigName = layoutconfig.PlotDevice;
@@ -1953,8 +1947,7 @@ namespace iutility.CADBL
             p.Start();
             StreamReader sr = p.StandardOutput;
 
-            String s = sr.ReadToEnd();
-            return s;
+            return sr.ReadToEnd();
         }
         private void Document_EndPlot(string DrawingName)
         {
@@ -1966,8 +1959,7 @@ namespace iutility.CADBL
             try
             {
                 #region INIT
-                AcadLayout modelLayout = null;
-                modelLayout = Document.ModelSpace.Layout;
+                AcadLayout modelLayout = Document.ModelSpace.Layout;
                 // The layout is taken by index in Document.Layouts, the same order the caller
                 // iterates. The preceding model-space assignment is overwritten.
                 modelLayout = Document.Layouts.Item(layoutindex);
@@ -2196,7 +2188,7 @@ namespace iutility.CADBL
                 {
                     modelLayout.RefreshPlotDeviceInfo();
 
-                    object temparray = modelLayout.GetCanonicalMediaNames();
+                    modelLayout.GetCanonicalMediaNames();
 
 
                     modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
