@@ -338,9 +338,9 @@ namespace iutility.CADBL
                         if (blockref.HasAttributes)
                         {
                             dynamic attributes = blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (dwgdata.GetKeys().Contains(attribute.TagString) || (expectedblocknamestele.Contains(blockref.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
@@ -411,9 +411,9 @@ namespace iutility.CADBL
                                 if (blockref.HasAttributes)
                                 {
                                     dynamic attributes = blockref.GetAttributes();
-                                    for (int i1 = 0; i1 < attributes.Length; i1++)
+                                    for (int i = 0; i < attributes.Length; i++)
                                     {
-                                        AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                        AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                         if (attribute.ObjectName == "AcDbAttribute")
                                         {
                                             if (dwgdata.GetKeys().Contains(attribute.TagString) || (expectedblocknamestele.Contains(blockref.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
@@ -760,9 +760,9 @@ namespace iutility.CADBL
                             if (blockref.HasAttributes)
                             {
                                 dynamic attributes = blockref.GetAttributes();
-                                for (int i1 = 0; i1 < attributes.Length; i1++)
+                                for (int i = 0; i < attributes.Length; i++)
                                 {
-                                    AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     string tmpval = String.Empty;
                                     GblVal.AppendLog("attribute name " + attribute.TagString );
                                     if (dwgdata.Keys.Contains(attribute.TagString))
@@ -801,9 +801,9 @@ namespace iutility.CADBL
                             if (blockref.HasAttributes)
                             {
                                 dynamic attributes = blockref.GetAttributes();
-                                for (int i1 = 0; i1 < attributes.Length; i1++)
+                                for (int i = 0; i < attributes.Length; i++)
                                 {
-                                    AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     GblVal.AppendLog("attribute name " + attribute.TagString);
                                     string tmpval = String.Empty;
                                     if (dwgdata.Keys.Contains(attribute.TagString))
@@ -1313,9 +1313,9 @@ namespace iutility.CADBL
             List<string> returnlist = new List<string>();
             BricscadDb.AcadLineTypes tempacadlinestyles = App.ActiveDocument.Linetypes;
 
-            for (int i1 = 0; i1 < tempacadlinestyles.Count; i1++)
+            for (int i = 0; i < tempacadlinestyles.Count; i++)
             {
-                AcadLineType linestyle = tempacadlinestyles.Item(i1);
+                AcadLineType linestyle = tempacadlinestyles.Item(i);
                 if (linestyle.Name != null && linestyle.Name != String.Empty)
                 {
                     returnlist.Add(linestyle.Name);
@@ -1377,9 +1377,9 @@ namespace iutility.CADBL
                         if (blockref.HasAttributes)
                         {
                             dynamic attributes = blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.TagString.ToUpper() == "UTSKRIVEN")
                                 {
                                     // UTSKRIVEN is stamped with the current local time, for
@@ -2356,9 +2356,9 @@ namespace iutility.CADBL
                         if (blockref.HasAttributes)
                         {
                             dynamic attributes = blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returnvalues.Columns.Contains(attribute.TagString))
@@ -2410,9 +2410,9 @@ namespace iutility.CADBL
                         if (blockref.HasAttributes)
                         {
                             dynamic attributes = blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returnvalues.Columns.Contains(attribute.TagString))
@@ -2464,9 +2464,9 @@ namespace iutility.CADBL
                             if (blockref.HasAttributes)
                             {
                                 dynamic attributes = blockref.GetAttributes();
-                                for (int i1 = 0; i1 < attributes.Length; i1++)
+                                for (int i = 0; i < attributes.Length; i++)
                                 {
-                                    AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     if (attribute.ObjectName == "AcDbAttribute")
                                     {
                                         if (returndata.Columns.Contains(attribute.TagString))
@@ -2502,12 +2502,12 @@ namespace iutility.CADBL
                     {
                         System.Data.DataRow source = sourcedata[i];
                         System.Data.DataRow target = targetdata[i];
-                        for (int i1 = 0; i1 < returndata.Columns.Count; i1++)
+                        for (int j = 0; j < returndata.Columns.Count; j++)
                         {
-                            AcadAttributeReference attribute = target[returndata.Columns[i1].ColumnName] as AcadAttributeReference;
+                            AcadAttributeReference attribute = target[returndata.Columns[j].ColumnName] as AcadAttributeReference;
                             if (attribute != null)
                             {
-                                attribute.TextString = source[returndata.Columns[i1].ColumnName].ToString();
+                                attribute.TextString = source[returndata.Columns[j].ColumnName].ToString();
                             }
                         }
                     }
@@ -2553,9 +2553,9 @@ namespace iutility.CADBL
                         if (blockref.HasAttributes)
                         {
                             dynamic attributes = blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returndata.Columns.Contains(attribute.TagString))
@@ -2586,14 +2586,14 @@ namespace iutility.CADBL
                 {
                     System.Data.DataRow source = sourcedataarray[i];
                     System.Data.DataRow target = targetdataarray[i];
-                    for (int i1 = 0; i1 < returndata.Columns.Count; i1++)
+                    for (int j = 0; j < returndata.Columns.Count; j++)
                     {
-                        AcadAttributeReference attribute = target[returndata.Columns[i1].ColumnName] as AcadAttributeReference;
+                        AcadAttributeReference attribute = target[returndata.Columns[j].ColumnName] as AcadAttributeReference;
                         if (attribute != null)
                         {
                             // Source columns are looked up through attmap. For example, a target
                             // ATT-HUSPLAN attribute receives the source row's ATT-PLAN value.
-                            attribute.TextString = source[attmap.GetStrParam(returndata.Columns[i1].ColumnName)].ToString();
+                            attribute.TextString = source[attmap.GetStrParam(returndata.Columns[j].ColumnName)].ToString();
                         }
                     }
                 }
