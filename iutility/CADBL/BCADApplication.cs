@@ -357,10 +357,10 @@ namespace iutility.CADBL
                     }
                 }
 
-                AcadLayout currentLayoutxx = null;
+                AcadLayout currentLayout = null;
                 try
                 {
-                    currentLayoutxx = Document.ActiveLayout;
+                    currentLayout = Document.ActiveLayout;
                 }
                 catch (Exception ex)
                 {
@@ -433,7 +433,7 @@ namespace iutility.CADBL
                 }
 
                 // TILEMODE is restored only if the active layout could be read.
-                if (currentLayoutxx != null)
+                if (currentLayout != null)
                 {
                     try
                     {
@@ -973,7 +973,7 @@ namespace iutility.CADBL
 
         public override DrawingType GetDrawingType(string filename, string[] blocknamelist)
         {
-            bool Error = false;
+            bool error = false;
             AcadDocument _doc = App.Documents.Open(filename);
 
             object _types = new object[0];
@@ -1118,7 +1118,7 @@ namespace iutility.CADBL
             }
             catch (Exception)
             {
-                Error = true;
+                error = true;
             }
             finally
             {
@@ -1130,7 +1130,7 @@ namespace iutility.CADBL
             #region SET RESULT
 
             // Any error while reading gives UnKnown, even if the marker was present.
-            if (Error)
+            if (error)
             {
                 return DrawingType.UnKnown;
             }
@@ -1286,10 +1286,10 @@ namespace iutility.CADBL
         {
             try
             {
-                object obj = App;
+                object app = App;
                 // The preferences are reached through late-bound reflection on the COM application
                 // object.
-                object preferences = obj.GetType().InvokeMember("Preferences", System.Reflection.BindingFlags.GetProperty, null, obj, null);
+                object preferences = app.GetType().InvokeMember("Preferences", System.Reflection.BindingFlags.GetProperty, null, app, null);
                 object files = preferences.GetType().InvokeMember("Files", System.Reflection.BindingFlags.GetProperty, null, preferences, null);
                 string supportpath = (string)files.GetType().InvokeMember("SupportPath", System.Reflection.BindingFlags.GetProperty, null, files, null);
                 // The application folder is appended only if the support path does not already
@@ -1297,8 +1297,8 @@ namespace iutility.CADBL
                 if (supportpath.Contains(GblVal.AppPath) == false)
                 {
                     supportpath = supportpath + ";" + GblVal.AppPath;
-                    object[] args1 = { supportpath };
-                    files.GetType().InvokeMember("SupportPath", System.Reflection.BindingFlags.SetProperty, null, files, args1);
+                    object[] args = { supportpath };
+                    files.GetType().InvokeMember("SupportPath", System.Reflection.BindingFlags.SetProperty, null, files, args);
                 }
             }
             catch (Exception ex)
@@ -1311,14 +1311,14 @@ namespace iutility.CADBL
         public override List<string> GetLineTypeList()
         {
             List<string> returnlist = new List<string>();
-            BricscadDb.AcadLineTypes tempacadlinestyles = App.ActiveDocument.Linetypes;
+            BricscadDb.AcadLineTypes linetypes = App.ActiveDocument.Linetypes;
 
-            for (int i = 0; i < tempacadlinestyles.Count; i++)
+            for (int i = 0; i < linetypes.Count; i++)
             {
-                AcadLineType linestyle = tempacadlinestyles.Item(i);
-                if (linestyle.Name != null && linestyle.Name != String.Empty)
+                AcadLineType linetype = linetypes.Item(i);
+                if (linetype.Name != null && linetype.Name != String.Empty)
                 {
-                    returnlist.Add(linestyle.Name);
+                    returnlist.Add(linetype.Name);
                 }
             }
             return returnlist;
