@@ -1559,17 +1559,17 @@ namespace iutility.CADBL
                 // width of 420 and Landscape.
                 double[] lowerleft = (double[])Document.GetVariable("EXTMIN");
                 double[] upperright = (double[])Document.GetVariable("EXTMAX");
-                string rotationdegrees = String.Empty;
+                string orientation = String.Empty;
                 double width = upperright[0] - lowerleft[0];
                 double height = upperright[1] - lowerleft[1];
 
                 if (upperright[0] - lowerleft[0] > upperright[1] - lowerleft[1])
                 {
-                    rotationdegrees = "Landscape";
+                    orientation = "Landscape";
                 }
                 else
                 {
-                    rotationdegrees = "Portrait";
+                    orientation = "Portrait";
                 }
 
                 modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
@@ -1781,12 +1781,12 @@ namespace iutility.CADBL
                     plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
                     // The extents width and height are drawing units on the model, not paper
                     // millimetres. They only pick a paper class in register projects.
-                    string returnvalue = GetPaperSize(layoutconfig, width, height); // passing (double width,double height) here and using in method is NOT paperwidth but drawing model width on model only
-                    layoutconfig.CanonicalMediaName = returnvalue;
+                    string papersize = GetPaperSize(layoutconfig, width, height); // passing (double width,double height) here and using in method is NOT paperwidth but drawing model width on model only
+                    layoutconfig.CanonicalMediaName = papersize;
                     // Landscape media are set with a 90-degree plot rotation. Portrait keeps the 0
                     // degrees set just above, so rotation must be reset before this switch each
                     // time.
-                    switch (returnvalue.ToLower())
+                    switch (papersize.ToLower())
                     {
                         case "ixderotelea3mml":
                             try
@@ -1849,7 +1849,7 @@ namespace iutility.CADBL
                 DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "BypassSaveAs", "1");
                 if (layoutconfig.PlotFile)
                 {
-                    string output = Document.Name;
+                    string drawingname = Document.Name;
                     FileInfo tcfile = new FileInfo(filename);
                     string exttype = String.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
@@ -1884,14 +1884,14 @@ namespace iutility.CADBL
                             // name, which assumes a four-character extension such as ".dwg". For
                             // example, "A12.dwg" with a PDF device becomes
                             // "<folder>\A12-modell.pdf".
-                            string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + "-modell" + exttype;
-                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                            string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + "-modell" + exttype;
+                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                             plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                         }
                         else
                         {
-                            string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + exttype;
-                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                            string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + exttype;
+                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                             plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                         }
                     }
@@ -1899,8 +1899,8 @@ namespace iutility.CADBL
                     {
                         // Layout plots get the layout name appended. For example, "A12.dwg" with
                         // layout "Blad1" becomes "<folder>\A12-Blad1.pdf".
-                        string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + "-" + modelLayout.Name + exttype;
-                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                        string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + "-" + modelLayout.Name + exttype;
+                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
                 }
@@ -1909,7 +1909,7 @@ namespace iutility.CADBL
                     // This is the answer sequence of the command-line -plot command, so the order
                     // of the quoted values must follow its prompts. Backslashes in the device name
                     // are doubled because the string is read as a LISP string.
-                    string plotcommand = "(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + rotationdegrees + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ";
+                    string plotcommand = "(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + orientation + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ";
                     GblVal.AppendLog(plotcommand);
                     Document.SendCommand(plotcommand);
                 }
@@ -1959,49 +1959,49 @@ namespace iutility.CADBL
             try
             {
                 #region INIT
-                AcadLayout modelLayout = Document.ModelSpace.Layout;
+                AcadLayout layout = Document.ModelSpace.Layout;
                 // The layout is taken by index in Document.Layouts, the same order the caller
                 // iterates. The preceding model-space assignment is overwritten.
-                modelLayout = Document.Layouts.Item(layoutindex);
+                layout = Document.Layouts.Item(layoutindex);
 
                 AcadPlotConfiguration plotconfigdevicedefault = ((IAcadPlotConfigurations)Document.PlotConfigurations).Add("PDF");
                 plotconfigdevicedefault.ConfigName = layoutconfig.PlotDevice;
 
-                if (modelLayout.Name.ToLower() == "model")
+                if (layout.Name.ToLower() == "model")
                 {
-                    modelLayout.PlotType = AcPlotType.acExtents;
+                    layout.PlotType = AcPlotType.acExtents;
                     plotconfigdevicedefault.PlotType = AcPlotType.acExtents;
                 }
                 else
                 {
-                    modelLayout.PlotType = AcPlotType.acExtents;
+                    layout.PlotType = AcPlotType.acExtents;
                     plotconfigdevicedefault.PlotType = AcPlotType.acExtents;
                 }
 
                 double[] lowerleft = (double[])Document.GetVariable("EXTMIN");
                 double[] upperright = (double[])Document.GetVariable("EXTMAX");
-                string rotationdegrees = String.Empty;
+                string orientation = String.Empty;
                 double width = upperright[0] - lowerleft[0];
                 double height = upperright[1] - lowerleft[1];
 
                 if (upperright[0] - lowerleft[0] > upperright[1] - lowerleft[1])
                 {
-                    rotationdegrees = "Landscape";
+                    orientation = "Landscape";
                 }
                 else
                 {
-                    rotationdegrees = "Portrait";
+                    orientation = "Portrait";
                 }
 
-                modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
+                layout.PlotRotation = AcPlotRotation.ac0degrees;
                 plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
 
                 string plotwithplotstyles = String.Empty;
                 try
                 {
                     plotwithplotstyles = layoutconfig.PlotWithPlotStyles ? "Yes" : "No";
-                    modelLayout.PlotWithPlotStyles = layoutconfig.PlotWithPlotStyles;
-                    plotconfigdevicedefault.PlotWithPlotStyles = modelLayout.PlotWithPlotStyles;
+                    layout.PlotWithPlotStyles = layoutconfig.PlotWithPlotStyles;
+                    plotconfigdevicedefault.PlotWithPlotStyles = layout.PlotWithPlotStyles;
                 }
                 catch (Exception ex)
                 {
@@ -2015,77 +2015,77 @@ namespace iutility.CADBL
                 string plotscale = String.Empty;
                 if (layoutconfig.PlotScale != null && layoutconfig.PlotScale.ToLower() != "custom")
                 {
-                    modelLayout.UseStandardScale = true;
+                    layout.UseStandardScale = true;
                     plotconfigdevicedefault.UseStandardScale = true;
                     switch (layoutconfig.PlotScale)
                     {
                         case "1:1":
-                            modelLayout.StandardScale = AcPlotScale.ac1_1;
+                            layout.StandardScale = AcPlotScale.ac1_1;
                             break;
                         case "1:2":
-                            modelLayout.StandardScale = AcPlotScale.ac1_2;
+                            layout.StandardScale = AcPlotScale.ac1_2;
                             break;
                         case "1:4":
-                            modelLayout.StandardScale = AcPlotScale.ac1_4;
+                            layout.StandardScale = AcPlotScale.ac1_4;
                             break;
                         case "1:5":
-                            modelLayout.StandardScale = AcPlotScale.ac1_5;
+                            layout.StandardScale = AcPlotScale.ac1_5;
                             break;
                         case "1:8":
-                            modelLayout.StandardScale = AcPlotScale.ac1_8;
+                            layout.StandardScale = AcPlotScale.ac1_8;
                             break;
                         case "1:10":
-                            modelLayout.StandardScale = AcPlotScale.ac1_10;
+                            layout.StandardScale = AcPlotScale.ac1_10;
                             break;
                         case "1:16":
-                            modelLayout.StandardScale = AcPlotScale.ac1_16;
+                            layout.StandardScale = AcPlotScale.ac1_16;
                             break;
                         case "1:20":
-                            modelLayout.StandardScale = AcPlotScale.ac1_20;
+                            layout.StandardScale = AcPlotScale.ac1_20;
                             break;
                         case "1:30":
-                            modelLayout.StandardScale = AcPlotScale.ac1_30;
+                            layout.StandardScale = AcPlotScale.ac1_30;
                             break;
                         case "1:40":
-                            modelLayout.StandardScale = AcPlotScale.ac1_40;
+                            layout.StandardScale = AcPlotScale.ac1_40;
                             break;
                         case "1:50":
-                            modelLayout.StandardScale = AcPlotScale.ac1_50;
+                            layout.StandardScale = AcPlotScale.ac1_50;
                             break;
                         case "1:100":
-                            modelLayout.StandardScale = AcPlotScale.ac1_100;
+                            layout.StandardScale = AcPlotScale.ac1_100;
                             break;
                         case "2:1":
-                            modelLayout.StandardScale = AcPlotScale.ac2_1;
+                            layout.StandardScale = AcPlotScale.ac2_1;
                             break;
                         case "4:1":
-                            modelLayout.StandardScale = AcPlotScale.ac4_1;
+                            layout.StandardScale = AcPlotScale.ac4_1;
                             break;
                         case "8:1":
-                            modelLayout.StandardScale = AcPlotScale.ac8_1;
+                            layout.StandardScale = AcPlotScale.ac8_1;
                             break;
                         case "10:1":
-                            modelLayout.StandardScale = AcPlotScale.ac10_1;
+                            layout.StandardScale = AcPlotScale.ac10_1;
                             break;
                         case "100:1":
-                            modelLayout.StandardScale = AcPlotScale.ac100_1;
+                            layout.StandardScale = AcPlotScale.ac100_1;
                             break;
                     }
                     plotscale = layoutconfig.PlotScale;
-                    plotconfigdevicedefault.StandardScale = modelLayout.StandardScale;
+                    plotconfigdevicedefault.StandardScale = layout.StandardScale;
                 }
                 else
                 {
-                    modelLayout.SetCustomScale(layoutconfig.Numerator, layoutconfig.Denominator);
+                    layout.SetCustomScale(layoutconfig.Numerator, layoutconfig.Denominator);
                     plotconfigdevicedefault.SetCustomScale(layoutconfig.Numerator, layoutconfig.Denominator);
                     plotscale = layoutconfig.Numerator.ToString() + ":" + layoutconfig.Denominator.ToString();
                 }
                 if (layoutconfig.FitToScale)
                 {
                     plotscale = "Fit";
-                    modelLayout.UseStandardScale = true;
+                    layout.UseStandardScale = true;
                     plotconfigdevicedefault.UseStandardScale = true;
-                    modelLayout.StandardScale = AcPlotScale.acScaleToFit;
+                    layout.StandardScale = AcPlotScale.acScaleToFit;
                     plotconfigdevicedefault.StandardScale = AcPlotScale.acScaleToFit;
                 }
 
@@ -2093,7 +2093,7 @@ namespace iutility.CADBL
 
                 try
                 {
-                    modelLayout.PaperUnits = AcPlotPaperUnits.acMillimeters;
+                    layout.PaperUnits = AcPlotPaperUnits.acMillimeters;
                     plotconfigdevicedefault.PaperUnits = AcPlotPaperUnits.acMillimeters;
                 }
                 catch (Exception) { }
@@ -2104,12 +2104,12 @@ namespace iutility.CADBL
                     offset = layoutconfig.CenterPlot ? "Center" : "0,0";
                     if (!layoutconfig.CenterPlot)
                     {
-                        modelLayout.PlotOrigin = new double[2];
+                        layout.PlotOrigin = new double[2];
                         plotconfigdevicedefault.PlotOrigin = new double[2];
                     }
 
-                    modelLayout.CenterPlot = layoutconfig.CenterPlot;
-                    plotconfigdevicedefault.CenterPlot = modelLayout.CenterPlot;
+                    layout.CenterPlot = layoutconfig.CenterPlot;
+                    plotconfigdevicedefault.CenterPlot = layout.CenterPlot;
                 }
                 catch (Exception) { }
                 string plotpenassignment = String.Empty;
@@ -2118,8 +2118,8 @@ namespace iutility.CADBL
                     if (layoutconfig.PlotStyle != null && layoutconfig.PlotStyle.ToLower() != "none")
                     {
                         plotpenassignment = layoutconfig.PlotStyle;
-                        modelLayout.StyleSheet = layoutconfig.PlotStyle;
-                        plotconfigdevicedefault.StyleSheet = modelLayout.StyleSheet;
+                        layout.StyleSheet = layoutconfig.PlotStyle;
+                        plotconfigdevicedefault.StyleSheet = layout.StyleSheet;
                     }
                     else
                     {
@@ -2134,10 +2134,10 @@ namespace iutility.CADBL
                 AcadPlot plot = Document.Plot;
                 plot.NumberOfCopies = 1;
 
-                modelLayout.ConfigName = layoutconfig.PlotDevice;
-                plotconfigdevicedefault.ConfigName = modelLayout.ConfigName;
+                layout.ConfigName = layoutconfig.PlotDevice;
+                plotconfigdevicedefault.ConfigName = layout.ConfigName;
 
-                plot.SetLayoutsToPlot(new string[] { modelLayout.Name });
+                plot.SetLayoutsToPlot(new string[] { layout.Name });
 
                 Hashtable canonicalmedianameavailable = new Hashtable();
                 canonicalmedianameavailable["BLANKETT1"] = "IxdeRoTELEA4mmL";
@@ -2186,35 +2186,35 @@ namespace iutility.CADBL
 
                 try
                 {
-                    modelLayout.RefreshPlotDeviceInfo();
+                    layout.RefreshPlotDeviceInfo();
 
-                    modelLayout.GetCanonicalMediaNames();
+                    layout.GetCanonicalMediaNames();
 
 
-                    modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
+                    layout.PlotRotation = AcPlotRotation.ac0degrees;
                     plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
-                    string returnvalue = GetPaperSize(layoutconfig, width, height);
-                    layoutconfig.CanonicalMediaName = returnvalue;
-                    switch (returnvalue.ToLower())
+                    string papersize = GetPaperSize(layoutconfig, width, height);
+                    layoutconfig.CanonicalMediaName = papersize;
+                    switch (papersize.ToLower())
                     {
                         case "ixderotelea3mml":
-                            modelLayout.CanonicalMediaName = "A3";
+                            layout.CanonicalMediaName = "A3";
                             plotconfigdevicedefault.CanonicalMediaName = "A3";
                             plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac90degrees;
-                            modelLayout.PlotRotation = AcPlotRotation.ac90degrees;
+                            layout.PlotRotation = AcPlotRotation.ac90degrees;
                             break;
                         case "ixderotelea3mmp":
-                            modelLayout.CanonicalMediaName = "A3";
+                            layout.CanonicalMediaName = "A3";
                             plotconfigdevicedefault.CanonicalMediaName = "A3";
                             break;
                         case "ixderotelea4mml":
-                            modelLayout.CanonicalMediaName = "A4";
+                            layout.CanonicalMediaName = "A4";
                             plotconfigdevicedefault.CanonicalMediaName = "A4";
                             plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac90degrees;
-                            modelLayout.PlotRotation = AcPlotRotation.ac90degrees;
+                            layout.PlotRotation = AcPlotRotation.ac90degrees;
                             break;
                         case "ixderotelea4mmp":
-                            modelLayout.CanonicalMediaName = "A4";
+                            layout.CanonicalMediaName = "A4";
                             plotconfigdevicedefault.CanonicalMediaName = "A4";
                             break;
                     }
@@ -2227,7 +2227,7 @@ namespace iutility.CADBL
                 DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "BypassSaveAs", "1");
                 if (layoutconfig.PlotFile)
                 {
-                    string output = Document.Name;
+                    string drawingname = Document.Name;
                     FileInfo tcfile = new FileInfo(filename);
                     string exttype = String.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
@@ -2251,32 +2251,32 @@ namespace iutility.CADBL
                     // earlier value is restored afterwards.
                     object backgroundplot = Document.GetVariable("BACKGROUNDPLOT");
                     Document.SetVariable("BACKGROUNDPLOT", 0);
-                    if (modelLayout.Name.ToLower().StartsWith("model"))
+                    if (layout.Name.ToLower().StartsWith("model"))
                     {
-                        string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + exttype;
-                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                        string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + exttype;
+                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
                     else
                     {
-                        string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + "-" + modelLayout.Name + exttype;
-                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                        string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + "-" + layout.Name + exttype;
+                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
                     Document.SetVariable("BACKGROUNDPLOT", backgroundplot);
                 }
                 else
                 {
-                    if (modelLayout.Name.ToLower() == "model")
+                    if (layout.Name.ToLower() == "model")
                     {
-                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + rotationdegrees + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ");
+                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + layout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + orientation + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ");
                     }
                     else
                     {
                         // Paper-space layouts get a different answer sequence with more prompts
                         // and a fixed "0,0" offset. It must stay in step with the prompts -plot
                         // asks for a layout.
-                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + rotationdegrees + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"0,0\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"No\" \"No\" \"Yes\" \"No\" \"No\" \"Yes\") ");
+                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + layout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + orientation + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"0,0\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"No\" \"No\" \"Yes\" \"No\" \"No\" \"Yes\") ");
                     }
                 }
 
