@@ -2436,14 +2436,14 @@ namespace iutility.CADBL
         {
             try
             {
-                System.Data.DataTable returndata = new System.Data.DataTable();
-                returndata.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
-                returndata.Columns.Add("YCOORD", typeof(System.Double));
-                returndata.Columns.Add("BLOCKNAME", typeof(System.String));
+                System.Data.DataTable targettable = new System.Data.DataTable();
+                targettable.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
+                targettable.Columns.Add("YCOORD", typeof(System.Double));
+                targettable.Columns.Add("BLOCKNAME", typeof(System.String));
                 string blocknamereference = "PROTOKOLL RAD";
 
                 try
@@ -2457,7 +2457,7 @@ namespace iutility.CADBL
                             {
                                 continue;
                             }
-                            System.Data.DataRow r = returndata.NewRow();
+                            System.Data.DataRow r = targettable.NewRow();
                             double[] insertionpoint = blockref.InsertionPoint;
                             r["YCOORD"] = insertionpoint[1];
                             r["BLOCKNAME"] = blocknamereference;
@@ -2469,7 +2469,7 @@ namespace iutility.CADBL
                                     AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     if (attribute.ObjectName == "AcDbAttribute")
                                     {
-                                        if (returndata.Columns.Contains(attribute.TagString))
+                                        if (targettable.Columns.Contains(attribute.TagString))
                                         {
                                             // The attribute object itself is stored in the row
                                             // rather than its text, so the later pass can write
@@ -2478,7 +2478,7 @@ namespace iutility.CADBL
                                         }
                                     }
                                 }
-                                returndata.Rows.Add(r);
+                                targettable.Rows.Add(r);
                             }
                         }
                     }
@@ -2488,7 +2488,7 @@ namespace iutility.CADBL
                     GblVal.AppendLog("Ln 2589 " + ex.Message + " " + ex.StackTrace);
                 }
 
-                System.Data.DataTable returnvalues = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+                System.Data.DataTable sourcetable = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
                 try
                 {
                     // Source and target rows are both sorted by Y descending and then paired by
@@ -2496,18 +2496,18 @@ namespace iutility.CADBL
                     // The loop runs over the target rows, so the source table needs at least as
                     // many rows as there are row blocks. Otherwise the index throws and the error
                     // is only logged.
-                    System.Data.DataRow[] sourcedata = returnvalues.Select("", "YCOORD DESC");
-                    System.Data.DataRow[] targetdata = returndata.Select("", "YCOORD DESC");
+                    System.Data.DataRow[] sourcedata = sourcetable.Select("", "YCOORD DESC");
+                    System.Data.DataRow[] targetdata = targettable.Select("", "YCOORD DESC");
                     for (int i = 0; i < targetdata.Length; i++)
                     {
                         System.Data.DataRow source = sourcedata[i];
                         System.Data.DataRow target = targetdata[i];
-                        for (int j = 0; j < returndata.Columns.Count; j++)
+                        for (int j = 0; j < targettable.Columns.Count; j++)
                         {
-                            AcadAttributeReference attribute = target[returndata.Columns[j].ColumnName] as AcadAttributeReference;
+                            AcadAttributeReference attribute = target[targettable.Columns[j].ColumnName] as AcadAttributeReference;
                             if (attribute != null)
                             {
-                                attribute.TextString = source[returndata.Columns[j].ColumnName].ToString();
+                                attribute.TextString = source[targettable.Columns[j].ColumnName].ToString();
                             }
                         }
                     }
@@ -2527,14 +2527,14 @@ namespace iutility.CADBL
             GblVal.AppendLog("WriteAttributeDataAPPARATLISTA");
             try
             {
-                System.Data.DataTable returndata = new System.Data.DataTable();
-                returndata.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
-                returndata.Columns.Add("YCOORD", typeof(System.Double));
-                returndata.Columns.Add("BLOCKNAME", typeof(System.String));
+                System.Data.DataTable targettable = new System.Data.DataTable();
+                targettable.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
+                targettable.Columns.Add("YCOORD", typeof(System.Double));
+                targettable.Columns.Add("BLOCKNAME", typeof(System.String));
                 string blocknamereference = "PROTOKOLL RAD";
 
                 foreach (AcadEntity _ent in ModelSpace)
@@ -2546,7 +2546,7 @@ namespace iutility.CADBL
                         {
                             continue;
                         }
-                        System.Data.DataRow r = returndata.NewRow();
+                        System.Data.DataRow r = targettable.NewRow();
                         double[] insertionpoint = blockref.InsertionPoint;
                         r["YCOORD"] = insertionpoint[1];
                         r["BLOCKNAME"] = blocknamereference;
@@ -2558,23 +2558,23 @@ namespace iutility.CADBL
                                 AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
-                                    if (returndata.Columns.Contains(attribute.TagString))
+                                    if (targettable.Columns.Contains(attribute.TagString))
                                     {
                                         r[attribute.TagString] = attribute;
                                     }
                                 }
                             }
-                            returndata.Rows.Add(r);
+                            targettable.Rows.Add(r);
                         }
                     }
                 }
-                System.Data.DataTable returnvalues = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+                System.Data.DataTable sourcetable = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
                 // Rows are paired by position after sorting by Y descending, the same pairing the
                 // STYCKLISTA writer uses. Each target column is read from the source column that
                 // attmap names.
-                System.Data.DataRow[] sourcedataarray = returnvalues.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
-                System.Data.DataRow[] targetdataarray = returndata.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
+                System.Data.DataRow[] sourcedataarray = sourcetable.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
+                System.Data.DataRow[] targetdataarray = targettable.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
                 DataMap attmap = new DataMap();
                 attmap.SetParam("ATT-REFERENSBETECKNING", "ATT-POSNR");
                 attmap.SetParam("ATT-HUSPLAN", "ATT-PLAN");
@@ -2586,14 +2586,14 @@ namespace iutility.CADBL
                 {
                     System.Data.DataRow source = sourcedataarray[i];
                     System.Data.DataRow target = targetdataarray[i];
-                    for (int j = 0; j < returndata.Columns.Count; j++)
+                    for (int j = 0; j < targettable.Columns.Count; j++)
                     {
-                        AcadAttributeReference attribute = target[returndata.Columns[j].ColumnName] as AcadAttributeReference;
+                        AcadAttributeReference attribute = target[targettable.Columns[j].ColumnName] as AcadAttributeReference;
                         if (attribute != null)
                         {
                             // Source columns are looked up through attmap. For example, a target
                             // ATT-HUSPLAN attribute receives the source row's ATT-PLAN value.
-                            attribute.TextString = source[attmap.GetStrParam(returndata.Columns[j].ColumnName)].ToString();
+                            attribute.TextString = source[attmap.GetStrParam(targettable.Columns[j].ColumnName)].ToString();
                         }
                     }
                 }
