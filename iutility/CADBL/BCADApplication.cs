@@ -11,8 +11,6 @@ using BricscadApp;
 using BricscadDb;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
-using System.Runtime.CompilerServices;
-using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.InteropServices;
 
 namespace iutility.CADBL
