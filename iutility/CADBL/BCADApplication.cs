@@ -11,8 +11,6 @@ using BricscadApp;
 using BricscadDb;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
-using System.Runtime.CompilerServices;
-using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.InteropServices;
 
 namespace iutility.CADBL
@@ -337,10 +335,10 @@ namespace iutility.CADBL
                         }
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            dynamic attributes = blockref.GetAttributes();
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (dwgdata.GetKeys().Contains(attribute.TagString) || (expectedblocknamestele.Contains(blockref.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
@@ -357,10 +355,10 @@ namespace iutility.CADBL
                     }
                 }
 
-                AcadLayout currentLayoutxx = null;
+                AcadLayout currentLayout = null;
                 try
                 {
-                    currentLayoutxx = Document.ActiveLayout;
+                    currentLayout = Document.ActiveLayout;
                 }
                 catch (Exception ex)
                 {
@@ -410,10 +408,10 @@ namespace iutility.CADBL
                                 }
                                 if (blockref.HasAttributes)
                                 {
-                                    dynamic attributes = (dynamic)blockref.GetAttributes();
-                                    for (int i1 = 0; i1 < attributes.Length; i1++)
+                                    dynamic attributes = blockref.GetAttributes();
+                                    for (int i = 0; i < attributes.Length; i++)
                                     {
-                                        AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                        AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                         if (attribute.ObjectName == "AcDbAttribute")
                                         {
                                             if (dwgdata.GetKeys().Contains(attribute.TagString) || (expectedblocknamestele.Contains(blockref.Name.ToLower()) && dwgdata.GetKeys().Contains("DWG_FROM_TELEREG")))
@@ -433,7 +431,7 @@ namespace iutility.CADBL
                 }
 
                 // TILEMODE is restored only if the active layout could be read.
-                if (currentLayoutxx != null)
+                if (currentLayout != null)
                 {
                     try
                     {
@@ -505,11 +503,11 @@ namespace iutility.CADBL
                     {
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
+                            dynamic attributes = blockref.GetAttributes();
                             AcadAttributeReference foretagfoundattribute = null;
                             for (int i1 = 0; i1 < attributes.Length; i1++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i1] as AcadAttributeReference;
                                 // The FOR4 attribute, matched case-insensitively, is remembered as
                                 // the anchor for placing the logo.
                                 if (attribute.TagString.ToLower() == "for4") foretagfoundattribute = attribute;
@@ -558,8 +556,7 @@ namespace iutility.CADBL
                                     }
                                     else
                                     {
-                                        string tmpval2 = dwgdata.GetStrParam(attribute.TagString);
-                                        tmpval = tmpval2.Split(' ').First();
+                                        tmpval = dwgdata.GetStrParam(attribute.TagString).Split(' ').First();
                                     }
 
                                     // Any value containing STYCKLISTA KLASS B, in any case, is
@@ -727,7 +724,6 @@ namespace iutility.CADBL
             {
                 MessageBox.Show("Error 1011 " + ex.Message + " " + ex.StackTrace);
             }
-            tilemode = 1;
             tilemode = Document.GetVariable("TILEMODE");
 
             bool found = false;
@@ -761,10 +757,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(blockref.Name);
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
-                                for (int i1 = 0; i1 < attributes.Length; i1++)
+                                dynamic attributes = blockref.GetAttributes();
+                                for (int i = 0; i < attributes.Length; i++)
                                 {
-                                    AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     string tmpval = String.Empty;
                                     GblVal.AppendLog("attribute name " + attribute.TagString );
                                     if (dwgdata.Keys.Contains(attribute.TagString))
@@ -776,8 +772,7 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string tmpval2 = dwgdata.GetStrParam(attribute.TagString);
-                                            tmpval = tmpval2.Split(' ').First();
+                                            tmpval = dwgdata.GetStrParam(attribute.TagString).Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(attribute.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -803,10 +798,10 @@ namespace iutility.CADBL
                             GblVal.AppendLog(blockref.Name);
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
-                                for (int i1 = 0; i1 < attributes.Length; i1++)
+                                dynamic attributes = blockref.GetAttributes();
+                                for (int i = 0; i < attributes.Length; i++)
                                 {
-                                    AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     GblVal.AppendLog("attribute name " + attribute.TagString);
                                     string tmpval = String.Empty;
                                     if (dwgdata.Keys.Contains(attribute.TagString))
@@ -818,8 +813,7 @@ namespace iutility.CADBL
                                         }
                                         else
                                         {
-                                            string tmpval2 = dwgdata.GetStrParam(attribute.TagString);
-                                            tmpval = tmpval2.Split(' ').First();
+                                            tmpval = dwgdata.GetStrParam(attribute.TagString).Split(' ').First();
                                         }
                                         if (dwgdata.GetStrParam(attribute.TagString).ToUpper().Contains("STYCKLISTA KLASS B"))
                                         {
@@ -892,7 +886,7 @@ namespace iutility.CADBL
                     {
                         // Every value is stored with group code 1, as text, in key order. Keys
                         // themselves are not stored.
-                        short _type = (short)1;
+                        short _type = 1;
                         short[] _types = new short[0];
                         object[] _values = new object[0];
                         foreach (string keyname in data.GetKeys())
@@ -946,7 +940,7 @@ namespace iutility.CADBL
 
                     if (_xrecord != null)
                     {
-                        short _type = (short)1;
+                        short _type = 1;
                         short[] _types = new short[0];
                         object[] _values = new object[0];
                         bool found = false;
@@ -977,7 +971,7 @@ namespace iutility.CADBL
 
         public override DrawingType GetDrawingType(string filename, string[] blocknamelist)
         {
-            bool Error = false;
+            bool error = false;
             AcadDocument _doc = App.Documents.Open(filename);
 
             object _types = new object[0];
@@ -1022,7 +1016,7 @@ namespace iutility.CADBL
                             AcadBlockReference blockref = (_ent as AcadBlockReference);
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
+                                dynamic attributes = blockref.GetAttributes();
                                 foreach (dynamic attribute in attributes)
                                 {
                                     if (attribute.ObjectName == "AcDbAttribute")
@@ -1074,7 +1068,7 @@ namespace iutility.CADBL
                                 AcadBlockReference blockref = (_ent as AcadBlockReference);
                                 if (blockref.HasAttributes)
                                 {
-                                    dynamic attributes = (dynamic)blockref.GetAttributes();
+                                    dynamic attributes = blockref.GetAttributes();
                                     foreach (dynamic attribute in attributes)
                                     {
                                         if (attribute.ObjectName == "AcDbAttribute")
@@ -1122,7 +1116,7 @@ namespace iutility.CADBL
             }
             catch (Exception)
             {
-                Error = true;
+                error = true;
             }
             finally
             {
@@ -1134,7 +1128,7 @@ namespace iutility.CADBL
             #region SET RESULT
 
             // Any error while reading gives UnKnown, even if the marker was present.
-            if (Error)
+            if (error)
             {
                 return DrawingType.UnKnown;
             }
@@ -1290,10 +1284,10 @@ namespace iutility.CADBL
         {
             try
             {
-                object obj = App;
+                object app = App;
                 // The preferences are reached through late-bound reflection on the COM application
                 // object.
-                object preferences = obj.GetType().InvokeMember("Preferences", System.Reflection.BindingFlags.GetProperty, null, obj, null);
+                object preferences = app.GetType().InvokeMember("Preferences", System.Reflection.BindingFlags.GetProperty, null, app, null);
                 object files = preferences.GetType().InvokeMember("Files", System.Reflection.BindingFlags.GetProperty, null, preferences, null);
                 string supportpath = (string)files.GetType().InvokeMember("SupportPath", System.Reflection.BindingFlags.GetProperty, null, files, null);
                 // The application folder is appended only if the support path does not already
@@ -1301,8 +1295,8 @@ namespace iutility.CADBL
                 if (supportpath.Contains(GblVal.AppPath) == false)
                 {
                     supportpath = supportpath + ";" + GblVal.AppPath;
-                    object[] args1 = { supportpath };
-                    files.GetType().InvokeMember("SupportPath", System.Reflection.BindingFlags.SetProperty, null, files, args1);
+                    object[] args = { supportpath };
+                    files.GetType().InvokeMember("SupportPath", System.Reflection.BindingFlags.SetProperty, null, files, args);
                 }
             }
             catch (Exception ex)
@@ -1315,14 +1309,14 @@ namespace iutility.CADBL
         public override List<string> GetLineTypeList()
         {
             List<string> returnlist = new List<string>();
-            BricscadDb.AcadLineTypes tempacadlinestyles = App.ActiveDocument.Linetypes;
+            BricscadDb.AcadLineTypes linetypes = App.ActiveDocument.Linetypes;
 
-            for (int i1 = 0; i1 < tempacadlinestyles.Count; i1++)
+            for (int i = 0; i < linetypes.Count; i++)
             {
-                AcadLineType linestyle = tempacadlinestyles.Item(i1);
-                if (linestyle.Name != null && linestyle.Name != String.Empty)
+                AcadLineType linetype = linetypes.Item(i);
+                if (linetype.Name != null && linetype.Name != String.Empty)
                 {
-                    returnlist.Add(linestyle.Name);
+                    returnlist.Add(linetype.Name);
                 }
             }
             return returnlist;
@@ -1334,7 +1328,7 @@ namespace iutility.CADBL
 
             if (_blockent.HasAttributes)
             {
-                dynamic attributes = (dynamic)_blockent.GetAttributes();
+                dynamic attributes = _blockent.GetAttributes();
                 foreach (dynamic attribute in attributes)
                 {
                     if (attribute.ObjectName == "AcDbAttribute")
@@ -1355,8 +1349,7 @@ namespace iutility.CADBL
             // Device info is refreshed first so the media names reflect the current plotter of the
             // Model layout.
             App.ActiveDocument.Layouts.Item("Model").RefreshPlotDeviceInfo();
-            object tempobject = App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
-            return tempobject;
+            return App.ActiveDocument.Layouts.Item("Model").GetCanonicalMediaNames();
         }
 
 
@@ -1381,10 +1374,10 @@ namespace iutility.CADBL
                     {
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            dynamic attributes = blockref.GetAttributes();
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.TagString.ToUpper() == "UTSKRIVEN")
                                 {
                                     // UTSKRIVEN is stamped with the current local time, for
@@ -1514,8 +1507,7 @@ namespace iutility.CADBL
                 // The plot stamp is written and saved before any plot settings are changed.
                 if (layoutconfig.PlotDateTime) PlotStamp();
 
-                AcadLayout modelLayout = null;
-                modelLayout = Document.ModelSpace.Layout;
+                AcadLayout modelLayout = Document.ModelSpace.Layout;
 
                 AcadPlotConfiguration plotconfigdevicedefault = ((IAcadPlotConfigurations)Document.PlotConfigurations).Add("PDF");
                 plotconfigdevicedefault.ConfigName = layoutconfig.PlotDevice;
@@ -1565,17 +1557,17 @@ namespace iutility.CADBL
                 // width of 420 and Landscape.
                 double[] lowerleft = (double[])Document.GetVariable("EXTMIN");
                 double[] upperright = (double[])Document.GetVariable("EXTMAX");
-                string rotationdegrees = String.Empty;
+                string orientation = String.Empty;
                 double width = upperright[0] - lowerleft[0];
                 double height = upperright[1] - lowerleft[1];
 
                 if (upperright[0] - lowerleft[0] > upperright[1] - lowerleft[1])
                 {
-                    rotationdegrees = "Landscape";
+                    orientation = "Landscape";
                 }
                 else
                 {
-                    rotationdegrees = "Portrait";
+                    orientation = "Portrait";
                 }
 
                 modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
@@ -1787,12 +1779,12 @@ namespace iutility.CADBL
                     plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
                     // The extents width and height are drawing units on the model, not paper
                     // millimetres. They only pick a paper class in register projects.
-                    string returnvalue = GetPaperSize(layoutconfig, width, height); // passing (double width,double height) here and using in method is NOT paperwidth but drawing model width on model only
-                    layoutconfig.CanonicalMediaName = returnvalue;
+                    string papersize = GetPaperSize(layoutconfig, width, height); // passing (double width,double height) here and using in method is NOT paperwidth but drawing model width on model only
+                    layoutconfig.CanonicalMediaName = papersize;
                     // Landscape media are set with a 90-degree plot rotation. Portrait keeps the 0
                     // degrees set just above, so rotation must be reset before this switch each
                     // time.
-                    switch (((string)returnvalue).ToLower())
+                    switch (papersize.ToLower())
                     {
                         case "ixderotelea3mml":
                             try
@@ -1855,7 +1847,7 @@ namespace iutility.CADBL
                 DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "BypassSaveAs", "1");
                 if (layoutconfig.PlotFile)
                 {
-                    string output = Document.Name;
+                    string drawingname = Document.Name;
                     FileInfo tcfile = new FileInfo(filename);
                     string exttype = String.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
@@ -1890,14 +1882,14 @@ namespace iutility.CADBL
                             // name, which assumes a four-character extension such as ".dwg". For
                             // example, "A12.dwg" with a PDF device becomes
                             // "<folder>\A12-modell.pdf".
-                            string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + "-modell" + exttype;
-                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                            string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + "-modell" + exttype;
+                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                             plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                         }
                         else
                         {
-                            string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + exttype;
-                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                            string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + exttype;
+                            DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                             plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                         }
                     }
@@ -1905,8 +1897,8 @@ namespace iutility.CADBL
                     {
                         // Layout plots get the layout name appended. For example, "A12.dwg" with
                         // layout "Blad1" becomes "<folder>\A12-Blad1.pdf".
-                        string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + "-" + modelLayout.Name + exttype;
-                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                        string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + "-" + modelLayout.Name + exttype;
+                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
                 }
@@ -1915,7 +1907,7 @@ namespace iutility.CADBL
                     // This is the answer sequence of the command-line -plot command, so the order
                     // of the quoted values must follow its prompts. Backslashes in the device name
                     // are doubled because the string is read as a LISP string.
-                    string plotcommand = "(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + rotationdegrees + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ";
+                    string plotcommand = "(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + orientation + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ";
                     GblVal.AppendLog(plotcommand);
                     Document.SendCommand(plotcommand);
                 }
@@ -1953,8 +1945,7 @@ namespace iutility.CADBL
             p.Start();
             StreamReader sr = p.StandardOutput;
 
-            String s = sr.ReadToEnd();
-            return s;
+            return sr.ReadToEnd();
         }
         private void Document_EndPlot(string DrawingName)
         {
@@ -1966,50 +1957,49 @@ namespace iutility.CADBL
             try
             {
                 #region INIT
-                AcadLayout modelLayout = null;
-                modelLayout = Document.ModelSpace.Layout;
+                AcadLayout layout = Document.ModelSpace.Layout;
                 // The layout is taken by index in Document.Layouts, the same order the caller
                 // iterates. The preceding model-space assignment is overwritten.
-                modelLayout = Document.Layouts.Item(layoutindex);
+                layout = Document.Layouts.Item(layoutindex);
 
                 AcadPlotConfiguration plotconfigdevicedefault = ((IAcadPlotConfigurations)Document.PlotConfigurations).Add("PDF");
                 plotconfigdevicedefault.ConfigName = layoutconfig.PlotDevice;
 
-                if (modelLayout.Name.ToLower() == "model")
+                if (layout.Name.ToLower() == "model")
                 {
-                    modelLayout.PlotType = AcPlotType.acExtents;
+                    layout.PlotType = AcPlotType.acExtents;
                     plotconfigdevicedefault.PlotType = AcPlotType.acExtents;
                 }
                 else
                 {
-                    modelLayout.PlotType = AcPlotType.acExtents;
+                    layout.PlotType = AcPlotType.acExtents;
                     plotconfigdevicedefault.PlotType = AcPlotType.acExtents;
                 }
 
                 double[] lowerleft = (double[])Document.GetVariable("EXTMIN");
                 double[] upperright = (double[])Document.GetVariable("EXTMAX");
-                string rotationdegrees = String.Empty;
+                string orientation = String.Empty;
                 double width = upperright[0] - lowerleft[0];
                 double height = upperright[1] - lowerleft[1];
 
                 if (upperright[0] - lowerleft[0] > upperright[1] - lowerleft[1])
                 {
-                    rotationdegrees = "Landscape";
+                    orientation = "Landscape";
                 }
                 else
                 {
-                    rotationdegrees = "Portrait";
+                    orientation = "Portrait";
                 }
 
-                modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
+                layout.PlotRotation = AcPlotRotation.ac0degrees;
                 plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
 
                 string plotwithplotstyles = String.Empty;
                 try
                 {
                     plotwithplotstyles = layoutconfig.PlotWithPlotStyles ? "Yes" : "No";
-                    modelLayout.PlotWithPlotStyles = layoutconfig.PlotWithPlotStyles;
-                    plotconfigdevicedefault.PlotWithPlotStyles = modelLayout.PlotWithPlotStyles;
+                    layout.PlotWithPlotStyles = layoutconfig.PlotWithPlotStyles;
+                    plotconfigdevicedefault.PlotWithPlotStyles = layout.PlotWithPlotStyles;
                 }
                 catch (Exception ex)
                 {
@@ -2023,77 +2013,77 @@ namespace iutility.CADBL
                 string plotscale = String.Empty;
                 if (layoutconfig.PlotScale != null && layoutconfig.PlotScale.ToLower() != "custom")
                 {
-                    modelLayout.UseStandardScale = true;
+                    layout.UseStandardScale = true;
                     plotconfigdevicedefault.UseStandardScale = true;
                     switch (layoutconfig.PlotScale)
                     {
                         case "1:1":
-                            modelLayout.StandardScale = AcPlotScale.ac1_1;
+                            layout.StandardScale = AcPlotScale.ac1_1;
                             break;
                         case "1:2":
-                            modelLayout.StandardScale = AcPlotScale.ac1_2;
+                            layout.StandardScale = AcPlotScale.ac1_2;
                             break;
                         case "1:4":
-                            modelLayout.StandardScale = AcPlotScale.ac1_4;
+                            layout.StandardScale = AcPlotScale.ac1_4;
                             break;
                         case "1:5":
-                            modelLayout.StandardScale = AcPlotScale.ac1_5;
+                            layout.StandardScale = AcPlotScale.ac1_5;
                             break;
                         case "1:8":
-                            modelLayout.StandardScale = AcPlotScale.ac1_8;
+                            layout.StandardScale = AcPlotScale.ac1_8;
                             break;
                         case "1:10":
-                            modelLayout.StandardScale = AcPlotScale.ac1_10;
+                            layout.StandardScale = AcPlotScale.ac1_10;
                             break;
                         case "1:16":
-                            modelLayout.StandardScale = AcPlotScale.ac1_16;
+                            layout.StandardScale = AcPlotScale.ac1_16;
                             break;
                         case "1:20":
-                            modelLayout.StandardScale = AcPlotScale.ac1_20;
+                            layout.StandardScale = AcPlotScale.ac1_20;
                             break;
                         case "1:30":
-                            modelLayout.StandardScale = AcPlotScale.ac1_30;
+                            layout.StandardScale = AcPlotScale.ac1_30;
                             break;
                         case "1:40":
-                            modelLayout.StandardScale = AcPlotScale.ac1_40;
+                            layout.StandardScale = AcPlotScale.ac1_40;
                             break;
                         case "1:50":
-                            modelLayout.StandardScale = AcPlotScale.ac1_50;
+                            layout.StandardScale = AcPlotScale.ac1_50;
                             break;
                         case "1:100":
-                            modelLayout.StandardScale = AcPlotScale.ac1_100;
+                            layout.StandardScale = AcPlotScale.ac1_100;
                             break;
                         case "2:1":
-                            modelLayout.StandardScale = AcPlotScale.ac2_1;
+                            layout.StandardScale = AcPlotScale.ac2_1;
                             break;
                         case "4:1":
-                            modelLayout.StandardScale = AcPlotScale.ac4_1;
+                            layout.StandardScale = AcPlotScale.ac4_1;
                             break;
                         case "8:1":
-                            modelLayout.StandardScale = AcPlotScale.ac8_1;
+                            layout.StandardScale = AcPlotScale.ac8_1;
                             break;
                         case "10:1":
-                            modelLayout.StandardScale = AcPlotScale.ac10_1;
+                            layout.StandardScale = AcPlotScale.ac10_1;
                             break;
                         case "100:1":
-                            modelLayout.StandardScale = AcPlotScale.ac100_1;
+                            layout.StandardScale = AcPlotScale.ac100_1;
                             break;
                     }
                     plotscale = layoutconfig.PlotScale;
-                    plotconfigdevicedefault.StandardScale = modelLayout.StandardScale;
+                    plotconfigdevicedefault.StandardScale = layout.StandardScale;
                 }
                 else
                 {
-                    modelLayout.SetCustomScale(layoutconfig.Numerator, layoutconfig.Denominator);
+                    layout.SetCustomScale(layoutconfig.Numerator, layoutconfig.Denominator);
                     plotconfigdevicedefault.SetCustomScale(layoutconfig.Numerator, layoutconfig.Denominator);
                     plotscale = layoutconfig.Numerator.ToString() + ":" + layoutconfig.Denominator.ToString();
                 }
                 if (layoutconfig.FitToScale)
                 {
                     plotscale = "Fit";
-                    modelLayout.UseStandardScale = true;
+                    layout.UseStandardScale = true;
                     plotconfigdevicedefault.UseStandardScale = true;
-                    modelLayout.StandardScale = AcPlotScale.acScaleToFit;
+                    layout.StandardScale = AcPlotScale.acScaleToFit;
                     plotconfigdevicedefault.StandardScale = AcPlotScale.acScaleToFit;
                 }
 
@@ -2101,7 +2091,7 @@ namespace iutility.CADBL
 
                 try
                 {
-                    modelLayout.PaperUnits = AcPlotPaperUnits.acMillimeters;
+                    layout.PaperUnits = AcPlotPaperUnits.acMillimeters;
                     plotconfigdevicedefault.PaperUnits = AcPlotPaperUnits.acMillimeters;
                 }
                 catch (Exception) { }
@@ -2112,12 +2102,12 @@ namespace iutility.CADBL
                     offset = layoutconfig.CenterPlot ? "Center" : "0,0";
                     if (!layoutconfig.CenterPlot)
                     {
-                        modelLayout.PlotOrigin = new double[2];
+                        layout.PlotOrigin = new double[2];
                         plotconfigdevicedefault.PlotOrigin = new double[2];
                     }
 
-                    modelLayout.CenterPlot = layoutconfig.CenterPlot;
-                    plotconfigdevicedefault.CenterPlot = modelLayout.CenterPlot;
+                    layout.CenterPlot = layoutconfig.CenterPlot;
+                    plotconfigdevicedefault.CenterPlot = layout.CenterPlot;
                 }
                 catch (Exception) { }
                 string plotpenassignment = String.Empty;
@@ -2126,8 +2116,8 @@ namespace iutility.CADBL
                     if (layoutconfig.PlotStyle != null && layoutconfig.PlotStyle.ToLower() != "none")
                     {
                         plotpenassignment = layoutconfig.PlotStyle;
-                        modelLayout.StyleSheet = layoutconfig.PlotStyle;
-                        plotconfigdevicedefault.StyleSheet = modelLayout.StyleSheet;
+                        layout.StyleSheet = layoutconfig.PlotStyle;
+                        plotconfigdevicedefault.StyleSheet = layout.StyleSheet;
                     }
                     else
                     {
@@ -2142,10 +2132,10 @@ namespace iutility.CADBL
                 AcadPlot plot = Document.Plot;
                 plot.NumberOfCopies = 1;
 
-                modelLayout.ConfigName = layoutconfig.PlotDevice;
-                plotconfigdevicedefault.ConfigName = modelLayout.ConfigName;
+                layout.ConfigName = layoutconfig.PlotDevice;
+                plotconfigdevicedefault.ConfigName = layout.ConfigName;
 
-                plot.SetLayoutsToPlot(new string[] { modelLayout.Name });
+                plot.SetLayoutsToPlot(new string[] { layout.Name });
 
                 Hashtable canonicalmedianameavailable = new Hashtable();
                 canonicalmedianameavailable["BLANKETT1"] = "IxdeRoTELEA4mmL";
@@ -2194,35 +2184,35 @@ namespace iutility.CADBL
 
                 try
                 {
-                    modelLayout.RefreshPlotDeviceInfo();
+                    layout.RefreshPlotDeviceInfo();
 
-                    object temparray = modelLayout.GetCanonicalMediaNames();
+                    layout.GetCanonicalMediaNames();
 
 
-                    modelLayout.PlotRotation = AcPlotRotation.ac0degrees;
+                    layout.PlotRotation = AcPlotRotation.ac0degrees;
                     plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac0degrees;
-                    string returnvalue = GetPaperSize(layoutconfig, width, height);
-                    layoutconfig.CanonicalMediaName = returnvalue;
-                    switch (((string)returnvalue).ToLower())
+                    string papersize = GetPaperSize(layoutconfig, width, height);
+                    layoutconfig.CanonicalMediaName = papersize;
+                    switch (papersize.ToLower())
                     {
                         case "ixderotelea3mml":
-                            modelLayout.CanonicalMediaName = "A3";
+                            layout.CanonicalMediaName = "A3";
                             plotconfigdevicedefault.CanonicalMediaName = "A3";
                             plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac90degrees;
-                            modelLayout.PlotRotation = AcPlotRotation.ac90degrees;
+                            layout.PlotRotation = AcPlotRotation.ac90degrees;
                             break;
                         case "ixderotelea3mmp":
-                            modelLayout.CanonicalMediaName = "A3";
+                            layout.CanonicalMediaName = "A3";
                             plotconfigdevicedefault.CanonicalMediaName = "A3";
                             break;
                         case "ixderotelea4mml":
-                            modelLayout.CanonicalMediaName = "A4";
+                            layout.CanonicalMediaName = "A4";
                             plotconfigdevicedefault.CanonicalMediaName = "A4";
                             plotconfigdevicedefault.PlotRotation = AcPlotRotation.ac90degrees;
-                            modelLayout.PlotRotation = AcPlotRotation.ac90degrees;
+                            layout.PlotRotation = AcPlotRotation.ac90degrees;
                             break;
                         case "ixderotelea4mmp":
-                            modelLayout.CanonicalMediaName = "A4";
+                            layout.CanonicalMediaName = "A4";
                             plotconfigdevicedefault.CanonicalMediaName = "A4";
                             break;
                     }
@@ -2235,7 +2225,7 @@ namespace iutility.CADBL
                 DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "BypassSaveAs", "1");
                 if (layoutconfig.PlotFile)
                 {
-                    string output = Document.Name;
+                    string drawingname = Document.Name;
                     FileInfo tcfile = new FileInfo(filename);
                     string exttype = String.Empty;
                     if (layoutconfig.PlotDevice.ToLower().Contains("pdf"))
@@ -2259,32 +2249,32 @@ namespace iutility.CADBL
                     // earlier value is restored afterwards.
                     object backgroundplot = Document.GetVariable("BACKGROUNDPLOT");
                     Document.SetVariable("BACKGROUNDPLOT", 0);
-                    if (modelLayout.Name.ToLower().StartsWith("model"))
+                    if (layout.Name.ToLower().StartsWith("model"))
                     {
-                        string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + exttype;
-                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                        string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + exttype;
+                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
                     else
                     {
-                        string cadfilename2 = layoutconfig.PlotToFolder + @"\" + output.Substring(0, output.Length - 4) + "-" + modelLayout.Name + exttype;
-                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", cadfilename2);
+                        string outputfile = layoutconfig.PlotToFolder + @"\" + drawingname.Substring(0, drawingname.Length - 4) + "-" + layout.Name + exttype;
+                        DLLWraper.WriteValue(Registry.CurrentUser, "SOFTWARE\\IxdeRo PDF Writer", "OutputFile", outputfile);
                         plot.PlotToDevice(plotconfigdevicedefault.ConfigName);
                     }
                     Document.SetVariable("BACKGROUNDPLOT", backgroundplot);
                 }
                 else
                 {
-                    if (modelLayout.Name.ToLower() == "model")
+                    if (layout.Name.ToLower() == "model")
                     {
-                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + rotationdegrees + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ");
+                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + layout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + orientation + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"" + offset + "\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"A\" \"No\" \"No\" \"Yes\") ");
                     }
                     else
                     {
                         // Paper-space layouts get a different answer sequence with more prompts
                         // and a fixed "0,0" offset. It must stay in step with the prompts -plot
                         // asks for a layout.
-                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + modelLayout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + rotationdegrees + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"0,0\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"No\" \"No\" \"Yes\" \"No\" \"No\" \"Yes\") ");
+                        Document.SendCommand("(command \"-plot\" \"Yes\" \"" + layout.Name + "\" \"" + layoutconfig.PlotDevice.Replace("\\", "\\\\") + "\" \"" + layoutconfig.PaperSize + "\" \"Millimeters\" \"" + orientation + "\" \"No\" \"Extents\" \"" + plotscale + "\" \"0,0\" \"" + plotwithplotstyles + "\" \"" + plotpenassignment + "\" \"No\" \"No\" \"No\" \"Yes\" \"No\" \"No\" \"Yes\") ");
                     }
                 }
 
@@ -2363,10 +2353,10 @@ namespace iutility.CADBL
                         r["BLOCKNAME"] = blocknamereference;
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            dynamic attributes = blockref.GetAttributes();
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returnvalues.Columns.Contains(attribute.TagString))
@@ -2417,10 +2407,10 @@ namespace iutility.CADBL
                         r["BLOCKNAME"] = blocknamereference;
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            dynamic attributes = blockref.GetAttributes();
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
                                     if (returnvalues.Columns.Contains(attribute.TagString))
@@ -2444,14 +2434,14 @@ namespace iutility.CADBL
         {
             try
             {
-                System.Data.DataTable returndata = new System.Data.DataTable();
-                returndata.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
-                returndata.Columns.Add("YCOORD", typeof(System.Double));
-                returndata.Columns.Add("BLOCKNAME", typeof(System.String));
+                System.Data.DataTable targettable = new System.Data.DataTable();
+                targettable.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
+                targettable.Columns.Add("YCOORD", typeof(System.Double));
+                targettable.Columns.Add("BLOCKNAME", typeof(System.String));
                 string blocknamereference = "PROTOKOLL RAD";
 
                 try
@@ -2465,19 +2455,19 @@ namespace iutility.CADBL
                             {
                                 continue;
                             }
-                            System.Data.DataRow r = returndata.NewRow();
+                            System.Data.DataRow r = targettable.NewRow();
                             double[] insertionpoint = blockref.InsertionPoint;
                             r["YCOORD"] = insertionpoint[1];
                             r["BLOCKNAME"] = blocknamereference;
                             if (blockref.HasAttributes)
                             {
-                                dynamic attributes = (dynamic)blockref.GetAttributes();
-                                for (int i1 = 0; i1 < attributes.Length; i1++)
+                                dynamic attributes = blockref.GetAttributes();
+                                for (int i = 0; i < attributes.Length; i++)
                                 {
-                                    AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                    AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                     if (attribute.ObjectName == "AcDbAttribute")
                                     {
-                                        if (returndata.Columns.Contains(attribute.TagString))
+                                        if (targettable.Columns.Contains(attribute.TagString))
                                         {
                                             // The attribute object itself is stored in the row
                                             // rather than its text, so the later pass can write
@@ -2486,7 +2476,7 @@ namespace iutility.CADBL
                                         }
                                     }
                                 }
-                                returndata.Rows.Add(r);
+                                targettable.Rows.Add(r);
                             }
                         }
                     }
@@ -2496,7 +2486,7 @@ namespace iutility.CADBL
                     GblVal.AppendLog("Ln 2589 " + ex.Message + " " + ex.StackTrace);
                 }
 
-                System.Data.DataTable returnvalues = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+                System.Data.DataTable sourcetable = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
                 try
                 {
                     // Source and target rows are both sorted by Y descending and then paired by
@@ -2504,18 +2494,18 @@ namespace iutility.CADBL
                     // The loop runs over the target rows, so the source table needs at least as
                     // many rows as there are row blocks. Otherwise the index throws and the error
                     // is only logged.
-                    System.Data.DataRow[] sourcedata = returnvalues.Select("", "YCOORD DESC");
-                    System.Data.DataRow[] targetdata = returndata.Select("", "YCOORD DESC");
+                    System.Data.DataRow[] sourcedata = sourcetable.Select("", "YCOORD DESC");
+                    System.Data.DataRow[] targetdata = targettable.Select("", "YCOORD DESC");
                     for (int i = 0; i < targetdata.Length; i++)
                     {
                         System.Data.DataRow source = sourcedata[i];
                         System.Data.DataRow target = targetdata[i];
-                        for (int i1 = 0; i1 < returndata.Columns.Count; i1++)
+                        for (int j = 0; j < targettable.Columns.Count; j++)
                         {
-                            AcadAttributeReference attribute = target[returndata.Columns[i1].ColumnName] as AcadAttributeReference;
+                            AcadAttributeReference attribute = target[targettable.Columns[j].ColumnName] as AcadAttributeReference;
                             if (attribute != null)
                             {
-                                attribute.TextString = source[returndata.Columns[i1].ColumnName].ToString();
+                                attribute.TextString = source[targettable.Columns[j].ColumnName].ToString();
                             }
                         }
                     }
@@ -2535,14 +2525,14 @@ namespace iutility.CADBL
             GblVal.AppendLog("WriteAttributeDataAPPARATLISTA");
             try
             {
-                System.Data.DataTable returndata = new System.Data.DataTable();
-                returndata.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
-                returndata.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
-                returndata.Columns.Add("YCOORD", typeof(System.Double));
-                returndata.Columns.Add("BLOCKNAME", typeof(System.String));
+                System.Data.DataTable targettable = new System.Data.DataTable();
+                targettable.Columns.Add("ATT-REFERENSBETECKNING", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-HUSPLAN", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-RUM", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ANTAL", typeof(AcadAttributeReference));
+                targettable.Columns.Add("ATT-ARTBET", typeof(AcadAttributeReference));
+                targettable.Columns.Add("YCOORD", typeof(System.Double));
+                targettable.Columns.Add("BLOCKNAME", typeof(System.String));
                 string blocknamereference = "PROTOKOLL RAD";
 
                 foreach (AcadEntity _ent in ModelSpace)
@@ -2554,35 +2544,35 @@ namespace iutility.CADBL
                         {
                             continue;
                         }
-                        System.Data.DataRow r = returndata.NewRow();
+                        System.Data.DataRow r = targettable.NewRow();
                         double[] insertionpoint = blockref.InsertionPoint;
                         r["YCOORD"] = insertionpoint[1];
                         r["BLOCKNAME"] = blocknamereference;
                         if (blockref.HasAttributes)
                         {
-                            dynamic attributes = (dynamic)blockref.GetAttributes();
-                            for (int i1 = 0; i1 < attributes.Length; i1++)
+                            dynamic attributes = blockref.GetAttributes();
+                            for (int i = 0; i < attributes.Length; i++)
                             {
-                                AcadAttributeReference attribute = (dynamic)attributes[i1] as AcadAttributeReference;
+                                AcadAttributeReference attribute = attributes[i] as AcadAttributeReference;
                                 if (attribute.ObjectName == "AcDbAttribute")
                                 {
-                                    if (returndata.Columns.Contains(attribute.TagString))
+                                    if (targettable.Columns.Contains(attribute.TagString))
                                     {
                                         r[attribute.TagString] = attribute;
                                     }
                                 }
                             }
-                            returndata.Rows.Add(r);
+                            targettable.Rows.Add(r);
                         }
                     }
                 }
-                System.Data.DataTable returnvalues = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
+                System.Data.DataTable sourcetable = (System.Data.DataTable)dwgdata.GetParam("SYSTEM.DATA.DATATABLE");
 
                 // Rows are paired by position after sorting by Y descending, the same pairing the
                 // STYCKLISTA writer uses. Each target column is read from the source column that
                 // attmap names.
-                System.Data.DataRow[] sourcedataarray = returnvalues.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
-                System.Data.DataRow[] targetdataarray = returndata.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
+                System.Data.DataRow[] sourcedataarray = sourcetable.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
+                System.Data.DataRow[] targetdataarray = targettable.Rows.Cast<System.Data.DataRow>().OrderByDescending(_row => _row["YCOORD"]).ToArray<System.Data.DataRow>();
                 DataMap attmap = new DataMap();
                 attmap.SetParam("ATT-REFERENSBETECKNING", "ATT-POSNR");
                 attmap.SetParam("ATT-HUSPLAN", "ATT-PLAN");
@@ -2594,14 +2584,14 @@ namespace iutility.CADBL
                 {
                     System.Data.DataRow source = sourcedataarray[i];
                     System.Data.DataRow target = targetdataarray[i];
-                    for (int i1 = 0; i1 < returndata.Columns.Count; i1++)
+                    for (int j = 0; j < targettable.Columns.Count; j++)
                     {
-                        AcadAttributeReference attribute = target[returndata.Columns[i1].ColumnName] as AcadAttributeReference;
+                        AcadAttributeReference attribute = target[targettable.Columns[j].ColumnName] as AcadAttributeReference;
                         if (attribute != null)
                         {
                             // Source columns are looked up through attmap. For example, a target
                             // ATT-HUSPLAN attribute receives the source row's ATT-PLAN value.
-                            attribute.TextString = source[attmap.GetStrParam(returndata.Columns[i1].ColumnName)].ToString();
+                            attribute.TextString = source[attmap.GetStrParam(targettable.Columns[j].ColumnName)].ToString();
                         }
                     }
                 }
