@@ -1,14 +1,7 @@
-using WForms = System.Windows.Forms;
-#region addede
 using System;
-using System.Collections.Concurrent;
-#endregion
 
 namespace TelveNo
 {
-    using System.Windows.Controls;
-    using iutility;
-    using System.Windows.Media.Animation;
     /// <summary>
     /// A bindable file entry. Every setter raises PropertyChanged, even when the new value equals
     /// the old one.
@@ -45,7 +38,7 @@ namespace TelveNo
             get { return projectPath; }
             set { projectPath = value; OnPropertyChanged("ProjectPath"); }
         }
-        #region  iutility.ViewModelBase Members
+        #region INotifyPropertyChanged Members
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// The handler is copied to a local first. A subscriber removed between the null check and
