@@ -84,7 +84,7 @@ namespace TelveNo
             plotconfiglist.Remove("setup_15072014");
             PlotConfigList = new ObservableCollection<PlotConfig>(plotconfiglist.Select(d => new PlotConfig { DisplayName = d }).ToList());
             // "None" is added only when no entry matches it, ignoring case and spaces. This
-            // guarantees the selection at line 133 finds an entry.
+            // guarantees the page setup selection below finds an entry.
             if (PlotConfigList.Where(d => d.DisplayName.ToLower().Trim() == "none").ToArray().Length == 0)
             {
                 PlotConfigList.Add(new PlotConfig { DisplayName = "None" });
@@ -99,8 +99,8 @@ namespace TelveNo
                 MessageBox.Show(e.Message + " " + e.StackTrace);
             }
             PlotStyleList = new ObservableCollection<PlotStyle>(plotstylenames.Select(d => new PlotStyle { DisplayName = d }).ToList());
-            // Adds "None" in the same way as the config list, so the default style selection at
-            // line 134 is never null.
+            // Adds "None" in the same way as the config list, so the default style selection below
+            // is never null.
             if (PlotStyleList.Where(d => d.DisplayName.ToLower().Trim() == "none").ToArray().Length == 0)
             {
                 PlotStyleList.Add(new PlotStyle { DisplayName = "None" });
@@ -722,8 +722,8 @@ namespace TelveNo
             vmclone.SelectedPlotToFileType = SelectedPlotToFileType;
             vmclone.SelectedUnits = SelectedUnits;
             vmclone.StrukturForFilnamnIsChecked = StrukturForFilnamnIsChecked;
-            // Must follow line 662, because the area setter overwrites IsEnabled; copying it
-            // afterwards keeps the source's value.
+            // Must follow the SelectedPaperArea copy, because the area setter overwrites IsEnabled;
+            // copying it afterwards keeps the source's value.
             vmclone.StrukturForFilnamnIsEnabled = StrukturForFilnamnIsEnabled;
             return vmclone;
         }
