@@ -435,7 +435,7 @@ namespace TelveNo
                     if (System.Convert.ToBoolean(pdm2["FitToScale"]) == true)
                     {
                         config_.FitToScale = true;
-                        cmbSacleList.IsEnabled = false;
+                        cmbScaleList.IsEnabled = false;
                         cmbUnits.IsEnabled = false;
                         txtUnit1.IsEnabled = false;
                         txtUnit2.IsEnabled = false;
@@ -456,7 +456,7 @@ namespace TelveNo
                             if (config_.SelectedPlotScale.DisplayName.ToLower() == "custom")
                             {
                                 config_.FitToScale = false;
-                                cmbSacleList.IsEnabled = true;
+                                cmbScaleList.IsEnabled = true;
                                 cmbUnits.IsEnabled = true;
                                 txtUnit1.IsEnabled = true;
                                 txtUnit2.IsEnabled = true;
@@ -465,7 +465,7 @@ namespace TelveNo
                             else
                             {
                                 config_.FitToScale = false;
-                                cmbSacleList.IsEnabled = true;
+                                cmbScaleList.IsEnabled = true;
                                 cmbUnits.IsEnabled = false;
                                 txtUnit1.IsEnabled = false;
                                 txtUnit2.IsEnabled = false;
@@ -475,7 +475,7 @@ namespace TelveNo
                         else
                         {
                             config_.FitToScale = true;
-                            cmbSacleList.IsEnabled = false;
+                            cmbScaleList.IsEnabled = false;
                             cmbUnits.IsEnabled = false;
                             txtUnit1.IsEnabled = false;
                             txtUnit2.IsEnabled = false;
@@ -554,7 +554,7 @@ namespace TelveNo
                 {
 
                     config_.FitToScale = true;
-                    cmbSacleList.IsEnabled = false;
+                    cmbScaleList.IsEnabled = false;
                     cmbUnits.IsEnabled = false;
                     txtUnit1.IsEnabled = false;
                     txtUnit2.IsEnabled = false;
@@ -567,7 +567,7 @@ namespace TelveNo
                 // control.
                 if (config_.FitToScale==true) {
                     config_.FitToScale = true;
-                    cmbSacleList.IsEnabled = false;
+                    cmbScaleList.IsEnabled = false;
                     cmbUnits.IsEnabled = false;
                     txtUnit1.IsEnabled = false;
                     txtUnit2.IsEnabled = false;
@@ -936,11 +936,11 @@ namespace TelveNo
             }
         }
 
-        private void cmbSacleList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void cmbScaleList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Index 0 is treated as the custom scale entry and is the only one that enables the
             // unit inputs.
-            if (cmbSacleList.SelectedIndex == 0)
+            if (cmbScaleList.SelectedIndex == 0)
             {
                 txtUnit1.IsEnabled = true;
                 txtUnit2.IsEnabled = true;
@@ -960,17 +960,17 @@ namespace TelveNo
             GblVal.FitToScale = chkFitToScale.IsChecked.Value;
             if (chkFitToScale.IsChecked == true)
             {
-                cmbSacleList.IsEnabled = false;
+                cmbScaleList.IsEnabled = false;
                 txtUnit1.IsEnabled = false;
                 txtUnit2.IsEnabled = false;
                 cmbUnits.IsEnabled = false;
             }
             else
             {
-                cmbSacleList.IsEnabled = true;
+                cmbScaleList.IsEnabled = true;
                 // Calling with null arguments only re-applies the enable rule for the current
                 // scale index.
-                cmbSacleList_SelectionChanged(null, null);
+                cmbScaleList_SelectionChanged(null, null);
             }
         }
 
@@ -979,15 +979,15 @@ namespace TelveNo
             GblVal.FitToScale = chkFitToScale.IsChecked.Value;
             if (chkFitToScale.IsChecked == true)
             {
-                cmbSacleList.IsEnabled = false;
+                cmbScaleList.IsEnabled = false;
                 txtUnit1.IsEnabled = false;
                 txtUnit2.IsEnabled = false;
                 cmbUnits.IsEnabled = false;
             }
             else
             {
-                cmbSacleList.IsEnabled = true;
-                cmbSacleList_SelectionChanged(null, null);
+                cmbScaleList.IsEnabled = true;
+                cmbScaleList_SelectionChanged(null, null);
             }
         }
 
@@ -1473,7 +1473,7 @@ namespace TelveNo
                     {
 
                     }
-                    retore_print_settings(pdm,pc);
+                    restore_print_settings(pdm,pc);
                     
                     try
                     {
@@ -1495,7 +1495,7 @@ namespace TelveNo
             }
         }
 
-        private void retore_print_settings(DataMap dm,IxdeRoPlotConfiguration config)
+        private void restore_print_settings(DataMap dm,IxdeRoPlotConfiguration config)
         {
             if (dm != null)
             {
@@ -1504,7 +1504,7 @@ namespace TelveNo
                 if (System.Convert.ToBoolean(dm["FitToScale"]) == true)
                 {
                     config.FitToScale = true;
-                    cmbSacleList.IsEnabled = false;
+                    cmbScaleList.IsEnabled = false;
                     cmbUnits.IsEnabled = false;
                     txtUnit1.IsEnabled = false;
                     txtUnit2.IsEnabled = false;
@@ -1520,7 +1520,7 @@ namespace TelveNo
                         if (config.SelectedPlotScale.DisplayName.ToLower() == "custom")
                         {
                             config.FitToScale = false;
-                            cmbSacleList.IsEnabled = true;
+                            cmbScaleList.IsEnabled = true;
                             cmbUnits.IsEnabled = true;
                             txtUnit1.IsEnabled = true;
                             txtUnit2.IsEnabled = true;
@@ -1529,7 +1529,7 @@ namespace TelveNo
                         else
                         {
                             config.FitToScale = false;
-                            cmbSacleList.IsEnabled = true;
+                            cmbScaleList.IsEnabled = true;
                             cmbUnits.IsEnabled = false;
                             txtUnit1.IsEnabled = false;
                             txtUnit2.IsEnabled = false;
@@ -1539,7 +1539,7 @@ namespace TelveNo
                     else
                     {
                         config.FitToScale = true;
-                        cmbSacleList.IsEnabled = false;
+                        cmbScaleList.IsEnabled = false;
                         cmbUnits.IsEnabled = false;
                         txtUnit1.IsEnabled = false;
                         txtUnit2.IsEnabled = false;
