@@ -27,7 +27,7 @@ namespace TelveNo
     /// </summary>
     public partial class MainWindow : Window
     {
-        private static MainWindow _vm;
+        private static MainWindow _instance;
         private bool WizardFinished = false;
         private readonly EventLogWindow logWindow;
        
@@ -115,15 +115,15 @@ namespace TelveNo
         /// <summary>
         /// MainWindow singleton accessor
         /// </summary>
-        /// <returns>MainWindow.VM</returns>
+        /// <returns>The shared MainWindow</returns>
         public static MainWindow getInstance()
         {
             // The window is created lazily on the first call and shared afterwards.
-            if (_vm == null)
+            if (_instance == null)
             {
-                _vm = new MainWindow();
+                _instance = new MainWindow();
             }
-            return _vm;
+            return _instance;
         }
 
         void wizard_PageSetupSelected(object sender, RoutedEventArgs e)
@@ -417,7 +417,7 @@ namespace TelveNo
 
             if (wizard.CurrentPage.Name.ToLower() == "awwizardpage3")
             {
-                var config_ = (IxdeRoPlotConfiguration)this.DataContext;
+                var config = (IxdeRoPlotConfiguration)this.DataContext;
                 txtPrintFolder.Text = GblVal.IxdeRoTeleProjectFileInfo.Directory.FullName;
             
 
@@ -429,12 +429,12 @@ namespace TelveNo
                 // SetPreviousSettings gets the settings stored for this project database. Its
                 // result decides how the scale controls are set. When it returns null, the page
                 // falls back to fit-to-scale with every scale control disabled.
-                var pdm2 = config_.SetPreviousSettings(pdm);
-                if (pdm2 != null)
+                var previousSettings = config.SetPreviousSettings(pdm);
+                if (previousSettings != null)
                 {
-                    if (System.Convert.ToBoolean(pdm2["FitToScale"]) == true)
+                    if (System.Convert.ToBoolean(previousSettings["FitToScale"]) == true)
                     {
-                        config_.FitToScale = true;
+                        config.FitToScale = true;
                         cmbScaleList.IsEnabled = false;
                         cmbUnits.IsEnabled = false;
                         txtUnit1.IsEnabled = false;
@@ -446,16 +446,16 @@ namespace TelveNo
                         // A saved scale matches a list entry by display name, ignoring case. Only
                         // the list side is trimmed. If nothing matches, the page goes back to
                         // fit-to-scale instead of leaving a stale selection.
-                        var plotscales = config_.PlotScaleList.ToList().Where(d => d.DisplayName.ToLower().Trim() == pdm2.GetStrParam("SelectedPlotScale").ToLower());
+                        var plotscales = config.PlotScaleList.ToList().Where(d => d.DisplayName.ToLower().Trim() == previousSettings.GetStrParam("SelectedPlotScale").ToLower());
                         var plotscalefirst = plotscales.FirstOrDefault();
                         if (plotscalefirst != null)
                         {
-                            config_.SelectedPlotScale = plotscalefirst;
+                            config.SelectedPlotScale = plotscalefirst;
                             // The text boxes and units box are enabled only for the "custom"
                             // entry. Any other named scale enables just the scale list.
-                            if (config_.SelectedPlotScale.DisplayName.ToLower() == "custom")
+                            if (config.SelectedPlotScale.DisplayName.ToLower() == "custom")
                             {
-                                config_.FitToScale = false;
+                                config.FitToScale = false;
                                 cmbScaleList.IsEnabled = true;
                                 cmbUnits.IsEnabled = true;
                                 txtUnit1.IsEnabled = true;
@@ -464,7 +464,7 @@ namespace TelveNo
                             }
                             else
                             {
-                                config_.FitToScale = false;
+                                config.FitToScale = false;
                                 cmbScaleList.IsEnabled = true;
                                 cmbUnits.IsEnabled = false;
                                 txtUnit1.IsEnabled = false;
@@ -474,7 +474,7 @@ namespace TelveNo
                         }
                         else
                         {
-                            config_.FitToScale = true;
+                            config.FitToScale = true;
                             cmbScaleList.IsEnabled = false;
                             cmbUnits.IsEnabled = false;
                             txtUnit1.IsEnabled = false;
@@ -487,7 +487,7 @@ namespace TelveNo
                     {
                         // A missing PlotToFolder key is swallowed here, so the default folder set
                         // above stays in place.
-                        GblVal.PlotToFolder = pdm2.GetStrParam("PlotToFolder");
+                        GblVal.PlotToFolder = previousSettings.GetStrParam("PlotToFolder");
                     }
                     catch (Exception ex)
                     {
@@ -506,7 +506,7 @@ namespace TelveNo
                     }
                     try
                     {
-                        GblVal.PlotDateTime = System.Convert.ToBoolean(pdm2.GetStrParam("PlotDateTime"));
+                        GblVal.PlotDateTime = System.Convert.ToBoolean(previousSettings.GetStrParam("PlotDateTime"));
                         // A disabled checkbox is forced unchecked instead of taking the saved
                         // value. In that case GblVal.PlotDateTime still holds the saved value.
                         if (chkPlotDateTime.IsEnabled)
@@ -525,7 +525,7 @@ namespace TelveNo
                     
                     try
                     {
-                        GblVal.OpenPDF = System.Convert.ToBoolean(pdm2.GetStrParam("OpenPDF"));
+                        GblVal.OpenPDF = System.Convert.ToBoolean(previousSettings.GetStrParam("OpenPDF"));
                         if (chkOpenPDF.IsEnabled)
                         { 
                             chkOpenPDF.IsChecked = GblVal.OpenPDF;
@@ -553,7 +553,7 @@ namespace TelveNo
                 else
                 {
 
-                    config_.FitToScale = true;
+                    config.FitToScale = true;
                     cmbScaleList.IsEnabled = false;
                     cmbUnits.IsEnabled = false;
                     txtUnit1.IsEnabled = false;
@@ -565,8 +565,8 @@ namespace TelveNo
 
                 // Whatever branch ran above, fit-to-scale wins at the end and disables every scale
                 // control.
-                if (config_.FitToScale==true) {
-                    config_.FitToScale = true;
+                if (config.FitToScale==true) {
+                    config.FitToScale = true;
                     cmbScaleList.IsEnabled = false;
                     cmbUnits.IsEnabled = false;
                     txtUnit1.IsEnabled = false;
@@ -619,46 +619,46 @@ namespace TelveNo
                 var query = new SelectQuery { QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + printer.Replace("\\", "\\\\").Replace("'", "\\'") + "'" };
                 var searcher = new ManagementObjectSearcher(managementScope, query);
                 var found = searcher.Get();
-                var dui = "500";
-                var tele_ = new FileInfo(iutility.GblVal.AppPath + "\\IxdeRoTELE.in");
+                var converterVersion = "500";
+                var teleInFile = new FileInfo(iutility.GblVal.AppPath + "\\IxdeRoTELE.in");
 
                 // The first line of the .in file picks the driver number to match and the year
                 // text to rewrite in the returned printer name. If the file is missing or empty,
                 // this throws.
-                var preg_ = File.ReadAllLines(tele_.FullName)[0].ToLower();
-                if (preg_.Contains("progecad\\r14") || preg_.Contains("progecad\\r15") || preg_.Contains("progecad\\r16") || preg_.Contains("progecad") && preg_.Contains("\\r17"))
+                var hostKey = File.ReadAllLines(teleInFile.FullName)[0].ToLower();
+                if (hostKey.Contains("progecad\\r14") || hostKey.Contains("progecad\\r15") || hostKey.Contains("progecad\\r16") || hostKey.Contains("progecad") && hostKey.Contains("\\r17"))
                 {
-                    dui = "500";
+                    converterVersion = "500";
                 }
-                if (preg_.Contains("progecad\\r13"))
+                if (hostKey.Contains("progecad\\r13"))
                 {
-                    dui = "450"; 
+                    converterVersion = "450"; 
                 }
                 foreach (var objManagement in found)
                 {
                     // Only a printer whose driver name starts with the chosen prefix and whose
                     // DeviceID contains "pdf" counts. If no printer matches, the fixed default
                     // name at the end is returned.
-                    if (objManagement["DriverName"].ToString().ToLower().StartsWith("amyuni document converter " + dui) && objManagement["DeviceID"].ToString().ToLower().Contains("pdf"))
+                    if (objManagement["DriverName"].ToString().ToLower().StartsWith("amyuni document converter " + converterVersion) && objManagement["DeviceID"].ToString().ToLower().Contains("pdf"))
                     {
-                        if (preg_.Contains("progecad\\r14"))
+                        if (hostKey.Contains("progecad\\r14"))
                         {
                             // Each branch rewrites every other year in the printer name to its own
                             // year. For example, a name ending "2016" becomes "...2014" in this
                             // branch.
                             return objManagement["Name"].ToString().Replace("2015","2014").Replace("2016", "2014").Replace("2017", "2014");
                         }
-                        else if (preg_.Contains("progecad\\r15"))
+                        else if (hostKey.Contains("progecad\\r15"))
                         {
                             return objManagement["Name"].ToString().Replace("2014", "2015").Replace("2016", "2015").Replace("2017", "2015");
 
                         }
-                        else if (preg_.Contains("progecad\\r16"))
+                        else if (hostKey.Contains("progecad\\r16"))
                         {
                             return objManagement["Name"].ToString().Replace("2014", "2016").Replace("2015", "2016").Replace("2017", "2016");
 
                         }
-                        else if (preg_.Contains("progecad") && preg_.Contains("\\r17"))
+                        else if (hostKey.Contains("progecad") && hostKey.Contains("\\r17"))
                         {
                             return objManagement["Name"].ToString().Replace("2014", "2017").Replace("2015", "2017").Replace("2016", "2017");
 
@@ -907,20 +907,20 @@ namespace TelveNo
                     var drawingList = new ObservableCollection<Drawing>(tmpDrawingList);
                     log("test15");
 
-                    var pc_ = (IxdeRoPlotConfiguration)this.DataContext;
+                    var pc = (IxdeRoPlotConfiguration)this.DataContext;
                     log("test16");
-                    pc_.DrawingList = drawingList;
+                    pc.DrawingList = drawingList;
                     log("test17");
                     // Both lists get the same collection until the summary page replaces
                     // SelectedDrawingList with renumbered copies.
-                    pc_.SelectedDrawingList = drawingList;
+                    pc.SelectedDrawingList = drawingList;
                     log("test18");
-                    pc_.ProjectName = openFileDialog1.FileName;
+                    pc.ProjectName = openFileDialog1.FileName;
                     log("test19");
                     
                     GblVal.PlotToFolder = GblVal.IxdeRoTeleProjectFileInfo.Directory.FullName;
                     log("test20");
-                    if (GblVal.PointerIsTeleRegProject(pc_.ProjectName)==true)
+                    if (GblVal.PointerIsTeleRegProject(pc.ProjectName)==true)
                     {
                         chkPlotDateTime.IsEnabled = false;
                         GblVal.bIsTeleRegProject = true;
@@ -1000,31 +1000,31 @@ namespace TelveNo
         }
         private void menuItemSelectAll_Click(object sender, RoutedEventArgs e)
         {
-            var config_ = (IxdeRoPlotConfiguration)this.DataContext;
-            var list = config_.DrawingList;
+            var config = (IxdeRoPlotConfiguration)this.DataContext;
+            var list = config.DrawingList;
             var updatedlist = list.Cast<Drawing>().Select(
                 dwg => dwg.Set(d => d.DrawingSelected = true));
             // The collection is replaced, not changed in place, so that the bound grid sees a new
             // list and redraws every checkbox.
-            config_.DrawingList=new ObservableCollection<Drawing>(updatedlist.ToList());
+            config.DrawingList=new ObservableCollection<Drawing>(updatedlist.ToList());
         }
 
         private void menuItemDeSelectAll_Click(object sender, RoutedEventArgs e)
         {
-            var config_ = (IxdeRoPlotConfiguration)this.DataContext;
-            var list = config_.DrawingList;
+            var config = (IxdeRoPlotConfiguration)this.DataContext;
+            var list = config.DrawingList;
             var updatedlist = list.Cast<Drawing>().Select(
                 dwg => dwg.Set(d => d.DrawingSelected = false));
-            config_.DrawingList=new ObservableCollection<Drawing>(updatedlist.ToList());
+            config.DrawingList=new ObservableCollection<Drawing>(updatedlist.ToList());
         }
 
         private void menuItemSelectInverse_Click(object sender, RoutedEventArgs e)
         {
-            var config_ = (IxdeRoPlotConfiguration)this.DataContext;
-            var list = config_.DrawingList;
+            var config = (IxdeRoPlotConfiguration)this.DataContext;
+            var list = config.DrawingList;
             var updatedlist = list.Cast<Drawing>().Select(
                 dwg => dwg.Set(d => d.DrawingSelected = !d.DrawingSelected));
-            config_.DrawingList=new ObservableCollection<Drawing>(updatedlist.ToList());
+            config.DrawingList=new ObservableCollection<Drawing>(updatedlist.ToList());
            
         }
 
@@ -1074,21 +1074,21 @@ namespace TelveNo
 
         }
 
-        private bool access_permission(string projectpath)
+        private bool access_permission(string folderPath)
         {
-            var flag = true;
+            var hasAccess = true;
             // Write access is proved by creating, writing and deleting a probe file. A missing
             // folder is created first. A failure at any step, including the delete, reports no
             // access.
-            var tempfile = new FileInfo(projectpath + "\\dummy.txt");
+            var tempfile = new FileInfo(folderPath + "\\dummy.txt");
 
             try
             {
                 try
                 {
-                    if (!Directory.Exists(projectpath))
+                    if (!Directory.Exists(folderPath))
                     {
-                        Directory.CreateDirectory(projectpath);
+                        Directory.CreateDirectory(folderPath);
                     }
                     using (var writer = new StreamWriter(tempfile.FullName))
                     {
@@ -1097,7 +1097,7 @@ namespace TelveNo
                 }
                 catch (Exception)
                 {
-                    flag = false;
+                    hasAccess = false;
                 }
             }
             finally
@@ -1109,10 +1109,10 @@ namespace TelveNo
                 catch (Exception ex)
                 {
                     System.Windows.Forms.MessageBox.Show(ex.Message + " " + ex.StackTrace, "IxdeRo Multiutskrift");
-                    flag = false;
+                    hasAccess = false;
                 }
             }
-            return flag;
+            return hasAccess;
         }
 
         private void DeviceListCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1123,18 +1123,18 @@ namespace TelveNo
         {
             try
             {
-                var config_ = (IxdeRoPlotConfiguration)this.DataContext;
+                var config = (IxdeRoPlotConfiguration)this.DataContext;
                 // Only the "modell" area lets the file-name structure be edited. Any other area
                 // shows its own name and is locked.
-                if (config_.SelectedPaperArea.DisplayName.ToLower() == "modell")
+                if (config.SelectedPaperArea.DisplayName.ToLower() == "modell")
                 {
-                    config_.StrukturForFilnamn = "Struktur för filnamn: Modell";
-                    config_.StrukturForFilnamnIsEnabled = true;
+                    config.StrukturForFilnamn = "Struktur för filnamn: Modell";
+                    config.StrukturForFilnamnIsEnabled = true;
                 }
                 else
                 {
-                    config_.StrukturForFilnamn = "Struktur för filnamn: " + config_.SelectedPaperArea.DisplayName;
-                    config_.StrukturForFilnamnIsEnabled = false;
+                    config.StrukturForFilnamn = "Struktur för filnamn: " + config.SelectedPaperArea.DisplayName;
+                    config.StrukturForFilnamnIsEnabled = false;
                 }
             }
             catch (Exception)
@@ -1206,7 +1206,7 @@ namespace TelveNo
             return result;
         }
 
-        private System.Windows.Forms.DialogResult ShowInputDialog(ref string input, int flag)
+        private System.Windows.Forms.DialogResult ShowInputDialog(ref string input, int mode)
         {
 
 
@@ -1221,11 +1221,11 @@ namespace TelveNo
             SettingName.Text = input;
             SettingName.Name = "SettingName";
 
-            if (flag == 0)
+            if (mode == 0)
             {
                 inputBox.Text = "Ange namn för Utskriftinställning";
             }
-            else if (flag == 1)
+            else if (mode == 1)
             {
                 inputBox.Text = "Välj namn för att Utskriftinställning";
             }
@@ -1273,7 +1273,7 @@ namespace TelveNo
             return result;
         }
 
-        private System.Windows.Forms.DialogResult ShowInputDialogSelection(ref string input, int flag)
+        private System.Windows.Forms.DialogResult ShowInputDialogSelection(ref string input, int mode)
         {
 
 
@@ -1288,11 +1288,11 @@ namespace TelveNo
             SettingName.Text = input;
             SettingName.Name = "SettingName";
 
-            if (flag == 0)
+            if (mode == 0)
             {
                 inputBox.Text = "Ange namn för Utskriftinställning";
             }
-            else if (flag == 1)
+            else if (mode == 1)
             {
                 inputBox.Text = "Välj namn för att Utskriftinställning";
             }
@@ -1405,8 +1405,8 @@ namespace TelveNo
                 // saving.
                 while (string.IsNullOrEmpty(txtval))
                 {
-                    var charesult = ShowInputDialog(ref txtval, 0);
-                    if (charesult == System.Windows.Forms.DialogResult.Cancel)
+                    var dialogResult = ShowInputDialog(ref txtval, 0);
+                    if (dialogResult == System.Windows.Forms.DialogResult.Cancel)
                     {
                         return;
                     }
@@ -1429,8 +1429,8 @@ namespace TelveNo
                 var txtval = "";
                 while (string.IsNullOrEmpty(txtval))
                 {
-                    var charesult = ShowInputDialog(ref txtval, 1);
-                    if (charesult == System.Windows.Forms.DialogResult.Cancel)
+                    var dialogResult = ShowInputDialog(ref txtval, 1);
+                    if (dialogResult == System.Windows.Forms.DialogResult.Cancel)
                     {
                         return;
                     }
@@ -1561,8 +1561,8 @@ namespace TelveNo
                 // cancels.
                 while (checklist.Count==0)
                 {
-                    var charesult = ShowInputDeleteDialog(ref checklist);
-                    if (charesult == System.Windows.Forms.DialogResult.Cancel)
+                    var dialogResult = ShowInputDeleteDialog(ref checklist);
+                    if (dialogResult == System.Windows.Forms.DialogResult.Cancel)
                     {
                         return;
                     }
@@ -1636,8 +1636,8 @@ namespace TelveNo
                 var txtval = "";
                 while (string.IsNullOrEmpty(txtval))
                 {
-                    var charesult = ShowInputDialogSelection(ref txtval, 0);
-                    if (charesult == System.Windows.Forms.DialogResult.Cancel)
+                    var dialogResult = ShowInputDialogSelection(ref txtval, 0);
+                    if (dialogResult == System.Windows.Forms.DialogResult.Cancel)
                     {
                         return;
                     }
@@ -1666,8 +1666,8 @@ namespace TelveNo
                 var txtval = "";
                 while (string.IsNullOrEmpty(txtval))
                 {
-                    var charesult = ShowInputDialogSelection(ref txtval, 1);
-                    if (charesult == System.Windows.Forms.DialogResult.Cancel)
+                    var dialogResult = ShowInputDialogSelection(ref txtval, 1);
+                    if (dialogResult == System.Windows.Forms.DialogResult.Cancel)
                     {
                         return;
                     }
@@ -1705,16 +1705,16 @@ namespace TelveNo
         {
             try
             {
-                var tplotselectionsettings =new List<string>();
-                while (tplotselectionsettings.Count == 0)
+                var checklist =new List<string>();
+                while (checklist.Count == 0)
                 {
-                    var charesult = ShowInputDeleteDialogSelection(ref tplotselectionsettings);
-                    if (charesult == System.Windows.Forms.DialogResult.Cancel)
+                    var dialogResult = ShowInputDeleteDialogSelection(ref checklist);
+                    if (dialogResult == System.Windows.Forms.DialogResult.Cancel)
                     {
                         return;
                     }
                 }
-                foreach(string delitem in tplotselectionsettings)
+                foreach(string delitem in checklist)
                 { 
                     GblVal.PointerDeletePlotSelectionSettings("tplotselectionsettings", delitem, GblVal.IxdeRoTeleProjectFileInfo.FullName);
                 }
