@@ -1171,8 +1171,8 @@ namespace TelveNo
             inputBox.Controls.Add(SettingName);
 
             var okButton = new System.Windows.Forms.Button();
-            okButton.Anchor = ((System.Windows.Forms.AnchorStyles)
-                   ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            okButton.Anchor =
+                   System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             okButton.Name = "okButton";
             okButton.Size = new System.Drawing.Size(75, 23);
@@ -1181,7 +1181,7 @@ namespace TelveNo
             okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             inputBox.Controls.Add(okButton);
             var cancelButton = new System.Windows.Forms.Button();
-            cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right));
+            cancelButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             cancelButton.Name = "cancelButton";
             cancelButton.Size = new System.Drawing.Size(75, 23);
@@ -1364,8 +1364,8 @@ namespace TelveNo
             inputBox.Controls.Add(SettingName);
 
             var okButton = new System.Windows.Forms.Button();
-            okButton.Anchor = ((System.Windows.Forms.AnchorStyles)
-                   ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            okButton.Anchor =
+                   System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             okButton.Name = "okButton";
             okButton.Size = new System.Drawing.Size(75, 23);
@@ -1374,7 +1374,7 @@ namespace TelveNo
             okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             inputBox.Controls.Add(okButton);
             var cancelButton = new System.Windows.Forms.Button();
-            cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right));
+            cancelButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             cancelButton.Name = "cancelButton";
             cancelButton.Size = new System.Drawing.Size(75, 23);
