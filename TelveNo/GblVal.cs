@@ -23,7 +23,7 @@ namespace TelveNo
         public static bool FitToScale;
         public static bool bIsTeleRegProject;
         /// <summary>Path of the run's PlotLog_*.txt.</summary>
-        public static string logfilefile = string.Empty;
+        public static string logfile = string.Empty;
         /// <summary>The settings of the run, cloned when the settings page is committed.</summary>
         public static IxdeRoPlotConfiguration PlotSettings;
         public static List<string> FilesToRotate = new List<string>();

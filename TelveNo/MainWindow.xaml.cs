@@ -1032,8 +1032,8 @@ namespace TelveNo
         {
             try
             {
-                if (System.IO.File.Exists(GblVal.logfilefile))
-                    System.Diagnostics.Process.Start("notepad.exe", GblVal.logfilefile);
+                if (System.IO.File.Exists(GblVal.logfile))
+                    System.Diagnostics.Process.Start("notepad.exe", GblVal.logfile);
             }
             catch (Exception ex)
             {

@@ -363,7 +363,7 @@ namespace TelveNo{
 
                 // The summary log is named from the local time down to the second. Two runs within
                 // the same second get the same name, and the later run overwrites the earlier log.
-                GblVal.logfilefile = GblVal.IxdeRoTeleProjectFileInfo.Directory.FullName + "\\PlotLog_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + ".txt";
+                GblVal.logfile = GblVal.IxdeRoTeleProjectFileInfo.Directory.FullName + "\\PlotLog_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + ".txt";
                 // added 20110307\\
                 IxdeRoLayout.PlotToFolder = GblVal.PlotToFolder;
                 s.Add(GblVal.PlotToFolder);
@@ -672,9 +672,9 @@ namespace TelveNo{
                 {
                     // The summary file is written in one go after all drawings are plotted. A
                     // failed write is shown to the user and does not undo any plot.
-                    if (GblVal.logfilefile != string.Empty)
+                    if (GblVal.logfile != string.Empty)
                     {
-                        System.IO.File.WriteAllText(GblVal.logfilefile, sb.ToString());
+                        System.IO.File.WriteAllText(GblVal.logfile, sb.ToString());
                     }
                 }
                 catch (Exception ex)
