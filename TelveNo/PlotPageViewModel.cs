@@ -273,90 +273,90 @@ namespace TelveNo{
                     return;
                 }
                 #region
-                // s receives each layout value as text in the same order the layout is filled. A
-                // null selection adds an empty string, so every value keeps its position.
-                List<string> s = new List<string>();
+                // layoutValues receives each layout value as text in the same order the layout is
+                // filled. A null selection adds an empty string, so every value keeps its position.
+                List<string> layoutValues = new List<string>();
                 IxdeRoLayout = new iutility.CADBL.IxdeRoLayout();
                 IxdeRoLayout.CenterPlot = plotconfig.CenterPlot;
-                s.Add(plotconfig.CenterPlot.ToString());
+                layoutValues.Add(plotconfig.CenterPlot.ToString());
                 IxdeRoLayout.ChoosePaperSizeAsDrawing = plotconfig.ChoosePaperSizeAsDwg;
-                s.Add(plotconfig.ChoosePaperSizeAsDwg.ToString());
+                layoutValues.Add(plotconfig.ChoosePaperSizeAsDwg.ToString());
                 IxdeRoLayout.FitToScale = plotconfig.FitToScale;
-                s.Add(plotconfig.FitToScale.ToString());
+                layoutValues.Add(plotconfig.FitToScale.ToString());
                 if (plotconfig.SelectedPaperArea != null)
                 {
                     IxdeRoLayout.PaperArea = plotconfig.SelectedPaperArea.DisplayName;
-                    s.Add(plotconfig.SelectedPaperArea.DisplayName);
+                    layoutValues.Add(plotconfig.SelectedPaperArea.DisplayName);
                 }
                 else
                 {
-                    s.Add(string.Empty);
+                    layoutValues.Add(string.Empty);
                 }
                 if (plotconfig.SelectedPaperSize != null)
                 {
                     IxdeRoLayout.PaperSize = plotconfig.SelectedPaperSize.DisplayName;
-                    s.Add(plotconfig.SelectedPaperSize.DisplayName);
+                    layoutValues.Add(plotconfig.SelectedPaperSize.DisplayName);
                 }
                 else
                 {
-                    s.Add(string.Empty);
+                    layoutValues.Add(string.Empty);
                 }
                 IxdeRoLayout.PlotConfig = plotconfig.SelectedPlotConfig.DisplayName;
-                s.Add(plotconfig.SelectedPlotConfig.DisplayName);
+                layoutValues.Add(plotconfig.SelectedPlotConfig.DisplayName);
                 if (plotconfig.SelectedPlotDevice != null)
                 {
                     IxdeRoLayout.PlotDevice = plotconfig.SelectedPlotDevice.DisplayName;
-                    s.Add(plotconfig.SelectedPlotDevice.DisplayName);
+                    layoutValues.Add(plotconfig.SelectedPlotDevice.DisplayName);
                 }
                 else
                 {
-                    s.Add(string.Empty);
+                    layoutValues.Add(string.Empty);
                 }
                 IxdeRoLayout.PlotFile = plotconfig.PlotToFile;
-                s.Add(plotconfig.PlotToFile.ToString());
+                layoutValues.Add(plotconfig.PlotToFile.ToString());
                 // Rotation is always 0 for every drawing.
                 IxdeRoLayout.PlotRotation = 0;
-                s.Add("0");
+                layoutValues.Add("0");
                 if (plotconfig.SelectedPlotScale != null)
                 {
                     IxdeRoLayout.PlotScale = plotconfig.SelectedPlotScale.DisplayName;
-                    s.Add(plotconfig.SelectedPlotScale.DisplayName);
+                    layoutValues.Add(plotconfig.SelectedPlotScale.DisplayName);
                 }
                 else
                 {
-                    s.Add(string.Empty);
+                    layoutValues.Add(string.Empty);
                 }
                 if (plotconfig.SelectedPlotStyle != null)
                 {
                     IxdeRoLayout.PlotStyle = plotconfig.SelectedPlotStyle.DisplayName;
-                    s.Add(plotconfig.SelectedPlotStyle.DisplayName);
+                    layoutValues.Add(plotconfig.SelectedPlotStyle.DisplayName);
                 }
                 else
                 {
-                    s.Add(string.Empty);
+                    layoutValues.Add(string.Empty);
                 }
                 // Plot styles are applied unless the style name is "none", compared
                 // case-insensitively. For example, "None" turns them off.
                 bool PlotWithPlotStyle = ((plotconfig.SelectedPlotStyle != null &&
                     plotconfig.SelectedPlotStyle.DisplayName.ToLower() != "none") ? true : false);
                 IxdeRoLayout.PlotWithPlotStyles = PlotWithPlotStyle;
-                s.Add(PlotWithPlotStyle.ToString());
+                layoutValues.Add(PlotWithPlotStyle.ToString());
                 // A standard scale is used only when fit-to-scale is off and a scale other than
                 // "custom" is chosen. Otherwise the layout gets false and Numerator/Denominator
                 // carry the scale.
                 bool UseStandardScale = ((!plotconfig.FitToScale && plotconfig.SelectedPlotScale != null &&
                     plotconfig.SelectedPlotScale.DisplayName.ToLower() != "custom") ? true : false);
                 IxdeRoLayout.UseStandardScale = UseStandardScale;
-                s.Add(UseStandardScale.ToString());
+                layoutValues.Add(UseStandardScale.ToString());
                 IxdeRoLayout.Numerator = plotconfig.Numerator;
-                s.Add(plotconfig.Numerator.ToString());
+                layoutValues.Add(plotconfig.Numerator.ToString());
                 IxdeRoLayout.Denominator = plotconfig.Denominator;
-                s.Add(plotconfig.Denominator.ToString());
+                layoutValues.Add(plotconfig.Denominator.ToString());
                 // added 20110302\\
                 IxdeRoLayout.StrukturForFilnamnIsChecked = plotconfig.StrukturForFilnamnIsChecked;
-                s.Add(plotconfig.StrukturForFilnamnIsChecked.ToString());
+                layoutValues.Add(plotconfig.StrukturForFilnamnIsChecked.ToString());
                 IxdeRoLayout.StrukturForFilnamnIsEnabled = plotconfig.StrukturForFilnamnIsEnabled;
-                s.Add(plotconfig.StrukturForFilnamnIsEnabled.ToString());
+                layoutValues.Add(plotconfig.StrukturForFilnamnIsEnabled.ToString());
                 // end of added 20110302\\
 
                 StringBuilder sb = new StringBuilder();
@@ -366,10 +366,10 @@ namespace TelveNo{
                 GblVal.logfile = GblVal.IxdeRoTeleProjectFileInfo.Directory.FullName + "\\PlotLog_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + ".txt";
                 // added 20110307\\
                 IxdeRoLayout.PlotToFolder = GblVal.PlotToFolder;
-                s.Add(GblVal.PlotToFolder);
+                layoutValues.Add(GblVal.PlotToFolder);
                 // added 20110308\\
                 IxdeRoLayout.PlotDateTime = GblVal.PlotDateTime;
-                s.Add(GblVal.PlotDateTime.ToString());
+                layoutValues.Add(GblVal.PlotDateTime.ToString());
                 // ThreadCompleted and ThreadIndex are reset before the loop. Other code can poll
                 // them to follow progress, and ThreadIndex holds the zero-based index of the
                 // drawing being plotted.
@@ -377,9 +377,9 @@ namespace TelveNo{
                 GblVal.ThreadIndex = 0;
 
                 IxdeRoLayout.TeleRegProject = GblVal.bIsTeleRegProject;
-                s.Add(GblVal.bIsTeleRegProject.ToString());
+                layoutValues.Add(GblVal.bIsTeleRegProject.ToString());
 
-                string[] _PlotData = s.ToArray();
+                string[] _PlotData = layoutValues.ToArray();
                 for (int i = 0; i < selectedDrawings.Count; i++)
                 {
 
