@@ -61,10 +61,10 @@ namespace TelveNo
         {
             if (PropertyChanged != null)
             {
-                System.Linq.Expressions.MemberExpression MemberExpression = propertySelector.Body as System.Linq.Expressions.MemberExpression;
-                if (MemberExpression != null)
+                System.Linq.Expressions.MemberExpression memberExpression = propertySelector.Body as System.Linq.Expressions.MemberExpression;
+                if (memberExpression != null)
                 {
-                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(MemberExpression.Member.Name));
+                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(memberExpression.Member.Name));
                 }
             }
         }
